@@ -1,0 +1,14 @@
+namespace JallaTia.Droid {
+    public partial class Resource {
+
+        public partial class Dimension {
+
+            static Dimension() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Dimension() {
+            }
+        }
+    }
+}

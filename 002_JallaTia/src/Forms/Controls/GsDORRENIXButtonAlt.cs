@@ -1,0 +1,18 @@
+using GEOSOFT.XF.Controls;
+using Xamarin.Forms;
+
+namespace JallaTia.Forms.Controls
+{
+    /// <summary>
+    /// Smaller GsButton variant with the primary colour background.
+    /// </summary>
+    class GsDORRENIXButtonAlt : GsButton
+    {
+        public GsDORRENIXButtonAlt()
+            : base(GEOSOFT.XF.Controls.eFont.OpenSansBold, NamedSize.Small)
+        {
+            BackgroundColor = Konstanten.Farben.PrimaryColor;
+            TextColor = Color.White;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
+using JallaTia.Data.Datenhaltung.JsonDB;
+using IXRITRA.Funktionen.Kompatibilitaet.Zeichnen3d_2d;
+using IXRITRA.Logging;
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace JallaTia.Data.Datenhaltung.DORRENIX_Filter
+{
+    /// <summary>
+    /// One filter result row; the colour comes from the first listed order type.
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public class DORRENIX_Filter_Ergebnis : JsonDatenSpeicherung
+    {
+        #region Members
+
+        [DataMember]
+        public int ID { get; set; }
+        [DataMember]
+        public string Auftragsnummer { get; set; }
+        [DataMember]
+        public string Beteiligte { get; set; }
+        [DataMember]
+        public string Auftragsart { get; set; }
+
+        /// <summary>
+        /// Takes the first comma-separated type and looks it up by name. An unknown non-empty name
+        /// gets a white ad-hoc type, an empty one gives null, and any exception gives "Unbekannt".
+        /// </summary>
+        private DORRENIX_Programmparameter_Auftragsart GetAuftragsart()
+        {
+            try
+            {
+                var an = Auftragsart.Split(',').FirstOrDefault()?.Trim();
+                var list = DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.Where(x => (x.Bezeichnung ?? "") == (an ?? "")).FirstOrDefault();
+
+                if (list == null && an.Any())
+                {
+                    return new DORRENIX_Programmparameter_Auftragsart(an, System.Drawing.Color.White);
+                }
+
+                return list;
+            }
+            catch
+            {
+                return new DORRENIX_Programmparameter_Auftragsart("Unbekannt", System.Drawing.Color.White);
+            }
+        }
+
+        /// <summary>
+        /// A null Auftragsart makes Any() throw here; an empty one gives white.
+        /// </summary>
+        public Color Farbe
+        {
+            get
+            {
+                if (Auftragsart.Any())
+                    return GetAuftragsart().FarbeMitAlphaAnpassung;
+                return System.Drawing.Color.White;
+            }
+        }
+        #endregion
+    }
+}
