@@ -23,6 +23,8 @@ public class NTv2Trafo
         Thueringen = 1,
 
         Hessen = 2,
+
+        BETA2007 = 3,
     }
 
     private string _ParameterPfad;

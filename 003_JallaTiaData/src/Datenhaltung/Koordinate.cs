@@ -1,4 +1,3 @@
-using JallaTia.Data.Datenhaltung.DORRENIX_Fachschale;
 using System;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;

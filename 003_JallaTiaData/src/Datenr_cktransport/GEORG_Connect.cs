@@ -9,6 +9,7 @@ using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 using JallaTia.Data.Datenrücktransport.JsonRpc;
 using JallaTia.Data.TIM.Zeitkonto;
 using IXRITRA.Logging;
+using Microsoft.VisualStudio.Threading;
 using Newtonsoft.Json;
 using Serilog;
 using System;

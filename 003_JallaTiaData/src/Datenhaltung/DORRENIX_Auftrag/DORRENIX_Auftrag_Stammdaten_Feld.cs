@@ -1,4 +1,4 @@
-using GEOSOFT.Funktionen.MVVM;
+using IXRITRA.Funktionen.MVVM;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 using System;
 using System.Runtime.Serialization;

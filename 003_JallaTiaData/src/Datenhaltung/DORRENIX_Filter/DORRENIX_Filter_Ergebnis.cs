@@ -1,6 +1,5 @@
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 using JallaTia.Data.Datenhaltung.JsonDB;
-using IXRITRA.Funktionen.Kompatibilitaet.Zeichnen3d_2d;
 using IXRITRA.Logging;
 using System;
 using System.Drawing;

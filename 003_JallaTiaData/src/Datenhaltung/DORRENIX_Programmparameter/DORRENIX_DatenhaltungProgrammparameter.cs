@@ -1,7 +1,5 @@
 using JallaTia.Data.Datenhaltung.JsonDB;
-using JallaTia.Data.Datenhaltung.JsonDB.ServerAuftrag;
 using IXRITRA.Funktionen.MVVM;
-using JallaTia.Data.Datenhaltung.Settings;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

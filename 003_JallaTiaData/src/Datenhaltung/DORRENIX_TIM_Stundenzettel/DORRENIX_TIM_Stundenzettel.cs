@@ -8,7 +8,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_TIM_Stundenzettel;
 /// </summary>
 [System.Serializable]
 [System.Runtime.Serialization.DataContract]
-public class DORRENIX_TIM_Stundenzettel : GEOSOFT.Funktionen.MVVM.gsBindableBase
+public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
 {
     private TimeSpan _StartZeit;
     private TimeSpan _EndZeit;
@@ -467,7 +467,7 @@ public class DORRENIX_TIM_Stundenzettel : GEOSOFT.Funktionen.MVVM.gsBindableBase
 /// </summary>
 [System.Serializable()]
 [System.Runtime.Serialization.DataContract]
-public class DORRENIX_TIM_Stundenzettel_Kilometer : GEOSOFT.Funktionen.MVVM.gsBindableBase
+public class DORRENIX_TIM_Stundenzettel_Kilometer : IXRITRA.Funktionen.MVVM.gsBindableBase
 {
     private int _Strecke;
     private Koordinate _StopKoordinate;

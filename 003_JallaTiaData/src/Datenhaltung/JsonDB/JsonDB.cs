@@ -1,9 +1,7 @@
-using JallaTia.Data.Datenhaltung.DORRENIX_Material;
 using JallaTia.Data.Datenhaltung.JsonDB.DatentypKonverter;
-using JallaTia.Data.Datenverwaltung;
-using GEOSOFT.Funktionen;
-using GEOSOFT.Funktionen.MVVM;
-using GEOSOFT.Logging;
+using IXRITRA.Funktionen;
+using IXRITRA.Funktionen.MVVM;
+using IXRITRA.Logging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using JallaTia.Data.Datenrücktransport.JsonRpc.Kanäle;
-using GEOSOFT.Funktionen.JsonRpc;
-using GEOSOFT.Logging;
+using IXRITRA.Funktionen.JsonRpc;
+using IXRITRA.Logging;
 using Serilog;
 using System;
 using System.Net;

@@ -5,5 +5,5 @@ public class Datenbank
     /// <summary>
     /// Shared connection for time-account data, set from outside before use.
     /// </summary>
-    public static iPRIRILORRsVerbindung Current;
+    public static iGEORGRsVerbindung Current;
 }

@@ -1,4 +1,4 @@
-using GEOSOFT.Logging;
+using IXRITRA.Logging;
 
 using Serilog;
 
@@ -246,8 +246,8 @@ namespace JallaTia.Data.TIM.Zeitkonto
             await this.RefreshAsync();
         }
 
-        private iPRIRILORRsVerbindung db;
-        public ZeitkontoTerminal(int MitarbeiterId, DateTime Datum, iPRIRILORRsVerbindung db = null)
+        private iGEORGRsVerbindung db;
+        public ZeitkontoTerminal(int MitarbeiterId, DateTime Datum, iGEORGRsVerbindung db = null)
         {
             // Without a passed connection the shared Datenbank.Current is used.
             if (db == null)
@@ -278,7 +278,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
                     // keep their reference.
                     this.DbEinträge.Clear();
                 }
-                var itms = await this.db.GetPririlorBenutzerAnwesenheitAsync(this.MitarbeiterId, this.Datum);
+                var itms = await this.db.GetGeorgBenutzerAnwesenheitAsync(this.MitarbeiterId, this.Datum);
                 if (itms != null)
                 {
                     foreach (var item in itms)

@@ -1,4 +1,3 @@
-using JallaTia.Data.Datenhaltung.Settings;
 using System;
 using System.Collections.Generic;
 using System.Text;
