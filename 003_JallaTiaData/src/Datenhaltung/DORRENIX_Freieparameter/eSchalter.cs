@@ -13,7 +13,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter
 		AußendienstTrupp_Mitarbeiter2 = 4,
 		AußendienstTrupp_Mitarbeiter3 = 5,
 		AußendienstTrupp_Mitarbeiter4 = 6,
-		AußendienstTrupp_Mitarbeiter5 = 12,
+		AußendienstTrupp_Mitarbeiter5 = 14,
 		AußendienstTrupp_Fahrzeug = 7,
 		HöchsterEingetragenerTachoStand = 8,
 		AuftragNachImportLöschen = 9,
