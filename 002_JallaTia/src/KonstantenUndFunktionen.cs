@@ -219,7 +219,7 @@ namespace JallaTia
             Location location = null;
             if (Auftrag.Koordinate != null && Auftrag.Koordinate.istOKUndKoordinateVorhanden())
             {
-                var KoordinateWGS84 = Auftrag.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.WGS);
+                var KoordinateWGS84 = Auftrag.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
                 location = new Location(KoordinateWGS84.X, KoordinateWGS84.Y);
             }
             else if (Auftrag.HatLage())
@@ -242,7 +242,7 @@ namespace JallaTia
         {
             if (koordinate != null)
             {
-                var KoordinateWGS84 = koordinate.ConvertKoordinate(Koordinate.KoordSystem.WGS);
+                var KoordinateWGS84 = koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
                 var location = new Location(KoordinateWGS84.X, KoordinateWGS84.Y);
                 var options = new MapLaunchOptions { Name = Name, NavigationMode = NavigationMode.None };
                 await Map.OpenAsync(location, options);
@@ -338,9 +338,9 @@ namespace JallaTia
                                         Ergebnis = await server.Auftragsverwaltung.GetKurzAuftragAsync(auftrag.AuftragsnummerIntern);
                                     }
                                     if (Ergebnis != null && Ergebnis.Koordinate.istOKUndKoordinateVorhanden())
-                                        if(Ergebnis.Koordinate.Koordinatensystem != Koordinate.KoordSystem.WGS)
+                                        if(Ergebnis.Koordinate.Koordinatensystem != Koordinate.KoordSystem.Geogr)
                                         {
-                                            Ergebnis.Koordinate = Ergebnis.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.WGS);
+                                            Ergebnis.Koordinate = Ergebnis.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
                                         }
                                 }
                             }
@@ -490,7 +490,7 @@ namespace JallaTia
                     {
                         Beep();
                         log.Information("Neue Koordinaten erhalten   Latitude: " + result.Latitude.ToString() + ";Longitude:" + result.Longitude.ToString());
-                        return new Koordinate(Koordinate.KoordSystem.WGS, result.Latitude, result.Longitude);
+                        return new Koordinate(Koordinate.KoordSystem.Geogr, result.Latitude, result.Longitude);
                     }
                     return null;
                 }

@@ -243,7 +243,7 @@ namespace JallaTia.Forms
 
             // The stored mode falls back to clock times with travel when nothing is saved. Unknown
             // stored numbers land in the default branch, which is sum with travel.
-            ArtDerStundeneingabe = (eArtDerStundenübergabe)DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.ExportwertÜbergabeArt, (int)eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit);
+            ArtDerStundeneingabe = (eArtDerStundenübergabe)DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.ArtDerStundeneingabe, (int)eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit);
 
             switch (ArtDerStundeneingabe)
             {
@@ -280,12 +280,12 @@ namespace JallaTia.Forms
                 ctrlFahrtenUebertragen.IsVisible = false;
             else ctrlFahrtenUebertragen.IsVisible = true;
 
-            SelectId(cmbMitarbeiter1, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter1, string.Empty));
-            SelectId(cmbMitarbeiter2, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter2, string.Empty));
-            SelectId(cmbMitarbeiter3, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter3, string.Empty));
-            SelectId(cmbMitarbeiter4, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter4, string.Empty));
-            SelectId(cmbMitarbeiter5, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter5, string.Empty));
-            SelectId(cmbFahrzeuge, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuelleFahrzeug, string.Empty));
+            SelectId(cmbMitarbeiter1, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter1, string.Empty));
+            SelectId(cmbMitarbeiter2, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter2, string.Empty));
+            SelectId(cmbMitarbeiter3, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter3, string.Empty));
+            SelectId(cmbMitarbeiter4, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter4, string.Empty));
+            SelectId(cmbMitarbeiter5, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter5, string.Empty));
+            SelectId(cmbFahrzeuge, DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Fahrzeug, string.Empty));
 
             // Called once directly because setting IsToggled above already ran before the button
             // text was synchronized with the initial state.
@@ -401,12 +401,12 @@ namespace JallaTia.Forms
         private void EinstellungenSpeichern()
         {
             log.Debug("EinstellungenSpeichern");
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter1, cmbMitarbeiter1.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter1.SelectedItem).Primärschlüssel : string.Empty);
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter2, cmbMitarbeiter2.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter2.SelectedItem).Primärschlüssel : string.Empty);
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter3, cmbMitarbeiter3.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter3.SelectedItem).Primärschlüssel : string.Empty);
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter4, cmbMitarbeiter4.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter4.SelectedItem).Primärschlüssel : string.Empty);
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter5, cmbMitarbeiter5.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter5.SelectedItem).Primärschlüssel : string.Empty);
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AktuelleFahrzeug, cmbFahrzeuge.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbFahrzeuge.SelectedItem).Primärschlüssel : string.Empty);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter1, cmbMitarbeiter1.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter1.SelectedItem).Primärschlüssel : string.Empty);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter2, cmbMitarbeiter2.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter2.SelectedItem).Primärschlüssel : string.Empty);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter3, cmbMitarbeiter3.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter3.SelectedItem).Primärschlüssel : string.Empty);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter4, cmbMitarbeiter4.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter4.SelectedItem).Primärschlüssel : string.Empty);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter5, cmbMitarbeiter5.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbMitarbeiter5.SelectedItem).Primärschlüssel : string.Empty);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Fahrzeug, cmbFahrzeuge.SelectedIndex >= 0 ? ((iDORRENIXPrimärschlüssel)this.cmbFahrzeuge.SelectedItem).Primärschlüssel : string.Empty);
 
             if (checkZeitenAlsStundensumme.IsToggled)
             {
@@ -423,7 +423,7 @@ namespace JallaTia.Forms
                     ArtDerStundeneingabe = eArtDerStundenübergabe.ArbeitszeitUhrzeitenOhneFahrzeit;
             }
 
-            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.ExportwertÜbergabeArt, (int)ArtDerStundeneingabe);
+            DATEN.FreieParameter.SetWert(DORRENIX_Freieparameter.eSchalter.ArtDerStundeneingabe, (int)ArtDerStundeneingabe);
         }
 
         private async Task ExportStundenZettelAsync()
@@ -1128,7 +1128,7 @@ namespace JallaTia.Forms
         /// </summary>
         private void CmbSchablonen_Unfocused(object sender, FocusEventArgs e)
         {
-            string sID1 = DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AktuellerMitarbeiter1, string.Empty);
+            string sID1 = DATEN.FreieParameter.GetWert(DORRENIX_Freieparameter.eSchalter.AußendienstTrupp_Mitarbeiter1, string.Empty);
             string sID2 = string.Empty;
             string sID3 = string.Empty;
             string sID4 = string.Empty;

@@ -40,7 +40,7 @@ namespace JallaTia.Klassen
                         GPKT.Punktnummer = Zeile[0];
                         // Parsed with the device's current culture, unlike FromCsv. The third
                         // field is passed before the second.
-                        GPKT.Koordinate = new GDO.Koordinate(GDO.Koordinate.KoordSystem.GPS, Double.Parse(Zeile[2]), Double.Parse(Zeile[1]));
+                        GPKT.Koordinate = new GDO.Koordinate(GDO.Koordinate.KoordSystem.Geogr, Double.Parse(Zeile[2]), Double.Parse(Zeile[1]));
                         if (GPKT.Koordinate.istOKUndKoordinateVorhanden())
                             ret.Punkte.Add(GPKT);
                     }
@@ -62,7 +62,7 @@ namespace JallaTia.Klassen
                     GEO8Punkt GPKT = new GEO8Punkt();
                     // Only the point number is trimmed. The numbers are parsed as they stand.
                     GPKT.Punktnummer = Zeile[0].Trim();
-                    GPKT.Koordinate = new GDO.Koordinate(GDO.Koordinate.KoordSystem.GPS, Double.Parse(Zeile[2], ci), Double.Parse(Zeile[1], ci));
+                    GPKT.Koordinate = new GDO.Koordinate(GDO.Koordinate.KoordSystem.Geogr, Double.Parse(Zeile[2], ci), Double.Parse(Zeile[1], ci));
                     if (GPKT.Koordinate.istOKUndKoordinateVorhanden())
                         ret.Punkte.Add(GPKT);
                 }

@@ -77,13 +77,13 @@ namespace JallaTia.Forms.Adressverwaltung
                 if (Adresse != null)
                     switch (Adresse.AdressArt)
                     {
-                        case DORRENIX_Adresse.eAdressArt.Person:
+                        case DORRENIX_Adresse.eAdressArt.einPersonenAdresse:
                             return Konstanten.Icons.AdrvEinePerson.Farbig;
 
-                        case DORRENIX_Adresse.eAdressArt.Ehepaar:
+                        case DORRENIX_Adresse.eAdressArt.zweiPersonenAdresse:
                             return Konstanten.Icons.AdrvZweiPerson.Farbig;
 
-                        case DORRENIX_Adresse.eAdressArt.Firma:
+                        case DORRENIX_Adresse.eAdressArt.juristischePerson:
                             // Only company addresses have a highlighted icon variant.
                             if (Highlight)
                                 return Konstanten.Icons.AdrvJuristischePerson_Highlight.Farbig;

@@ -174,7 +174,7 @@ namespace JallaTia.Forms.Adressverwaltung
                 List<string> BezeichungsListe = new List<string>();
                 switch (adr.AdressArt)
                 {
-                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.natürlichePerson:
+                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.einPersonenAdresse:
                         lblBezeichnung1.SetFont(eFont.LabelBold, NamedSize.Medium);
                         if (!string.IsNullOrWhiteSpace(adr.ZusätzlicherAnsprechPartner))
                         {
@@ -188,7 +188,7 @@ namespace JallaTia.Forms.Adressverwaltung
                             BezeichungsListe.Add(adr.natürlichePerson1.Beruf);
                         }
                         break;
-                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.natürlichePersonen:
+                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.zweiPersonenAdresse:
                         if (!string.IsNullOrWhiteSpace(adr.ZusätzlicherAnsprechPartner))
                         {
                             lblBezeichnung1.SetFont(eFont.LabelBold, NamedSize.Medium);
@@ -222,7 +222,7 @@ namespace JallaTia.Forms.Adressverwaltung
                         BezeichungsListe.Add(NP1.EinzeiligeSchreibweise2);
                         BezeichungsListe.Add(NP2.EinzeiligeSchreibweise2);
                         break;
-                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.JuristischePerson:
+                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.juristischePerson:
                         string TempNP1 = adr.JuristischePerson.GetNatürlichePerson();
                         if (!string.IsNullOrWhiteSpace(TempNP1))
                         {

@@ -82,7 +82,7 @@ namespace JallaTia.Klassen.QRCode
 					string[] x_y = s_x_y.Split(';');
 					// The dot is swapped for a comma before parsing, so this only parses under a
 					// culture with a comma decimal separator.
-					neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS89_UTM32,
+					neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
 																   double.Parse(x_y[0].Replace(".", ",")),
 																   double.Parse(x_y[1].Replace(".", ",")));
 				}
@@ -299,7 +299,7 @@ namespace JallaTia.Klassen.QRCode
                 if (!string.IsNullOrWhiteSpace(s_x_y))
                 {
                     string[] x_y = s_x_y.Split(';');
-                    neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS89_UTM32,
+                    neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
                                                                    double.Parse(x_y[0].Replace(".", ",")),
                                                                    double.Parse(x_y[1].Replace(".", ",")));
                 }
@@ -361,7 +361,7 @@ namespace JallaTia.Klassen.QRCode
             if (!string.IsNullOrWhiteSpace(s_x_y))
             {
                 string[] x_y = s_x_y.Split(';');
-                neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS89_UTM32,
+                neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
                                                                double.Parse(x_y[0].Replace(".", ",")),
                                                                double.Parse(x_y[1].Replace(".", ",")));
             }
@@ -477,7 +477,7 @@ namespace JallaTia.Klassen.QRCode
 
 			if (xY != null && xY.Length == 2)
 			{
-				r.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS89_UTM32,
+				r.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
 																double.Parse(xY[0].Replace(".", ",")),
 																double.Parse(xY[1].Replace(".", ",")));
 			}

@@ -59,8 +59,8 @@ namespace JallaTia.Klassen.Routenplaner
 
 			// Both points are converted to ETRS89 UTM32 before their X and Y are put into the
 			// request as waypoints.
-			startAddress = startAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS89_UTM32);
-			endAddress = endAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS89_UTM32);
+			startAddress = startAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS);
+			endAddress = endAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS);
 
 			log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
 

@@ -55,8 +55,8 @@ namespace JallaTia.Klassen.Routenplaner
 
 			log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
 
-			startAddress = startAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS89_UTM32);
-			endAddress = endAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS89_UTM32);
+			startAddress = startAddress.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
+			endAddress = endAddress.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
 
 			log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
 

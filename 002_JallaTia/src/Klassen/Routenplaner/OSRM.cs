@@ -24,8 +24,8 @@ public class OSRM :  IRoutenplaner
             log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
             // Both points are converted to WGS84 first, because the routing service only accepts
             // GPS degrees; coordinates in any other system would give a wrong or failed route.
-            startAddress = startAddress.ConvertKoordinate(JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.WGS84);
-            endAddress = endAddress.ConvertKoordinate(JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.WGS84);
+            startAddress = startAddress.ConvertKoordinate(JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.Geogr);
+            endAddress = endAddress.ConvertKoordinate(JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.Geogr);
             log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
             
             System.Globalization.NumberFormatInfo numbInfo = new System.Globalization.NumberFormatInfo();

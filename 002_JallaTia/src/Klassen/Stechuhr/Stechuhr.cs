@@ -751,7 +751,7 @@ namespace JallaTia.Klassen.Stechuhr
 											Koordinate k = await datenRückTransportGeorg.Auftragsverwaltung.GetAuftragKoordinateAsync(a.AuftragsnummerIntern, token);
 											if (k != null && k.istOKUndKoordinateVorhanden())
 											{
-												a.Koordinate = k.ConvertKoordinate(Koordinate.KoordSystem.UTM);
+												a.Koordinate = k.ConvertKoordinate(Koordinate.KoordSystem.ETRS);
 												await a.SpeichernAsync();
 											}
 										}

@@ -16,7 +16,8 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 		{
 			einPersonenAdresse = 0,
 			zweiPersonenAdresse = 1,
-			juristischePerson = 2
+			juristischePerson = 2,
+			AnsprechpartnerInstitution = 3
 		}
 
 		[System.Serializable]

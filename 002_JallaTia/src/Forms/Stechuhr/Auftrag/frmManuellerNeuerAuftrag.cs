@@ -531,9 +531,9 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
                                                         // Coordinates from the server are converted to WGB
                                                         // unless they are already in WGB. Missing or invalid
                                                         // coordinates are left alone.
-                                                        if (tmpNeuerAuftrag.Koordinate != null && tmpNeuerAuftrag.Koordinate.istOKUndKoordinateVorhanden() && tmpNeuerAuftrag.Koordinate.Koordinatensystem != JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.WGB)
+                                                        if (tmpNeuerAuftrag.Koordinate != null && tmpNeuerAuftrag.Koordinate.istOKUndKoordinateVorhanden() && tmpNeuerAuftrag.Koordinate.Koordinatensystem != JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.Geogr)
                                                         {
-                                                            tmpNeuerAuftrag.Koordinate = tmpNeuerAuftrag.Koordinate.ConvertKoordinate(JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.WGB);
+                                                            tmpNeuerAuftrag.Koordinate = tmpNeuerAuftrag.Koordinate.ConvertKoordinate(JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.Geogr);
                                                         }
 
                                                         log.Information("Auftrag erhalten");
