@@ -10,7 +10,7 @@ namespace JallaTia
     /// <summary>
     /// https://stackoverflow.com/questions/14475503/can-i-add-a-method-to-an-existing-object-e-g-in-javascript
     /// </summary>
-    public static class CompilerErweiterung
+    internal static class CompilerErweiterung
     {
         private static readonly ILogger log = Log.Logger;
 

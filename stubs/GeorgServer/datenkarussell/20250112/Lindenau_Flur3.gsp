@@ -1,0 +1,3 @@
+GSP 1
+PROJEKT Lindenau Flur 3
+PUNKTE 24

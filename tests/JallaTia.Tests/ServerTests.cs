@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using GeorgServer;
+using JallaTia.Data.Datenrücktransport;
+using Xunit;
+
+namespace JallaTia.Tests
+{
+    /// <summary>GEORG_Connect against the office server stand-in, over HTTP and over rpc:// (issue 3).</summary>
+    public class ServerTests : IAsyncLifetime
+    {
+        const string Daten = """
+            { "Version": "26.1.1.1",
+              "Benutzer": [ { "ID": 1, "Login": "anna", "Echtername": "Anna Berg", "Token": "tok-anna" },
+                            { "ID": 2, "Login": "ben", "Echtername": "Ben Roth", "Token": "tok-ben" } ],
+              "Auftraege": [ { "Auftrag": { "AufId": 7, "AuftragsnummerIntern": "20250007", "Auftragsarten": [ { "Bezeichnung": "Gebäudeeinmessung" } ],
+                  "Auftragsbeteiligte": [ { "Adresse": { "AdressId": 3, "natürlichePerson1": { "Anrede": "Herr", "Vorname": "Tom", "Nachname": "Weiß" } },
+                                            "Felder": [ {}, {}, {}, {} ] } ] },
+                  "Sperre": { "GesperrtVon": 2 } } ] }
+            """;
+
+        readonly string ordner = Directory.CreateTempSubdirectory("jallatia-server").FullName;
+        GeorgServerInstanz server;
+
+        public async Task InitializeAsync()
+        {
+            File.WriteAllText(Path.Combine(ordner, "daten.json"), Daten);
+            server = await GeorgServer.Program.StartenAsync(Path.Combine(ordner, "daten.json"));
+        }
+
+        public async Task DisposeAsync()
+        {
+            await server.DisposeAsync();
+            Directory.Delete(ordner, true);
+        }
+
+        async Task<GEORG_Connect> VerbindenAsync(bool rpc, string token)
+        {
+            var c = new GEORG_Connect(rpc ? server.RpcAdresse : server.HttpAdresse, new HttpClientHandler());
+            c.SetUserToken(token);
+            Assert.True(await c.PINGAsync());
+            return c;
+        }
+
+        [Theory, InlineData(false), InlineData(true)]
+        public async Task VerbindungVersionUndAuftragMitBeteiligten(bool rpc)
+        {
+            using var c = await VerbindenAsync(rpc, "tok-anna");
+            Assert.Equal(new Version(26, 1, 1, 1), await c.VersionAsync());
+            Assert.True(await c.IstAuthentifiziertAsync());
+
+            var auftrag = await c.Auftragsverwaltung.GetGeorgAuftragAsync(7, new CancellationTokenSource());
+            Assert.Equal("20250007", auftrag.AuftragsnummerIntern);
+            Assert.Equal("Weiß", auftrag.Auftragsbeteiligte.Single().Adresse.natürlichePerson1.Nachname);
+        }
+
+        [Theory, InlineData(false), InlineData(true)]
+        public async Task UnbekannterTokenWirdAbgewiesen(bool rpc)
+        {
+            using var c = await VerbindenAsync(rpc, "tok-unbekannt");
+            Assert.False(await c.IstAuthentifiziertAsync());
+            if (rpc)
+                await Assert.ThrowsAnyAsync<Exception>(() => c.Auftragsverwaltung.GetKurzAuftragAsync(7, new CancellationTokenSource()));
+            else
+                Assert.Null(await c.Auftragsverwaltung.GetKurzAuftragAsync(7, new CancellationTokenSource()));
+        }
+
+        [Fact]
+        public async Task GesperrterAuftragWirdNurVomSperrendenGeaendert()
+        {
+            using var anna = await VerbindenAsync(false, "tok-anna");
+            var auftrag = await anna.Auftragsverwaltung.GetGeorgAuftragAsync(7, new CancellationTokenSource());
+            Assert.Equal(2, (await anna.Auftragsverwaltung.GetSperrinformationAsync(7)).GesperrtVon);
+            auftrag.Notizen = "neu";
+            Assert.False(await anna.Auftragsverwaltung.UpdateAuftragAsync(auftrag));
+
+            using var ben = await VerbindenAsync(true, "tok-ben");
+            Assert.True(await ben.Auftragsverwaltung.UpdateAuftragAsync(auftrag));
+            Assert.Equal("neu", (await anna.Auftragsverwaltung.GetGeorgAuftragAsync(7, new CancellationTokenSource())).Notizen);
+        }
+    }
+}

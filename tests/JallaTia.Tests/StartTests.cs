@@ -1,0 +1,52 @@
+using System.IO;
+using JallaTia.Data;
+using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
+using Xunit;
+
+namespace JallaTia.Tests
+{
+    /// <summary>Start of the app through the Android launcher (issue 5).</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void OhneProgrammparameterZeigtDieEinrichtung()
+        {
+            using var app = AppTreiber.Starten();
+
+            string seite = app.Befehl("show");
+
+            Assert.StartsWith("Seite: ", seite.Split('\n')[1]);
+            Assert.Contains("[frmNeuerAuftrag]", seite);
+            Assert.DoesNotContain("Flyout:", seite);
+        }
+
+        [Fact]
+        public void MitProgrammparameternZeigtAppShellMitBenutzerUndLizenznehmer()
+        {
+            string home = Directory.CreateTempSubdirectory("jallatia-start").FullName;
+            try
+            {
+                // Saved as the program saves them: in the database of its data folder on the device.
+                string datenpfad = Path.Combine(home, "files", "DORRENIX");
+                Directory.CreateDirectory(datenpfad);
+                DATEN.Datenladen(datenpfad);
+                var parameter = new DORRENIX_Programmparameter { GeorgBenutzername = "mmuster", GeorgEchtername = "Max Muster" };
+                parameter.Lizenz.Lizenznehmer = "Vermessung Beispiel";
+                Assert.True(parameter.Speichern());
+                DATEN.Datenbank.Close();
+                DATEN.Programmparameter = null;
+
+                using var app = AppTreiber.Starten(home);
+                string seite = app.Befehl("show");
+
+                Assert.Contains("Flyout:", seite);
+                Assert.Contains("#lblGeorgBenutzername: Max Muster", seite);
+                Assert.Contains("#lblLizenznehmer: Vermessung Beispiel", seite);
+            }
+            finally
+            {
+                Directory.Delete(home, true);
+            }
+        }
+    }
+}
