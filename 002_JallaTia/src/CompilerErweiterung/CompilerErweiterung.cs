@@ -1,7 +1,7 @@
 using JallaTia.Data.Datenhaltung.DORRENIX_DokEx;
 using JallaTia.Manager;
 
-using GEOSOFT.XF.Forms.Progress;
+using IXRITRA.XF.Forms.Progress;
 
 using Serilog;
 
@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Essentials;
 
-using static GEOSOFT.Logging.SerilogExtension;
+using static IXRITRA.Logging.SerilogExtension;
 
 namespace JallaTia.CompilerErweiterung
 {

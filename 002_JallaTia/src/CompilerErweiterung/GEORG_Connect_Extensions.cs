@@ -1,5 +1,5 @@
 using JallaTia.Data.Datenrücktransport;
-using GEOSOFT.Logging;
+using IXRITRA.Logging;
 
 using Serilog;
 

@@ -1,4 +1,4 @@
-using GEOSOFT.Logging;
+using IXRITRA.Logging;
 
 using Serilog;
 

@@ -52,10 +52,10 @@ namespace JallaTia.Forms
         public ctrlStreckeVerteilenItem()
         {
             lstAutoAnpassung = new List<string>();
-            Stechuhr.Instanz.PropertyChanged += Instanz_PropertyChanged1;
+            Klassen.Stechuhr.Stechuhr.Instanz.PropertyChanged += Instanz_PropertyChanged1;
             // The travel time is read once, when the row is built. Later changes to it are not
             // picked up by this row.
-            GesamtZeit = Stechuhr.Instanz.BerechneFahrzeit();
+            GesamtZeit = Klassen.Stechuhr.Stechuhr.Instanz.BerechneFahrzeit();
             Margin = new Thickness(5, 0, 30, 0);
             ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30, GridUnitType.Absolute) });
             ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(75, GridUnitType.Star) });
@@ -132,7 +132,7 @@ namespace JallaTia.Forms
             SetRowSpan(lblAnteil, 2);
 
             lblStop = new GsLabel(eFont.RobotoRegular, NamedSize.Small);
-            lblStop.SetBinding(TimePicker.TimeProperty, nameof(DORRENIX_Auftrag.StopZeit));
+            lblStop.SetBinding(TimePicker.TimeProperty, nameof(ZeitstrahlItem.StopZeit));
             lblStop.VerticalOptions = LayoutOptions.Center;
             lblStop.HorizontalOptions = LayoutOptions.Start;
             lblStop.SetFont(eFont.RobotoRegular, NamedSize.Small);
@@ -161,7 +161,7 @@ namespace JallaTia.Forms
         {
             switch (e.PropertyName)
             {
-                case nameof(Stechuhr.ZuverteilendeKM):
+                case nameof(Klassen.Stechuhr.Stechuhr.ZuverteilendeKM):
                     AuswahlAufbauen();
                     break;
             }
@@ -170,6 +170,7 @@ namespace JallaTia.Forms
         #endregion
         #region gsProperty 
 
+        DORRENIX_Auftrag _AktuellerAuftrag;
         DORRENIX_Auftrag AktuellerAuftrag => _AktuellerAuftrag;
 
         #endregion
@@ -187,9 +188,9 @@ namespace JallaTia.Forms
                 // when another row redistributes the kilometres.
                 MessagingCenter.Subscribe<ctrlStreckeVerteilenItem>(this, "VerteilteKmLaden_" + AktuellerAuftrag.Auftragsnummer, (sender) =>
                 {
-                    if (Stechuhr.Instanz.dictVerteilteKM.ContainsKey(AktuellerAuftrag.Auftragsnummer))
+                    if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(AktuellerAuftrag.Auftragsnummer))
                     {
-                        var ValueString = KmTextKonverter.ToString(Stechuhr.Instanz.dictVerteilteKM[AktuellerAuftrag.Auftragsnummer]);
+                        var ValueString = KmTextKonverter.ToString(Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM[AktuellerAuftrag.Auftragsnummer]);
 
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
@@ -211,7 +212,7 @@ namespace JallaTia.Forms
                 int km;
                 // A job with no entry yet starts at 0 km. Auto-distribution is switched on only
                 // after this first value has been applied.
-                if (Stechuhr.Instanz.dictVerteilteKM.TryGetValue(AktuellerAuftrag.Auftragsnummer, out km))
+                if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.TryGetValue(AktuellerAuftrag.Auftragsnummer, out km))
                 {
                     SetKmValue(km);
                 }
@@ -255,13 +256,13 @@ namespace JallaTia.Forms
                 if (selectedValue !=null)
                 {
                     int SelectedKM = KmTextKonverter.ToInt((string)selectedValue);
-                    double Gesamt = Convert.ToDouble(Stechuhr.Instanz.ZuverteilendeKM);
+                    double Gesamt = Convert.ToDouble(Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM);
                     double GewählteStrecke = Gesamt * SelectedKM;
 
                     // Reached only when something was picked and the total is positive; a 0
                     // selection or a 0 total lands in the else branch, which shows 0 % but the
                     // full travel time.
-                    if (Stechuhr.Instanz.ZuverteilendeKM > 0 && GewählteStrecke > 0)
+                    if (Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM > 0 && GewählteStrecke > 0)
                     {
                         // Share of the total, e.g. 12 of 40 km gives 0.3, shown as "30 %" and used
                         // to scale the travel time below.
@@ -279,13 +280,13 @@ namespace JallaTia.Forms
                         lblStop.Text= Math.Round(GesamtZeit.TotalMinutes).ToString().PadLeft(2, '0') + " Min.";
                     }
 
-                    if (Stechuhr.Instanz.dictVerteilteKM.ContainsKey(AktuellerAuftrag.Auftragsnummer))
+                    if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(AktuellerAuftrag.Auftragsnummer))
                     {
-                        Stechuhr.Instanz.dictVerteilteKM[AktuellerAuftrag.Auftragsnummer] = Convert.ToInt32(SelectedKM);
+                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM[AktuellerAuftrag.Auftragsnummer] = Convert.ToInt32(SelectedKM);
                     }
                     else
                     {
-                        Stechuhr.Instanz.dictVerteilteKM.Add(AktuellerAuftrag.Auftragsnummer, Convert.ToInt32(SelectedKM));
+                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Add(AktuellerAuftrag.Auftragsnummer, Convert.ToInt32(SelectedKM));
                     }
 
                     // A null sender marks an internal call. AutoVerteilungAktiv is false while a
@@ -302,20 +303,20 @@ namespace JallaTia.Forms
 
                         // Jobs present in dictVerteilteKM that are not fixed share the rest; jobs
                         // without an entry are not counted.
-                        var andere = Stechuhr.Instanz.dictVerteilteKM.Count - lstAutoAnpassung.Count;
+                        var andere = Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Count - lstAutoAnpassung.Count;
                         if (andere > 0)
                         {
-                            var bereitsVerteilt = Stechuhr.Instanz.dictVerteilteKM.Where(x => lstAutoAnpassung.Contains(x.Key)).Sum(x => x.Value);
+                            var bereitsVerteilt = Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Where(x => lstAutoAnpassung.Contains(x.Key)).Sum(x => x.Value);
                             // Integer division drops the remainder, e.g. 10 km left over 3 jobs
                             // gives 3 km each and 1 km stays unassigned. If the fixed jobs already
                             // exceed the total, the rest is negative.
-                            var restKm = Stechuhr.Instanz.ZuverteilendeKM - bereitsVerteilt;
+                            var restKm = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM - bereitsVerteilt;
                             restKm = restKm / andere;
                             // The keys are gathered first because the loop below writes into
                             // dictVerteilteKM, and a Dictionary must not be changed while it is
                             // being enumerated.
                             var listaktuell = new List<string>();
-                            foreach (var item in Stechuhr.Instanz.dictVerteilteKM)
+                            foreach (var item in Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM)
                             {
                                 if (!lstAutoAnpassung.Contains(item.Key))
                                 {
@@ -325,7 +326,7 @@ namespace JallaTia.Forms
 
                             foreach (var item in listaktuell)
                             {
-                                Stechuhr.Instanz.dictVerteilteKM[item] = restKm;
+                                Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM[item] = restKm;
                                 // Each changed job gets its own message so only that row reloads
                                 // and shows its new value.
                                 MessagingCenter.Send<ctrlStreckeVerteilenItem>(this, "VerteilteKmLaden_" + item);
@@ -371,14 +372,14 @@ namespace JallaTia.Forms
             var tempWert = GetValue();
             List<string> GesamtEntfernung = new List<string>();
 
-            for (int i = 0; i <= Convert.ToInt32(Stechuhr.Instanz.ZuverteilendeKM); i++)
+            for (int i = 0; i <= Convert.ToInt32(Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM); i++)
             {
                 GesamtEntfernung.Add(KmTextKonverter.ToString(i));
             }
 
             cmbAuswahl.ItemsSource = GesamtEntfernung;
 
-            if (tempWert > Stechuhr.Instanz.ZuverteilendeKM)
+            if (tempWert > Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM)
             {
                 if (GesamtEntfernung.Any())
                 {

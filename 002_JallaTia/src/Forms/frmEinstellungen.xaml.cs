@@ -8,27 +8,21 @@ using Plugin.NFC;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Serilog;
-using Sentry;
 using Plugin.Fingerprint;
 using JallaTia.Data;
 using IXRITRA.XF;
 using IXRITRA.XF.Controls;
-using JallaTia.DAO;
 using System.Net;
 using System.Linq;
 using JallaTia.Forms.Mitarbeiterzeitkonto;
 using JallaTia.Forms.Controls;
 using IXRITRA.Logging;
-using JallaTia.Klassen.Voraussetzungen;
 using System.Diagnostics;
 using Plugin.Fingerprint.Abstractions;
-using JallaTia.Klassen.Updater;
 using JallaTia.Klassen.Stechuhr;
 using IXRITRA.XF.Funktionen.Geolocation;
 using JallaTia.Klassen;
 using IXRITRA.XF.Forms.Progress;
-using JallaTia.Klassen.Images;
-using IXRITRA.Exceptions;
 using IXRITRA.XF.Klassen;
 
 namespace JallaTia.Forms
@@ -623,7 +617,7 @@ namespace JallaTia.Forms
                 // The database is reopened after the files are attached, and the time clock is
                 // reconnected because its connection belonged to the database closed above.
                 DATEN.DatenbankLaden();
-                Stechuhr.Instanz.DatenbankVerbinden();
+                Klassen.Stechuhr.Stechuhr.Instanz.DatenbankVerbinden();
 
                 log.Debug("Zusätzliche Informationen anhängen");
 

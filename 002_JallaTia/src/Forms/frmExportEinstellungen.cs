@@ -5,12 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Georg.Mobile.Data;
-using Georg.Mobile.Data.CompilerErweiterung;
-using JallaTia.Controls;
 using JallaTia.CompilerErweiterung;
 using JallaTia.Data;
 using JallaTia.Data.Datenhaltung;
+using DORRENIX_Freieparameter = JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 using JallaTia.Data.Datenhaltung.JsonDB;
@@ -21,7 +19,7 @@ using JallaTia.Manager;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Forms.Progress;
 using IXRITRA.XF.Funktionen;
-using IXRITRA.XF.Funktionen.Netzwerk;
+using static IXRITRA.XF.Funktionen.Netzwerk;
 using Plugin.Fingerprint.Abstractions;
 using Serilog;
 using Xamarin.Essentials;
@@ -65,7 +63,7 @@ namespace JallaTia.Forms
 
             log.Debug("frmAufträgeExportieren");
 
-            ZeitenExportieren = !Stechuhr.Instanz.IstModusOhneZeiterfassung();
+            ZeitenExportieren = !Klassen.Stechuhr.Stechuhr.Instanz.IstModusOhneZeiterfassung();
             log.Debug($"ZeitenExportieren {ZeitenExportieren}");
 
             // Wifi is switched on for the upload. The flag remembers that it was off before, so
@@ -276,7 +274,7 @@ namespace JallaTia.Forms
 
             // Without a day start there are no driven km, so the travel option is hidden. Its
             // switch keeps the stored value, though, and still controls the export.
-            if (Stechuhr.Instanz.OhneTagesStart)
+            if (Klassen.Stechuhr.Stechuhr.Instanz.OhneTagesStart)
                 ctrlFahrtenUebertragen.IsVisible = false;
             else ctrlFahrtenUebertragen.IsVisible = true;
 
@@ -316,8 +314,8 @@ namespace JallaTia.Forms
             if (!frmStreckeVerteilenNavigated)
             {
                 frmStreckeVerteilenNavigated = true;
-                double GesamtKM = Stechuhr.Instanz.ZuverteilendeKM;
-                double VerteilteKm = Stechuhr.Instanz.dictVerteilteKM.Sum(x => x.Value);
+                double GesamtKM = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM;
+                double VerteilteKm = Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Sum(x => x.Value);
                 // Ratio of distributed to total km: fak = |1 - GesamtKM / VerteilteKm|. Example:
                 // 100 km total and 40 km distributed gives |1 - 2.5| = 1.5. That is above the 0.5
                 // threshold, so the distribution dialog opens. With nothing distributed,
@@ -370,11 +368,11 @@ namespace JallaTia.Forms
             log.Debug("BerechneGefahreneKm");
             if (!GefahreneKmBerechnet)
             {
-                if (!Stechuhr.Instanz.OhneTagesStart)
+                if (!Klassen.Stechuhr.Stechuhr.Instanz.OhneTagesStart)
                 {
                     // When the day is run without a start, there is nothing to calculate, but the
                     // flag is still set, so it is not tried again.
-                    _ = await Stechuhr.Instanz.BerechneGefahreneKilometerAsync();
+                    await Klassen.Stechuhr.Stechuhr.Instanz.BerechneGefahreneKilometerAsync();
                 }
                 GefahreneKmBerechnet = true;
             }
@@ -456,7 +454,7 @@ namespace JallaTia.Forms
                 return;
             }
 
-            if (ZeitenExportieren && !Stechuhr.Instanz.OhneTagesStart && BerechnungKMgestartet)
+            if (ZeitenExportieren && !Klassen.Stechuhr.Stechuhr.Instanz.OhneTagesStart && BerechnungKMgestartet)
             {
                 await BerechneGefahreneKmAsync();
 
@@ -467,7 +465,7 @@ namespace JallaTia.Forms
                     int i = 0;
                     // A job with 0 or no distributed km blocks the export. The user must
                     // distribute again, and the button has to be pressed again afterwards.
-                    Stechuhr.Instanz.dictVerteilteKM.TryGetValue(aNr.Auftragsnummer, out i);
+                    Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.TryGetValue(aNr.Auftragsnummer, out i);
                     if (i == 0)
                     {
                         log.Information(Konstanten.Texte.Dialoge_Nachricht_KMPrüfen);
@@ -607,10 +605,10 @@ namespace JallaTia.Forms
 
                     if (ZeitenExportieren)
                     {
-                        Fahrzeit = Stechuhr.Instanz.BerechneFahrzeit().TotalMinutes;
+                        Fahrzeit = Klassen.Stechuhr.Stechuhr.Instanz.BerechneFahrzeit().TotalMinutes;
                         // Despite the name, this carries the total km to distribute. It is passed
                         // on as the ZuverteilendeKM parameter of the export methods.
-                        Arbeitszmin = Convert.ToDouble(Stechuhr.Instanz.ZuverteilendeKM);
+                        Arbeitszmin = Convert.ToDouble(Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM);
                     }
 
                     List<string> lstEindeutigeNummern = new List<string>();
@@ -638,8 +636,8 @@ namespace JallaTia.Forms
                         {
                             if (await DisplayAlert("DEBUG + DEBUG + DEBUG", "Stundenzettel RESET?", "JA", "NEIN"))
                             {
-                                Stechuhr.Instanz.InDenPapierkorbSpeichern();
-                                Stechuhr.Instanz.Reset();
+                                Klassen.Stechuhr.Stechuhr.Instanz.InDenPapierkorbSpeichern();
+                                Klassen.Stechuhr.Stechuhr.Instanz.Reset();
 
                                 foreach (DORRENIX_Auftrag item in DATEN.alleAufträge)
                                 {
@@ -647,8 +645,8 @@ namespace JallaTia.Forms
                                 };
 
                                 DATEN.alleAufträge.Clear();
-                                Stechuhr.Instanz.ResetKmUndZeiten();
-                                Stechuhr.Instanz.Speichern();
+                                Klassen.Stechuhr.Stechuhr.Instanz.ResetKmUndZeiten();
+                                Klassen.Stechuhr.Stechuhr.Instanz.Speichern();
                             }
                         }
                         else
@@ -657,8 +655,8 @@ namespace JallaTia.Forms
                             // jobs moved to the recycle bin and removed, km and times reset, then
                             // saved. The order ends with Speichern so the reset state is
                             // persisted.
-                            Stechuhr.Instanz.InDenPapierkorbSpeichern();
-                            Stechuhr.Instanz.Reset();
+                            Klassen.Stechuhr.Stechuhr.Instanz.InDenPapierkorbSpeichern();
+                            Klassen.Stechuhr.Stechuhr.Instanz.Reset();
 
                             foreach (DORRENIX_Auftrag item in DATEN.alleAufträge)
                             {
@@ -666,9 +664,9 @@ namespace JallaTia.Forms
                             };
 
                             DATEN.alleAufträge.Clear();
-                            Stechuhr.Instanz.ResetKmUndZeiten();
+                            Klassen.Stechuhr.Stechuhr.Instanz.ResetKmUndZeiten();
 
-                            Stechuhr.Instanz.Speichern();
+                            Klassen.Stechuhr.Stechuhr.Instanz.Speichern();
                         };
 
                         anzAufträge = lstAufträge.Select(x => x.AuftragsnummerIntern).Distinct().Count();
@@ -765,13 +763,13 @@ namespace JallaTia.Forms
 
                 if (FahrzeitenUndKmBerechnen == true)
                 {
-                    Stechuhr.Instanz.dictVerteilteKM.TryGetValue(auftrag.Auftragsnummer, out Strecke);
+                    Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.TryGetValue(auftrag.Auftragsnummer, out Strecke);
                     auftrag.TIM_Stundenzettel.Fahrstrecke.Strecke = Strecke;
                 }
 
                 double dProzent = 0d;
 
-                if (Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
+                if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
                 {
                     if (ZuverteilendeKM > 0 && Strecke > 0)
                         dProzent = (1d / ZuverteilendeKM) * Strecke;
@@ -882,8 +880,8 @@ namespace JallaTia.Forms
 
                 // Cleanup happens per job right after its upload, so a later failure leaves
                 // already exported jobs cleared from the device.
-                if (Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
-                    Stechuhr.Instanz.dictVerteilteKM.Remove(auftrag.Auftragsnummer);
+                if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
+                    Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Remove(auftrag.Auftragsnummer);
 
                 auftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Clear();
                 auftrag.Auftragfotos.Clear();
@@ -964,13 +962,13 @@ namespace JallaTia.Forms
 
                     if (FahrzeitenUndKmBerechnen == true)
                     {
-                        Stechuhr.Instanz.dictVerteilteKM.TryGetValue(auftrag.Auftragsnummer, out Strecke);
+                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.TryGetValue(auftrag.Auftragsnummer, out Strecke);
                         auftrag.TIM_Stundenzettel.Fahrstrecke.Strecke = Strecke;
                     }
 
                     double dProzent = 0d;
 
-                    if (Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
+                    if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
                     {
                         // Same share rule as in the V2 path: km share if both values are positive,
                         // otherwise an even split over the distinct job numbers. A job absent from
@@ -1049,8 +1047,8 @@ namespace JallaTia.Forms
                 if (ergebnis || (ZeitenExportieren == false && lstFotos.Any()))
                 {
 
-                    if (Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
-                        Stechuhr.Instanz.dictVerteilteKM.Remove(auftrag.Auftragsnummer);
+                    if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
+                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Remove(auftrag.Auftragsnummer);
 
                     if (lstFotos.Any())
                     {

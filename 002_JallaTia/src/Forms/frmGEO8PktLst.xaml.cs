@@ -2,7 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using JallaTia.Klassen.GEO8PktListe;
+using static JallaTia.Klassen.GEO8PktListe;
 
 namespace JallaTia.Forms
 {

@@ -15,6 +15,7 @@ namespace JallaTia.Forms
     partial class frmGrafik : ContentPage
     {
         private bool? debugexternForceState;
+        private DORRENIX_Auftrag[] PromoDummys;
         private ObservableCollection<ZeitstrahlItem> Model = new ObservableCollection<ZeitstrahlItem>();
         private Random rnd = new System.Random();
         private List<int> aufnrcache = new List<int>();

@@ -41,7 +41,7 @@ namespace JallaTia.Forms
                     // The automatic adjustments are dropped before recomputing, so the new split
                     // starts from the fresh average instead of keeping earlier per-row changes.
                     ctrlStreckeVerteilenItem.lstAutoAnpassung.Clear();
-                    await Stechuhr.Instanz.BerechneGefahreneKilometerAsync();
+                    await Klassen.Stechuhr.Stechuhr.Instanz.BerechneGefahreneKilometerAsync();
                     // Clearing ItemsSource first forces the ListView to rebuild its rows; handing
                     // over a new list of the same jobs alone may not refresh the recomputed
                     // values.
@@ -99,7 +99,7 @@ namespace JallaTia.Forms
                         };
                         // Binds to the shared Stechuhr instance, so edits go straight to
                         // ZuverteilendeKM on the shared object.
-                        txtKmVerteilen.BindingContext = Stechuhr.Instanz;
+                        txtKmVerteilen.BindingContext = Klassen.Stechuhr.Stechuhr.Instanz;
                         txtKmVerteilen.HorizontalOptions = LayoutOptions.FillAndExpand;
                         ((VisualElement)txtKmVerteilen).MinimumWidthRequest = KonstantenUndFunktionen.GrößeBerechnen(25);
                         ((BindableObject)txtKmVerteilen).SetBinding(Entry.TextProperty, "ZuverteilendeKM", BindingMode.TwoWay);
@@ -124,11 +124,11 @@ namespace JallaTia.Forms
                         {
                             HorizontalOptions = LayoutOptions.EndAndExpand
                         };
-                        lbl.BindingContext = Stechuhr.Instanz;
+                        lbl.BindingContext = Klassen.Stechuhr.Stechuhr.Instanz;
                         // The travel time is computed once here and written as plain text, so this
                         // label does not follow later changes to the kilometres while the page is
                         // open.
-                        var fz = Stechuhr.Instanz.BerechneFahrzeit();
+                        var fz = Klassen.Stechuhr.Stechuhr.Instanz.BerechneFahrzeit();
                         // Rounded to whole minutes and padded to at least two digits, e.g. 7.6
                         // minutes shows as "08" and 125 minutes as "125".
                         lbl.Text = $"{Math.Round(fz.TotalMinutes).ToString().PadLeft(2, '0')} {Konstanten.Texte.Einheit_MinutenKurz}";
@@ -181,7 +181,7 @@ namespace JallaTia.Forms
             // as cancel and rolls back the kilometre values saved in OnAppearing.
             if (!DialogResult.HasValue || !DialogResult.Value)
             {
-                Stechuhr.Instanz.GefahreneKmWiederherstellen();
+                Klassen.Stechuhr.Stechuhr.Instanz.GefahreneKmWiederherstellen();
             }
         }
 
@@ -190,7 +190,7 @@ namespace JallaTia.Forms
             base.OnAppearing();
             // Snapshots the driven kilometres each time the page appears, so OnDisappearing can
             // restore them when the page is left without saving.
-            Stechuhr.Instanz.GefahreneKmZwischenSpeichern();
+            Klassen.Stechuhr.Stechuhr.Instanz.GefahreneKmZwischenSpeichern();
         }
 
 
@@ -213,7 +213,7 @@ namespace JallaTia.Forms
             txtKmVerteilen.Focus();
             // Writes the converted value to the Stechuhr directly in addition to the two-way
             // binding, so the value is also set on Completed.
-            Stechuhr.Instanz.ZuverteilendeKM = KmTextKonverter.ToInt(txtKmVerteilen.Text);
+            Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM = KmTextKonverter.ToInt(txtKmVerteilen.Text);
         }
 
         // Called when hardware Back Button is pressed.

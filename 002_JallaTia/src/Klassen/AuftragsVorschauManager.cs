@@ -57,6 +57,7 @@ namespace JallaTia.Klassen
 
             public bool SetAuftragAlsVorschau { get; set; }
 
+            private Georg.DORRENIX_Auftrag _Auftrag;
             public Georg.DORRENIX_Auftrag Auftrag 
             { 
                 get

@@ -9,7 +9,7 @@ using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Klassen;
 using JallaTia.Klassen.QRCode;
-using GEOSOFT.XF.Forms.Progress;
+using IXRITRA.XF.Forms.Progress;
 using Serilog;
 using Serilog.Events;
 using Serilog.Formatting.Display;
@@ -61,7 +61,7 @@ namespace JallaTia.Klassen
             bool DebuggerIsAttached = System.Diagnostics.Debugger.IsAttached;
             // On a virtual device no camera scan is done; callers treat null like a cancelled
             // scan.
-            if (GEOSOFT.XF.Funktionen.Anwendung.IstVirtuell())
+            if (IXRITRA.XF.Funktionen.Anwendung.IstVirtuell())
             {
                 return null;
             }

@@ -1,17 +1,11 @@
 using JallaTia.Data;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
-using JallaTia.Data.Datenhaltung.DORRENIX_Kritischer_Vorgang;
-using JallaTia.Data.Datenhaltung.DORRENIX_Projekt;
-using JallaTia.Data.Datenhaltung.DORRENIX_Prüfung;
 using JallaTia.Klassen;
 using JallaTia.Klassen.Stechuhr;
-using JallaTia.Resources;
-using JallaTia.Views;
-using Ixritra.Funktionen;
-using Ixritra.Funktionen.MVVM;
+using IXRITRA.Funktionen;
+using IXRITRA.Funktionen.MVVM;
 using Xamarin.Forms.PlatformConfiguration.WindowsSpecific;
 using IXRITRA.XF;
-using IXRITRA.XF.Forms.Listen;
 using IXRITRA.Logging;
 using IXRITRA.XF.Forms.Progress;
 using IXRITRA.XF.Funktionen;
@@ -35,6 +29,7 @@ namespace JallaTia.Manager
         private List<int> _AktuelleFilter;
         private AuftragsVorschauManager VorschauManager;
 
+        private DORRENIX_Auftrag _Auftrag;
         public DORRENIX_Auftrag Auftrag
         {
             get => _Auftrag;

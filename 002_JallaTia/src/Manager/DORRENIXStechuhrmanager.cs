@@ -1,9 +1,7 @@
 using JallaTia.Data;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
-using JallaTia.Data.Stechuhr;
 using JallaTia.Klassen.Stechuhr;
-using JallaTia.Policies;
 using IXRITRA.XF;
 using IXRITRA.XF.Funktionen;
 using Serilog;
@@ -19,6 +17,11 @@ namespace JallaTia.Manager
         /// on every read.
         /// </summary>
         private static ZeitstrahlItem _AktuellerStechuhrEintrag;
+        /// <summary>
+        /// The order chosen for the orders tab; set by the time clock.
+        /// </summary>
+        public static DORRENIX_Auftrag AusgewählterAuftrag { get; set; }
+
         public static DORRENIX_Auftrag AktuellerAuftrag
         {
             get => _AktuellerStechuhrEintrag?.GetAuftrag();

@@ -1,4 +1,5 @@
 using JallaTia.Data.Datenhaltung;
+using DORRENIX_Adresse = JallaTia.Data.Datenhaltung.DORRENIX_Adresse;
 
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;

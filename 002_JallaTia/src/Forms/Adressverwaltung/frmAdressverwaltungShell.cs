@@ -13,7 +13,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static JallaTia.CompilerErweiterung.GEORG_Connect_Extensions;
-using static JallaTia.Forms.Konstanten;
+using static JallaTia.Konstanten;
 using DX = DevExpress.XamarinForms;
 
 namespace JallaTia.Forms.Adressverwaltung

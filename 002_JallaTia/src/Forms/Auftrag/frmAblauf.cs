@@ -4,7 +4,7 @@ using JallaTia.Forms.Auftrag.devxModels;
 using JallaTia.Forms.Controls;
 using JallaTia.Manager;
 using IXRITRA.XF.Controls;
-using Konstanten;
+using static JallaTia.Konstanten;
 using Xamarin.Forms;
 
 namespace JallaTia.Forms.Auftrag

@@ -1,6 +1,5 @@
 using IXRITRA.Logging;
 using JallaTia.Forms.Controls;
-using JallaTia.Konstante.Definition;
 using JallaTia.Manager;
 using Serilog;
 using Xamarin.Forms.Xaml;

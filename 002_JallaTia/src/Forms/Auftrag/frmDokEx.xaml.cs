@@ -1,19 +1,15 @@
-using Ixritra.Funktionen;
+using IXRITRA.Funktionen;
 using IXRITRA.Logging;
-using IXRITRA.XF.Extension;
 using IXRITRA.XF.Forms.Progress;
 using JallaTia.CompilerErweiterung;
-using JallaTia.CustomEventArgs;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 using JallaTia.Data.Datenhaltung.DORRENIX_DokEx;
-using JallaTia.Data.Datenhaltung.View;
 using JallaTia.Forms.Auftrag.DokExGallery;
 using JallaTia.Forms.Controls;
 using JallaTia.Klassen;
 using JallaTia.Manager;
 using Serilog;
-using Sentry.Extensibility;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -169,7 +165,7 @@ namespace JallaTia.Forms.Auftrag
                 {
                     // Entries of type Übergeordnet are folders and open a new instance of this
                     // page on the navigation stack.
-                    if (tmp.DORRENIX_DokEx.Typ == DORRENIX_DokEx.SystemEntry.Übergeordnet)
+                    if (tmp.DORRENIX_DokEx.Typ == DORRENIX_DokEx.SystemEntry.Ordner)
                         await Shell.Current.Navigation.PushAsync(new frmDokEx(tmp.DORRENIX_DokEx), false);
                     else
                     if (tmp.IstFoto())
@@ -332,7 +328,7 @@ namespace JallaTia.Forms.Auftrag
             var Dateien = new List<DokExFileSystem>();
             if (!NurEmailsAnzeigen)
             {
-                foreach (var folder in Einträge.Where(x => x.Typ == DORRENIX_DokEx.SystemEntry.Übergeordnet).OrderBy(x => x.Name))
+                foreach (var folder in Einträge.Where(x => x.Typ == DORRENIX_DokEx.SystemEntry.Ordner).OrderBy(x => x.Name))
                 {
                     Dateien.Add(new DokExFileSystem(folder));
                 }

@@ -1,4 +1,4 @@
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 
 namespace JallaTia.Forms.Controls

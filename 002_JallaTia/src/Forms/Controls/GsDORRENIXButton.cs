@@ -1,5 +1,5 @@
 using DevExpress.XamarinForms.Editors;
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 
 namespace JallaTia.Forms.Controls

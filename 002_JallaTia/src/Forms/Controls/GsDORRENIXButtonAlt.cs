@@ -1,4 +1,4 @@
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 
 namespace JallaTia.Forms.Controls
@@ -9,7 +9,7 @@ namespace JallaTia.Forms.Controls
     class GsDORRENIXButtonAlt : GsButton
     {
         public GsDORRENIXButtonAlt()
-            : base(GEOSOFT.XF.Controls.eFont.OpenSansBold, NamedSize.Small)
+            : base(IXRITRA.XF.Controls.eFont.OpenSansBold, NamedSize.Small)
         {
             BackgroundColor = Konstanten.Farben.PrimaryColor;
             TextColor = Color.White;

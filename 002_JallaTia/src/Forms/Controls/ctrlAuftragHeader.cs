@@ -1,7 +1,7 @@
 using JallaTia.Manager;
 using IXRITRA.XF.Controls;
 using Xamarin.Forms;
-using Farben = Konstanten.Farben;
+using Farben = JallaTia.Konstanten.Farben;
 
 namespace JallaTia.Forms.Controls
 {

@@ -1,5 +1,5 @@
 using JallaTia.Data;
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
 
@@ -13,6 +13,7 @@ namespace JallaTia.Forms.Controls
         /// </summary>
         Switch checkAuswahl;
 
+        private JallaTia.Data.Datenhaltung.DORRENIX_Auftrag.DORRENIX_Auftrag _Auftrag;
         public JallaTia.Data.Datenhaltung.DORRENIX_Auftrag.DORRENIX_Auftrag Auftrag { get { return _Auftrag; } }
         /// <summary>
         /// Builds a two-row, three-column row for one job order. The order's Stammdatenfelder must

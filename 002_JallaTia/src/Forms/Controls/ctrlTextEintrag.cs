@@ -1,4 +1,4 @@
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -1,14 +1,11 @@
 using DevExpress.XamarinForms.Editors;
-using DevExpress.XamarinForms.Grid;
-using GEORG.Core.CodeFirst;
 using IXRITRA.Funktionen;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Forms.Progress;
 using IXRITRA.XF.Funktionen;
-using IXRITRA.XF.Themes.IXRITRA;
 using JallaTia.CompilerErweiterung;
-using JallaTia.Data.DATEN;
+using static JallaTia.Data.DATEN;
 using JallaTia.Data.Datenhaltung.DORRENIX_Fahrtenbuch;
 using JallaTia.Forms.Controls;
 using Serilog;

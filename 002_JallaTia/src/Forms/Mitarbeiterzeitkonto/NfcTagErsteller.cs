@@ -1,4 +1,5 @@
 #nullable disable
+using IXRITRA.Logging;
 using IXRITRA.XF.Forms.Progress;
 using Plugin.NFC;
 using System;

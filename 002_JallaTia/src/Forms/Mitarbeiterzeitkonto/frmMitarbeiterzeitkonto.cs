@@ -1,12 +1,10 @@
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
-using JallaTia.Data.DATEN;
+using static JallaTia.Data.DATEN;
 using JallaTia.Data.TIM.Zeitkonto;
 using JallaTia.Forms.Controls;
-using JallaTia.Views;
-using GEOSOFT.Logging;
-using GEOSOFT.XF.Controls;
-using GEOSOFT.XF.Forms.Progress;
-using GEOSOFT.XF.Language;
+using IXRITRA.Logging;
+using IXRITRA.XF.Controls;
+using IXRITRA.XF.Forms.Progress;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -225,7 +223,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                 frmp.Show(Konstanten.Texte.Dialoge_Fortschritt_WartenVerbinde);
 
                 this.log.Information("Bitte warten, verbinde mit GEORG");
-                if (!(await IstVerbundenAsync(Konstanten.GeorgRS, cts))) {
+                if (!(await Konstanten.GeorgRS.IstVerbundenAsync(cts))) {
                     frmp.Close();
                     // Both buttons are hidden on a failed connection so no clock action can be
                     // tried offline; they appear again on the next reset or tick.
@@ -238,7 +236,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                 this.log.Debug("Verbindung erfolgreich");
                 // Clocking in happens only when the employee is not already logged in, so a
                 // repeated tap does not create a second entry.
-                if (terminal.AktuellerStatus != eAktuellerStatus.Eingeloggt) {
+                if (terminal.AktuellerStatus != eAktuellerStatus.InArbeit) {
                     await terminal.EinstempelnAsync();
                     ÜbersichtAnzeigen();
                 }
@@ -338,7 +336,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                 frmp.Show(Konstanten.Texte.Dialoge_Fortschritt_WartenVerbinde);
 
                 this.log.Information("Überprüfe GEORG RS Verbindung");
-                if (!(await IstVerbundenAsync(Konstanten.GeorgRS, cts))) {
+                if (!(await Konstanten.GeorgRS.IstVerbundenAsync(cts))) {
                     frmp.Close();
                     this.log.Information(Konstanten.Texte.Dialoge_Nachricht_KeineServerVerbindungNetzwerkUndVersion);
                     await DisplayAlert("", Konstanten.Texte.Dialoge_Nachricht_KeineServerVerbindungNetzwerkUndVersion, Konstanten.Texte.Dialoge_OK);
@@ -411,7 +409,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
             // The timestamp is set before the connection check, so a failed check also blocks
             // further attempts for the next 15 seconds.
             lastRefresh = DateTime.Now;
-            if (await IstVerbundenAsync(Konstanten.GeorgRS))
+            if (await Konstanten.GeorgRS.IstVerbundenAsync())
             {
                 await terminal.RefreshAsync();
                 // Marshals the grid rebuild to the main thread since this method is also reached
@@ -437,11 +435,11 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
             await BedingteAktualisierungAsync();
             switch (terminal.AktuellerStatus)
             {
-                case eAktuellerStatus.Anfang_Nicht_Eingeloggt:
-                case eAktuellerStatus.Ende_Ausgeloggt:
+                case eAktuellerStatus.NichtGestartet:
+                case eAktuellerStatus.Ende:
                     await FormResettenAsync();
                     break;
-                case eAktuellerStatus.Eingeloggt:
+                case eAktuellerStatus.InArbeit:
                     await InvokeOnMainThreadAsync(() =>
                     {
                         btnStart.IsVisible = false;
@@ -452,7 +450,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                         lblPausenzeit.Text = $"{Math.Abs(terminal.GetPausenzeit().TotalMinutes).ToString()} Minuten Pause";
                     });
                     break;
-                case eAktuellerStatus.Ausgeloggt:
+                case eAktuellerStatus.undefiniert:
                     await InvokeOnMainThreadAsync(() =>
                     {
                         btnStart.IsVisible = false;
@@ -463,7 +461,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                     break;
                 // In this state the employee can clock in again, so only the start button is
                 // shown.
-                case eAktuellerStatus.Ende_Eingeloggt_Pause:
+                case eAktuellerStatus.InPause:
                     await InvokeOnMainThreadAsync(() =>
                     {
                         btnStart.IsVisible = true;

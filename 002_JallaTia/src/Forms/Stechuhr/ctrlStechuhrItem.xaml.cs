@@ -208,7 +208,7 @@ namespace JallaTia.Forms.Stechuhr
                             dtStop.IsVisible = false;
                         }
                     }
-                    else if (itmData.Typ == JallaTia.Klassen.Stechuhr.ZeitstrahlItem.eTyp.AufArt)
+                    else if (itmData.Typ == JallaTia.Klassen.Stechuhr.ZeitstrahlItem.eTyp.Auftrag)
                     {
                         if (itmData.MitZeiterfassung)
                         {

@@ -6,7 +6,7 @@ using JallaTia.Klassen;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 
-using Konstanten;
+using static JallaTia.Konstanten;
 
 using JallaTia.Data;
 using Serilog;
@@ -14,7 +14,6 @@ using Serilog;
 using Newtonsoft.Json.Linq;
 using System.Web;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
-using IXRITRA.XF.Extension;
 
 namespace JallaTia.Klassen.QRCode
 {

@@ -8,11 +8,10 @@ using Newtonsoft.Json.Linq;
 using JallaTia.Klassen;
 
 using JallaTia.Data;
-using JallaTia.Data.DATEN_Austausch;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 
-using Konstanten;
+using static JallaTia.Konstanten;
 using IXRITRA.XF.Forms.Progress;
 
 using Xamarin.Forms;

@@ -12,12 +12,10 @@ using Serilog;
 using IXRITRA.Logging;
 
 using JallaTia.Klassen;
-using JallaTia.Klassen.Exceptions;
 
 using JallaTia.Data.Datenhaltung;
-using JallaTia.Data.Interfaces;
 
-using Konstanten;
+using static JallaTia.Konstanten;
 using System.Globalization;
 using System.Text.RegularExpressions;
 

@@ -4,7 +4,7 @@ using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 
 using JallaTia.Forms;
-using JallaTia.Forms.SonderAnsicht;
+using GsActionSheet = JallaTia.Forms.GsActionSheet;
 using JallaTia.Klassen.Routenplaner;
 using IXRITRA.Logging;
 using IXRITRA.XF;

@@ -8,7 +8,7 @@ using JallaTia.Data;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 
-using Konstanten;
+using static JallaTia.Konstanten;
 
 using Newtonsoft.Json;
 using System.Text.Json.Serialization;

@@ -1,14 +1,12 @@
 using System;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
-using JallaTia.Forms.Base.Listen;
 using JallaTia.Forms.Controls;
-using JallaTia.Forms.Controls.Templates;
 using JallaTia.Forms.GsActionSheet;
 using JallaTia.Forms.Stechuhr.Auftrag.Fotos;
 using JallaTia.Forms.Stechuhr.Auftrag.Material;
 using JallaTia.Forms.Stechuhr.Auftrag.Zeiterfassung;
 using JallaTia.Manager;
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using Serilog;
 using Xamarin.Forms;
 

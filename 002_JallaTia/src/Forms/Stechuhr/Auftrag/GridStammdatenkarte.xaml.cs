@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
-using JallaTia.Forms.Base.Listen;
 using JallaTia.Forms.Controls;
-using JallaTia.Forms.Controls.Templates;
 using JallaTia.Forms.GsActionSheet;
-using GEOSOFT.XF.Controls;
+using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 
 namespace JallaTia.Forms.Stechuhr.Auftrag
@@ -133,7 +131,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
             item.Text = Konstanten.Texte.Beschriftung_GEOWertRa;
             Items.Add(item);
 
-            string action = await GsActionSheet.DisplayActionSheetAsync(
+            string action = await GsActionSheet.GsActionSheet.DisplayActionSheetAsync(
                 Konstanten.Texte.Beschriftung_Datenkarussell,
                 Konstanten.Texte.Dialoge_Abbruch, null,
                 Items.ToArray());
@@ -154,18 +152,18 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
         /// </summary>
         void AppStarten(string packedName, string Bezeichnung)
         {
-            if (GEOSOFT.XF.Funktionen.Betriebssystem.IstAnwendungInstalliert(packedName))
+            if (IXRITRA.XF.Funktionen.Betriebssystem.IstAnwendungInstalliert(packedName))
             {
                 Data.Fremdprogramm.DORRENIX_Fremdprogramm_Command dorreNix_Fremdprogramm_Command = new Data.Fremdprogramm.DORRENIX_Fremdprogramm_Command();
                 dorreNix_Fremdprogramm_Command.Auftrag = (DORRENIX_Auftrag)this.BindingContext;
-                dorreNix_Fremdprogramm_Command.GeorgBaseAdress = Konstanten.GeorgRS.BaseAddress.ToString();
+                dorreNix_Fremdprogramm_Command.PririlorBaseAdress = Konstanten.GeorgRS.BaseAddress.ToString();
                 dorreNix_Fremdprogramm_Command.UserToken = Konstanten.GeorgRS.UserToken;
 
 
                 Dictionary<string, string> Parameter = new Dictionary<string, string>();
                 Parameter.Add("DORRENIX_Fremdprogramm_Command", dorreNix_Fremdprogramm_Command.AsJson());
 
-                GEOSOFT.XF.Funktionen.Betriebssystem.AnwendungStarten(packedName, Parameter);
+                IXRITRA.XF.Funktionen.Betriebssystem.AnwendungStarten(packedName, Parameter);
 
             }
             else

@@ -42,6 +42,11 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
         private bool Pseudo;
 
         /// <summary>
+        /// Der Auftrag, der geändert wird; null bei einer Neuanlage.
+        /// </summary>
+        private DORRENIX_Auftrag auftrag;
+
+        /// <summary>
         /// Der Index des Zeitstrahlitems, von dem der Auftrag geändert wird.
         /// </summary>
         private int Index_Zeitstrahlitem;
@@ -108,7 +113,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
                 this.Title = Konstanten.Texte.Titel_NeuerAuftrag;
 
                 this.cmbTätigkeit = new GsComboxBox(NamedSize.Medium);
-                this.cmbTätigkeit.ItemsSource = Konstanten.Einstellung.TIM.GetTimTätigkeiten(true);
+                this.cmbTätigkeit.ItemsSource = Konstanten.Einstellung.TIM.GetTimTätigkeiten(true, false, false);
 
                 this.txtTätigkeit = new GsEntryBox(NamedSize.Medium);
                 this.TätigkeitSwitch = new JallaTia.Forms.Controls.ctrlTextEintrag(Konstanten.Icons.Tätigkeit.Farbig, Konstanten.Texte.Beschriftung_Tätigkeit, this.cmbTätigkeit, this.txtTätigkeit, Konstanten.Texte.Beschriftung_Frei_Text, false);

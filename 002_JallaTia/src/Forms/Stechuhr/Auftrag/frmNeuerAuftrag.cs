@@ -5,12 +5,11 @@ using JallaTia.Forms.Stechuhr.Auftrag.Zeiterfassung;
 using JallaTia.Klassen;
 using JallaTia.Klassen.Stechuhr;
 using JallaTia.Manager;
-using Ixritra.Funktionen;
+using IXRITRA.Funktionen;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Funktionen;
 using IXRITRA.XF.Forms.Progress;
-using JallaTia.Result;
 using Serilog;
 using System;
 using System.Linq;
@@ -367,7 +366,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
 
                 // The argument is the negation of the checkbox, so it is true when times should be
                 // recorded.
-                bool ZeitenZeigen = await KonstantenUndFunktionen.AuftragScannenAsync(CheckNurFotos: !CheckNurFotos.IsChecked);
+                bool ZeitenZeigen = await KonstantenUndFunktionen.AuftragScannenAsync(false, MitZeiterfassung: !CheckNurFotos.IsChecked);
                 if (ErstEinrichtung)
                 {
                     // On a cancelled scan during setup, the shell is started only if a return

@@ -1,0 +1,330 @@
+// Stands in for Mono.Android's Android.App: Application, Activity, Service, BroadcastReceiver, their attributes,
+// and the lifecycle that Android drives (the launcher in Launcher/ calls it).
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+
+namespace Android.App
+{
+    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+
+    public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+
+    [Flags]
+    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Icon { get; set; }
+        public string Theme { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Icon { get; set; }
+        public string RoundIcon { get; set; }
+        public string Theme { get; set; }
+        public bool MainLauncher { get; set; }
+        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; }
+        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ServiceAttribute : Attribute
+    {
+        public bool Enabled { get; set; } = true;
+        public bool Exported { get; set; }
+        public string Name { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; } = true;
+        public bool Exported { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>The process-wide application object; Application.Context is the one created at launch.</summary>
+    public class Application : ContextWrapper
+    {
+        public interface IActivityLifecycleCallbacks
+        {
+            void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+            void OnActivityDestroyed(Activity activity);
+            void OnActivityPaused(Activity activity);
+            void OnActivityResumed(Activity activity);
+            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+            void OnActivityStarted(Activity activity);
+            void OnActivityStopped(Activity activity);
+        }
+
+        static Context _Context;
+        readonly List<IActivityLifecycleCallbacks> _Rueckrufe = new List<IActivityLifecycleCallbacks>();
+
+        /// <summary>The application context; before launch a plain context of the device.</summary>
+        public static Context Context => _Context ??= new Application();
+
+        public Application() { _Context ??= this; }
+
+        protected Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+            _Context = this;
+        }
+
+        public override Context ApplicationContext => this;
+
+        public virtual void OnCreate() { }
+
+        public virtual void OnTerminate() { }
+
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_Rueckrufe) _Rueckrufe.Add(callback);
+        }
+
+        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_Rueckrufe) _Rueckrufe.Remove(callback);
+        }
+
+        internal static void Melden(Action<IActivityLifecycleCallbacks> aufruf)
+        {
+            if (_Context is Application app)
+            {
+                IActivityLifecycleCallbacks[] liste;
+                lock (app._Rueckrufe) liste = app._Rueckrufe.ToArray();
+                foreach (var r in liste)
+                    aufruf(r);
+            }
+        }
+    }
+
+    /// <summary>An activity with the lifecycle Android drives: create, start, resume, new intents.</summary>
+    public class Activity : ContextWrapper
+    {
+        Configuration _Ueberschreibung;
+
+        public Activity() { }
+        protected Activity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public Intent Intent { get; set; }
+
+        public ScreenOrientation RequestedOrientation
+        {
+            get => _Ausrichtung;
+            set
+            {
+                _Ausrichtung = value;
+                if (value == ScreenOrientation.Portrait)
+                    Resources.System.Configuration.Orientation = Orientation.Portrait;
+                else if (value == ScreenOrientation.Landscape)
+                    Resources.System.Configuration.Orientation = Orientation.Landscape;
+            }
+        }
+        ScreenOrientation _Ausrichtung = ScreenOrientation.Unspecified;
+
+        public int ThemeId { get; private set; }
+
+        public bool IsFinishing { get; private set; }
+
+        public override Resources Resources
+            => _Ueberschreibung != null ? (_UeberschriebeneResources ??= new Resources(_Ueberschreibung)) : base.Resources;
+        Resources _UeberschriebeneResources;
+
+        public void ApplyOverrideConfiguration(Configuration overrideConfiguration)
+        {
+            if (BaseContext != null)
+                throw new InvalidOperationException("getResources() or getAssets() has already been called");
+            _Ueberschreibung = overrideConfiguration;
+        }
+
+        public virtual void SetTheme(int resid) { ThemeId = resid; }
+
+        public Application Application => Application.Context as Application;
+
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+            Application.Melden(r => r.OnActivityCreated(this, savedInstanceState));
+        }
+
+        protected virtual void OnStart() { Application.Melden(r => r.OnActivityStarted(this)); }
+        protected virtual void OnResume() { Application.Melden(r => r.OnActivityResumed(this)); }
+        protected virtual void OnPause() { Application.Melden(r => r.OnActivityPaused(this)); }
+        protected virtual void OnStop() { Application.Melden(r => r.OnActivityStopped(this)); }
+        protected virtual void OnDestroy() { Application.Melden(r => r.OnActivityDestroyed(this)); }
+        protected virtual void OnNewIntent(Intent intent) { }
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
+
+        public virtual void OnBackPressed() { Finish(); }
+
+        public virtual void Finish()
+        {
+            IsFinishing = true;
+            Aktivitaeten.Beendet(this);
+        }
+
+        // Called by the launcher and by StartActivity, as Android's activity thread does.
+        internal void LebenszyklusErstellen(Intent intent, Bundle bundle)
+        {
+            Intent = intent;
+            OnCreate(bundle);
+            OnStart();
+        }
+
+        internal void LebenszyklusFortsetzen() => OnResume();
+        internal void LebenszyklusPausieren() => OnPause();
+        internal void LebenszyklusBeenden() { OnStop(); OnDestroy(); }
+        internal void NeuerIntent(Intent intent) => OnNewIntent(intent);
+        internal void ZurueckGedrueckt() => OnBackPressed();
+    }
+
+    /// <summary>The running activities; StartActivity of the running one hands it the new intent.</summary>
+    public static class Aktivitaeten
+    {
+        public static Activity Aktuelle { get; internal set; }
+
+        public static event EventHandler<Activity> AktivitaetBeendet;
+
+        internal static void Starten(Intent intent)
+        {
+            var ziel = intent?.Component?.Klasse;
+            if (Aktuelle != null && (ziel == null || ziel.IsInstanceOfType(Aktuelle)))
+            {
+                Aktuelle.NeuerIntent(intent);
+                return;
+            }
+            if (intent?.Action == Intent.ActionView && intent.Data != null)
+                Console.WriteLine($"[Gerät] Anzeigen: {intent.Data.Path}");
+            else
+                Console.WriteLine($"[Gerät] Aktivität: {ziel?.FullName ?? intent?.Action}");
+        }
+
+        internal static void Beendet(Activity activity)
+        {
+            AktivitaetBeendet?.Invoke(null, activity);
+        }
+    }
+
+    /// <summary>A service with Android's lifecycle: created on the first start, OnStartCommand per start, destroyed on stop.</summary>
+    public abstract class Service : ContextWrapper
+    {
+        protected Service() { }
+        protected Service(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public virtual void OnCreate() { }
+
+        public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+            => StartCommandResult.Sticky;
+
+        public abstract IBinder OnBind(Intent intent);
+
+        public virtual void OnDestroy() { }
+
+        public bool IstImVordergrund { get; private set; }
+
+        public void StartForeground(int id, Notification notification)
+        {
+            ((NotificationManager)GetSystemService(NotificationService)).Notify(id, notification);
+            IstImVordergrund = true;
+        }
+
+        public void StopForeground(bool removeNotification)
+        {
+            IstImVordergrund = false;
+        }
+
+        public void StopSelf() => Dienste.Beenden(GetType());
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    /// <summary>The services of the process, by class: start creates on first use, stop destroys.</summary>
+    public static class Dienste
+    {
+        static readonly Dictionary<Type, Service> Laufende = new Dictionary<Type, Service>();
+        static int _StartId;
+
+        /// <summary>The running service of this class, or null.</summary>
+        public static Service Laufend(Type klasse)
+        {
+            lock (Laufende) return Laufende.TryGetValue(klasse, out var s) ? s : null;
+        }
+
+        internal static ComponentName Starten(Context context, Intent intent)
+        {
+            var klasse = intent?.Component?.Klasse;
+            if (klasse == null || !typeof(Service).IsAssignableFrom(klasse))
+                throw new InvalidOperationException("Service Intent must be explicit: " + intent?.Action);
+            Auf(() =>
+            {
+                Service dienst;
+                bool neu = false;
+                lock (Laufende)
+                {
+                    if (!Laufende.TryGetValue(klasse, out dienst))
+                    {
+                        dienst = (Service)Activator.CreateInstance(klasse, true);
+                        dienst.BasisSetzen(Application.Context);
+                        Laufende[klasse] = dienst;
+                        neu = true;
+                    }
+                }
+                if (neu)
+                    dienst.OnCreate();
+                dienst.OnStartCommand(intent, 0, ++_StartId);
+            });
+            return intent.Component;
+        }
+
+        internal static bool Stoppen(Intent intent)
+        {
+            var klasse = intent?.Component?.Klasse;
+            if (klasse == null)
+                return false;
+            return Beenden(klasse);
+        }
+
+        internal static bool Beenden(Type klasse)
+        {
+            Service dienst;
+            lock (Laufende)
+            {
+                if (!Laufende.TryGetValue(klasse, out dienst))
+                    return false;
+                Laufende.Remove(klasse);
+            }
+            Auf(() => dienst.OnDestroy());
+            return true;
+        }
+
+        // Android runs service callbacks on the main thread; without a running main loop they run right here.
+        static void Auf(Action aktion)
+        {
+            var schleife = Xamarin.Forms.Platform.Android.Hauptschleife.Aktuelle;
+            if (schleife == null || schleife.IstHauptthread)
+                aktion();
+            else
+                schleife.Senden(aktion);
+        }
+    }
+}
+
+namespace Android.Content.PM
+{
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+}

@@ -1,0 +1,57 @@
+// Stands in for what Android does at an app's launch: it creates the [Application] class and the launcher activity
+// ([Activity(MainLauncher = true)]) with its Intent, runs OnCreate and OnResume, then the main loop with the screen.
+using System;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Xamarin.Forms.Platform.Android;
+
+namespace Android.App
+{
+    public static class Startprogramm
+    {
+        /// <summary>Launches the app in the given assembly; arguments: --extra NAME=VALUE (the launch intent's extras).</summary>
+        public static int Starten(Assembly app, string[] args)
+        {
+            var intent = new Intent(Intent.ActionMain);
+            for (int i = 0; i < args.Length; i++)
+            {
+                string extra = args[i] == "--extra" && i + 1 < args.Length ? args[++i]
+                    : args[i].StartsWith("--extra=") ? args[i].Substring("--extra=".Length) : null;
+                int gleich = extra?.IndexOf('=') ?? -1;
+                if (gleich <= 0)
+                {
+                    Console.Error.WriteLine("Aufruf: [--extra NAME=WERT]...");
+                    return 2;
+                }
+                intent.PutExtra(extra.Substring(0, gleich), extra.Substring(gleich + 1));
+            }
+
+            var typen = app.GetTypes();
+            var appTyp = typen.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null && typeof(Application).IsAssignableFrom(t));
+            var aktivitaetTyp = typen.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException("Keine Aktivität mit MainLauncher = true in " + app.GetName().Name);
+            intent.Component = new ComponentName(aktivitaetTyp);
+
+            var schleife = Hauptschleife.Erstellen();
+            var bildschirm = new Textbildschirm(schleife);
+            bildschirm.EingabeLesen();
+            schleife.Posten(() =>
+            {
+                Application anwendung = appTyp == null ? new Application()
+                    : (Application)(appTyp.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null)
+                        ?.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
+                        ?? Activator.CreateInstance(appTyp, true));
+                anwendung.OnCreate();
+
+                var aktivitaet = (Activity)Activator.CreateInstance(aktivitaetTyp, true);
+                aktivitaet.BasisSetzen(Application.Context);
+                Aktivitaeten.Aktuelle = aktivitaet;
+                aktivitaet.LebenszyklusErstellen(intent, null);
+                aktivitaet.LebenszyklusFortsetzen();
+            });
+            schleife.Laufen();
+            return 0;
+        }
+    }
+}

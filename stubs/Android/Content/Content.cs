@@ -1,0 +1,251 @@
+// Stands in for Mono.Android's Android.Content, Android.Content.PM and Android.Content.Res: contexts, intents,
+// resources with their configuration, and the constants 001 names.
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content.Res;
+using Android.OS;
+
+namespace Android.Content
+{
+    /// <summary>The app's context: system services, services, activities, resources.</summary>
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string LocationService = "location";
+        public const string NotificationService = "notification";
+
+        protected Context() { }
+        protected Context(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        public virtual Resources Resources => BaseContext?.Resources ?? Resources.System;
+
+        public virtual Context BaseContext => null;
+
+        public virtual Context ApplicationContext => Application.Context;
+
+        public virtual object GetSystemService(string name) => Systemdienste.Holen(name);
+
+        public virtual Context CreateConfigurationContext(Configuration overrideConfiguration)
+            => new KonfigurationsKontext(this, new Resources(overrideConfiguration));
+
+        public virtual ComponentName StartService(Intent service) => Dienste.Starten(this, service);
+
+        public virtual bool StopService(Intent service) => Dienste.Stoppen(service);
+
+        public virtual void StartActivity(Intent intent) => Aktivitaeten.Starten(intent);
+
+        public virtual string PackageName => "de.ixritra.georg";
+    }
+
+    /// <summary>A context that hands every call to its base context.</summary>
+    public class ContextWrapper : Context
+    {
+        Context _Basis;
+
+        public ContextWrapper() { }
+        public ContextWrapper(Context @base) { _Basis = @base; }
+        protected ContextWrapper(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        public override Context BaseContext => _Basis;
+
+        protected virtual void AttachBaseContext(Context @base)
+        {
+            if (_Basis != null)
+                throw new InvalidOperationException("Base context already set");
+            _Basis = @base;
+        }
+
+        internal void BasisSetzen(Context @base) => AttachBaseContext(@base);
+    }
+
+    /// <summary>The context CreateConfigurationContext returns: own resources, all else from its origin.</summary>
+    class KonfigurationsKontext : ContextWrapper
+    {
+        readonly Resources _Resources;
+        public KonfigurationsKontext(Context basis, Resources resources) : base(basis) { _Resources = resources; }
+        public override Resources Resources => _Resources;
+    }
+
+    public sealed class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(Type klasse) { Klasse = klasse; }
+        public Type Klasse { get; }
+        public string ClassName => Klasse.FullName;
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        NewTask = 0x10000000,
+        SingleTop = 0x20000000,
+        ClearTop = 0x04000000,
+        ClearTask = 0x00008000,
+    }
+
+    /// <summary>An intent: action, target class, flags and extras.</summary>
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
+        public const string ActionMain = "android.intent.action.MAIN";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionCall = "android.intent.action.CALL";
+
+        public Intent() { }
+        public Intent(string action) { Action = action; }
+        public Intent(Context packageContext, Type type) { Component = new ComponentName(type); }
+
+        public string Action { get; set; }
+        public ComponentName Component { get; set; }
+        public ActivityFlags Flags { get; set; }
+        public Bundle Extras { get; private set; }
+        public Android.Net.Uri Data { get; private set; }
+        public string Type { get; private set; }
+
+        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
+
+        public Intent SetAction(string action) { Action = action; return this; }
+        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+
+        public Intent PutExtra(string name, string value)
+        {
+            (Extras ??= new Bundle()).PutString(name, value);
+            return this;
+        }
+
+        public Intent PutExtra(string name, int value)
+        {
+            (Extras ??= new Bundle()).PutInt(name, value);
+            return this;
+        }
+
+        public string GetStringExtra(string name) => Extras?.GetString(name);
+        public int GetIntExtra(string name, int defaultValue) => Extras != null && Extras.ContainsKey(name) ? Extras.GetInt(name) : defaultValue;
+        public bool HasExtra(string name) => Extras != null && Extras.ContainsKey(name);
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+    }
+
+    /// <summary>The system services that 001 asks for, one instance each per process.</summary>
+    static class Systemdienste
+    {
+        static readonly Dictionary<string, object> Dienste = new Dictionary<string, object>();
+
+        public static object Holen(string name)
+        {
+            lock (Dienste)
+            {
+                if (!Dienste.TryGetValue(name, out var dienst))
+                {
+                    dienst = name switch
+                    {
+                        Context.NotificationService => new NotificationManager(),
+                        Context.LocationService => new Android.Locations.LocationManager(),
+                        _ => null,
+                    };
+                    if (dienst != null)
+                        Dienste[name] = dienst;
+                }
+                return dienst;
+            }
+        }
+    }
+}
+
+namespace Android.Content.PM
+{
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 0x80,
+        ScreenLayout = 0x100,
+        UiMode = 0x200,
+        ScreenSize = 0x400,
+        SmallestScreenSize = 0x800,
+        Locale = 0x4,
+        FontScale = 0x40000000,
+    }
+
+    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Sensor = 4 }
+
+    public enum Permission { Denied = -1, Granted = 0 }
+
+    public enum PackageInstallStatus
+    {
+        PendingUserAction = -1, Success = 0, Failure = 1, FailureBlocked = 2, FailureAborted = 3,
+        FailureInvalid = 4, FailureConflict = 5, FailureStorage = 6, FailureIncompatible = 7,
+    }
+
+    public class PackageInstaller : Java.Lang.Object
+    {
+        public const string ExtraStatus = "android.content.pm.extra.STATUS";
+        public const string ExtraStatusMessage = "android.content.pm.extra.STATUS_MESSAGE";
+    }
+}
+
+namespace Android.Content.Res
+{
+    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+
+    /// <summary>Device configuration: font scale and orientation.</summary>
+    public class Configuration : Java.Lang.Object
+    {
+        public float FontScale { get; set; } = 1.0f;
+        public Orientation Orientation { get; set; } = Orientation.Portrait;
+        public int DensityDpi { get; set; } = 420;
+
+        public void SetToDefaults()
+        {
+            FontScale = 1.0f;
+            Orientation = Orientation.Undefined;
+            DensityDpi = 0;
+        }
+
+        public void UpdateFrom(Configuration other)
+        {
+            FontScale = other.FontScale;
+            if (other.Orientation != Orientation.Undefined)
+                Orientation = other.Orientation;
+            if (other.DensityDpi != 0)
+                DensityDpi = other.DensityDpi;
+        }
+    }
+
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public float Density { get; set; } = 2.625f;
+        public int WidthPixels { get; set; } = 1080;
+        public int HeightPixels { get; set; } = 2160;
+    }
+
+    /// <summary>The resources of a context: its configuration and display metrics.</summary>
+    public class Resources : Java.Lang.Object
+    {
+        /// <summary>The device's own configuration, shared by all contexts without an override.</summary>
+        public static Resources System { get; } = new Resources(new Configuration());
+
+        public Resources(Configuration configuration)
+        {
+            Configuration = new Configuration();
+            Configuration.UpdateFrom(configuration);
+            if (configuration.Orientation == Orientation.Undefined && this != System && System != null)
+                Configuration.Orientation = System.Configuration.Orientation;
+        }
+
+        public Configuration Configuration { get; }
+        public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
+
+        public void UpdateConfiguration(Configuration config, DisplayMetrics metrics)
+        {
+            Configuration.UpdateFrom(config);
+        }
+    }
+}

@@ -1,0 +1,108 @@
+// Stands in for Xamarin.Forms' Android platform entry points: Forms.Init / SetFlags and FormsAppCompatActivity
+// (TabLayoutResource, ToolbarResource, LoadApplication and the activity lifecycle it forwards to the Application).
+using System;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Platform.Android;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Xamarin.Forms.Platform.Android.Systemressourcen))]
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
+        public static Context Context { get; private set; }
+
+        public static void SetFlags(params string[] flags)
+        {
+            if (IsInitialized)
+                throw new InvalidOperationException("SetFlags must be called before Init");
+            Device.SetFlags(flags);
+        }
+
+        /// <summary>Sets the headless platform: platform services on the main loop, the device facts, the idiom.</summary>
+        public static void Init(Context activity, Bundle bundle)
+        {
+            var schleife = Hauptschleife.Aktuelle ?? Hauptschleife.Erstellen();
+#pragma warning disable CS0618
+            Context = activity;
+#pragma warning restore CS0618
+            Device.PlatformServices = new Plattformdienste(schleife);
+            Device.Info = new Geraeteinfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            Device.SetFlowDirection(FlowDirection.LeftToRight);
+            IsInitialized = true;
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+    {
+        Application _App;
+        bool _Fortgesetzt, _Gestartet;
+
+        public static int TabLayoutResource { get; set; }
+        public static int ToolbarResource { get; set; }
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+        }
+
+        protected void LoadApplication(Application application)
+        {
+            if (!Forms.IsInitialized)
+                throw new InvalidOperationException("Call Forms.Init (Activity, Bundle) before LoadApplication.");
+            _App = application ?? throw new ArgumentNullException(nameof(application));
+            Plattform.Laden(application);
+            if (_Fortgesetzt)
+                Starten();
+        }
+
+        void Starten()
+        {
+            if (_Gestartet)
+                _App.SendResume();
+            else
+                _App.SendStart();
+            _Gestartet = true;
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            _Fortgesetzt = true;
+            if (_App != null)
+                Starten();
+        }
+
+        protected override void OnPause()
+        {
+            _Fortgesetzt = false;
+            _App?.SendSleep();
+            base.OnPause();
+        }
+
+        public override void OnBackPressed()
+        {
+            var plattform = Plattform.Aktuelle;
+            if (plattform == null)
+            {
+                base.OnBackPressed();
+                return;
+            }
+            _ = ZurueckAsync(plattform);
+        }
+
+        async System.Threading.Tasks.Task ZurueckAsync(Plattform plattform)
+        {
+            if (!await plattform.Zurueck())
+                Console.WriteLine("[Gerät] Zurück: die App geht in den Hintergrund");
+        }
+    }
+}

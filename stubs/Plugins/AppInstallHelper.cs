@@ -1,0 +1,27 @@
+// Stand-in for Plugin.XF.AppInstallHelper (Android build: installs an APK through the package installer).
+// Installing is a device action: it prints one line, "[Gerät] App installieren: <apk>".
+using System;
+using System.Threading.Tasks;
+
+namespace Plugin.XF.AppInstallHelper
+{
+    public static class InstallationHelper
+    {
+        static string authority;
+
+        /// <summary>The file provider authority through which the APK is handed to the installer.</summary>
+        public static void Init(string fileProviderAuthority)
+        {
+            authority = fileProviderAuthority;
+        }
+
+        // The installer's answers come back as intents on Android; this device answers none.
+        public static void OnNewIntent(object intent) { }
+
+        public static Task InstallApkAsync(string apkPath)
+        {
+            Console.WriteLine($"[Gerät] App installieren: {apkPath}");
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for Xamarin.Essentials.Geolocation (Android build: the phone's GPS through LocationManager). The GPS
+// fix of this device is the file Geraetespeicher.Ordner("GPS")/Position.txt: its first line holds latitude and
+// longitude in WGS84 (invariant numbers, separated by a blank or semicolon), its time of writing is the fix's time.
+// Without that file the device has no fix, and both calls answer null.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public enum GeolocationAccuracy
+    {
+        Default,
+        Lowest,
+        Low,
+        Medium,
+        High,
+        Best
+    }
+
+    public class GeolocationRequest
+    {
+        public GeolocationRequest() { }
+
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
+        {
+            DesiredAccuracy = accuracy;
+            Timeout = timeout;
+        }
+
+        public GeolocationAccuracy DesiredAccuracy { get; set; }
+
+        public TimeSpan Timeout { get; set; }
+    }
+
+    public static class Geolocation
+    {
+        public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(PositionLesen());
+
+        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(PositionLesen());
+
+        static Location PositionLesen()
+        {
+            string datei = Path.Combine(Geraetespeicher.Ordner("GPS"), "Position.txt");
+            if (!File.Exists(datei))
+                return null;
+            string[] teile = (File.ReadLines(datei).FirstOrDefault() ?? string.Empty)
+                .Split(new[] { ' ', ';', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (teile.Length < 2
+                || !double.TryParse(teile[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double breite)
+                || !double.TryParse(teile[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double laenge))
+                return null;
+            return new Location(breite, laenge) { Timestamp = new DateTimeOffset(File.GetLastWriteTimeUtc(datei)) };
+        }
+    }
+}

@@ -1,0 +1,210 @@
+// Stand-in for the device actions of Xamarin.Essentials (Android build: intents to the phone, SMS, mail, maps and
+// browser apps, the vibrator): PhoneDialer, Sms, Email, Map, Browser, Launcher, Vibration. Each action prints one
+// line to standard output, e.g. "[Gerät] Telefon: 0123 456", as the other app would show it.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    internal static class Geraeteausgabe
+    {
+        static readonly object sperre = new object();
+
+        internal static void Zeile(string art, string text)
+        {
+            lock (sperre)
+                Console.WriteLine($"[Gerät] {art}: {text}");
+        }
+
+        internal static string Zahl(double wert) => wert.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException() { }
+
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+
+    public static class PhoneDialer
+    {
+        public static void Open(string number) => Geraeteausgabe.Zeile("Telefon", number);
+    }
+
+    public class SmsMessage
+    {
+        public SmsMessage() { }
+
+        public SmsMessage(string body, string recipient)
+        {
+            Body = body;
+            if (!string.IsNullOrWhiteSpace(recipient))
+                Recipients = new[] { recipient };
+        }
+
+        public string Body { get; set; }
+
+        public string[] Recipients { get; set; } = new string[0];
+    }
+
+    public static class Sms
+    {
+        public static Task ComposeAsync(SmsMessage message)
+        {
+            Geraeteausgabe.Zeile("SMS", $"{string.Join(", ", message?.Recipients ?? new string[0])} \"{message?.Body}\"");
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class Email
+    {
+        public static Task ComposeAsync(string subject, string body, params string[] to)
+        {
+            Geraeteausgabe.Zeile("E-Mail", $"{string.Join(", ", to ?? new string[0])} \"{subject}\" \"{body}\"");
+            return Task.CompletedTask;
+        }
+    }
+
+    public class Location
+    {
+        public Location() { }
+
+        public Location(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+            Timestamp = DateTimeOffset.UtcNow;
+        }
+
+        public double Latitude { get; set; }
+
+        public double Longitude { get; set; }
+
+        public DateTimeOffset Timestamp { get; set; }
+
+        /// <summary>Horizontal accuracy in metres; null when unknown.</summary>
+        public double? Accuracy { get; set; }
+    }
+
+    public class Placemark
+    {
+        public string CountryName { get; set; }
+
+        public string Thoroughfare { get; set; }
+
+        public string Locality { get; set; }
+    }
+
+    public enum NavigationMode
+    {
+        None,
+        Default,
+        Bicycling,
+        Driving,
+        Transit,
+        Walking
+    }
+
+    public class MapLaunchOptions
+    {
+        public string Name { get; set; }
+
+        public NavigationMode NavigationMode { get; set; } = NavigationMode.None;
+    }
+
+    public static class Map
+    {
+        public static Task OpenAsync(Location location, MapLaunchOptions options)
+        {
+            Geraeteausgabe.Zeile("Karte", $"{Geraeteausgabe.Zahl(location.Latitude)}, {Geraeteausgabe.Zahl(location.Longitude)}{Optionen(options)}");
+            return Task.CompletedTask;
+        }
+
+        public static Task OpenAsync(Placemark placemark, MapLaunchOptions options)
+        {
+            string ort = string.Join(", ", new[] { placemark.Thoroughfare, placemark.Locality, placemark.CountryName }
+                .Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x.Trim()));
+            Geraeteausgabe.Zeile("Karte", ort + Optionen(options));
+            return Task.CompletedTask;
+        }
+
+        static string Optionen(MapLaunchOptions options)
+        {
+            if (options == null)
+                return string.Empty;
+            string text = string.IsNullOrEmpty(options.Name) ? string.Empty : $" \"{options.Name}\"";
+            if (options.NavigationMode != NavigationMode.None)
+                text += $" Navigation {options.NavigationMode}";
+            return text;
+        }
+    }
+
+    /// <summary>
+    /// Geocoding (Android build: the platform's Geocoder, a service on the internet). This device has no geocoding
+    /// service, so no address is found: the result is empty, as the Geocoder answers for an unknown address.
+    /// </summary>
+    public static class Geocoding
+    {
+        public static Task<System.Collections.Generic.IEnumerable<Location>> GetLocationsAsync(string address)
+            => Task.FromResult(Enumerable.Empty<Location>());
+    }
+
+    public enum BrowserLaunchMode
+    {
+        SystemPreferred,
+        External
+    }
+
+    public static class Browser
+    {
+        public static Task OpenAsync(string uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
+
+        public static Task OpenAsync(string uri, BrowserLaunchMode launchMode)
+        {
+            // Android hands a tel:, sms: or mailto: address to the phone, SMS or mail app.
+            if (uri != null && uri.StartsWith("tel:", StringComparison.OrdinalIgnoreCase))
+                Geraeteausgabe.Zeile("Telefon", Uri.UnescapeDataString(uri.Substring(4)));
+            else if (uri != null && uri.StartsWith("sms:", StringComparison.OrdinalIgnoreCase))
+                Geraeteausgabe.Zeile("SMS", Uri.UnescapeDataString(uri.Substring(4)));
+            else if (uri != null && uri.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase))
+                Geraeteausgabe.Zeile("E-Mail", Uri.UnescapeDataString(uri.Substring(7)));
+            else
+                Geraeteausgabe.Zeile("Browser", uri);
+            return Task.CompletedTask;
+        }
+    }
+
+    public class ReadOnlyFile
+    {
+        public ReadOnlyFile(string fullPath)
+        {
+            FullPath = fullPath;
+        }
+
+        public string FullPath { get; }
+    }
+
+    public class OpenFileRequest
+    {
+        public ReadOnlyFile File { get; set; }
+    }
+
+    public static class Launcher
+    {
+        public static Task OpenAsync(OpenFileRequest request)
+        {
+            Geraeteausgabe.Zeile("Datei öffnen", request?.File?.FullPath);
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class Vibration
+    {
+        // Android vibrates 500 ms when no duration is given.
+        public static void Vibrate() => Vibrate(500);
+
+        public static void Vibrate(double duration) => Geraeteausgabe.Zeile("Vibration", $"{Geraeteausgabe.Zahl(duration)} ms");
+    }
+}
