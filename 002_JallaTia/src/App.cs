@@ -33,6 +33,8 @@ namespace JallaTia
             string datenpfad = Path.Combine(FileSystem.AppDataDirectory, "DORRENIX");
             Directory.CreateDirectory(datenpfad);
             DATEN.Datenladen(datenpfad);
+            // Die Stechuhr liegt in derselben Datenbank.
+            Klassen.Stechuhr.Stechuhr.Instanz.Ersteinrichtung(datenpfad);
 
             if (DATEN.Programmparameter != null)
             {

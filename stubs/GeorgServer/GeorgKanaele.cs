@@ -61,7 +61,7 @@ namespace GeorgServer
     {
         public AdressverwaltungKanal(GeorgSpeicher s) : base(s) { }
         public Task<List<int>> SucheAsync(string Volltextsuchbegriff, bool PrivatAdressen, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.AdressenSuchen(Volltextsuchbegriff)); }
+        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.AdressenSuchen(Volltextsuchbegriff, PrivatAdressen)); }
         public Task<DORRENIX_Adresse> GetAdresseAsync(int AdrId, RpcAnfrageHeader rpcAnfrageHeader)
         { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetAdresse(AdrId)); }
         public Task<List<DORRENIX_Adresse>> GetAdresseGruppierungAsync(int AdrId, RpcAnfrageHeader rpcAnfrageHeader)

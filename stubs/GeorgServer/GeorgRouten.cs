@@ -60,12 +60,12 @@ namespace GeorgServer
             app.MapPost(V1 + "login", async Task<IResult> (HttpContext c) => Json(s.Login(await Lesen<DORRENIX_Anmeldedaten>(c))));
 
             // Adressen
-            Get(V2 + "adressen", async (c, b) => Json(s.AdressenSuchen(c.Request.Query["q"])));
+            Get(V2 + "adressen", async (c, b) => Json(s.AdressenSuchen(c.Request.Query["q"], bool.TryParse(c.Request.Query["privat"], out var p) && p)));
             Get(V2 + "adressen/{id}", async (c, b) => Json(s.GetAdresse(Id(c, "id"))));
             Get(V2 + "adressen/{id}/gruppe", async (c, b) => Json(s.GetAdresseGruppierung(Id(c, "id"))));
             // v1: "adressen/{text}?PrivatAdressen=" searches, "adressen/{id}" fetches one
             Get(V1 + "adressen/{x}", async (c, b) => c.Request.Query.ContainsKey("PrivatAdressen")
-                ? Json(s.AdressenSuchen(Nummer(R(c, "x")))) : Json(s.GetAdresse(Id(c, "x"))));
+                ? Json(s.AdressenSuchen(Nummer(R(c, "x")), bool.TryParse(c.Request.Query["PrivatAdressen"], out var p) && p)) : Json(s.GetAdresse(Id(c, "x"))));
 
             // Aufträge
             Post(V2 + "Auftrag/exist", async (c, b) => Json(s.GetAuftragExist(await Lesen<List<string>>(c))));

@@ -42,6 +42,9 @@ namespace GeorgServer
 
         public Version Version { get; }
 
+        /// <summary>The server's own HTTP address; the configuration hands it out as JallaTiaServer unless it names one.</summary>
+        public string Adresse { get; set; }
+
         public GeorgSpeicher(GeorgDaten daten, string ordner, string version = null)
         {
             _daten = daten;
@@ -117,6 +120,8 @@ namespace GeorgServer
             lock (_sperre)
                 p = JsonConvert.DeserializeObject<DORRENIX_Programmparameter>(_daten.Konfiguration.ToString(), JsonEinstellungen);
             p.GEORGVersion = Version;
+            if (string.IsNullOrEmpty(p.JallaTiaServer))
+                p.JallaTiaServer = Adresse;
             p.GeorgBenutzername = benutzer.Login;
             p.GeorgEchtername = benutzer.Echtername;
             p.GEORGBenutzer = GetBenutzer();
@@ -127,8 +132,11 @@ namespace GeorgServer
 
         #region Adressen
 
-        public List<int> AdressenSuchen(string suchtext)
+        /// <summary>Full-text search; a leading apostrophe marks the term as text. Private addresses are no longer kept (empty).</summary>
+        public List<int> AdressenSuchen(string suchtext, bool privat = false)
         {
+            if (privat) return new List<int>();
+            suchtext = suchtext?.TrimStart('\'');
             lock (_sperre) return _daten.Adressen.Where(a => Passt(a, suchtext)).Select(a => a.AdressId).ToList();
         }
 

@@ -26,7 +26,7 @@ namespace Xamarin.Forms
         /// <summary>Sets the headless platform: platform services on the main loop, the device facts, the idiom.</summary>
         public static void Init(Context activity, Bundle bundle)
         {
-            var schleife = Hauptschleife.Aktuelle ?? Hauptschleife.Erstellen();
+            var schleife = Hauptschleife.Aktuelle ?? Hauptschleife.ImHintergrund();
 #pragma warning disable CS0618
             Context = activity;
 #pragma warning restore CS0618

@@ -46,6 +46,17 @@ namespace Xamarin.Forms.Platform.Android
             return schleife;
         }
 
+        /// <summary>A loop on a thread of its own (Forms.Init without the launcher, e.g. in a test process).</summary>
+        public static Hauptschleife ImHintergrund()
+        {
+            var schleife = new Hauptschleife();
+            var t = new Thread(schleife.Laufen) { IsBackground = true, Name = "Hauptthread" };
+            schleife._Thread = t;
+            Aktuelle = schleife;
+            t.Start();
+            return schleife;
+        }
+
         public void Posten(Action aktion)
         {
             lock (_Arbeit) _Arbeit.Enqueue(aktion);

@@ -10,6 +10,7 @@ namespace JallaTia.Forms.Controls
     /// Grid that lays a rounded content sheet over a highlight band; both span the two rows so the
     /// sheet overlaps the band's top.
     /// </summary>
+    [ContentProperty(nameof(Content))]
     public class GsDORRENIXPapierHintergrund : Grid
     {
         GsDORRENIXContentFrame pnlBlatt;
