@@ -87,7 +87,7 @@ namespace DevExpress.XamarinForms.CollectionView
         /// The rows in the order the list shows them: grouped by GroupDescription (groups in the order they first
         /// occur), else as in ItemsSource.
         /// </summary>
-        public IList<object> AngezeigteZeilen()
+        IList<object> AngezeigteZeilen()
         {
             List<object> zeilen = (ItemsSource ?? new object[0]).Cast<object>().ToList();
             string feld = GroupDescription?.FieldName;

@@ -40,6 +40,10 @@ namespace GeorgServer
         /// <summary>Every order upload received (time sheets, photos), newest last.</summary>
         public List<string> Rückmeldungen { get; } = new();
 
+        /// <summary>Every time sheet uploaded with an order (time clock export), newest last: order number, the
+        /// time sheet and the crew parameters sent with it (switch name -> value, e.g. AußendienstTrupp_Mitarbeiter1).</summary>
+        public List<(string Nr, JallaTia.Data.Datenhaltung.DORRENIX_TIM_Stundenzettel.DORRENIX_TIM_Stundenzettel Stundenzettel, Dictionary<string, string> Parameter)> Stundenzettel { get; } = new();
+
         public Version Version { get; }
 
         /// <summary>The server's own HTTP address; the configuration hands it out as JallaTiaServer unless it names one.</summary>
@@ -335,6 +339,7 @@ namespace GeorgServer
                     e.Auftrag.Bearbeitet = new ErstellerBearbeiter(DateTime.Now, benutzer.Echtername);
                 }
                 Rückmeldungen.Add($"{DateTime.Now:s} {benutzer.Login} Auftrag {nr} ({daten.Herkunft})");
+                Stundenzettel.Add((nr, Kopie(hochgeladen.TIM_Stundenzettel), ParameterAus(daten)));
             }
             return "ok";
         }
@@ -394,6 +399,16 @@ namespace GeorgServer
             return "ok";
         }
 
+        static Dictionary<string, string> ParameterAus(DORRENIX_Datenrücktransport_Auftrag daten)
+        {
+            try
+            {
+                var b = daten.Parameter;
+                return b == null ? new() : JsonDatenSpeicherung.FromByte<Dictionary<string, string>>(ref b) ?? new();
+            }
+            catch { return new(); }
+        }
+
         /// <summary>The order number inside an uploaded order (the import posts carry no number of their own).</summary>
         public static string NummerAus(DORRENIX_Datenrücktransport_Auftrag daten)
         {
@@ -449,7 +464,7 @@ namespace GeorgServer
         public List<DORRENIX_Filter_Ergebnis> Volltextfilter(string suchtext, int limit)
         {
             lock (_sperre)
-                return _daten.Auftraege.Select(e => e.Auftrag).Where(a => Passt(a, suchtext)).Take(Math.Max(0, limit))
+                return _daten.Auftraege.Select(e => e.Auftrag).Where(a => Passt(a, suchtext)).Take(limit > 0 ? limit : int.MaxValue)
                     .Select(a => new DORRENIX_Filter_Ergebnis
                     {
                         ID = a.AufId,

@@ -18,7 +18,9 @@ namespace JallaTia.Tests
     ///   app.Befehl("tap Speichern"); app.Befehl("type txtName Max");
     ///   app.WarteAuf("Dialog: Fehler");                        // waits (default 30 s) for a line containing the text,
     ///                                                          // searched from the start of the last command's output
-    ///   app.Befehl("Ja");                                      // an open dialog is answered by the next line
+    ///   app.ZeigenBis("Aufträge");                             // "show" until the page contains the text
+    ///   app.Befehl("Ja");                                      // an open dialog is answered by the next line (text or number)
+    ///   app.Befehl("tap 4711 > Eintrag löschen");              // "A > B": B within the row/group that holds A
     ///   app.Ausgabe                                            // everything the app printed so far
     /// Dispose sends "quit", ends the process if it does not stop, and deletes a temporary JALLATIA_HOME.
     /// Screen lines: "Seite: <Title> [<Type>]", then "  <Type> #<x:Name>: <text>", inputs as ': "<value>" (<placeholder>)',
@@ -114,6 +116,20 @@ namespace JallaTia.Tests
             _Prozess.StandardInput.Flush();
             int ende = WarteAufZeile(z => z == Marke + " " + _Gesendet, ab, timeoutMs, zeile);
             lock (_Zeilen) return string.Join("\n", _Zeilen.Skip(ab).Take(ende - ab));
+        }
+
+        /// <summary>Sends "show" until the page contains the text (async work, e.g. loading from the server); returns the last page.</summary>
+        public string ZeigenBis(string text, int timeoutMs = 30000)
+        {
+            var bis = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            string seite;
+            while (!(seite = Befehl("show")).Contains(text))
+            {
+                if (DateTime.UtcNow > bis)
+                    throw new TimeoutException($"\"{text}\" nicht auf der Seite:\n" + seite);
+                Thread.Sleep(200);
+            }
+            return seite;
         }
 
         /// <summary>Waits for an output line containing the text (from the last command's output on); returns that line.</summary>

@@ -54,7 +54,6 @@ namespace JallaTia.Tests
             parameter.GeorgBenutzername = benutzer;
             parameter.GeorgEchtername = echtername;
             parameter.GEORGRücktransportAdresse = u.Server.HttpAdresse;
-            parameter.JallaTiaServer ??= u.Server.HttpAdresse;
 
             Directory.CreateDirectory(u.Datenpfad);
             DATEN.Datenladen(u.Datenpfad);

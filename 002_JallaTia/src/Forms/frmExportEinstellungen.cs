@@ -883,7 +883,7 @@ namespace JallaTia.Forms
                 if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))
                     Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Remove(auftrag.Auftragsnummer);
 
-                auftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Clear();
+                auftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Clear();
                 auftrag.Auftragfotos.Clear();
                 auftrag.PapierkorbVerschieben();
             }
@@ -1038,7 +1038,7 @@ namespace JallaTia.Forms
 
                     if (ergebnis)
                     {
-                        auftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Clear();
+                        auftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Clear();
                     }
                 }
 
@@ -1110,7 +1110,7 @@ namespace JallaTia.Forms
                 foreach (ZeitstrahlItem aNr in lstAufträge)
                 {
                     DORRENIX_Auftrag auftrag = DATEN.alleAufträge.Where(x => x.AuftragsnummerIntern == aNr.AuftragsnummerIntern).FirstOrDefault();
-                    auftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Clear();
+                    auftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Clear();
                     auftrag.Auftragfotos.Clear();
                     auftrag.PapierkorbVerschieben();
                 }

@@ -149,5 +149,21 @@ namespace JallaTia.Klassen
                 Preferences.Set(nameof(LetztesOnSleep), value);
             }
         }
+
+        /// <summary>
+        /// Adresse des Routenplaner-Dienstes (Google Directions API), an die GoogleMaps
+        /// "json?origin=...&amp;destination=..." anhängt.
+        /// </summary>
+        public static string RoutenplanerAdresse
+        {
+            get
+            {
+                return Preferences.Get(nameof(RoutenplanerAdresse), "https://maps.googleapis.com/maps/api/directions/");
+            }
+            set
+            {
+                Preferences.Set(nameof(RoutenplanerAdresse), value);
+            }
+        }
     }
 }

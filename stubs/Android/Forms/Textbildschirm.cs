@@ -265,7 +265,7 @@ namespace Xamarin.Forms.Platform.Android
             var suche = Shell.GetSearchHandler(seite);
             if (suche != null && suche.SearchBoxVisibility != SearchBoxVisibility.Hidden)
             {
-                wurzel.Add(new Knoten
+                var sk = wurzel.Add(new Knoten
                 {
                     Ding = suche, Typ = "Suche", Wert = suche.Query ?? "", Text = suche.Placeholder, Bedienbar = true,
                     Eintippen = s =>
@@ -274,6 +274,9 @@ namespace Xamarin.Forms.Platform.Android
                         ((ISearchHandlerController)suche).QueryConfirmed();
                     },
                 });
+                // The suggestions below the search box.
+                if (suche.ShowsResults && suche.ItemsSource != null)
+                    Zeilen(sk, suche.ItemsSource, item => ((ISearchHandlerController)suche).ItemSelected(item), suche, suche.ItemTemplate, namen, seite);
             }
             Gehen(seite is ContentPage cp ? (Element)cp.Content : seite is TemplatedPage ? seite : null, wurzel, namen, false);
             if (p.ModalStack.Count == 0 && p.App.MainPage is Shell shell && shell.FlyoutBehavior != FlyoutBehavior.Disabled)
@@ -739,7 +742,7 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        void Zeilen(Knoten k, IEnumerable items, Action<object> tippen, Element liste, DataTemplate vorlage, Namen namen)
+        void Zeilen(Knoten k, IEnumerable items, Action<object> tippen, object liste, DataTemplate vorlage, Namen namen, Element eltern = null)
         {
             if (items == null)
                 return;
@@ -752,7 +755,7 @@ namespace Xamarin.Forms.Platform.Android
                     zeile.Text = Einfach(item);
                     continue;
                 }
-                var ansicht = ZeilenAnsicht(liste, vorlage, item, liste);
+                var ansicht = ZeilenAnsicht(liste, vorlage, item, eltern ?? (Element)liste);
                 namen.Lernen(ansicht);
                 Gehen(ansicht, zeile, namen, true);
             }
@@ -825,7 +828,7 @@ namespace Xamarin.Forms.Platform.Android
                 var texte = k.Alle().Skip(1).Where(x => !x.Bedienbar && !x.Zusammenfassung && !string.IsNullOrEmpty(x.Text) && !HatZusammenfassungDazwischen(x, k)).Select(x => x.Text);
                 string inhalt = string.Join(" | ", new[] { k.Text }.Where(t => !string.IsNullOrEmpty(t)).Concat(texte));
                 if (k.Typ == "Zeile")
-                    zeile = "- " + inhalt + (k.Wert != null ? " = " + k.Wert : "");
+                    zeile = ("- " + inhalt).TrimEnd() + (k.Wert != null ? " = " + k.Wert : "");
                 else
                     zeile = k.Typ + (k.Name != null ? " #" + k.Name : "") + (inhalt.Length > 0 ? ": " + inhalt : "") + (k.Tippen != null && k.Typ != "Flyout-Kopf" ? " [tippbar]" : "");
                 Console.WriteLine(einzug + zeile.Replace("\n", " ").Replace("\r", ""));
@@ -846,6 +849,8 @@ namespace Xamarin.Forms.Platform.Android
                     zeile += ": " + k.Text;
                 if (k.Wert != null)
                     zeile += " = " + k.Wert;
+                if (k.Tippen != null && k.Ding is Label)
+                    zeile += " [tippbar]";
             }
             Console.WriteLine(einzug + zeile.Replace("\r", "").Replace("\n", " "));
             foreach (var kind in k.Kinder)

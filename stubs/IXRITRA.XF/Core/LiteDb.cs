@@ -8,7 +8,8 @@ namespace IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb
 {
     public partial class GsLiteDatabase : LiteDatabase
     {
-        public GsLiteDatabase(ConnectionString verbindung) : base(verbindung)
+        // Empty strings stay empty strings (the app's data classes compare and set them as "").
+        public GsLiteDatabase(ConnectionString verbindung) : base(verbindung, new BsonMapper { EmptyStringToNull = false })
         {
             DatabasePath = verbindung.Filename;
             FileStorage = new GsDateiSpeicher(base.FileStorage);

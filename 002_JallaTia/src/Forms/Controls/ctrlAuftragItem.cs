@@ -56,7 +56,7 @@ namespace JallaTia.Forms.Controls
             // Time is shown as whole minutes from the time sheet span, e.g. 1h 30m becomes "90";
             // the detail control appends the unit.
             CtrlAuftragItemTIMDetail TIMDetail = new CtrlAuftragItemTIMDetail(Konstanten.Icons.Alarm.Farbig, Auftrag.TIM_Stundenzettel.getZeitAlsZeitSpanne().TotalMinutes.ToString(), 
-                Konstanten.Icons.Kamera.Farbig, Auftrag.GetAnzahlFotos().ToString(), Konstanten.Icons.MaterialVerbrauch.Farbig, Auftrag.TIM_Stundenzettel.MaterialVerbräuche.GetAnzahlMaterialien().ToString());
+                Konstanten.Icons.Kamera.Farbig, Auftrag.GetAnzahlFotos().ToString(), Konstanten.Icons.MaterialVerbrauch.Farbig, Auftrag.TIM_Stundenzettel.MaterialVerbrauche.GetAnzahlMaterialien().ToString());
             Children.Add(TIMDetail);
             Grid.SetColumn(TIMDetail, 2);
             Grid.SetRow(TIMDetail, 1);               

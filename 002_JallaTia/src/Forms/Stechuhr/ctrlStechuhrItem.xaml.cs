@@ -226,7 +226,7 @@ namespace JallaTia.Forms.Stechuhr
                         // below logs it and the strip stays partly filled.
                         InfoCtrl.Children.Add(new IXRITRA.XF.Controls.GsLabel(IXRITRA.XF.Controls.eFont.SmallFein, NamedSize.Micro) { Text = itmData.GetAuftrag().GetAnzahlFotos().ToString(), HorizontalOptions = LayoutOptions.Start });
                         InfoCtrl.Children.Add(new Xamarin.Forms.Image() { Source = JallaTia.Konstanten.Icons.Kamera.Farbig, HorizontalOptions = LayoutOptions.Start });
-                        InfoCtrl.Children.Add(new IXRITRA.XF.Controls.GsLabel(IXRITRA.XF.Controls.eFont.SmallFein, NamedSize.Micro) { Text = itmData.GetAuftrag().TIM_Stundenzettel.MaterialVerbräuche.GetAnzahlMaterialien().ToString(), HorizontalOptions = LayoutOptions.Start });
+                        InfoCtrl.Children.Add(new IXRITRA.XF.Controls.GsLabel(IXRITRA.XF.Controls.eFont.SmallFein, NamedSize.Micro) { Text = itmData.GetAuftrag().TIM_Stundenzettel.MaterialVerbrauche.GetAnzahlMaterialien().ToString(), HorizontalOptions = LayoutOptions.Start });
                         InfoCtrl.Children.Add(new Xamarin.Forms.Image() { Source = JallaTia.Konstanten.Icons.MaterialVerbrauch.Farbig, HorizontalOptions = LayoutOptions.Start });
 
                         InfoCtrl.HorizontalOptions = LayoutOptions.Start;

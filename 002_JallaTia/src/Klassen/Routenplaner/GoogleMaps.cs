@@ -30,7 +30,7 @@ namespace JallaTia.Klassen.Routenplaner
 		
 		string _Path = "";
 
-		string _requestFormat = "https://maps.googleapis.com/maps/api/directions/{0}?{1}&key={2}";
+		string _requestFormat => Einstellungen.RoutenplanerAdresse + "{0}?{1}&key={2}";
 
 		/// <summary>
 		/// Same unescaping as in the Bing planner: an escape at the very start of the text is not

@@ -209,7 +209,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
             // Null in the photo-only layout, where no material button exists.
             if (btnMaterial != null)
             {
-                var Anz = DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbräuche.GetAnzahlMaterialien();
+                var Anz = DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbrauche.GetAnzahlMaterialien();
                 if (Anz > 0)
                 {
                     Device.BeginInvokeOnMainThread(() =>

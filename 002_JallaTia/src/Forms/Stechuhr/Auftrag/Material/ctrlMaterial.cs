@@ -100,7 +100,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Material
         /// </summary>
         private void Löschen()
         {
-            DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Remove(MaterialVerbrauch);
+            DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Remove(MaterialVerbrauch);
         }
 
         void BtnLöschen_Clicked(object sender, EventArgs e)

@@ -35,7 +35,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Material
             lstItems = new StackLayout() { Margin = new Thickness(0), VerticalOptions = LayoutOptions.FillAndExpand};
             // The handler is attached to the current order's collection at construction, so the
             // page follows that order only.
-            DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.CollectionChanged += Materialliste_CollectionChanged;
+            DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.CollectionChanged += Materialliste_CollectionChanged;
             pnlScroller = new ScrollView() { Content = lstItems, VerticalOptions = LayoutOptions.FillAndExpand };
             frmMain.Children.Add(pnlScroller);
 
@@ -75,7 +75,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Material
         {
             lstItems.Children.Clear();
 
-            foreach (var Material in DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche)
+            foreach (var Material in DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche)
                 lstItems.Children.Add(new ctrlMaterial() { BindingContext = Material });
         }
 
@@ -91,7 +91,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Material
             
             // FirstAppearing is never cleared, so an empty list gets a fresh row on every
             // appearance.
-            if (FirstAppearing && !DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Any())
+            if (FirstAppearing && !DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Any())
             {
                 await Task.Run(async () =>
                   {
@@ -107,7 +107,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Material
         private void Hinzufügen()
         {
             // New usages start with quantity 1 so the quantity picker has a valid selection.
-            DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbräuche.MaterialVerbräuche.Add(new DORRENIX_TIM_Stundenzettel_Material_Verbrauch() { Anzahl = 1 });
+            DORRENIXStechuhrmanager.AktuellerAuftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Add(new DORRENIX_TIM_Stundenzettel_Material_Verbrauch() { Anzahl = 1 });
         }
     }
 }

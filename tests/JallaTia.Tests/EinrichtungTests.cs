@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using JallaTia.Data;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using Xunit;
+
+namespace JallaTia.Tests
+{
+    /// <summary>First setup by the setup QR code from the first-setup page (issue 6).</summary>
+    public class EinrichtungTests
+    {
+        /// <summary>A picture of a QR code with this text, "taken" by the camera (ZXing.Net's writer).</summary>
+        internal static void QrBild(string home, string name, string text)
+        {
+            var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 300, 300);
+            using var bild = new Image<L8>(matrix.Width, matrix.Height);
+            for (int y = 0; y < matrix.Height; y++)
+                for (int x = 0; x < matrix.Width; x++)
+                    bild[x, y] = new L8(matrix[x, y] ? (byte)0 : (byte)255);
+            Directory.CreateDirectory(Path.Combine(home, "Kamera"));
+            string datei = Path.Combine(home, "Kamera", name + ".png");
+            bild.SaveAsPng(datei);
+            File.SetLastWriteTimeUtc(datei, DateTime.UtcNow.AddSeconds(Directory.GetFiles(Path.Combine(home, "Kamera")).Length));
+        }
+
+        /// <summary>Shows the page until it contains the text (the app works on after a tap).</summary>
+        internal static string Warten(AppTreiber app, string text, int sekunden = 40)
+        {
+            var bis = DateTime.UtcNow.AddSeconds(sekunden);
+            string seite;
+            while (!(seite = app.Befehl("show")).Contains(text))
+            {
+                if (DateTime.UtcNow > bis)
+                    throw new TimeoutException(text + " nicht erreicht. Ausgabe:\n" + app.Ausgabe);
+                Thread.Sleep(500);
+            }
+            return seite;
+        }
+
+        [Fact]
+        public async Task EinrichtungsQrCodeHoltDieKonfigurationUndZeigtAppShell()
+        {
+            await using var server = await GeorgServer.Program.StartenAsync(Umgebung.Beispieldaten);
+            string home = Directory.CreateTempSubdirectory("jallatia-einrichtung").FullName;
+            QrBild(home, "einrichtung", $"GTGE\n2\n\ntok-mlindner-7f3a9c\nmlindner\nMartin Lindner\n{server.HttpAdresse}\n");
+            using (var app = AppTreiber.Starten(home))
+            {
+                app.Befehl("tap QR-Code");
+                string seite = Warten(app, "Flyout:");
+                Assert.Contains("#lblGeorgBenutzername: Martin Lindner", seite);
+                Assert.Contains("#lblLizenznehmer: Vermessungsbüro Lindner & Partner", seite);
+            }
+
+            DATEN.Datenladen(Path.Combine(home, "files", "DORRENIX"));
+            try
+            {
+                Assert.Equal("tok-mlindner-7f3a9c", DATEN.Programmparameter.GeorgOnlineUserToken);
+                Assert.Equal(server.HttpAdresse, DATEN.Programmparameter.JallaTiaServer);
+                Assert.Equal("VB-LP-0815", DATEN.Programmparameter.Lizenz.LizenzID);
+            }
+            finally
+            {
+                DATEN.Datenbank.Close();
+                DATEN.Programmparameter = null;
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void KeinEinrichtungsQrCodeWirdAbgelehnt()
+        {
+            using var app = AppTreiber.Starten();
+            QrBild(app.Home, "fremd", "Hallo\nkein Einrichtungscode");
+
+            app.Befehl("tap QR-Code");
+            app.WarteAuf("Das ist kein gültiger Auftrags-QR-Code.");
+            app.Befehl("OK");
+
+            string seite = app.Befehl("show");
+            Assert.Contains("[frmNeuerAuftrag]", seite);
+            Assert.DoesNotContain("Flyout:", seite);
+        }
+    }
+}

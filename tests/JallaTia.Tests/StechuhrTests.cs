@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace JallaTia.Tests
+{
+    /// <summary>Time clock and new orders on the Stundenzettel page (issue 7).</summary>
+    public class StechuhrTests
+    {
+        static void Aktion(AppTreiber app, string aktion)
+        {
+            app.Befehl("tap Aktion");
+            app.Befehl("tap " + aktion);
+        }
+
+        static void ManuellerAuftrag(AppTreiber app)
+        {
+            Aktion(app, "Neuen Auftrag starten");
+            app.Befehl("tap Eingabe");
+            EinrichtungTests.Warten(app, "[frmManuellerNeuerAuftrag]");
+        }
+
+        [Fact]
+        public async Task TagMitZweiAufträgenUndPause()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            EinrichtungTests.QrBild(u.Home, "auftrag", "DORRENIX\n4\n101\n\n250112");
+            using var app = u.AppStarten();
+
+            Aktion(app, "Außendienst starten");
+            Aktion(app, "Neuen Auftrag starten");
+            app.Befehl("tap QR-Code");
+            EinrichtungTests.Warten(app, "[frmZeiten]");
+            app.Befehl("back");
+            Aktion(app, "Auftrag 250112 stoppen");
+            Aktion(app, "Pause starten");
+            Aktion(app, "Pause beenden");
+
+            ManuellerAuftrag(app);
+            app.Befehl("type txtAuftragsnummer 250207");
+            app.Befehl("type cmbTätigkeit Vermessung");
+            app.Befehl("tap Auftrag starten");
+            EinrichtungTests.Warten(app, "250207 | Gebäudeeinmessung");
+            Aktion(app, "Auftrag 250207 stoppen");
+            Aktion(app, "Außendienst stoppen");
+
+            string seite = app.Befehl("show");
+            var zeilen = Regex.Matches(seite, @"- \w+\.png \| (\S+)").Select(m => m.Groups[1].Value);
+            Assert.Equal(new[] { "Start", "250112", "Pause", "250207", "Ende" }, zeilen);
+            // Every entry has its times: the day start its start, orders and pause start and stop, the day end its stop.
+            var zeiten = Regex.Matches(seite, @"#dt(Start|Stop): ""(\d\d:\d\d)""").Select(m => m.Groups[2].Value).ToList();
+            Assert.Equal(8, zeiten.Count);
+            Assert.DoesNotContain("00:00", zeiten);
+        }
+
+        [Fact]
+        public async Task LeereAuftragsnummerWirdAbgelehnt()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = u.AppStarten();
+
+            ManuellerAuftrag(app);
+            app.Befehl("type cmbTätigkeit Vermessung");
+            app.Befehl("tap Auftrag starten");
+
+            app.WarteAuf("Bitte geben Sie eine Auftragsnummer ein.");
+            app.Befehl("OK");
+            Assert.Contains("[frmManuellerNeuerAuftrag]", app.Befehl("show"));
+        }
+    }
+}
