@@ -15,6 +15,71 @@ namespace JallaTia.Tests
     /// <summary>Order detail from the time clock: times, material, photos, companion app (issue 8).</summary>
     public class AuftragsdetailTests
     {
+        [Fact]
+        public async Task ZeitTätigkeitMaterialUndFotoWerdenMitDemAuftragGespeichert()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            await TagAnlegenAsync(u, ("20250112", "08:00", "10:00"));
+            Directory.CreateDirectory(Path.Combine(u.Home, "Kamera"));
+            File.WriteAllBytes(Path.Combine(u.Home, "Kamera", "IMG_1.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+
+            using (var app = u.AppStarten())
+            {
+                app.Befehl("go //Stundenzettel");
+                Assert.Contains("Seite: Auftragsdaten [frmStammdaten]", app.Befehl("tap 250112") + app.Befehl("show"));
+                app.Befehl("tap btnZeiten");
+                app.Befehl("type dtStart 08:15");
+                app.Befehl("type cmbTätigkeit Vermessung");
+                app.Befehl("type txtBeschreibung Grenzsteine gesetzt");
+                app.Befehl("back");
+                app.Befehl("tap btnMaterial");
+                app.Befehl("type cmbMaterialAuswahl Grenzstein");
+                app.Befehl("type 1 3");                       // the quantity picker of that row
+                app.Befehl("tap Hinzufügen");
+                app.Befehl("type \"\" Grenzbolzen");          // the new row's empty material picker
+                app.Befehl("back");
+                app.Befehl("tap btnPhoto");
+                app.Befehl("tap Foto");
+                app.Befehl("back");
+                string seite = app.Befehl("show");
+                Assert.Contains("#btnPhoto: Fotos (1)", seite);
+                Assert.Contains("#btnMaterial: Material (4)", seite);
+                Assert.Contains("[Gerät] Karte: 51.33", app.Befehl("tap Navigation"));
+            }
+
+            DATEN.Datenladen(u.Datenpfad);
+            try
+            {
+                var eintrag = DATEN.Datenbank.GetCollection<ZeitstrahlItem>().FindAll().Single(x => x.Typ == ZeitstrahlItem.eTyp.Auftrag);
+                Assert.Equal((TimeSpan.Parse("08:15"), TimeSpan.Parse("10:00"), "Vermessung"), (eintrag.StartZeit, eintrag.StopZeit, eintrag.TIM_Tätigkeit));
+                var auftrag = DATEN.alleAufträge.Single(x => x.AuftragsnummerIntern == "20250112");
+                Assert.Equal("Grenzsteine gesetzt", auftrag.TIM_Stundenzettel.TIM_Tätigkeit_Bemerkung);
+                Assert.Equal(new[] { "Grenzstein 3", "Grenzbolzen 1" }, auftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Select(m => m.MaterialSchlussel + " " + m.Anzahl));
+                Assert.Single(Directory.GetFiles(auftrag.FotoPfad, "*.jpg"));
+            }
+            finally { DATEN.Datenbank.Close(); }
+        }
+
+        [Fact]
+        public async Task BegleitAppStartetMitDemAuftragNurWennInstalliert()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            await TagAnlegenAsync(u, ("20250112", "08:00", "10:00"));
+            using var app = u.AppStarten();
+            app.Befehl("go //Stundenzettel");
+            app.Befehl("tap 250112");
+            app.Befehl("tap Datenkarussell");
+            Assert.Contains("GEOmobile ist nicht installiert.", app.Befehl("tap GEOmobile LT"));
+            app.Befehl("OK");
+
+            Directory.CreateDirectory(Path.Combine(u.Home, "Apps"));
+            File.WriteAllText(Path.Combine(u.Home, "Apps", "de.geosoft.geomobilelt"), "");
+            app.Befehl("tap Datenkarussell");
+            string start = app.Befehl("tap GEOmobile LT");
+            Assert.Contains("[Gerät] App starten: de.geosoft.geomobilelt --extra DORRENIX_Fremdprogramm_Command={\"PririlorBaseAdress\":\"" + u.Server.HttpAdresse + "\"", start);
+            Assert.Contains("\"AuftragsnummerIntern\":\"20250112\"", start);
+        }
+
         /// <summary>
         /// A day on the time clock as the program stores it: each order fetched from the server and saved in its folder
         /// (coordinate geographic, as the app keeps it), the timeline (day start, the orders, day end) in the time clock's file.

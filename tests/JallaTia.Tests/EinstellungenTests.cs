@@ -1,36 +1,101 @@
-using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace JallaTia.Tests
 {
-    /// <summary>Settings page (issue 14).</summary>
+    /// <summary>Settings page, opened by tapping the flyout header (issue 14).</summary>
     public class EinstellungenTests
     {
-        readonly ITestOutputHelper _Aus;
-        public EinstellungenTests(ITestOutputHelper aus) => _Aus = aus;
+        static AppTreiber EinstellungenÖffnen(Umgebung u)
+        {
+            var app = u.AppStarten();
+            app.Befehl("tap lblGeorgBenutzername");
+            EinrichtungTests.Warten(app, "[frmEinstellungen]");
+            return app;
+        }
+
+        [Fact]
+        public async Task VerbindungstestMeldetErfolgUndOhneServerDenFehler()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = EinstellungenÖffnen(u);
+
+            app.Befehl("tap Verbindung testen");
+            app.WarteAuf("überprüfen Sie auch die IP-Adresse(n)");
+            app.Befehl("OK");
+            app.WarteAuf("Verbindung erfolgreich hergestellt");
+            app.Befehl("OK");
+
+            await u.Server.DisposeAsync();
+            app.Befehl("tap Verbindung testen");
+            app.WarteAuf("überprüfen Sie auch die IP-Adresse(n)");
+            app.Befehl("OK");
+            app.WarteAuf("Dialog: keine Verbindung");
+            Assert.Contains("Es konnte keine Verbdinung zum Host 127.0.0.1 aufgebaut werden.", app.Befehl("OK"));
+            Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Verbindung erfolgreich"));
+        }
+
+        [Fact]
+        public async Task DiagnosedatenPaketEnthältDatenbankUndLog()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            Directory.CreateDirectory(Path.Combine(u.Datenpfad, "Log"));
+            File.WriteAllText(Path.Combine(u.Datenpfad, "Log", "JallaTia.log"), "Protokoll");
+            using var app = EinstellungenÖffnen(u);
+
+            app.Befehl("tap Diagnosedaten senden (einfach)");
+            app.WarteAuf("Die Diagnosedaten wurden versendet.");
+            app.Befehl("OK");
+
+            string paket = Directory.GetFiles(Path.Combine(u.Home, "Postausgang"), "*.zip", SearchOption.AllDirectories).Single();
+            using var zip = ZipFile.OpenRead(paket);
+            var namen = zip.Entries.Select(e => e.FullName).ToList();
+            Assert.Equal(new[] { "Datenbank.liteDB", "Log/JallaTia.log", "Systeminformationen.txt" }, namen.OrderBy(n => n));
+            using var info = new StreamReader(zip.GetEntry("Systeminformationen.txt").Open());
+            Assert.Contains("Nutzer: Martin Lindner", info.ReadToEnd());
+        }
+
+        [Fact]
+        public async Task NfcTagEinesChefsEnthältDieBuchungsadresse()
+        {
+            string daten = File.ReadAllText(Umgebung.Beispieldaten).Replace("\"Login\": \"jkraus\"", "\"Login\": \"Chef\"");
+            await using var u = await Umgebung.StartenAsync(daten, "tok-jkraus-51be02", "Chef", "Julia Kraus");
+            using var app = EinstellungenÖffnen(u);
+
+            app.Befehl("tap NFC-Tag erstellen");
+            app.WarteAuf("[Gerät] NFC-Tag: Schreiben erfolgreich");
+
+            string tag = File.ReadAllText(Path.Combine(u.Home, "NFC", "Tag.txt"));
+            Assert.Equal($"WellKnown\t\thttps://nfc-booking.example/?cn={u.Server.HttpAdresse.TrimEnd('/')}&toggle=1\n", tag);
+        }
+
+        [Fact]
+        public async Task NfcTagNurFürChefOderAdministrator()
+        {
+            await using var u = await Umgebung.StartenAsync(null, "tok-jkraus-51be02", "jkraus", "Julia Kraus");
+            using var app = EinstellungenÖffnen(u);
+
+            Assert.Contains("NFC-Tag erstellen (gesperrt)", app.Befehl("show"));
+            app.Befehl("tap NFC-Tag erstellen");
+            Assert.False(File.Exists(Path.Combine(u.Home, "NFC", "Tag.txt")));
+        }
 
         [Fact]
         public async Task Erkunden()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = u.AppStarten();
-            try
-            {
-                foreach (var b in new[] { "tap lblGeorgBenutzername", "tap Nach Updates suchen", "WAIT", "show", "MKUPD", "tap Nach Updates suchen", "WAIT", "show", "tap Update nicht installieren", "WAIT", "show", "tap Nach Updates suchen", "WAIT", "tap Update herunterladen und installieren", "WAIT", "show",
-                    "tap NFC-Tag erstellen", "WAIT", "show", "tap Fingerabdruck-Sperre", "WAIT", "show", "tap GPS-Tracker", "WAIT", "show",
-                    "tap Diagnosedaten senden (einfach)", "WAIT", "OK", "tap Einrichtungs-QR-Code erneut scannen", "WAIT", "show", "STOP", "tap Verbindung testen", "OK", "WAIT", "show" })
-                {
-                    if (b == "WAIT") System.Threading.Thread.Sleep(2000);
-                    else if (b == "MKUPD") { var o = System.IO.Path.Combine(u.Home, "Updates"); System.IO.Directory.CreateDirectory(o); System.IO.File.WriteAllText(System.IO.Path.Combine(o, "update.json"), "{\"versionName\": \"2.0.0\", \"apk\": \"app.apk\"}"); System.IO.File.WriteAllText(System.IO.Path.Combine(o, "app.apk"), "x"); }
-                    else if (b == "STOP") await u.Server.DisposeAsync();
-                    else app.Befehl(b);
-                }
-                foreach (var f in System.IO.Directory.GetFiles(u.Home, "*", System.IO.SearchOption.AllDirectories)) _Aus.WriteLine(f);
-                foreach (var f in System.IO.Directory.GetFiles(u.Home, "*", System.IO.SearchOption.AllDirectories)) if (f.Contains("NFC") || f.EndsWith("Mail.txt")) System.IO.File.AppendAllText("/tmp/einst/dateien.txt", f + "\n" + System.IO.File.ReadAllText(f) + "\n");
-            }
-            finally { _Aus.WriteLine(app.Ausgabe); System.IO.File.WriteAllText("/tmp/einst/aus.txt", app.Ausgabe); }
+            using var app = EinstellungenÖffnen(u);
+            EinrichtungTests.QrBild(u.Home, "einrichtung", $"GTGE\n2\n\ntok-jkraus-51be02\njkraus\nJulia Kraus\n{u.Server.HttpAdresse}\n");
+            app.Befehl("tap Einrichtungs-QR-Code erneut scannen");
+            System.Threading.Thread.Sleep(4000);
+            app.Befehl("show");
+            app.Befehl("tap Fingerabdruck-Sperre");
+            System.Threading.Thread.Sleep(1000);
+            app.Befehl("show");
+            File.WriteAllText("/tmp/einst/aus.txt", app.Ausgabe);
         }
     }
 }

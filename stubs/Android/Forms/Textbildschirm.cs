@@ -1,14 +1,23 @@
 // Stands in for the screen and touch of the device (the renderers of Xamarin.Forms' Android platform), as text:
 // commands from standard input, one a line, handled on the main loop:
-//   show               prints the current page: "Seite: <Title> [<Type>]", then each visible element
+//   show               prints the current page: "Seite: <Title> [<Type>]", then "  Reiter: A* | B" (Shell tabs, * = current),
+//                      "  Unterreiter: ...", "  Symbolleiste: <text>", "  Suche: "<query>" (<placeholder>)", and each visible
+//                      element as "<Type> #<x:Name>: <text>", inputs as '<Type> #<name>: "<value>" (<placeholder>)',
+//                      switches/checkboxes as "<Type> = an|aus|[x]|[ ]", lists as "<Type> #<name>" with rows "- a | b",
+//                      a row's context menu as "Kontextmenü: <text>", tappable groups as "<Type>: a | b [tippbar]";
+//                      for a Shell: "Flyout-Kopf" with its elements and "Flyout: A* | B | C"
 //   go //Route         navigates the Shell
-//   tap NAME|TEXT      taps a button, cell, toolbar item, list row, gesture, tab, flyout item or the flyout header
-//   type NAME TEXT     fills an entry, editor, search bar (or the Shell's search) and completes it
+//   tap NAME|TEXT      taps a button, cell, toolbar item, list row, gesture, tab, flyout item or the flyout header;
+//                      found by x:Name, then text (whole, then part), then type; "tap A > B" = B within A's row or group
+//   type NAME TEXT     fills an entry, editor, search bar, picker, date/time picker (or "Suche": the Shell's search) and
+//                      completes it; NAME may be quoted ("type \"A > B\" 5")
+//   swipe NAME|TEXT links|rechts|oben|unten   swipes the element (or its nearest parent with a swipe recognizer)
 //   back               the Android back button
 //   quit               ends the program (so does the end of input)
-// An open dialog is printed at once ("Dialog: <Title>", message, "  [n] <button>"); the next line answers it.
+// An open dialog is printed at once ("Dialog: <Title>", message lines, "  Eingabe: <preset>" for a prompt, "  [n] <button>");
+// the next line answers it: a button's text or number (a prompt: the text; its cancel button's text cancels).
 // After each line has been handled and the loop has gone quiet, "#fertig <n>" is printed (n counts the lines;
-// "#fertig 0" when the app has started).
+// "#fertig 0" once the app has started). Errors of a command: "[Bildschirm] ...", exceptions on the loop: "[Fehler] ...".
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -35,7 +44,7 @@ namespace Xamarin.Forms.Platform.Android
         DateTime _BefehlSeit = DateTime.UtcNow;
         Plattform _Angemeldet;
 
-        static readonly ConditionalWeakTable<object, Dictionary<object, View>> ZeilenAnsichten = new ConditionalWeakTable<object, Dictionary<object, View>>();
+        static readonly ConditionalWeakTable<object, Dictionary<object, (DataTemplate, View)>> ZeilenAnsichten = new ConditionalWeakTable<object, Dictionary<object, (DataTemplate, View)>>();
 
         public Textbildschirm(Hauptschleife schleife)
         {
@@ -147,6 +156,9 @@ namespace Xamarin.Forms.Platform.Android
                 case "type":
                     var (name, text) = NameUndText(rest);
                     Eintippen(p, name, text);
+                    break;
+                case "swipe":
+                    Wischen(p, rest);
                     break;
                 case "back":
                     if (global::Android.App.Aktivitaeten.Aktuelle != null)
@@ -360,8 +372,10 @@ namespace Xamarin.Forms.Platform.Android
         {
             var cache = ZeilenAnsichten.GetOrCreateValue(liste);
             object schluessel = item ?? liste;
-            if (cache.TryGetValue(schluessel, out var ansicht))
-                return ansicht;
+            var gewaehlt = vorlage;
+            if (cache.TryGetValue(schluessel, out var alt) && alt.Item1 == gewaehlt)
+                return alt.Item2;
+            View ansicht;
             if (vorlage is DataTemplateSelector sel)
                 vorlage = sel.SelectTemplate(item, eltern);
             object inhalt = vorlage?.CreateContent();
@@ -374,7 +388,7 @@ namespace Xamarin.Forms.Platform.Android
                 bo.BindingContext = item;
             ansicht.BindingContext = item;
             ansicht.Parent = eltern;
-            cache[schluessel] = ansicht;
+            cache[schluessel] = (gewaehlt, ansicht);
             return ansicht;
         }
 
@@ -940,10 +954,67 @@ namespace Xamarin.Forms.Platform.Android
             var k = Finden(wurzel, was, x => Tippbar(x) != null);
             if (k == null)
             {
+                // A control made of parts (e.g. a label beside its switch): its one tappable part.
+                var teil = Finden(wurzel, was, _ => true)?.Alle().Skip(1).Where(x => x.Tippen != null).ToList();
+                if (teil != null && teil.Count == 1)
+                    k = teil[0];
+            }
+            if (k == null)
+            {
                 Fehler("nicht gefunden: " + was);
                 return;
             }
             Tippbar(k)();
+        }
+
+        /// <summary>"swipe NAME|TEXT links|rechts|oben|unten": the element's (or its nearest parent's) swipe recognizer of that direction.</summary>
+        void Wischen(Plattform p, string rest)
+        {
+            rest = rest.Trim();
+            int leer = rest.LastIndexOf(' ');
+            string richtungText = leer < 0 ? "" : rest.Substring(leer + 1).ToLowerInvariant();
+            SwipeDirection? richtung = richtungText switch
+            {
+                "links" or "left" => SwipeDirection.Left,
+                "rechts" or "right" => SwipeDirection.Right,
+                "oben" or "up" => SwipeDirection.Up,
+                "unten" or "down" => SwipeDirection.Down,
+                _ => null,
+            };
+            if (richtung == null)
+            {
+                Fehler("Richtung fehlt: swipe NAME|TEXT links|rechts|oben|unten");
+                return;
+            }
+            string was = Unquote(rest.Substring(0, leer));
+            var wurzel = Modell(p, out _);
+            var k = Finden(wurzel, was, x => WischZiel(x, richtung.Value).Item1 != null);
+            if (k == null)
+            {
+                Fehler("nicht gefunden: " + was);
+                return;
+            }
+            var (ansicht, erkenner) = WischZiel(k, richtung.Value);
+            erkenner.SendSwiped(ansicht, richtung.Value);
+        }
+
+        static (View, SwipeGestureRecognizer) WischZiel(Knoten k, SwipeDirection richtung)
+        {
+            for (var kn = k; kn != null; kn = kn.Eltern)
+            {
+                for (var e = kn.Ding as Element; e != null; e = e.Parent)
+                {
+                    if (e is View v)
+                    {
+                        var erkenner = v.GestureRecognizers.OfType<SwipeGestureRecognizer>().FirstOrDefault(g => (g.Direction & richtung) != 0);
+                        if (erkenner != null)
+                            return (v, erkenner);
+                    }
+                    if (e is Page)
+                        break;
+                }
+            }
+            return (null, null);
         }
 
         void Eintippen(Plattform p, string name, string text)

@@ -157,7 +157,10 @@ namespace IXRITRA.XF.Forms.Progress
                 btnAbbrechen.Clicked += (s, e) => Abbrechen();
                 inhalt.Children.Add(btnAbbrechen);
             }
-            return new FortschrittSeite(this) { Content = inhalt };
+            var seite = new FortschrittSeite(this) { Content = inhalt };
+            // A dialog over the page, not a page of its own: the page below stays appeared.
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetModalPresentationStyle(seite.On<Xamarin.Forms.PlatformConfiguration.iOS>(), Xamarin.Forms.PlatformConfiguration.iOSSpecific.UIModalPresentationStyle.OverFullScreen);
+            return seite;
         }
 
         private void Abbrechen()
