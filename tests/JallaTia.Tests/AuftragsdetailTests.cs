@@ -82,9 +82,10 @@ namespace JallaTia.Tests
 
         /// <summary>
         /// A day on the time clock as the program stores it: each order fetched from the server and saved in its folder
-        /// (coordinate geographic, as the app keeps it), the timeline (day start, the orders, day end) in the time clock's file.
+        /// (coordinate geographic, as the app keeps it), the timeline (day start, the orders with times, day end) in the
+        /// time clock's file.
         /// </summary>
-        public static async Task TagAnlegenAsync(Umgebung u, params (string Nr, string Von, string Bis)[] aufträge)
+        internal static async Task TagAnlegenAsync(Umgebung u, params (string Nr, string Von, string Bis)[] aufträge)
         {
             DATEN.Datenladen(u.Datenpfad);
             var zeitstrahl = new List<ZeitstrahlItem>();
@@ -96,6 +97,8 @@ namespace JallaTia.Tests
                 var a = await server.Auftragsverwaltung.GetKurzAuftragAsync(nr);
                 a.Koordinate = a.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
                 await a.SpeichernAsync();
+                if (von == null)
+                    continue;
                 zeitstrahl.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag)
                 {
                     AuftragsnummerIntern = a.AuftragsnummerIntern,
@@ -110,12 +113,6 @@ namespace JallaTia.Tests
             File.WriteAllBytes(Path.Combine(u.Datenpfad, "Stechuhr.json"), JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(zeitstrahl));
             DATEN.Datenbank.Close();
             DATEN.Programmparameter = null;
-        }
-
-        public static void DatenLaden(Umgebung u)
-        {
-            DATEN.Datenladen(u.Datenpfad);
-            DATEN.Datenbank.Close();
         }
     }
 }

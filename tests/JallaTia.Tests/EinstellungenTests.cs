@@ -33,8 +33,8 @@ namespace JallaTia.Tests
             app.Befehl("tap Verbindung testen");
             app.WarteAuf("überprüfen Sie auch die IP-Adresse(n)");
             app.Befehl("OK");
-            app.WarteAuf("Dialog: keine Verbindung");
-            Assert.Contains("Es konnte keine Verbdinung zum Host 127.0.0.1 aufgebaut werden.", app.Befehl("OK"));
+            app.WarteAuf("Es konnte keine Verbdinung zum Host 127.0.0.1 aufgebaut werden.");
+            app.Befehl("OK");
             Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Verbindung erfolgreich"));
         }
 
@@ -78,24 +78,9 @@ namespace JallaTia.Tests
             await using var u = await Umgebung.StartenAsync(null, "tok-jkraus-51be02", "jkraus", "Julia Kraus");
             using var app = EinstellungenÖffnen(u);
 
-            Assert.Contains("NFC-Tag erstellen (gesperrt)", app.Befehl("show"));
-            app.Befehl("tap NFC-Tag erstellen");
+            Assert.Contains("NFC-Tag erstellen = (gesperrt)", app.Befehl("show"));
+            Assert.Contains("[Bildschirm] gesperrt", app.Befehl("tap NFC-Tag erstellen"));
             Assert.False(File.Exists(Path.Combine(u.Home, "NFC", "Tag.txt")));
-        }
-
-        [Fact]
-        public async Task Erkunden()
-        {
-            await using var u = await Umgebung.StartenAsync();
-            using var app = EinstellungenÖffnen(u);
-            EinrichtungTests.QrBild(u.Home, "einrichtung", $"GTGE\n2\n\ntok-jkraus-51be02\njkraus\nJulia Kraus\n{u.Server.HttpAdresse}\n");
-            app.Befehl("tap Einrichtungs-QR-Code erneut scannen");
-            System.Threading.Thread.Sleep(4000);
-            app.Befehl("show");
-            app.Befehl("tap Fingerabdruck-Sperre");
-            System.Threading.Thread.Sleep(1000);
-            app.Befehl("show");
-            File.WriteAllText("/tmp/einst/aus.txt", app.Ausgabe);
         }
     }
 }

@@ -78,6 +78,10 @@ namespace IXRITRA.XF.Forms.Progress
                     _seite = SeiteErstellen();
                 SeiteAktualisieren();
                 INavigation navigation = Application.Current?.MainPage?.Navigation;
+                // Past the Shell's own navigation, which treats a modal page as leaving the shown page
+                // (Disappearing, and Appearing again on pop); a dialog on Android never does that.
+                if (navigation is Xamarin.Forms.Internals.NavigationProxy proxy && proxy.Inner != null)
+                    navigation = proxy.Inner;
                 if (navigation != null && !navigation.ModalStack.Contains(_seite))
                 {
                     _navigation = navigation;
