@@ -1,5 +1,3 @@
-using System;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -8,17 +6,6 @@ namespace JallaTia.Tests
     /// <summary>Addresses: search, grouped institution, address with phone, SMS, mail and map (issue 12).</summary>
     public class AdressTests
     {
-        /// <summary>Shows the page until it contains the text (the search runs in the background).</summary>
-        internal static string ZeigenBis(AppTreiber app, string text, int timeoutMs = 20000)
-        {
-            var bis = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            string seite;
-            while (!(seite = app.Befehl("show")).Contains(text) && DateTime.UtcNow < bis)
-                Thread.Sleep(300);
-            Assert.Contains(text, seite);
-            return seite;
-        }
-
         [Fact]
         public async Task SucheListetTrefferUndAdresseZeigtNummernMailsUndWaehlt()
         {
@@ -27,13 +14,13 @@ namespace JallaTia.Tests
             app.Befehl("go //Adressverwaltung");
             app.Befehl("type Suche Lindenau");
 
-            string liste = ZeigenBis(app, "- Dr. Becker, Thomas | Lindenstraße 14 04177 Lindenau");
+            string liste = app.ZeigenBis("- Dr. Becker, Thomas | Lindenstraße 14 04177 Lindenau");
             Assert.Contains("- Schulze, Anna; Schulze, Jonas", liste);
             Assert.Contains("- Stadt Lindenau, Bauordnungsamt", liste);
             Assert.DoesNotContain("Keller", liste);
 
             app.Befehl("tap Dr. Becker, Thomas");
-            string adresse = ZeigenBis(app, "[frmAdresse]");
+            string adresse = app.ZeigenBis("[frmAdresse]");
             Assert.Contains("#lblBezeichnung1: Dr. Thomas Becker", adresse);
             Assert.Contains("- Lage | Lindenstraße 14 04177 Lindenau", adresse);
             Assert.Contains("- Telefon | privat: 0341 2233445", adresse);
@@ -56,16 +43,16 @@ namespace JallaTia.Tests
             using var app = u.AppStarten();
             app.Befehl("go //Adressverwaltung");
             app.Befehl("type Suche Bauordnungsamt");
-            ZeigenBis(app, "- Stadt Lindenau, Bauordnungsamt");
+            app.ZeigenBis("- Stadt Lindenau, Bauordnungsamt");
 
             app.Befehl("tap Stadt Lindenau, Bauordnungsamt");
-            string gruppe = ZeigenBis(app, "Seite: Stadt Lindenau, Bauordnungsamt");
+            string gruppe = app.ZeigenBis("Seite: Stadt Lindenau, Bauordnungsamt");
             Assert.Contains("- Herr Klaus Vogt | Sachgebietsleiter", gruppe);
             Assert.Contains("- Frau Petra Hahn | Sachbearbeiterin", gruppe);
             Assert.Contains("- Herr Stefan Ruhl | Planer", gruppe);
 
             app.Befehl("tap Petra Hahn");
-            Assert.Contains("- Telefon | Büro: 0341 1230-219", ZeigenBis(app, "[frmAdresse]"));
+            Assert.Contains("- Telefon | Büro: 0341 1230-219", app.ZeigenBis("[frmAdresse]"));
         }
 
         [Fact]
@@ -75,7 +62,7 @@ namespace JallaTia.Tests
             using var app = u.AppStarten();
             app.Befehl("go //Adressverwaltung");
             app.Befehl("type Suche Xyzzy");
-            string seite = ZeigenBis(app, "#lstErgebnis");
+            string seite = app.ZeigenBis("#lstErgebnis");
             Assert.DoesNotContain("  - ", seite);
 
             await u.Server.Anwendung.StopAsync();

@@ -33,6 +33,9 @@ namespace JallaTia.Tests
                 app.Befehl("type txtBeschreibung Grenzsteine gesetzt");
                 app.Befehl("back");
                 app.Befehl("tap btnMaterial");
+                // The page adds its first, empty row a moment after it appears.
+                for (int i = 0; i < 25 && !app.Befehl("show").Contains("#cmbMaterialAuswahl"); i++)
+                    System.Threading.Thread.Sleep(200);
                 app.Befehl("type cmbMaterialAuswahl Grenzstein");
                 app.Befehl("type 1 3");                       // the quantity picker of that row
                 app.Befehl("tap Hinzufügen");

@@ -13,7 +13,7 @@ namespace JallaTia.Tests
         {
             var app = u.AppStarten();
             app.Befehl("tap lblGeorgBenutzername");
-            EinrichtungTests.Warten(app, "[frmEinstellungen]");
+            app.ZeigenBis("[frmEinstellungen]");
             return app;
         }
 
@@ -81,6 +81,37 @@ namespace JallaTia.Tests
             Assert.Contains("NFC-Tag erstellen = (gesperrt)", app.Befehl("show"));
             Assert.Contains("[Bildschirm] gesperrt", app.Befehl("tap NFC-Tag erstellen"));
             Assert.False(File.Exists(Path.Combine(u.Home, "NFC", "Tag.txt")));
+        }
+
+        [Fact]
+        public async Task UpdatePrüfungBietetDasUpdateAusDemUpdateOrdnerAn()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = EinstellungenÖffnen(u);
+
+            app.Befehl("tap Nach Updates suchen");
+            app.WarteAuf("Sie verwenden die neueste Version");
+            app.Befehl("OK");
+
+            Directory.CreateDirectory(Path.Combine(u.Home, "Updates"));
+            File.WriteAllText(Path.Combine(u.Home, "Updates", "update.json"), "{\"versionName\": \"2.0.0\", \"apk\": \"jallatia.apk\"}");
+            File.WriteAllText(Path.Combine(u.Home, "Updates", "jallatia.apk"), "apk");
+            app.Befehl("tap Nach Updates suchen");
+            Assert.Contains("Möchten Sie das Update auf Version 2.0.0 installieren?", app.ZeigenBis("Update vorhanden"));
+            app.Befehl("tap Update herunterladen und installieren");
+            app.WarteAuf("[Gerät] Installieren:");
+        }
+
+        [Fact]
+        public async Task FingerabdruckSperreBleibtOhneSensorAus()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = EinstellungenÖffnen(u);
+
+            app.Befehl("tap Fingerabdruck-Sperre");
+
+            string seite = app.Befehl("show");
+            Assert.Contains("Fingerabdruck-Sperre\n      GsSwitch = aus", seite);
         }
     }
 }

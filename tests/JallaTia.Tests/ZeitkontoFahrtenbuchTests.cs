@@ -62,10 +62,8 @@ namespace JallaTia.Tests
             using var app = u.AppStarten();
             app.Befehl("tap Fahrtenbuch");
             app.WarteAuf("Fahrtenbuch nicht lizensiert");
-            Thread.Sleep(1000);
-            int meldungen = app.Ausgabe.Split("Fahrtenbuch nicht lizensiert").Length - 1;
-            for (int i = 0; i < meldungen; i++)
-                app.Befehl("OK");
+            app.Befehl("OK");
+            Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Fahrtenbuch nicht lizensiert"));
             ZeigenBis(app, s => s.Contains("[frmStechuhrShell]") && s.Contains("Zeiten*"));
         }
 

@@ -156,7 +156,12 @@ namespace Xamarin.Forms.Platform.Android
                     var inhalt = shell.CurrentItem?.CurrentItem?.CurrentItem;
                     if (inhalt != null)
                         ((IShellContentController)inhalt).GetOrCreateContent();
-                    return shell.CurrentPage;
+                    // Shell.CurrentPage names the top modal page while one is open; the Shell's own page is the
+                    // section's pushed page or its content (the modal pages are a chain of their own).
+                    var stapel = shell.CurrentItem?.CurrentItem?.Stack;
+                    if (stapel != null && stapel.Count > 1)
+                        return stapel[stapel.Count - 1];
+                    return inhalt != null ? ((IShellContentController)inhalt).Page : shell.CurrentPage;
                 case NavigationPage nav:
                     return nav.CurrentPage;
                 case FlyoutPage flyout:

@@ -603,7 +603,12 @@ namespace Xamarin.Forms.Platform.Android
             if (i < 0)
                 Fehler("nicht in der Auswahl: " + text);
             else
+            {
+                // As the picker's dialog does: focused while it is open, unfocused when it closes.
+                ((IVisualElementController)pk).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                 pk.SelectedIndex = i;
+                ((IVisualElementController)pk).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            }
         }
 
         static void PickerDialog(Picker pk)

@@ -98,7 +98,7 @@ namespace JallaTia.Forms.Auftrag
 
         protected override void OnDisappearing()
         {
-            base.OnDisappearing(); System.Console.WriteLine("DBG Disappearing " + Title + Environment.StackTrace);
+            base.OnDisappearing();
             // The handler is detached while hidden so a refresh on another page does not redraw
             // this one; OnAppearing attaches it again using the flag reset here.
             toolbar.AuftragAktualisiert -= this.AuftragAktualisiert;
@@ -113,7 +113,7 @@ namespace JallaTia.Forms.Auftrag
             {
                 log.TraceStart("OnAppearing");
 
-                base.OnAppearing(); System.Console.WriteLine("DBG Appearing " + Title);
+                base.OnAppearing();
 
                 if (!AuftragAktualisiertBereitsZugewiesen)
                 {
