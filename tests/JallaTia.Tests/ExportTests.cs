@@ -75,7 +75,7 @@ namespace JallaTia.Tests
         }
 
         [Fact]
-        public async Task AlterServerBekommtDieAufträgeEinzelnAlsStundensumme()
+        public async Task AlterServerBekommtDieAufträgeEinzelnAlsStundensummeMitTruppSchablone()
         {
             string daten = File.ReadAllText(Umgebung.Beispieldaten).Replace("\"Version\": \"26.1.1.1\"", "\"Version\": \"21.1.1.1\"");
             await using var u = await Umgebung.StartenAsync(daten);
@@ -83,12 +83,15 @@ namespace JallaTia.Tests
 
             using (var app = ExportSeite(u, false))
             {
+                app.Befehl("tap Mitarbeiterschablone");
+                app.Befehl("type cmbMitarbeiter1 Messtrupp 2");   // the crew template fills crew and vehicle
                 app.Befehl("tap checkZeitenAlsStundensumme");
                 app.Befehl("tap btnExport");
                 app.WarteAuf("2 Aufträge wurden exportiert.", 60000);
             }
 
-            Assert.Equal(new[] { "20250112 2:0 0", "20250207 1:45 0" }, u.Server.Speicher.Stundenzettel.Select(z => $"{z.Nr} {z.Stundenzettel.Stunden}:{z.Stundenzettel.Minuten} {z.Stundenzettel.Fahrstrecke.Strecke}"));
+            Assert.Equal(new[] { "20250112 2:0 0 pweber jkraus L-VB 303", "20250207 1:45 0 pweber jkraus L-VB 303" }, u.Server.Speicher.Stundenzettel.Select(z =>
+                $"{z.Nr} {z.Stundenzettel.Stunden}:{z.Stundenzettel.Minuten} {z.Stundenzettel.Fahrstrecke.Strecke} {z.Parameter["AußendienstTrupp_Mitarbeiter1"]} {z.Parameter["AußendienstTrupp_Mitarbeiter2"]} {z.Parameter["AußendienstTrupp_Fahrzeug"]}"));
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace JallaTia.Manager
                             // The backing field is set through SetProperty rather than the Auftrag
                             // setter, so the preview manager is not rebuilt for an order it just
                             // produced itself.
-                            SetProperty(ref _Auftrag, auftrag.Auftrag);
+                            SetProperty(ref _Auftrag, auftrag.Auftrag, nameof(Auftrag));
                         }
                         else
                         {
@@ -136,7 +136,7 @@ namespace JallaTia.Manager
                 }
                 else
                 {
-                    SetProperty(ref _Auftrag, auftrag.Auftrag);
+                    SetProperty(ref _Auftrag, auftrag.Auftrag, nameof(Auftrag));
                 }
 
                 // Releases the background reload. Exceptions other than EndOfFilterException
@@ -200,7 +200,7 @@ namespace JallaTia.Manager
                     // The preview manager learns of the full order first, then the field is set,
                     // so both hold the same reference.
                     await VorschauManager.UpdateAktuellerAuftragOhneUpdate(completeAuftrag);
-                    SetProperty(ref _Auftrag, completeAuftrag);
+                    SetProperty(ref _Auftrag, completeAuftrag, nameof(Auftrag));
                     log.Information("Kompletter Auftrag nachgeladen.");
                 }
             }
