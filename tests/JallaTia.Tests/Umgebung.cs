@@ -35,7 +35,7 @@ namespace JallaTia.Tests
             }
         }
 
-        public static async Task<Umgebung> StartenAsync(string datenJson = null, string token = "tok-mlindner-7f3a9c", string benutzer = "mlindner", string echtername = "Martin Lindner")
+        public static async Task<Umgebung> StartenAsync(string datenJson = null, string token = "tok-mlindner-7f3a9c", string benutzer = "mlindner", string echtername = "Martin Lindner", Action<string> dokumente = null)
         {
             var u = new Umgebung();
             string datei = Beispieldaten;
@@ -43,6 +43,8 @@ namespace JallaTia.Tests
             {
                 datei = Path.Combine(u.Home, "daten.json");
                 File.WriteAllText(datei, datenJson);
+                // The server reads the orders' documents from dokumente/<order number>/ beside its data file at start.
+                dokumente?.Invoke(Path.Combine(u.Home, "dokumente"));
             }
             u.Server = await GeorgServer.Program.StartenAsync(datei);
 

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using JallaTia.Data;
+using JallaTia.Data.Datenhaltung;
+using JallaTia.Data.Datenrücktransport;
+using JallaTia.Klassen.Stechuhr;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace JallaTia.Tests
+{
+    /// <summary>
+    /// The orders tab (issues 10 and 11): the order picked in the time clock, search, filter list, next/previous,
+    /// Stamm, Beteiligte, PostIt, DokEx, Emails, point list, Ablauf and notes with editing. Server: the sample data
+    /// with its first two orders, 20250112 (AufId 101) and 20250207 (102, locked by another user); 20250112 gets
+    /// two folders, files, an e-mail and a point list among its documents.
+    /// </summary>
+    public class AuftragTests
+    {
+        static async Task<Umgebung> UmgebungAsync()
+        {
+            var daten = JObject.Parse(File.ReadAllText(Umgebung.Beispieldaten));
+            var aufträge = (JArray)daten["Auftraege"];
+            while (aufträge.Count > 2)
+                aufträge.RemoveAt(2);
+            var u = await Umgebung.StartenAsync(daten.ToString(), dokumente: ordner =>
+            {
+                string nr = Path.Combine(ordner, "20250112");
+                Directory.CreateDirectory(Path.Combine(nr, "Pläne"));
+                Directory.CreateDirectory(Path.Combine(nr, "Schriftverkehr"));
+                File.WriteAllText(Path.Combine(nr, "Pläne", "Skizze.txt"), "Skizze");
+                File.WriteAllText(Path.Combine(nr, "Schriftverkehr", "Anschreiben.txt"), "Sehr geehrter Herr Becker,");
+                File.WriteAllText(Path.Combine(nr, "Vermessungsantrag.pdf"), "%PDF-1.4 Antrag");
+                File.WriteAllText(Path.Combine(nr, "Rueckfrage Becker.eml"), "Subject: Rueckfrage\n\nWann kommen Sie?");
+                File.WriteAllText(Path.Combine(nr, "Punkte.csv"), "Geo8PktList\n7;12.3758;51.3327\n8;12.3761;51.3329\n");
+            });
+
+            // Order 20250112 picked in the time clock as the program keeps it: saved in its folder and running on the timeline.
+            DATEN.Datenladen(u.Datenpfad);
+            using var server = new GEORG_Connect(u.Server.HttpAdresse, new HttpClientHandler());
+            server.SetUserToken(DATEN.Programmparameter.GeorgOnlineUserToken);
+            var a = await server.Auftragsverwaltung.GetKurzAuftragAsync("20250112");
+            a.Koordinate = a.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
+            await a.SpeichernAsync();
+            var zeitstrahl = new List<ZeitstrahlItem>
+            {
+                new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = a.AuftragsnummerIntern, Text = a.Auftragsnummer, StartZeit = TimeSpan.Parse("08:00") },
+            };
+            File.WriteAllBytes(Path.Combine(u.Datenpfad, "Stechuhr.json"), JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(zeitstrahl));
+            DATEN.Datenbank.Close();
+            DATEN.Programmparameter = null;
+            return u;
+        }
+
+        /// <summary>Shows the page until it contains the text (loading runs in the background).</summary>
+        static string Zeigt(AppTreiber app, string text)
+        {
+            var bis = DateTime.UtcNow.AddSeconds(30);
+            string seite;
+            while (!(seite = app.Befehl("show")).Contains(text))
+            {
+                if (DateTime.UtcNow > bis)
+                    throw new TimeoutException($"\"{text}\" erscheint nicht:\n{seite}");
+                Thread.Sleep(300);
+            }
+            return seite;
+        }
+
+        static AppTreiber AufträgeÖffnen(Umgebung u)
+        {
+            var app = u.AppStarten();
+            app.Befehl("go //Aufträge");
+            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+            return app;
+        }
+
+        [Fact]
+        public async Task ReiterZeigtGewähltenAuftragUndNummernsucheLädtDenAnderen()
+        {
+            await using var u = await UmgebungAsync();
+            using var app = AufträgeÖffnen(u);
+
+            string stamm = Zeigt(app, "#lblAuftragsarten: Teilungsvermessung");
+            Assert.Contains("Schlüssel für das Tor beim Nachbarn", stamm);
+            app.Befehl("go //Aufträge/Beteiligte");
+            string beteiligte = Zeigt(app, "- Dr. Becker, Thomas");
+            Assert.Contains("- Stadt Lindenau - Bauordnungsamt", beteiligte);
+
+            app.Befehl("type Suche 20250207");
+            Zeigt(app, "- Schulze, Anna; Schulze, Jonas");
+            app.Befehl("tap Schulze");
+            Zeigt(app, "[frmAdresse]");
+            app.Befehl("back");
+            app.Befehl("go //Aufträge/PostIt");
+            Zeigt(app, "Bauherr ist tagsüber nicht zu Hause");
+
+            // The toolbar: an order's code from the camera loads that order; Navigation shows it on the map.
+            EinrichtungTests.QrBild(u.Home, "auftrag", "DORRENIX\n4\n101\n\n250112");
+            app.Befehl("tap QR-Code scannen");
+            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+            app.Befehl("tap Navigation");
+            app.WarteAuf("[Gerät] Karte: ");
+        }
+
+        [Fact]
+        public async Task VolltextsucheFilterlisteUndWischen()
+        {
+            await using var u = await UmgebungAsync();
+            using var app = AufträgeÖffnen(u);
+
+            app.Befehl("type Suche #Lindenau");
+            app.WarteAuf("Dialog: " + Konstanten.Texte.Dialoge_Titel_Ergebnis);
+            app.WarteAuf("250112 - Teilungsvermessung");
+            app.Befehl("250207 - Gebäudeeinmessung");
+            Zeigt(app, "#lblGEORGAuftragsnummer: 250207");
+
+            app.Befehl("type Suche 99999999");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            Assert.Contains("#lblGEORGAuftragsnummer: 250207", app.Befehl("show"));
+
+            // The filter list runs the full-text filter on the search bar's text; its row opens that order.
+            app.Befehl("type Suche Lindenau");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            app.Befehl("tap Filterliste");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            string liste = Zeigt(app, "[frmAuftragsfilterListe]");
+            Assert.Contains("- 250112 | Teilungsvermessung | Dr. Becker, Thomas", liste);
+            app.Befehl("tap 250112");
+            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+
+            // Swiping the header moves through the default filter (open orders: 101, 102).
+            app.Befehl("swipe lblGEORGAuftragsnummer links");
+            Zeigt(app, "#lblGEORGAuftragsnummer: 250207");
+            app.Befehl("swipe lblGEORGAuftragsnummer links");
+            app.WarteAuf("[Gerät] Toast: Ende des aktuellen Auftragsfilters erreicht.");
+            app.Befehl("swipe lblGEORGAuftragsnummer rechts");
+            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+        }
+
+        [Fact]
+        public async Task OhneExternenZugriffSperrtDieRouteDenReiter()
+        {
+            var daten = JObject.Parse(File.ReadAllText(Umgebung.Beispieldaten));
+            daten["Konfiguration"]["JallaTiaServerExtern"] = false;
+            await using var u = await Umgebung.StartenAsync(daten.ToString());
+            using var app = u.AppStarten();
+
+            app.Befehl("go //Aufträge");
+            app.WarteAuf("nicht für den Externen-Zugriff");
+            app.Befehl("OK");
+            Assert.Contains("[frmStechuhrShell]", app.Befehl("show"));
+        }
+
+        [Fact]
+        public async Task DokExEmailsPunktlisteUndAblauf()
+        {
+            await using var u = await UmgebungAsync();
+            using var app = AufträgeÖffnen(u);
+
+            app.Befehl("go //Aufträge/DokEx");
+            string dokex = Zeigt(app, "- Pläne");
+            Assert.Contains("- Schriftverkehr", dokex);
+            Assert.Contains("- Vermessungsantrag.pdf", dokex);
+            Assert.DoesNotContain(".eml", dokex);
+
+            app.Befehl("tap Schriftverkehr");
+            Zeigt(app, "- Anschreiben.txt");
+            app.Befehl("tap Anschreiben.txt");
+            string pfad = app.WarteAuf("[Gerät] Datei öffnen: ").Substring("[Gerät] Datei öffnen: ".Length);
+            Assert.Equal("Sehr geehrter Herr Becker,", File.ReadAllText(pfad));
+            app.Befehl("back");
+
+            app.Befehl("tap Punkte.csv");
+            string punkte = Zeigt(app, "[frmGEO8PktLst]");
+            Assert.Contains("- 8 |", punkte);
+            app.Befehl("tap 7");
+            app.WarteAuf("[Gerät] Karte: 51.3327, 12.3758");
+            app.Befehl("back");
+
+            app.Befehl("go //Aufträge/Emails");
+            string mails = Zeigt(app, "- Rueckfrage Becker.eml");
+            Assert.DoesNotContain("Vermessungsantrag.pdf", mails);
+            Assert.DoesNotContain("Schriftverkehr", mails);
+
+            app.Befehl("go //Aufträge/Ablauf");
+            Zeigt(app, "Unterlagen angefordert");
+        }
+
+        [Fact]
+        public async Task NotizBearbeitenSpeichertAufDemServerGesperrterAuftragZeigtSperre()
+        {
+            await using var u = await UmgebungAsync();
+            using var app = AufträgeÖffnen(u);
+
+            app.Befehl("go //Aufträge/Notiz");
+            Zeigt(app, "Hund auf dem Grundstück!");
+            app.Befehl("tap bearbeiten");
+            Zeigt(app, "[frmAuftragsnotizenBearbeiten]");
+            app.Befehl("type txtNotizen Grenzsteine gefunden.");
+            app.Befehl("tap speichern");
+            var bis = DateTime.UtcNow.AddSeconds(20);
+            while (u.Server.Speicher.GetGeorgAuftrag(101).Notizen != "Grenzsteine gefunden." && DateTime.UtcNow < bis)
+                Thread.Sleep(200);
+            Assert.Equal("Grenzsteine gefunden.", u.Server.Speicher.GetGeorgAuftrag(101).Notizen);
+
+            // 20250207 is locked by Julia Kraus: the lock message, and the server's note stays.
+            string notizAlt = u.Server.Speicher.GetGeorgAuftrag(102).Notizen;
+            app.Befehl("type Suche 20250207");
+            app.Befehl("go //Aufträge/Notiz");
+            Zeigt(app, notizAlt);
+            app.Befehl("tap bearbeiten");
+            app.WarteAuf("Dialog: Auftrag gesperrt");
+            app.WarteAuf("Julia Kraus");
+            app.Befehl("OK");
+            Assert.DoesNotContain("[frmAuftragsnotizenBearbeiten]", app.Befehl("show"));
+            Assert.Equal(notizAlt, u.Server.Speicher.GetGeorgAuftrag(102).Notizen);
+        }
+    }
+}
