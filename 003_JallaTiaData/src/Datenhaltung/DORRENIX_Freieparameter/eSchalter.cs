@@ -1,8 +1,7 @@
 namespace JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter
 {
 	/// <summary>
-	/// The numbers are the stored keys. GefahreneStreckenBerechnen and
-	/// AußendienstTrupp_Mitarbeiter5 share 12, so they cannot be told apart.
+	/// The numbers are the stored keys.
 	/// </summary>
 	public enum eSchalter
 	{
