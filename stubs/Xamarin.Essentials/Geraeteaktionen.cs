@@ -83,9 +83,6 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
 
         public DateTimeOffset Timestamp { get; set; }
-
-        /// <summary>Horizontal accuracy in metres; null when unknown.</summary>
-        public double? Accuracy { get; set; }
     }
 
     public class Placemark

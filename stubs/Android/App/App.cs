@@ -232,20 +232,10 @@ namespace Android.App
 
         public virtual void OnDestroy() { }
 
-        public bool IstImVordergrund { get; private set; }
-
         public void StartForeground(int id, Notification notification)
         {
             ((NotificationManager)GetSystemService(NotificationService)).Notify(id, notification);
-            IstImVordergrund = true;
         }
-
-        public void StopForeground(bool removeNotification)
-        {
-            IstImVordergrund = false;
-        }
-
-        public void StopSelf() => Dienste.Beenden(GetType());
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -258,12 +248,6 @@ namespace Android.App
     {
         static readonly Dictionary<Type, Service> Laufende = new Dictionary<Type, Service>();
         static int _StartId;
-
-        /// <summary>The running service of this class, or null.</summary>
-        public static Service Laufend(Type klasse)
-        {
-            lock (Laufende) return Laufende.TryGetValue(klasse, out var s) ? s : null;
-        }
 
         internal static ComponentName Starten(Context context, Intent intent)
         {

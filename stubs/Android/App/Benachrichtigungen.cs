@@ -31,7 +31,6 @@ namespace Android.App
         public string Name { get; }
         public NotificationImportance Importance { get; set; }
         public NotificationVisibility LockscreenVisibility { get; set; }
-        public string Description { get; set; }
     }
 
     public class Notification : Java.Lang.Object

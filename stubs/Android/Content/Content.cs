@@ -70,7 +70,6 @@ namespace Android.Content
     {
         public ComponentName(Type klasse) { Klasse = klasse; }
         public Type Klasse { get; }
-        public string ClassName => Klasse.FullName;
     }
 
     [Flags]
@@ -89,7 +88,6 @@ namespace Android.Content
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionCall = "android.intent.action.CALL";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
@@ -106,7 +104,6 @@ namespace Android.Content
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 
         public Intent PutExtra(string name, string value)
         {
@@ -121,8 +118,6 @@ namespace Android.Content
         }
 
         public string GetStringExtra(string name) => Extras?.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => Extras != null && Extras.ContainsKey(name) ? Extras.GetInt(name) : defaultValue;
-        public bool HasExtra(string name) => Extras != null && Extras.ContainsKey(name);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -130,8 +125,6 @@ namespace Android.Content
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
     }
 
     /// <summary>The system services that 001 asks for, one instance each per process.</summary>
@@ -222,8 +215,6 @@ namespace Android.Content.Res
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2.625f;
-        public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 2160;
     }
 
     /// <summary>The resources of a context: its configuration and display metrics.</summary>

@@ -9,9 +9,6 @@ namespace Android.Gms.Common
     public class ConnectionResult : Java.Lang.Object
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
-        public const int ServiceVersionUpdateRequired = 2;
-        public const int ServiceDisabled = 3;
     }
 
     public class GoogleApiAvailabilityLight : Java.Lang.Object
@@ -96,10 +93,6 @@ namespace Android.Locations
 {
     public class LocationManager : Java.Lang.Object
     {
-        public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
-
-        public bool IsProviderEnabled(string provider) => provider == GpsProvider || provider == NetworkProvider;
     }
 }
 
@@ -117,16 +110,6 @@ namespace Firebase.Messaging
             if (string.IsNullOrEmpty(topic))
                 throw new ArgumentException("Topic must not be empty", nameof(topic));
             lock (_Themen) _Themen.Add(topic);
-        }
-
-        public void UnsubscribeFromTopic(string topic)
-        {
-            lock (_Themen) _Themen.Remove(topic);
-        }
-
-        internal bool Abonniert(string topic)
-        {
-            lock (_Themen) return _Themen.Contains(topic);
         }
     }
 }

@@ -30,7 +30,6 @@ namespace Android.OS
         public int GetInt(string key) => Werte.TryGetValue(key, out var w) && w is int i ? i : 0;
         public object Get(string key) => Werte.TryGetValue(key, out var w) ? w : null;
         public bool ContainsKey(string key) => Werte.ContainsKey(key);
-        public ICollection<string> KeySet() => Werte.Keys;
     }
 }
 

@@ -1,7 +1,6 @@
 // Stands in for Android.OS.Environment (external storage), Android.Net.Uri and Android.Media.MediaScannerConnection
-// (the media index of the device, kept per process).
+// (the media index of the device; the stand-in device has no gallery, so a scan only reports back).
 using System;
-using System.Collections.Generic;
 using Android.Content;
 
 namespace Android.OS
@@ -31,8 +30,6 @@ namespace Android.Media
     /// <summary>The media scanner: scanned files enter the device's media index (what a gallery or a PC over USB sees).</summary>
     public class MediaScannerConnection : Java.Lang.Object
     {
-        static readonly HashSet<string> Index = new HashSet<string>();
-
         public interface IOnScanCompletedListener
         {
             void OnScanCompleted(string path, Android.Net.Uri uri);
@@ -41,22 +38,7 @@ namespace Android.Media
         public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
         {
             foreach (var p in paths ?? Array.Empty<string>())
-            {
-                lock (Index)
-                {
-                    if (System.IO.File.Exists(p) || System.IO.Directory.Exists(p))
-                        Index.Add(p);
-                    else
-                        Index.Remove(p);
-                }
                 callback?.OnScanCompleted(p, Android.Net.Uri.FromFile(new Java.IO.File(p)));
-            }
-        }
-
-        /// <summary>Whether the path is in the media index.</summary>
-        public static bool IstIndiziert(string path)
-        {
-            lock (Index) return Index.Contains(path);
         }
     }
 }

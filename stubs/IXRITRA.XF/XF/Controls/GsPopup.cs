@@ -33,7 +33,7 @@ namespace IXRITRA.XF.Controls
             }
             _geschlossen = new TaskCompletionSource<bool>();
             _seite = new PopupSeite(this, modal) { Title = page?.Title, Content = this };
-            _navigation = Application.Current.MainPage.Navigation;
+            _navigation = Dialogseite.Vorbereiten(_seite);
             await _navigation.PushModalAsync(_seite, false);
             await _geschlossen.Task;
         }

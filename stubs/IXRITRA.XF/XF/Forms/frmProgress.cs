@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 
 namespace IXRITRA.XF.Forms.Progress
@@ -77,11 +78,7 @@ namespace IXRITRA.XF.Forms.Progress
                 if (_seite == null)
                     _seite = SeiteErstellen();
                 SeiteAktualisieren();
-                INavigation navigation = Application.Current?.MainPage?.Navigation;
-                // Past the Shell's own navigation, which treats a modal page as leaving the shown page
-                // (Disappearing, and Appearing again on pop); a dialog on Android never does that.
-                if (navigation is Xamarin.Forms.Internals.NavigationProxy proxy && proxy.Inner != null)
-                    navigation = proxy.Inner;
+                INavigation navigation = Dialogseite.Vorbereiten(_seite);
                 if (navigation != null && !navigation.ModalStack.Contains(_seite))
                 {
                     _navigation = navigation;
@@ -161,10 +158,7 @@ namespace IXRITRA.XF.Forms.Progress
                 btnAbbrechen.Clicked += (s, e) => Abbrechen();
                 inhalt.Children.Add(btnAbbrechen);
             }
-            var seite = new FortschrittSeite(this) { Content = inhalt };
-            // A dialog over the page, not a page of its own: the page below stays appeared.
-            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetModalPresentationStyle(seite.On<Xamarin.Forms.PlatformConfiguration.iOS>(), Xamarin.Forms.PlatformConfiguration.iOSSpecific.UIModalPresentationStyle.OverFullScreen);
-            return seite;
+            return new FortschrittSeite(this) { Content = inhalt };
         }
 
         private void Abbrechen()

@@ -533,8 +533,8 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
 
                                                     if (tmpNeuerAuftrag != null)
                                                     {
-                                                        // Coordinates from the server are converted to WGB
-                                                        // unless they are already in WGB. Missing or invalid
+                                                        // Coordinates from the server are converted to Geogr
+                                                        // unless they are already in Geogr. Missing or invalid
                                                         // coordinates are left alone.
                                                         if (tmpNeuerAuftrag.Koordinate != null && tmpNeuerAuftrag.Koordinate.istOKUndKoordinateVorhanden() && tmpNeuerAuftrag.Koordinate.Koordinatensystem != JallaTia.Data.Datenhaltung.Koordinate.KoordSystem.Geogr)
                                                         {
