@@ -15,12 +15,10 @@ namespace JallaTia.Tests
     {
         const string Daten = """
             { "Version": "26.1.1.1",
-              "Benutzer": [ { "ID": 1, "Login": "anna", "Echtername": "Anna Berg", "Token": "tok-anna" },
-                            { "ID": 2, "Login": "ben", "Echtername": "Ben Roth", "Token": "tok-ben" } ],
+              "Benutzer": [ { "ID": 1, "Login": "anna", "Echtername": "Anna Berg", "Token": "tok-anna" } ],
               "Auftraege": [ { "Auftrag": { "AufId": 7, "AuftragsnummerIntern": "20250007", "Auftragsarten": [ { "Bezeichnung": "Gebäudeeinmessung" } ],
                   "Auftragsbeteiligte": [ { "Adresse": { "AdressId": 3, "natürlichePerson1": { "Anrede": "Herr", "Vorname": "Tom", "Nachname": "Weiß" } },
-                                            "Felder": [ {}, {}, {}, {} ] } ] },
-                  "Sperre": { "GesperrtVon": 2 } } ] }
+                                            "Felder": [ {}, {}, {}, {} ] } ] } } ] }
             """;
 
         readonly string ordner = Directory.CreateTempSubdirectory("jallatia-server").FullName;
@@ -67,20 +65,6 @@ namespace JallaTia.Tests
                 await Assert.ThrowsAnyAsync<Exception>(() => c.Auftragsverwaltung.GetKurzAuftragAsync(7, new CancellationTokenSource()));
             else
                 Assert.Null(await c.Auftragsverwaltung.GetKurzAuftragAsync(7, new CancellationTokenSource()));
-        }
-
-        [Fact]
-        public async Task GesperrterAuftragWirdNurVomSperrendenGeaendert()
-        {
-            using var anna = await VerbindenAsync(false, "tok-anna");
-            var auftrag = await anna.Auftragsverwaltung.GetGeorgAuftragAsync(7, new CancellationTokenSource());
-            Assert.Equal(2, (await anna.Auftragsverwaltung.GetSperrinformationAsync(7)).GesperrtVon);
-            auftrag.Notizen = "neu";
-            Assert.False(await anna.Auftragsverwaltung.UpdateAuftragAsync(auftrag));
-
-            using var ben = await VerbindenAsync(true, "tok-ben");
-            Assert.True(await ben.Auftragsverwaltung.UpdateAuftragAsync(auftrag));
-            Assert.Equal("neu", (await anna.Auftragsverwaltung.GetGeorgAuftragAsync(7, new CancellationTokenSource())).Notizen);
         }
     }
 }

@@ -81,8 +81,6 @@ namespace Android.App
             _Context = this;
         }
 
-        public override Context ApplicationContext => this;
-
         public virtual void OnCreate() { }
 
         public virtual void OnTerminate() { }
@@ -133,10 +131,6 @@ namespace Android.App
         }
         ScreenOrientation _Ausrichtung = ScreenOrientation.Unspecified;
 
-        public int ThemeId { get; private set; }
-
-        public bool IsFinishing { get; private set; }
-
         public override Resources Resources
             => _Ueberschreibung != null ? (_UeberschriebeneResources ??= new Resources(_Ueberschreibung)) : base.Resources;
         Resources _UeberschriebeneResources;
@@ -148,7 +142,7 @@ namespace Android.App
             _Ueberschreibung = overrideConfiguration;
         }
 
-        public virtual void SetTheme(int resid) { ThemeId = resid; }
+        public virtual void SetTheme(int resid) { }
 
         public Application Application => Application.Context as Application;
 
@@ -171,7 +165,6 @@ namespace Android.App
 
         public virtual void Finish()
         {
-            IsFinishing = true;
             Aktivitaeten.Beendet(this);
         }
 

@@ -21,8 +21,6 @@ namespace Android.Content
 
         public virtual Context BaseContext => null;
 
-        public virtual Context ApplicationContext => Application.Context;
-
         public virtual object GetSystemService(string name) => Systemdienste.Holen(name);
 
         public virtual Context CreateConfigurationContext(Configuration overrideConfiguration)

@@ -8,11 +8,8 @@ namespace Android.Runtime
     /// <summary>Resource ids are compiled constants here; nothing needs updating at run time.</summary>
     public static class ResourceIdManager
     {
-        public static bool Aktualisiert { get; private set; }
-
         public static void UpdateIdValues()
         {
-            Aktualisiert = true;
         }
     }
 }
