@@ -12,12 +12,6 @@ namespace JallaTia.Droid {
 		
 		public partial class Style {
 			
-			// aapt resource value: 0x7F110000
-			public const int MainTheme = 2131820544;
-			
-			// aapt resource value: 0x7F110001
-			public const int StartPage = 2131820545;
-			
 			static Style() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
