@@ -5,6 +5,8 @@ using JallaTia.Converter;
 using JallaTia.Data;
 using JallaTia.Forms.Stechuhr.Auftrag;
 
+using Serilog;
+
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -33,6 +35,10 @@ namespace JallaTia
             string datenpfad = Path.Combine(FileSystem.AppDataDirectory, "DORRENIX");
             Directory.CreateDirectory(datenpfad);
             DATEN.Datenladen(datenpfad);
+            Log.Logger = new LoggerConfiguration()
+                .Enrich.FromLogContext()
+                .WriteTo.File(Path.Combine(DATEN.GetLogPfad(), "JallaTia-.log"), rollingInterval: RollingInterval.Day)
+                .CreateLogger();
             // Die Stechuhr liegt in derselben Datenbank.
             Klassen.Stechuhr.Stechuhr.Instanz.Ersteinrichtung(datenpfad);
 

@@ -42,8 +42,6 @@ namespace JallaTia.Tests
         public async Task DiagnosedatenPaketEnthältDatenbankUndLog()
         {
             await using var u = await Umgebung.StartenAsync();
-            Directory.CreateDirectory(Path.Combine(u.Datenpfad, "Log"));
-            File.WriteAllText(Path.Combine(u.Datenpfad, "Log", "JallaTia.log"), "Protokoll");
             using var app = EinstellungenÖffnen(u);
 
             app.Befehl("tap Diagnosedaten senden (einfach)");
@@ -52,8 +50,13 @@ namespace JallaTia.Tests
 
             string paket = Directory.GetFiles(Path.Combine(u.Home, "Postausgang"), "*.zip", SearchOption.AllDirectories).Single();
             using var zip = ZipFile.OpenRead(paket);
-            var namen = zip.Entries.Select(e => e.FullName).ToList();
-            Assert.Equal(new[] { "Datenbank.liteDB", "Log/JallaTia.log", "Systeminformationen.txt" }, namen.OrderBy(n => n));
+            var namen = zip.Entries.Select(e => e.FullName).OrderBy(n => n).ToList();
+            Assert.Equal(3, namen.Count);
+            Assert.Equal("Datenbank.liteDB", namen[0]);
+            Assert.Matches(@"^Log/JallaTia-\d{8}\.log$", namen[1]);
+            Assert.Equal("Systeminformationen.txt", namen[2]);
+            using (var protokoll = new StreamReader(zip.GetEntry(namen[1]).Open()))
+                Assert.Contains("[INF] Rufe frmEinstellungen auf.", protokoll.ReadToEnd());
             using var info = new StreamReader(zip.GetEntry("Systeminformationen.txt").Open());
             Assert.Contains("Nutzer: Martin Lindner", info.ReadToEnd());
         }
