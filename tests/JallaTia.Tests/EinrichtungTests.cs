@@ -43,12 +43,16 @@ namespace JallaTia.Tests
         [Fact]
         public async Task EinrichtungsQrCodeHoltDieKonfigurationUndZeigtAppShell()
         {
-            await using var server = await GeorgServer.Program.StartenAsync(Umgebung.Beispieldaten);
+            // The sample data hold no licence id; this user's configuration carries one, which opens the GPS tracker.
             string home = Directory.CreateTempSubdirectory("jallatia-einrichtung").FullName;
+            string daten = Path.Combine(home, "daten.json");
+            File.WriteAllText(daten, File.ReadAllText(Umgebung.Beispieldaten).Replace("\"Lizenznehmer\": ", "\"LizenzID\": \"LIZ-4711\", \"Lizenznehmer\": "));
+            await using var server = await GeorgServer.Program.StartenAsync(daten);
             QrBild(home, "einrichtung", $"GTGE\n2\n\ntok-mlindner-7f3a9c\nmlindner\nMartin Lindner\n{server.HttpAdresse}\n");
             using (var app = AppTreiber.Starten(home))
             {
                 app.Befehl("tap QR-Code");
+                app.WarteAuf("[Gerät] Benachrichtigung: GEORG: - Hintergrund GPS-Positionierung aktiv -");
                 string seite = Warten(app, "Flyout:");
                 Assert.Contains("#lblGeorgBenutzername: Martin Lindner", seite);
                 Assert.Contains("#lblLizenznehmer: Vermessungsbüro Lindner & Partner", seite);
@@ -59,7 +63,7 @@ namespace JallaTia.Tests
             {
                 Assert.Equal("tok-mlindner-7f3a9c", DATEN.Programmparameter.GeorgOnlineUserToken);
                 Assert.Equal(server.HttpAdresse, DATEN.Programmparameter.JallaTiaServer);
-                Assert.Equal("VB-LP-0815", DATEN.Programmparameter.Lizenz.LizenzID);
+                Assert.Equal("LIZ-4711", DATEN.Programmparameter.Lizenz.LizenzID);
             }
             finally
             {
