@@ -54,6 +54,14 @@ namespace JallaTia
         }
 
         /// <summary>
+        /// Zurück im Vordergrund, etwa nach Office Lens: neue Scans kommen in die Fotos des Auftrags.
+        /// </summary>
+        protected override void OnResume()
+        {
+            Klassen.OfficeLensImporter.Current.DoAutoImport();
+        }
+
+        /// <summary>
         /// Zeigt AppShell als Hauptseite.
         /// </summary>
         public void AppShellStarten()

@@ -284,6 +284,7 @@ namespace JallaTia
             public const string TBI_Löschen = "Löschen";
             public const string TBI_Mitarbeiterschablone = "Mitarbeiterschablone";
             public const string TBI_Navigation = "Navigation";
+            public const string TBI_OfficeLens = "Office Lens";
             public const string TBI_QrCodeScannen = "QR-Code scannen";
             public const string TBI_RESET = "Zurücksetzen";
 

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace JallaTia.Tests
 {
-    /// <summary>Order detail from the time clock: times, material, photos, companion app (issue 8).</summary>
+    /// <summary>Order detail from the time clock: times, material, photos (Office Lens, delete), companion app (issues 8, 21).</summary>
     public class AuftragsdetailTests
     {
         [Fact]
@@ -22,6 +22,8 @@ namespace JallaTia.Tests
             await TagAnlegenAsync(u, ("20250112", "08:00", "10:00"));
             Directory.CreateDirectory(Path.Combine(u.Home, "Kamera"));
             File.WriteAllBytes(Path.Combine(u.Home, "Kamera", "IMG_1.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            Directory.CreateDirectory(Path.Combine(u.Home, "Apps"));
+            File.WriteAllText(Path.Combine(u.Home, "Apps", "com.microsoft.office.officelens"), "");
 
             using (var app = u.AppStarten())
             {
@@ -43,6 +45,14 @@ namespace JallaTia.Tests
                 app.Befehl("back");
                 app.Befehl("tap btnPhoto");
                 app.Befehl("tap Foto");
+                app.Befehl("tap Foto");
+                // Office Lens comes to the front; back closes it and the photo page is there again.
+                Assert.Contains("[Gerät] App starten: com.microsoft.office.officelens", app.Befehl("tap Office Lens"));
+                app.Befehl("back");
+                Assert.Contains("Seite: Fotos [frmGalleryEssentials]", app.ZeigenBis("- DORRENIX-250112_2.jpg"));
+                app.Befehl("tap DORRENIX-250112_2.jpg > Löschen");
+                string fotos = app.ZeigenBis("- DORRENIX-250112.jpg");
+                Assert.DoesNotContain("DORRENIX-250112_2.jpg", fotos);
                 app.Befehl("back");
                 string seite = app.Befehl("show");
                 Assert.Contains("#btnPhoto: Fotos (1)", seite);
@@ -59,6 +69,7 @@ namespace JallaTia.Tests
                 Assert.Equal("Grenzsteine gesetzt", auftrag.TIM_Stundenzettel.TIM_Tätigkeit_Bemerkung);
                 Assert.Equal(new[] { "Grenzstein 3", "Grenzbolzen 1" }, auftrag.TIM_Stundenzettel.MaterialVerbrauche.MaterialVerbrauche.Select(m => m.MaterialSchlussel + " " + m.Anzahl));
                 Assert.Single(Directory.GetFiles(auftrag.FotoPfad, "*.jpg"));
+                Assert.Single(Directory.GetFiles(Path.Combine(auftrag.FotoPfad, "Papierkorb"), "DORRENIX-250112_2_*.jpg"));
             }
             finally { DATEN.Datenbank.Close(); }
         }

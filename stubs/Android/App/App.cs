@@ -107,7 +107,7 @@ namespace Android.App
         }
     }
 
-    /// <summary>An activity with the lifecycle Android drives: create, start, resume, new intents.</summary>
+    /// <summary>An activity with the lifecycle Android drives: create, start, resume, pause, new intents.</summary>
     public class Activity : ContextWrapper
     {
         Configuration _Ueberschreibung;
@@ -180,7 +180,18 @@ namespace Android.App
         internal void LebenszyklusPausieren() => OnPause();
         internal void LebenszyklusBeenden() { OnStop(); OnDestroy(); }
         internal void NeuerIntent(Intent intent) => OnNewIntent(intent);
-        internal void ZurueckGedrueckt() => OnBackPressed();
+
+        // The back button goes to the app in front: another app that ours started closes, and ours resumes.
+        internal void ZurueckGedrueckt()
+        {
+            if (Aktivitaeten.AndereAppVorn)
+            {
+                Aktivitaeten.AndereAppVorn = false;
+                LebenszyklusFortsetzen();
+            }
+            else
+                OnBackPressed();
+        }
     }
 
     /// <summary>The running activities; StartActivity of the running one hands it the new intent.</summary>
@@ -189,6 +200,16 @@ namespace Android.App
         public static Activity Aktuelle { get; internal set; }
 
         public static event EventHandler<Activity> AktivitaetBeendet;
+
+        /// <summary>True while another app that ours started is in front.</summary>
+        public static bool AndereAppVorn { get; internal set; }
+
+        /// <summary>Another app comes to the front: Android pauses the running activity.</summary>
+        public static void AndereAppStarten()
+        {
+            AndereAppVorn = true;
+            Aktuelle?.LebenszyklusPausieren();
+        }
 
         internal static void Starten(Intent intent)
         {

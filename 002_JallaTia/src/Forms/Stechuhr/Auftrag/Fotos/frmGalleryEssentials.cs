@@ -17,7 +17,8 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Fotos
 {
     /// <summary>
     /// Photos of the current time clock order. Lists the photos in the order's photo folder, takes
-    /// new ones with the camera and imports files (ImportFoto) into that folder.
+    /// new ones with the camera, starts Office Lens, imports files (ImportFoto) into that folder and
+    /// moves a deleted photo into its Papierkorb.
     /// </summary>
     public class frmGalleryEssentials : ContentPage
     {
@@ -37,6 +38,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Fotos
             {
                 Konstanten.JoinableTaskFactory.RunAsync(async () => await FotoAufnehmenAsync());
             }));
+            ToolbarItems.Add(new ToolbarItem(Konstanten.Texte.TBI_OfficeLens, null, () => OfficeLensImporter.Current.OfficeLensStarten()));
 
             lstFotos = new ListView
             {
@@ -45,6 +47,13 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Fotos
                     var cell = new ImageCell();
                     cell.SetBinding(ImageCell.ImageSourceProperty, nameof(DORRENIX_Auftrags_Foto.Pfad));
                     cell.SetBinding(TextCell.TextProperty, nameof(DORRENIX_Auftrags_Foto.Name));
+                    var löschen = new MenuItem { Text = Konstanten.Texte.TBI_Löschen, IsDestructive = true };
+                    löschen.Clicked += (s, e) =>
+                    {
+                        ((DORRENIX_Auftrags_Foto)löschen.BindingContext).InDenPapierkorbVerschieben();
+                        FotosZeigen();
+                    };
+                    cell.ContextActions.Add(löschen);
                     return cell;
                 })
             };
@@ -75,7 +84,12 @@ namespace JallaTia.Forms.Stechuhr.Auftrag.Fotos
                 log.Information("Foto importieren {0} -> {1}", datei, ziel);
                 File.Copy(datei, ziel);
             }
-            FotoItms = auftrag.GetFotos(false);
+            FotosZeigen();
+        }
+
+        private void FotosZeigen()
+        {
+            FotoItms = DORRENIXStechuhrmanager.AktuellerAuftrag.GetFotos(false);
             lstFotos.ItemsSource = FotoItms.ToList();
             GridButtonListe.Instanz?.FotosZählen();
         }
