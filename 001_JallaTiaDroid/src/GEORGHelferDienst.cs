@@ -75,7 +75,6 @@ namespace JallaTia.Droid
         /// </summary>
         public void TelefonierenBenachrichtiung(string Name, string Nummer)
         {
-            KonstantenUndFunktionen.BenachrichtigungsKanäleErstellen();
             var intent = new Intent(MainActivity.Instanz, typeof(MainActivity));
             intent.PutExtra("anruf", Nummer);
             intent.SetFlags(ActivityFlags.SingleTop);

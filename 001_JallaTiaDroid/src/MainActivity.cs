@@ -190,6 +190,7 @@ namespace JallaTia.Droid
                 // Runs after LoadApplication so the shared app and its parameters exist before
                 // topics are subscribed.
                 KonstantenUndFunktionen.MitPlayServiceVerbinden();
+                KonstantenUndFunktionen.BenachrichtigungsKanäleErstellen();
 
                 // A launching intent carrying an "anruf" extra starts a call to that value once
                 // the app is loaded.

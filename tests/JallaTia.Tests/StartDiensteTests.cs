@@ -10,7 +10,7 @@ using Xunit;
 
 namespace JallaTia.Tests
 {
-    /// <summary>The Android side (issue 15): GPS foreground service through the platform service, call extra at launch.</summary>
+    /// <summary>The Android side (issues 15, 22): GPS foreground service through the platform service, call extra at launch, call messages.</summary>
     public class StartDiensteTests : IDisposable
     {
         readonly string home = Directory.CreateTempSubdirectory("jallatia-dienste").FullName;
@@ -64,6 +64,23 @@ namespace JallaTia.Tests
             using var app = AppTreiber.Starten(null, "--extra", "anruf=0123 456");
 
             Assert.Contains("[Gerät] Telefon: 0123 456", app.Ausgabe);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task PushNachrichtAnDenBenutzerWirdZurAnrufBenachrichtigung()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = u.AppStarten();
+            string ordner = Directory.CreateDirectory(Path.Combine(u.Home, "Firebase")).FullName;
+            File.WriteAllText(Path.Combine(ordner, "niemand.json"), "{\"Name\":\"Niemand\",\"Nummer\":\"0000\"}");
+            // Written beside and moved in, so that the message appears whole.
+            File.WriteAllText(Path.Combine(ordner, "neu"), "{\"Name\":\"Büro Lindner\",\"Nummer\":\"0351 4711\"}");
+            File.Move(Path.Combine(ordner, "neu"), Path.Combine(ordner, "tok-mlindner-7f3a9c.json"));
+
+            app.WarteAuf("[Gerät] Benachrichtigung: Büro Lindner: 0351 4711");
+            Assert.False(File.Exists(Path.Combine(ordner, "tok-mlindner-7f3a9c.json")));
+            Assert.True(File.Exists(Path.Combine(ordner, "niemand.json")));
+            Assert.DoesNotContain("Niemand", app.Ausgabe);
         }
     }
 }

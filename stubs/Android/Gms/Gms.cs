@@ -1,8 +1,14 @@
 // Stands in for Google Play services (Android.Gms.Common, .Common.Apis, .Location), Android.Locations and Firebase
-// Messaging: the stand-in device has Play services; a client connects on the main loop and reports back.
+// Messaging: the stand-in device has Play services; a client connects on the main loop and reports back. Push
+// messages of subscribed topics come from files in the device storage (Firebase/<topic>.json).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
 using Android.Content;
+using Android.OS;
 
 namespace Android.Gms.Common
 {
@@ -98,10 +104,16 @@ namespace Android.Locations
 
 namespace Firebase.Messaging
 {
-    /// <summary>Topic subscriptions of the app; the stand-in has no push server, so it only keeps them.</summary>
+    /// <summary>
+    /// Topic subscriptions of the app. The push server is the device storage: while the app runs, a file
+    /// Firebase/&lt;topic&gt;.json ({"Name": ..., "Nummer": ...}) of a subscribed topic is removed and its data handed,
+    /// as Android does, to the service that the app registers for the messaging event.
+    /// </summary>
     public class FirebaseMessaging : Java.Lang.Object
     {
+        const string Nachrichtenereignis = "com.google.firebase.MESSAGING_EVENT";
         readonly HashSet<string> _Themen = new HashSet<string>();
+        string _Ordner;
 
         public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
 
@@ -109,7 +121,66 @@ namespace Firebase.Messaging
         {
             if (string.IsNullOrEmpty(topic))
                 throw new ArgumentException("Topic must not be empty", nameof(topic));
-            lock (_Themen) _Themen.Add(topic);
+            lock (_Themen)
+            {
+                if (_Ordner == null)
+                {
+                    _Ordner = Xamarin.Essentials.Geraetespeicher.Ordner("Firebase");
+                    Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(500), Zustellen);
+                }
+                _Themen.Add(topic);
+            }
         }
+
+        bool Zustellen()
+        {
+            string[] themen;
+            lock (_Themen) themen = _Themen.ToArray();
+            foreach (var thema in themen)
+            {
+                string datei = Path.Combine(_Ordner, thema + ".json");
+                if (!File.Exists(datei))
+                    continue;
+                var daten = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(datei));
+                File.Delete(datei);
+                // The app's registration: a [Service] with an intent filter for the messaging event.
+                var dienst = Assembly.GetEntryAssembly()?.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ServiceAttribute>() != null
+                    && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Nachrichtenereignis)));
+                if (dienst == null)
+                    continue;
+                var intent = new Intent(Nachrichtenereignis) { Component = new ComponentName(dienst) };
+                foreach (var wert in daten)
+                    intent.PutExtra(wert.Key, wert.Value);
+                Application.Context.StartService(intent);
+            }
+            return true;
+        }
+    }
+
+    /// <summary>A received message: its data.</summary>
+    public class RemoteMessage : Java.Lang.Object
+    {
+        public RemoteMessage(Bundle bundle)
+        {
+            Data = bundle.Werte.ToDictionary(p => p.Key, p => p.Value as string);
+        }
+
+        public IDictionary<string, string> Data { get; }
+    }
+
+    /// <summary>The app's push receiver: each start hands the intent's message to OnMessageReceived.</summary>
+    public class FirebaseMessagingService : Service
+    {
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            OnMessageReceived(new RemoteMessage(intent.Extras ?? new Bundle()));
+            return StartCommandResult.NotSticky;
+        }
+
+        public virtual void OnMessageReceived(RemoteMessage message)
+        {
+        }
+
+        public override IBinder OnBind(Intent intent) => null;
     }
 }
