@@ -138,16 +138,6 @@ namespace Xamarin.Essentials
         }
     }
 
-    /// <summary>
-    /// Geocoding (Android build: the platform's Geocoder, a service on the internet). This device has no geocoding
-    /// service, so no address is found: the result is empty, as the Geocoder answers for an unknown address.
-    /// </summary>
-    public static class Geocoding
-    {
-        public static Task<System.Collections.Generic.IEnumerable<Location>> GetLocationsAsync(string address)
-            => Task.FromResult(Enumerable.Empty<Location>());
-    }
-
     public enum BrowserLaunchMode
     {
         SystemPreferred,

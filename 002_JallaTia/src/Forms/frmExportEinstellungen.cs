@@ -1042,9 +1042,8 @@ namespace JallaTia.Forms
                     }
                 }
 
-                // In photo-only mode a job without photos ends the loop as a failure, so the whole
-                // export fails. The button is disabled for that case only when no job has photos.
-                if (ergebnis || (ZeitenExportieren == false && lstFotos.Any()))
+                // In photo-only mode a job without photos has nothing to send and passes.
+                if (ergebnis || ZeitenExportieren == false)
                 {
 
                     if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(auftrag.Auftragsnummer))

@@ -793,14 +793,17 @@ namespace JallaTia.Data.Datenrücktransport
             {
                 logger.TraceStart();
 
+                DORRENIX_Auftrag? r;
                 if (gc.RpcModus)
                 {
-                    return await gc.jsonRpcClient.AuftragsverwaltungKanal.GetKurzAuftragAsync(AuftragsNr, gc.rpcAnfrageHeader).WithCancellation(tokenSource.Token);
+                    r = await gc.jsonRpcClient.AuftragsverwaltungKanal.GetKurzAuftragAsync(AuftragsNr, gc.rpcAnfrageHeader).WithCancellation(tokenSource.Token);
                 }
                 else
                 {
-                    return await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV2, "auftrag/'" + AuftragsNr, tokenSource);
+                    r = await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV2, "auftrag/'" + AuftragsNr, tokenSource);
                 }
+                r?.After_DeserializeObject();
+                return r;
             }
 
             public async Task<DORRENIX_Auftrag?> GetKurzAuftragAsync(string AuftragsNr)
@@ -841,14 +844,17 @@ namespace JallaTia.Data.Datenrücktransport
             {
                 logger.TraceStart();
 
+                DORRENIX_Auftrag? r;
                 if (gc.RpcModus)
                 {
-                    return await gc.jsonRpcClient.AuftragsverwaltungKanal.GetKurzAuftragAsync(AufId, gc.rpcAnfrageHeader).WithCancellation(tokenSource.Token);
+                    r = await gc.jsonRpcClient.AuftragsverwaltungKanal.GetKurzAuftragAsync(AufId, gc.rpcAnfrageHeader).WithCancellation(tokenSource.Token);
                 }
                 else
                 {
-                    return await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV2, "auftrag/" + AufId.ToString(), tokenSource);
+                    r = await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV2, "auftrag/" + AufId.ToString(), tokenSource);
                 }
+                r?.After_DeserializeObject();
+                return r;
             }
 
             /// <summary>
@@ -859,19 +865,20 @@ namespace JallaTia.Data.Datenrücktransport
                 logger.TraceStart();
                 try
                 {
+                    DORRENIX_Auftrag? r;
                     if (gc.RpcModus)
                     {
-                        return await gc.jsonRpcClient.AuftragsverwaltungKanal.GetGeorgAuftragAsync(AufId, gc.rpcAnfrageHeader).WithCancellation(tokenSource.Token);
+                        r = await gc.jsonRpcClient.AuftragsverwaltungKanal.GetGeorgAuftragAsync(AufId, gc.rpcAnfrageHeader).WithCancellation(tokenSource.Token);
                     }
                     else
                     {
 
                         // The query asks for process data, parcels and DokEx entries in one
-                        // request. After_DeserializeObject runs only on this HTTP path.
-                        var r = await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV3, "auftrag/" + AufId.ToString() + "?MitAblaufdaten=true&MitFlurstuecke=true&MitDokEx=true", tokenSource);
-                        r?.After_DeserializeObject();
-                        return r;
+                        // request.
+                        r = await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV3, "auftrag/" + AufId.ToString() + "?MitAblaufdaten=true&MitFlurstuecke=true&MitDokEx=true", tokenSource);
                     }
+                    r?.After_DeserializeObject();
+                    return r;
                 }
                 catch (Exception ex)
                 {

@@ -77,6 +77,9 @@ namespace Xamarin.Forms.Platform.Android
             {
                 _Angemeldet = p;
                 p.DialogGeoeffnet += DialogZeigen;
+                // A dialog opened before this first idle tick is printed now.
+                if (p.OffenerDialog != null)
+                    DialogZeigen(p.OffenerDialog);
             }
             p?.Aktualisieren();
             double seitBefehl = (DateTime.UtcNow - _BefehlSeit).TotalMilliseconds;

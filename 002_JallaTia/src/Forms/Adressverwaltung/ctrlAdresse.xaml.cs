@@ -224,6 +224,7 @@ namespace JallaTia.Forms.Adressverwaltung
                         BezeichungsListe.Add(NP2.EinzeiligeSchreibweise2);
                         break;
                     case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.juristischePerson:
+                    case DORRENIX_Adresse.DORRENIX_Adresse.eAdressArt.AnsprechpartnerInstitution:
                         string TempNP1 = adr.JuristischePerson.GetNatürlichePerson();
                         if (!string.IsNullOrWhiteSpace(TempNP1))
                         {

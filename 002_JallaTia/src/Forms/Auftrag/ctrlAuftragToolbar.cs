@@ -227,10 +227,8 @@ namespace JallaTia.Forms.Auftrag
 								//nur, wenn GeorgRS die entsprechende Version hat...
 								if ((await Konstanten.GeorgRS.VersionAsync(tokenSource)) >= new Version(20, 11, 16, 001))
 								{
-									// The query is read through the page's singleton toolbar, not
-									// this instance's handler, so both must refer to the same
-									// search handler.
-									var Query = frmAuftrag.Instanz.toolbar.txtSuchHandler.Query;
+									// The query is this page's own search text.
+									var Query = txtSuchHandler.Query;
 
 									// The filter runs only for a query longer than three
 									// characters; null, empty or short queries show the "no search

@@ -489,6 +489,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 						result = this.natürlichePerson1.EinzeiligeSchreibweise;
 						break;
 					case eAdressArt.juristischePerson:
+					case eAdressArt.AnsprechpartnerInstitution:
 						result = this.JuristischePerson.Bezeichnung1;
 						// Trim throws when Bezeichnung2 or Bezeichnung3 is null.
 						if ((JuristischePerson.Bezeichnung2.Trim() ?? "") != (string.Empty ?? ""))

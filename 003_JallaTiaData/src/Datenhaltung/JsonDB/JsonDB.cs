@@ -47,7 +47,7 @@ namespace JallaTia.Data.Datenhaltung.JsonDB
 
         /// <summary>
         /// Tries System.Text.Json first; on any failure it logs and falls back to Newtonsoft with
-        /// tolerant converters.
+        /// tolerant converters. Either way the after-deserialisation hook runs on the result.
         /// </summary>
         public static T FromByte<T>(ref byte[] b)
         {
@@ -64,7 +64,9 @@ namespace JallaTia.Data.Datenhaltung.JsonDB
 
                 using (MemoryStream ms = new MemoryStream(b))
                 {
-                    return System.Text.Json.JsonSerializer.Deserialize<T>(ms, options);
+                    T gelesen = System.Text.Json.JsonSerializer.Deserialize<T>(ms, options);
+                    (gelesen as After_Json_DeserializeObject)?.After_DeserializeObject();
+                    return gelesen;
                 }
 
                
@@ -83,8 +85,6 @@ namespace JallaTia.Data.Datenhaltung.JsonDB
             settings.Add(new JsonColorConverter());
             settings.Add(new JsonVersionConverter());
 
-            // The after-deserialisation hook is called only on this fallback path, not after a
-            // successful System.Text.Json read.
             T tmp = (T)Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(b), settings.ToArray());
 
             settings = null;

@@ -382,7 +382,7 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
                             }
                         }                      
                     }
-                    else
+                    else if (Konstanten.Einstellung != null)
                     {
                         await DORRENIX_OnlineEinstellungen.UpdateMitProgressbarAsync();
                         App.Instanz.AppShellStarten();
