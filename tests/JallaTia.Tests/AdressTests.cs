@@ -14,18 +14,12 @@ namespace JallaTia.Tests
             app.Befehl("go //Adressverwaltung");
             app.Befehl("type Suche Lindenau");
 
-            string liste = app.ZeigenBis("- Dr. Becker, Thomas | Lindenstraße 14 04177 Lindenau");
-            Assert.Contains("- Schulze, Anna; Schulze, Jonas", liste);
-            Assert.Contains("- Stadt Lindenau, Bauordnungsamt", liste);
+            string liste = app.ZeigenBis("- Dr. Becker, Thomas | Lindenstraße 14 04177 Lindenau", "- Schulze, Anna; Schulze, Jonas", "- Stadt Lindenau, Bauordnungsamt");
             Assert.DoesNotContain("Keller", liste);
 
             app.Befehl("tap Dr. Becker, Thomas");
-            string adresse = app.ZeigenBis("[frmAdresse]");
-            Assert.Contains("#lblBezeichnung1: Dr. Thomas Becker", adresse);
-            Assert.Contains("- Lage | Lindenstraße 14 04177 Lindenau", adresse);
-            Assert.Contains("- Telefon | privat: 0341 2233445", adresse);
-            Assert.Contains("- Telefon | mobil: 0171 5566778", adresse);
-            Assert.Contains("- E-Mail | t.becker@example.de", adresse);
+            app.ZeigenBis("[frmAdresse]", "#lblBezeichnung1: Dr. Thomas Becker", "- Lage | Lindenstraße 14 04177 Lindenau",
+                "- Telefon | privat: 0341 2233445", "- Telefon | mobil: 0171 5566778", "- E-Mail | t.becker@example.de");
 
             Assert.Contains("[Gerät] Telefon: 03412233445", app.Befehl("tap telefon_farbig.png"));
             Assert.Contains("[Gerät] Telefon: #31#03412233445", app.Befehl("tap incognito_farbig.png"));
@@ -46,13 +40,11 @@ namespace JallaTia.Tests
             app.ZeigenBis("- Stadt Lindenau, Bauordnungsamt");
 
             app.Befehl("tap Stadt Lindenau, Bauordnungsamt");
-            string gruppe = app.ZeigenBis("Seite: Stadt Lindenau, Bauordnungsamt");
-            Assert.Contains("- Herr Klaus Vogt | Sachgebietsleiter", gruppe);
-            Assert.Contains("- Frau Petra Hahn | Sachbearbeiterin", gruppe);
-            Assert.Contains("- Herr Stefan Ruhl | Planer", gruppe);
+            app.ZeigenBis("Seite: Stadt Lindenau, Bauordnungsamt", "- Herr Klaus Vogt | Sachgebietsleiter", "- Frau Petra Hahn | Sachbearbeiterin", "- Herr Stefan Ruhl | Planer");
 
+            // A contact person's page is headed by the contact's name.
             app.Befehl("tap Petra Hahn");
-            Assert.Contains("- Telefon | Büro: 0341 1230-219", app.ZeigenBis("[frmAdresse]"));
+            app.ZeigenBis("[frmAdresse]", "#lblBezeichnung1: Frau Petra Hahn", "- Telefon | Büro: 0341 1230-219");
         }
 
         [Fact]

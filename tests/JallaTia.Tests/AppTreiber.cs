@@ -18,7 +18,7 @@ namespace JallaTia.Tests
     ///   app.Befehl("tap Speichern"); app.Befehl("type txtName Max");
     ///   app.WarteAuf("Dialog: Fehler");                        // waits (default 30 s) for a line containing the text,
     ///                                                          // searched from the start of the last command's output
-    ///   app.ZeigenBis("Aufträge");                             // "show" until the page contains the text
+    ///   app.ZeigenBis("Aufträge", "- 250112");                 // "show" until the page contains every text
     ///   app.Befehl("Ja");                                      // an open dialog is answered by the next line (text or number)
     ///   app.Befehl("tap 4711 > Eintrag löschen");              // "A > B": B within the row/group that holds A
     ///   app.Ausgabe                                            // everything the app printed so far
@@ -118,18 +118,23 @@ namespace JallaTia.Tests
             lock (_Zeilen) return string.Join("\n", _Zeilen.Skip(ab).Take(ende - ab));
         }
 
-        /// <summary>Sends "show" until the page contains the text (async work, e.g. loading from the server); returns the last page.</summary>
-        public string ZeigenBis(string text, int timeoutMs = 30000)
+        /// <summary>
+        /// Sends "show" until the page contains every text (async work, e.g. loading from the server, list rows that load
+        /// one by one); returns the last page.
+        /// </summary>
+        public string ZeigenBis(params string[] texte)
         {
-            var bis = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            string seite;
-            while (!(seite = Befehl("show")).Contains(text))
+            var bis = DateTime.UtcNow.AddMilliseconds(30000);
+            while (true)
             {
+                string seite = Befehl("show");
+                string fehlt = texte.FirstOrDefault(t => !seite.Contains(t));
+                if (fehlt == null)
+                    return seite;
                 if (DateTime.UtcNow > bis)
-                    throw new TimeoutException($"\"{text}\" nicht auf der Seite:\n" + seite);
+                    throw new TimeoutException($"\"{fehlt}\" nicht auf der Seite:\n" + seite);
                 Thread.Sleep(200);
             }
-            return seite;
         }
 
         /// <summary>Waits for an output line containing the text (from the last command's output on); returns that line.</summary>

@@ -57,19 +57,8 @@ namespace JallaTia.Tests
             return u;
         }
 
-        /// <summary>Shows the page until it contains the text (loading runs in the background).</summary>
-        static string Zeigt(AppTreiber app, string text)
-        {
-            var bis = DateTime.UtcNow.AddSeconds(30);
-            string seite;
-            while (!(seite = app.Befehl("show")).Contains(text))
-            {
-                if (DateTime.UtcNow > bis)
-                    throw new TimeoutException($"\"{text}\" erscheint nicht:\n{seite}");
-                Thread.Sleep(300);
-            }
-            return seite;
-        }
+        /// <summary>Shows the page until it contains every text (loading runs in the background).</summary>
+        static string Zeigt(AppTreiber app, params string[] texte) => app.ZeigenBis(texte);
 
         static AppTreiber AufträgeÖffnen(Umgebung u)
         {
@@ -85,11 +74,9 @@ namespace JallaTia.Tests
             await using var u = await UmgebungAsync();
             using var app = AufträgeÖffnen(u);
 
-            string stamm = Zeigt(app, "#lblAuftragsarten: Teilungsvermessung");
-            Assert.Contains("Schlüssel für das Tor beim Nachbarn", stamm);
+            Zeigt(app, "#lblAuftragsarten: Teilungsvermessung", "Schlüssel für das Tor beim Nachbarn");
             app.Befehl("go //Aufträge/Beteiligte");
-            string beteiligte = Zeigt(app, "- Dr. Becker, Thomas");
-            Assert.Contains("- Stadt Lindenau - Bauordnungsamt", beteiligte);
+            Zeigt(app, "- Dr. Becker, Thomas", "- Stadt Lindenau - Bauordnungsamt");
 
             app.Befehl("type Suche 20250207");
             Zeigt(app, "- Schulze, Anna; Schulze, Jonas");
@@ -131,8 +118,7 @@ namespace JallaTia.Tests
             app.Befehl("tap Filterliste");
             app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
             app.Befehl("OK");
-            string liste = Zeigt(app, "[frmAuftragsfilterListe]");
-            Assert.Contains("- 250112 | Teilungsvermessung | Dr. Becker, Thomas", liste);
+            Zeigt(app, "[frmAuftragsfilterListe]", "- 250112 | Teilungsvermessung | Dr. Becker, Thomas");
             app.Befehl("tap 250112");
             Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
 
@@ -166,9 +152,7 @@ namespace JallaTia.Tests
             using var app = AufträgeÖffnen(u);
 
             app.Befehl("go //Aufträge/DokEx");
-            string dokex = Zeigt(app, "- Pläne");
-            Assert.Contains("- Schriftverkehr", dokex);
-            Assert.Contains("- Vermessungsantrag.pdf", dokex);
+            string dokex = Zeigt(app, "- Pläne", "- Schriftverkehr", "- Vermessungsantrag.pdf");
             Assert.DoesNotContain(".eml", dokex);
 
             app.Befehl("tap Schriftverkehr");
@@ -179,8 +163,7 @@ namespace JallaTia.Tests
             app.Befehl("back");
 
             app.Befehl("tap Punkte.csv");
-            string punkte = Zeigt(app, "[frmGEO8PktLst]");
-            Assert.Contains("- 8 |", punkte);
+            Zeigt(app, "[frmGEO8PktLst]", "- 8 |");
             app.Befehl("tap 7");
             app.WarteAuf("[Gerät] Karte: 51.3327, 12.3758");
             app.Befehl("back");

@@ -28,7 +28,9 @@ namespace JallaTia.Tests
             using (var app = u.AppStarten())
             {
                 app.Befehl("go //Stundenzettel");
-                Assert.Contains("Seite: Auftragsdaten [frmStammdaten]", app.Befehl("tap 250112") + app.Befehl("show"));
+                app.Befehl("tap 250112");
+                // The order card of the order read from its file, with its field captions.
+                app.ZeigenBis("Seite: Auftragsdaten [frmStammdaten]", "ctrlTextEintrag: Land | Sachsen", "GsLabel: Gemarkung");
                 app.Befehl("tap btnZeiten");
                 app.Befehl("type dtStart 08:15");
                 app.Befehl("type cmbTätigkeit Vermessung");
@@ -54,9 +56,7 @@ namespace JallaTia.Tests
                 string fotos = app.ZeigenBis("- DORRENIX-250112.jpg");
                 Assert.DoesNotContain("DORRENIX-250112_2.jpg", fotos);
                 app.Befehl("back");
-                string seite = app.Befehl("show");
-                Assert.Contains("#btnPhoto: Fotos (1)", seite);
-                Assert.Contains("#btnMaterial: Material (4)", seite);
+                app.ZeigenBis("#btnPhoto: Fotos (1)", "#btnMaterial: Material (4)");
                 Assert.Contains("[Gerät] Karte: 51.33", app.Befehl("tap Navigation"));
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using JallaTia.Data;
@@ -26,15 +27,15 @@ namespace JallaTia.Tests
             File.SetLastWriteTimeUtc(datei, DateTime.UtcNow.AddSeconds(Directory.GetFiles(Path.Combine(home, "Kamera")).Length));
         }
 
-        /// <summary>Shows the page until it contains the text (the app works on after a tap).</summary>
-        internal static string Warten(AppTreiber app, string text, int sekunden = 40)
+        /// <summary>Shows the page until it contains every text (the app works on after a tap).</summary>
+        internal static string Warten(AppTreiber app, params string[] texte)
         {
-            var bis = DateTime.UtcNow.AddSeconds(sekunden);
+            var bis = DateTime.UtcNow.AddSeconds(40);
             string seite;
-            while (!(seite = app.Befehl("show")).Contains(text))
+            while (!texte.All((seite = app.Befehl("show")).Contains))
             {
                 if (DateTime.UtcNow > bis)
-                    throw new TimeoutException(text + " nicht erreicht. Ausgabe:\n" + app.Ausgabe);
+                    throw new TimeoutException(string.Join(", ", texte) + " nicht erreicht. Ausgabe:\n" + app.Ausgabe);
                 Thread.Sleep(500);
             }
             return seite;
@@ -53,9 +54,7 @@ namespace JallaTia.Tests
             {
                 app.Befehl("tap QR-Code");
                 app.WarteAuf("[Gerät] Benachrichtigung: GEORG: - Hintergrund GPS-Positionierung aktiv -");
-                string seite = Warten(app, "Flyout:");
-                Assert.Contains("#lblGeorgBenutzername: Martin Lindner", seite);
-                Assert.Contains("#lblLizenznehmer: Vermessungsbüro Lindner & Partner", seite);
+                Warten(app, "Flyout:", "#lblGeorgBenutzername: Martin Lindner", "#lblLizenznehmer: Vermessungsbüro Lindner & Partner");
             }
 
             DATEN.Datenladen(Path.Combine(home, "files", "DORRENIX"));
@@ -79,6 +78,10 @@ namespace JallaTia.Tests
             using var app = AppTreiber.Starten();
             QrBild(app.Home, "fremd", "Hallo\nkein Einrichtungscode");
 
+            app.Befehl("tap QR-Code");
+            app.WarteAuf("Das ist kein gültiger Auftrags-QR-Code.");
+            app.Befehl("OK");
+            // The page stays as it was, ready for the next scan.
             app.Befehl("tap QR-Code");
             app.WarteAuf("Das ist kein gültiger Auftrags-QR-Code.");
             app.Befehl("OK");

@@ -100,7 +100,7 @@ namespace JallaTia.Tests
             File.WriteAllText(Path.Combine(u.Home, "Updates", "update.json"), "{\"versionName\": \"2.0.0\", \"apk\": \"jallatia.apk\"}");
             File.WriteAllText(Path.Combine(u.Home, "Updates", "jallatia.apk"), "apk");
             app.Befehl("tap Nach Updates suchen");
-            Assert.Contains("Möchten Sie das Update auf Version 2.0.0 installieren?", app.ZeigenBis("Update vorhanden"));
+            app.ZeigenBis("Update vorhanden", "Möchten Sie das Update auf Version 2.0.0 installieren?");
             app.Befehl("tap Update herunterladen und installieren");
             app.WarteAuf("[Gerät] Installieren:");
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using JallaTia.Data;
 using JallaTia.Klassen.Stechuhr;
@@ -44,10 +43,7 @@ namespace JallaTia.Tests
             using (var app = ExportSeite(u, true))
             {
                 app.Befehl("tap btnExport");
-                string seite = "";
-                for (int i = 0; i < 60 && !seite.Contains("[frmStreckeVerteilen]"); i++, Thread.Sleep(500))
-                    seite = app.Befehl("show");
-                Assert.Contains("#txtKmVerteilen: \"2\"", seite);
+                app.ZeigenBis("[frmStreckeVerteilen]", "#txtKmVerteilen: \"2\"");
                 app.Befehl("tap btnSpeichern");
                 app.WarteAuf("2 Aufträge wurden exportiert.", 60000);
                 app.Befehl("OK");

@@ -37,11 +37,7 @@ namespace JallaTia.Tests
                 DATEN.Programmparameter = null;
 
                 using var app = AppTreiber.Starten(home);
-                string seite = app.Befehl("show");
-
-                Assert.Contains("Flyout:", seite);
-                Assert.Contains("#lblGeorgBenutzername: Max Muster", seite);
-                Assert.Contains("#lblLizenznehmer: Vermessung Beispiel", seite);
+                app.ZeigenBis("Flyout:", "#lblGeorgBenutzername: Max Muster", "#lblLizenznehmer: Vermessung Beispiel");
             }
             finally
             {

@@ -46,12 +46,11 @@ namespace JallaTia.Tests
             Assert.Null(offen.Ende);
 
             app.Befehl("tap ABWESEND");
-            string seite = ZeigenBis(app, s => s.Contains("#btnStart: ANWESEND") && !s.Contains("#btnEnde"));
-            Assert.Contains("GsLabel: Anwesend", seite);
+            // The booked entry, listed with its start time once the page has loaded it again.
+            ZeigenBis(app, s => s.Contains("#btnStart: ANWESEND") && !s.Contains("#btnEnde") && s.Contains("GsLabel: Anwesend") && s.Contains("GsLabel: " + offen.Start.ToString("HH:mm")));
             var eintrag = u.Server.Speicher.GetAnwesenheit(2, DateTime.Now).Single();
             Assert.Equal(eZeitArt.Anwesendheit, eintrag.Tätigkeit);
             Assert.NotNull(eintrag.Ende);
-            Assert.Contains("GsLabel: " + eintrag.Start.ToString("HH:mm"), seite);
             Assert.Empty(u.Server.Speicher.GetAnwesenheit(1, DateTime.Now));
         }
 
