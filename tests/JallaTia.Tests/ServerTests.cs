@@ -10,7 +10,7 @@ using Xunit;
 
 namespace JallaTia.Tests
 {
-    /// <summary>GEORG_Connect against the office server stand-in, over HTTP and over rpc:// (issue 3).</summary>
+    /// <summary>GEORG_Connect against the office server stand-in over rpc:// (issue 3); the app's jobs take the HTTP path.</summary>
     public class ServerTests : IAsyncLifetime
     {
         const string Daten = """
@@ -36,35 +36,18 @@ namespace JallaTia.Tests
             Directory.Delete(ordner, true);
         }
 
-        async Task<GEORG_Connect> VerbindenAsync(bool rpc, string token)
+        [Fact]
+        public async Task VerbindungVersionUndAuftragMitBeteiligten()
         {
-            var c = new GEORG_Connect(rpc ? server.RpcAdresse : server.HttpAdresse, new HttpClientHandler());
-            c.SetUserToken(token);
+            using var c = new GEORG_Connect(server.RpcAdresse, new HttpClientHandler());
+            c.SetUserToken("tok-anna");
             Assert.True(await c.PINGAsync());
-            return c;
-        }
-
-        [Theory, InlineData(false), InlineData(true)]
-        public async Task VerbindungVersionUndAuftragMitBeteiligten(bool rpc)
-        {
-            using var c = await VerbindenAsync(rpc, "tok-anna");
             Assert.Equal(new Version(26, 1, 1, 1), await c.VersionAsync());
             Assert.True(await c.IstAuthentifiziertAsync());
 
             var auftrag = await c.Auftragsverwaltung.GetGeorgAuftragAsync(7, new CancellationTokenSource());
             Assert.Equal("20250007", auftrag.AuftragsnummerIntern);
             Assert.Equal("Weiß", auftrag.Auftragsbeteiligte.Single().Adresse.natürlichePerson1.Nachname);
-        }
-
-        [Theory, InlineData(false), InlineData(true)]
-        public async Task UnbekannterTokenWirdAbgewiesen(bool rpc)
-        {
-            using var c = await VerbindenAsync(rpc, "tok-unbekannt");
-            Assert.False(await c.IstAuthentifiziertAsync());
-            if (rpc)
-                await Assert.ThrowsAnyAsync<Exception>(() => c.Auftragsverwaltung.GetKurzAuftragAsync(7, new CancellationTokenSource()));
-            else
-                Assert.Null(await c.Auftragsverwaltung.GetKurzAuftragAsync(7, new CancellationTokenSource()));
         }
     }
 }

@@ -5,21 +5,9 @@ using Xunit;
 
 namespace JallaTia.Tests
 {
-    /// <summary>Start of the app through the Android launcher (issue 5).</summary>
+    /// <summary>Start of the app through the Android launcher with saved program parameters (issue 5); without them EinrichtungTests start on the first-setup page.</summary>
     public class StartTests
     {
-        [Fact]
-        public void OhneProgrammparameterZeigtDieEinrichtung()
-        {
-            using var app = AppTreiber.Starten();
-
-            string seite = app.Befehl("show");
-
-            Assert.StartsWith("Seite: ", seite.Split('\n')[1]);
-            Assert.Contains("[frmNeuerAuftrag]", seite);
-            Assert.DoesNotContain("Flyout:", seite);
-        }
-
         [Fact]
         public void MitProgrammparameternZeigtAppShellMitBenutzerUndLizenznehmer()
         {
