@@ -10,8 +10,7 @@ namespace JallaTia.Tests
         public async Task SucheListetTrefferUndAdresseZeigtNummernMailsUndWaehlt()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = u.AppStarten();
-            app.Befehl("go //Adressverwaltung");
+            using var app = u.AppStarten("go //Adressverwaltung", "[frmAdressverwaltungShell]");
             app.Befehl("type Suche Lindenau");
 
             string liste = app.ZeigenBis("- Dr. Becker, Thomas | Lindenstraße 14 04177 Lindenau", "- Schulze, Anna; Schulze, Jonas", "- Stadt Lindenau, Bauordnungsamt");
@@ -34,8 +33,7 @@ namespace JallaTia.Tests
         public async Task InstitutionOeffnetIhreAnsprechpartner()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = u.AppStarten();
-            app.Befehl("go //Adressverwaltung");
+            using var app = u.AppStarten("go //Adressverwaltung", "[frmAdressverwaltungShell]");
             app.Befehl("type Suche Bauordnungsamt");
             app.ZeigenBis("- Stadt Lindenau, Bauordnungsamt");
 
@@ -51,8 +49,7 @@ namespace JallaTia.Tests
         public async Task SucheOhneTrefferZeigtLeereListeUndOhneServerDessenMeldung()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = u.AppStarten();
-            app.Befehl("go //Adressverwaltung");
+            using var app = u.AppStarten("go //Adressverwaltung", "[frmAdressverwaltungShell]");
             app.Befehl("type Suche Xyzzy");
             string seite = app.ZeigenBis("#lstErgebnis");
             Assert.DoesNotContain("  - ", seite);

@@ -19,6 +19,7 @@ namespace JallaTia.Tests
     ///   app.WarteAuf("Dialog: Fehler");                        // waits (default 30 s) for a line containing the text,
     ///                                                          // searched from the start of the last command's output
     ///   app.ZeigenBis("Aufträge", "- 250112");                 // "show" until the page contains every text
+    ///   app.ZeigenBis(s => !s.Contains("#btnEnde"));           // or until it fits a condition
     ///   app.Befehl("Ja");                                      // an open dialog is answered by the next line (text or number)
     ///   app.Befehl("tap 4711 > Eintrag löschen");              // "A > B": B within the row/group that holds A
     ///   app.Ausgabe                                            // everything the app printed so far
@@ -123,16 +124,19 @@ namespace JallaTia.Tests
         /// one by one); returns the last page.
         /// </summary>
         public string ZeigenBis(params string[] texte)
+            => ZeigenBis(seite => texte.All(seite.Contains), string.Join(", ", texte));
+
+        /// <summary>Sends "show" until the page fits, e.g. also lacks a text that has to go; returns the last page.</summary>
+        public string ZeigenBis(Func<string, bool> passt, string wofuer = "Seite")
         {
             var bis = DateTime.UtcNow.AddMilliseconds(30000);
             while (true)
             {
                 string seite = Befehl("show");
-                string fehlt = texte.FirstOrDefault(t => !seite.Contains(t));
-                if (fehlt == null)
+                if (passt(seite))
                     return seite;
                 if (DateTime.UtcNow > bis)
-                    throw new TimeoutException($"\"{fehlt}\" nicht auf der Seite:\n" + seite);
+                    throw new TimeoutException($"\"{wofuer}\" nicht erreicht:\n" + seite);
                 Thread.Sleep(200);
             }
         }

@@ -1,14 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Threading;
 using System.Threading.Tasks;
-using JallaTia.Data;
-using JallaTia.Data.Datenhaltung;
-using JallaTia.Data.Datenrücktransport;
-using JallaTia.Klassen.Stechuhr;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -40,56 +31,33 @@ namespace JallaTia.Tests
                 File.WriteAllText(Path.Combine(nr, "Punkte.csv"), "Geo8PktList\n7;12.3758;51.3327\n8;12.3761;51.3329\n");
             });
 
-            // Order 20250112 picked in the time clock as the program keeps it: saved in its folder and running on the timeline.
-            DATEN.Datenladen(u.Datenpfad);
-            using var server = new GEORG_Connect(u.Server.HttpAdresse, new HttpClientHandler());
-            server.SetUserToken(DATEN.Programmparameter.GeorgOnlineUserToken);
-            var a = await server.Auftragsverwaltung.GetKurzAuftragAsync("20250112");
-            a.Koordinate = a.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
-            await a.SpeichernAsync();
-            var zeitstrahl = new List<ZeitstrahlItem>
-            {
-                new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = a.AuftragsnummerIntern, Text = a.Auftragsnummer, StartZeit = TimeSpan.Parse("08:00") },
-            };
-            File.WriteAllBytes(Path.Combine(u.Datenpfad, "Stechuhr.json"), JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(zeitstrahl));
-            DATEN.Datenbank.Close();
-            DATEN.Programmparameter = null;
+            // Order 20250112 picked in the time clock: saved in its folder and running on the timeline.
+            await AuftragsdetailTests.TagAnlegenAsync(u, ("20250112", "08:00", null));
             return u;
-        }
-
-        /// <summary>Shows the page until it contains every text (loading runs in the background).</summary>
-        static string Zeigt(AppTreiber app, params string[] texte) => app.ZeigenBis(texte);
-
-        static AppTreiber AufträgeÖffnen(Umgebung u)
-        {
-            var app = u.AppStarten();
-            app.Befehl("go //Aufträge");
-            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
-            return app;
         }
 
         [Fact]
         public async Task ReiterZeigtGewähltenAuftragUndNummernsucheLädtDenAnderen()
         {
             await using var u = await UmgebungAsync();
-            using var app = AufträgeÖffnen(u);
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
 
-            Zeigt(app, "#lblAuftragsarten: Teilungsvermessung", "Schlüssel für das Tor beim Nachbarn");
+            app.ZeigenBis("#lblAuftragsarten: Teilungsvermessung", "Schlüssel für das Tor beim Nachbarn");
             app.Befehl("go //Aufträge/Beteiligte");
-            Zeigt(app, "- Dr. Becker, Thomas", "- Stadt Lindenau - Bauordnungsamt");
+            app.ZeigenBis("- Dr. Becker, Thomas", "- Stadt Lindenau - Bauordnungsamt");
 
             app.Befehl("type Suche 20250207");
-            Zeigt(app, "- Schulze, Anna; Schulze, Jonas");
+            app.ZeigenBis("- Schulze, Anna; Schulze, Jonas");
             app.Befehl("tap Schulze");
-            Zeigt(app, "[frmAdresse]");
+            app.ZeigenBis("[frmAdresse]");
             app.Befehl("back");
             app.Befehl("go //Aufträge/PostIt");
-            Zeigt(app, "Bauherr ist tagsüber nicht zu Hause");
+            app.ZeigenBis("Bauherr ist tagsüber nicht zu Hause");
 
             // The toolbar: an order's code from the camera loads that order; Navigation shows it on the map.
             EinrichtungTests.QrBild(u.Home, "auftrag", "DORRENIX\n4\n101\n\n250112");
             app.Befehl("tap QR-Code scannen");
-            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250112");
             app.Befehl("tap Navigation");
             app.WarteAuf("[Gerät] Karte: ");
         }
@@ -98,13 +66,13 @@ namespace JallaTia.Tests
         public async Task VolltextsucheFilterlisteUndWischen()
         {
             await using var u = await UmgebungAsync();
-            using var app = AufträgeÖffnen(u);
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
 
             app.Befehl("type Suche #Lindenau");
             app.WarteAuf("Dialog: " + Konstanten.Texte.Dialoge_Titel_Ergebnis);
             app.WarteAuf("250112 - Teilungsvermessung");
             app.Befehl("250207 - Gebäudeeinmessung");
-            Zeigt(app, "#lblGEORGAuftragsnummer: 250207");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250207");
 
             app.Befehl("type Suche 99999999");
             app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
@@ -118,17 +86,17 @@ namespace JallaTia.Tests
             app.Befehl("tap Filterliste");
             app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
             app.Befehl("OK");
-            Zeigt(app, "[frmAuftragsfilterListe]", "- 250112 | Teilungsvermessung | Dr. Becker, Thomas");
+            app.ZeigenBis("[frmAuftragsfilterListe]", "- 250112 | Teilungsvermessung | Dr. Becker, Thomas");
             app.Befehl("tap 250112");
-            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250112");
 
             // Swiping the header moves through the default filter (open orders: 101, 102).
             app.Befehl("swipe lblGEORGAuftragsnummer links");
-            Zeigt(app, "#lblGEORGAuftragsnummer: 250207");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250207");
             app.Befehl("swipe lblGEORGAuftragsnummer links");
             app.WarteAuf("[Gerät] Toast: Ende des aktuellen Auftragsfilters erreicht.");
             app.Befehl("swipe lblGEORGAuftragsnummer rechts");
-            Zeigt(app, "#lblGEORGAuftragsnummer: 250112");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250112");
         }
 
         [Fact]
@@ -149,56 +117,54 @@ namespace JallaTia.Tests
         public async Task DokExEmailsPunktlisteUndAblauf()
         {
             await using var u = await UmgebungAsync();
-            using var app = AufträgeÖffnen(u);
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
 
             app.Befehl("go //Aufträge/DokEx");
-            string dokex = Zeigt(app, "- Pläne", "- Schriftverkehr", "- Vermessungsantrag.pdf");
+            string dokex = app.ZeigenBis("- Pläne", "- Schriftverkehr", "- Vermessungsantrag.pdf");
             Assert.DoesNotContain(".eml", dokex);
 
             app.Befehl("tap Schriftverkehr");
-            Zeigt(app, "- Anschreiben.txt");
+            app.ZeigenBis("- Anschreiben.txt");
             app.Befehl("tap Anschreiben.txt");
             string pfad = app.WarteAuf("[Gerät] Datei öffnen: ").Substring("[Gerät] Datei öffnen: ".Length);
             Assert.Equal("Sehr geehrter Herr Becker,", File.ReadAllText(pfad));
             app.Befehl("back");
 
             app.Befehl("tap Punkte.csv");
-            Zeigt(app, "[frmGEO8PktLst]", "- 8 |");
+            app.ZeigenBis("[frmGEO8PktLst]", "- 8 |");
             app.Befehl("tap 7");
             app.WarteAuf("[Gerät] Karte: 51.3327, 12.3758");
             app.Befehl("back");
 
             app.Befehl("go //Aufträge/Emails");
-            string mails = Zeigt(app, "- Rueckfrage Becker.eml");
+            string mails = app.ZeigenBis("- Rueckfrage Becker.eml");
             Assert.DoesNotContain("Vermessungsantrag.pdf", mails);
             Assert.DoesNotContain("Schriftverkehr", mails);
 
             app.Befehl("go //Aufträge/Ablauf");
-            Zeigt(app, "Unterlagen angefordert");
+            app.ZeigenBis("Unterlagen angefordert");
         }
 
         [Fact]
         public async Task NotizBearbeitenSpeichertAufDemServerGesperrterAuftragZeigtSperre()
         {
             await using var u = await UmgebungAsync();
-            using var app = AufträgeÖffnen(u);
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
 
             app.Befehl("go //Aufträge/Notiz");
-            Zeigt(app, "Hund auf dem Grundstück!");
+            app.ZeigenBis("Hund auf dem Grundstück!");
             app.Befehl("tap bearbeiten");
-            Zeigt(app, "[frmAuftragsnotizenBearbeiten]");
+            app.ZeigenBis("[frmAuftragsnotizenBearbeiten]");
             app.Befehl("type txtNotizen Grenzsteine gefunden.");
             app.Befehl("tap speichern");
-            var bis = DateTime.UtcNow.AddSeconds(20);
-            while (u.Server.Speicher.GetGeorgAuftrag(101).Notizen != "Grenzsteine gefunden." && DateTime.UtcNow < bis)
-                Thread.Sleep(200);
+            await Umgebung.WartenAsync(() => u.Server.Speicher.GetGeorgAuftrag(101).Notizen == "Grenzsteine gefunden.");
             Assert.Equal("Grenzsteine gefunden.", u.Server.Speicher.GetGeorgAuftrag(101).Notizen);
 
             // 20250207 is locked by Julia Kraus: the lock message, and the server's note stays.
             string notizAlt = u.Server.Speicher.GetGeorgAuftrag(102).Notizen;
             app.Befehl("type Suche 20250207");
             app.Befehl("go //Aufträge/Notiz");
-            Zeigt(app, notizAlt);
+            app.ZeigenBis(notizAlt);
             app.Befehl("tap bearbeiten");
             app.WarteAuf("Dialog: Auftrag gesperrt");
             app.WarteAuf("Julia Kraus");

@@ -38,8 +38,7 @@ namespace JallaTia.Tests
                 app.Befehl("back");
                 app.Befehl("tap btnMaterial");
                 // The page adds its first, empty row a moment after it appears.
-                for (int i = 0; i < 25 && !app.Befehl("show").Contains("#cmbMaterialAuswahl"); i++)
-                    System.Threading.Thread.Sleep(200);
+                app.ZeigenBis("#cmbMaterialAuswahl");
                 app.Befehl("type cmbMaterialAuswahl Grenzstein");
                 app.Befehl("type 1 3");                       // the quantity picker of that row
                 app.Befehl("tap Hinzufügen");
@@ -97,7 +96,7 @@ namespace JallaTia.Tests
         /// <summary>
         /// A day on the time clock as the program stores it: each order fetched from the server and saved in its folder
         /// (coordinate geographic, as the app keeps it), the timeline (day start, the orders with times, day end) in the
-        /// time clock's file.
+        /// time clock's file. An order without a stop time still runs and opens in the orders tab.
         /// </summary>
         internal static async Task TagAnlegenAsync(Umgebung u, params (string Nr, string Von, string Bis)[] aufträge)
         {
@@ -119,10 +118,12 @@ namespace JallaTia.Tests
                     Text = a.Auftragsnummer,
                     Beschreibung = a.getPrimärAuftragsart().Bezeichnung,
                     StartZeit = TimeSpan.Parse(von),
-                    StopZeit = TimeSpan.Parse(bis),
+                    StopZeit = bis == null ? TimeSpan.Zero : TimeSpan.Parse(bis),
                 });
             }
-            zeitstrahl.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.TagesStartStop) { Text = Stechuhr.constEndeBezeichnung, StopZeit = TimeSpan.Parse("16:00") });
+            // The day ends unless its last order still runs (no stop).
+            if (zeitstrahl.Last().Typ != ZeitstrahlItem.eTyp.Auftrag || zeitstrahl.Last().StopZeit != TimeSpan.Zero)
+                zeitstrahl.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.TagesStartStop) { Text = Stechuhr.constEndeBezeichnung, StopZeit = TimeSpan.Parse("16:00") });
             // The time clock's file, which the app takes into its database at start (Stechuhr.Ersteinrichtung).
             File.WriteAllBytes(Path.Combine(u.Datenpfad, "Stechuhr.json"), JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(zeitstrahl));
             DATEN.Datenbank.Close();

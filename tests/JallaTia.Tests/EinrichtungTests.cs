@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using JallaTia.Data;
 using SixLabors.ImageSharp;
@@ -27,20 +25,6 @@ namespace JallaTia.Tests
             File.SetLastWriteTimeUtc(datei, DateTime.UtcNow.AddSeconds(Directory.GetFiles(Path.Combine(home, "Kamera")).Length));
         }
 
-        /// <summary>Shows the page until it contains every text (the app works on after a tap).</summary>
-        internal static string Warten(AppTreiber app, params string[] texte)
-        {
-            var bis = DateTime.UtcNow.AddSeconds(40);
-            string seite;
-            while (!texte.All((seite = app.Befehl("show")).Contains))
-            {
-                if (DateTime.UtcNow > bis)
-                    throw new TimeoutException(string.Join(", ", texte) + " nicht erreicht. Ausgabe:\n" + app.Ausgabe);
-                Thread.Sleep(500);
-            }
-            return seite;
-        }
-
         [Fact]
         public async Task EinrichtungsQrCodeHoltDieKonfigurationUndZeigtAppShell()
         {
@@ -54,7 +38,7 @@ namespace JallaTia.Tests
             {
                 app.Befehl("tap QR-Code");
                 app.WarteAuf("[Gerät] Benachrichtigung: GEORG: - Hintergrund GPS-Positionierung aktiv -");
-                Warten(app, "Flyout:", "#lblGeorgBenutzername: Martin Lindner", "#lblLizenznehmer: Vermessungsbüro Lindner & Partner");
+                app.ZeigenBis("Flyout:", "#lblGeorgBenutzername: Martin Lindner", "#lblLizenznehmer: Vermessungsbüro Lindner & Partner");
             }
 
             DATEN.Datenladen(Path.Combine(home, "files", "DORRENIX"));

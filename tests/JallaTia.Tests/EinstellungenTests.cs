@@ -9,19 +9,11 @@ namespace JallaTia.Tests
     /// <summary>Settings page, opened by tapping the flyout header (issue 14).</summary>
     public class EinstellungenTests
     {
-        static AppTreiber EinstellungenÖffnen(Umgebung u)
-        {
-            var app = u.AppStarten();
-            app.Befehl("tap lblGeorgBenutzername");
-            app.ZeigenBis("[frmEinstellungen]");
-            return app;
-        }
-
         [Fact]
         public async Task VerbindungstestMeldetErfolgUndOhneServerDenFehler()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = EinstellungenÖffnen(u);
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Verbindung testen");
             app.WarteAuf("überprüfen Sie auch die IP-Adresse(n)");
@@ -42,7 +34,7 @@ namespace JallaTia.Tests
         public async Task DiagnosedatenPaketEnthältDatenbankUndLog()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = EinstellungenÖffnen(u);
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Diagnosedaten senden (einfach)");
             app.WarteAuf("Die Diagnosedaten wurden versendet.");
@@ -66,7 +58,7 @@ namespace JallaTia.Tests
         {
             string daten = File.ReadAllText(Umgebung.Beispieldaten).Replace("\"Login\": \"jkraus\"", "\"Login\": \"Chef\"");
             await using var u = await Umgebung.StartenAsync(daten, "tok-jkraus-51be02", "Chef", "Julia Kraus");
-            using var app = EinstellungenÖffnen(u);
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap NFC-Tag erstellen");
             app.WarteAuf("[Gerät] NFC-Tag: Schreiben erfolgreich");
@@ -79,7 +71,7 @@ namespace JallaTia.Tests
         public async Task NfcTagNurFürChefOderAdministrator()
         {
             await using var u = await Umgebung.StartenAsync(null, "tok-jkraus-51be02", "jkraus", "Julia Kraus");
-            using var app = EinstellungenÖffnen(u);
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             Assert.Contains("NFC-Tag erstellen = (gesperrt)", app.Befehl("show"));
             Assert.Contains("[Bildschirm] gesperrt", app.Befehl("tap NFC-Tag erstellen"));
@@ -90,7 +82,7 @@ namespace JallaTia.Tests
         public async Task UpdatePrüfungBietetDasUpdateAusDemUpdateOrdnerAn()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = EinstellungenÖffnen(u);
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Nach Updates suchen");
             app.WarteAuf("Sie verwenden die neueste Version");
@@ -109,7 +101,7 @@ namespace JallaTia.Tests
         public async Task FingerabdruckSperreBleibtOhneSensorAus()
         {
             await using var u = await Umgebung.StartenAsync();
-            using var app = EinstellungenÖffnen(u);
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Fingerabdruck-Sperre");
 

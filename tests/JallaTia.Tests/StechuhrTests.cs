@@ -18,7 +18,7 @@ namespace JallaTia.Tests
         {
             Aktion(app, "Neuen Auftrag starten");
             app.Befehl("tap Eingabe");
-            EinrichtungTests.Warten(app, "[frmManuellerNeuerAuftrag]");
+            app.ZeigenBis("[frmManuellerNeuerAuftrag]");
         }
 
         [Fact]
@@ -31,7 +31,7 @@ namespace JallaTia.Tests
             Aktion(app, "Außendienst starten");
             Aktion(app, "Neuen Auftrag starten");
             app.Befehl("tap QR-Code");
-            EinrichtungTests.Warten(app, "[frmZeiten]");
+            app.ZeigenBis("[frmZeiten]");
             app.Befehl("back");
             Aktion(app, "Auftrag 250112 stoppen");
             Aktion(app, "Pause starten");
@@ -41,7 +41,7 @@ namespace JallaTia.Tests
             app.Befehl("type txtAuftragsnummer 250207");
             app.Befehl("type cmbTätigkeit Vermessung");
             app.Befehl("tap Auftrag starten");
-            EinrichtungTests.Warten(app, "250207 | Gebäudeeinmessung");
+            app.ZeigenBis("250207 | Gebäudeeinmessung");
             Aktion(app, "Auftrag 250207 stoppen");
             Aktion(app, "Außendienst stoppen");
 

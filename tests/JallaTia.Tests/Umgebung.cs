@@ -17,6 +17,7 @@ namespace JallaTia.Tests
     ///   await using var u = await Umgebung.StartenAsync();            // sample data stubs/GeorgServer/daten.json
     ///   await using var u = await Umgebung.StartenAsync(json);        // the test's own data (same shape)
     ///   using var app = u.AppStarten();   u.Server.Speicher ...
+    ///   using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");   // opened on that page
     /// </summary>
     public sealed class Umgebung : IAsyncDisposable
     {
@@ -65,7 +66,29 @@ namespace JallaTia.Tests
             return u;
         }
 
-        public AppTreiber AppStarten(params string[] argumente) => AppTreiber.Starten(Home, argumente);
+        /// <summary>Starts the app; with a screen command (e.g. "go //Aufträge") it opens that page and waits until it shows every text.</summary>
+        public AppTreiber AppStarten(string befehl = null, params string[] texte)
+        {
+            var app = AppTreiber.Starten(Home);
+            if (befehl != null)
+            {
+                app.Befehl(befehl);
+                app.ZeigenBis(texte);
+            }
+            return app;
+        }
+
+        /// <summary>Waits until the condition holds, e.g. the server has what the app sent.</summary>
+        public static async Task WartenAsync(Func<bool> bedingung)
+        {
+            var bis = DateTime.UtcNow.AddSeconds(20);
+            while (!bedingung())
+            {
+                if (DateTime.UtcNow > bis)
+                    throw new TimeoutException("Bedingung nicht erreicht.");
+                await Task.Delay(100);
+            }
+        }
 
         public async ValueTask DisposeAsync()
         {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
-using System.Threading;
 using System.Threading.Tasks;
 using DevExpress.XamarinForms.Editors;
 using IXRITRA.XF.Controls;
@@ -16,16 +15,6 @@ namespace JallaTia.Tests
     /// <summary>Employee time account and vehicle logbook behind its licence check (issue 13).</summary>
     public class ZeitkontoFahrtenbuchTests
     {
-        static string ZeigenBis(AppTreiber app, Func<string, bool> passt, int timeoutMs = 20000)
-        {
-            var bis = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            string seite;
-            while (!passt(seite = app.Befehl("show")) && DateTime.UtcNow < bis)
-                Thread.Sleep(300);
-            Assert.True(passt(seite), seite);
-            return seite;
-        }
-
         [Fact]
         public async Task MitarbeiterBuchtAnwesendUndAbwesend()
         {
@@ -34,20 +23,20 @@ namespace JallaTia.Tests
             await using var u = await Umgebung.StartenAsync(daten.ToJsonString());
             using var app = u.AppStarten();
             app.Befehl("go //Zeitkonto");
-            ZeigenBis(app, s => s.Contains("#btnStart: ANWESEND") && !s.Contains("#btnEnde"));
+            app.ZeigenBis(s => s.Contains("#btnStart: ANWESEND") && !s.Contains("#btnEnde"));
 
             Assert.Contains("[2] Julia Kraus", app.Befehl("tap cmbMitarbeiter"));
             app.Befehl("Julia Kraus");
-            ZeigenBis(app, s => s.Contains("#cmbMitarbeiter: \"Julia Kraus\"") && s.Contains("#btnStart: ANWESEND"));
+            app.ZeigenBis("#cmbMitarbeiter: \"Julia Kraus\"", "#btnStart: ANWESEND");
 
             app.Befehl("tap ANWESEND");
-            ZeigenBis(app, s => s.Contains("#btnEnde: ABWESEND") && s.Contains("#lblDauer: 00:00:") && s.Contains("0 Minuten Pause"));
+            app.ZeigenBis("#btnEnde: ABWESEND", "#lblDauer: 00:00:", "0 Minuten Pause");
             var offen = u.Server.Speicher.GetAnwesenheit(2, DateTime.Now).Single();
             Assert.Null(offen.Ende);
 
             app.Befehl("tap ABWESEND");
             // The booked entry, listed with its start time once the page has loaded it again.
-            ZeigenBis(app, s => s.Contains("#btnStart: ANWESEND") && !s.Contains("#btnEnde") && s.Contains("GsLabel: Anwesend") && s.Contains("GsLabel: " + offen.Start.ToString("HH:mm")));
+            app.ZeigenBis(s => s.Contains("#btnStart: ANWESEND") && !s.Contains("#btnEnde") && s.Contains("GsLabel: Anwesend") && s.Contains("GsLabel: " + offen.Start.ToString("HH:mm")));
             var eintrag = u.Server.Speicher.GetAnwesenheit(2, DateTime.Now).Single();
             Assert.Equal(eZeitArt.Anwesendheit, eintrag.Tätigkeit);
             Assert.NotNull(eintrag.Ende);
@@ -63,7 +52,7 @@ namespace JallaTia.Tests
             app.WarteAuf("Fahrtenbuch nicht lizensiert");
             app.Befehl("OK");
             Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Fahrtenbuch nicht lizensiert"));
-            ZeigenBis(app, s => s.Contains("[frmStechuhrShell]") && s.Contains("Zeiten*"));
+            app.ZeigenBis("[frmStechuhrShell]", "Zeiten*");
         }
 
         /// <summary>
@@ -98,13 +87,13 @@ namespace JallaTia.Tests
                 Assert.Equal("-977 km", lblDifferenz.Text);
                 Assert.True(btnSpeichern.IsEnabled);
                 Speichern();
-                await WartenAsync(() => !btnSpeichern.IsEnabled);
+                await Umgebung.WartenAsync(() => !btnSpeichern.IsEnabled);
                 Assert.Equal(2, u.Server.Speicher.GetFahrzeuge()[0].KmEinträge.Count);
 
                 txtKmStand.Value = 86500;
                 Assert.Equal("+523 km", lblDifferenz.Text);
                 Speichern();
-                await WartenAsync(() => u.Server.Speicher.GetFahrzeuge()[0].KmStand == 86500);
+                await Umgebung.WartenAsync(() => u.Server.Speicher.GetFahrzeuge()[0].KmStand == 86500);
                 var eintrag = u.Server.Speicher.GetFahrzeuge()[0].KmEinträge.OrderBy(x => x.Datum).Last();
                 Assert.Equal(86500, eintrag.KmStand);
                 Assert.Equal(DateTime.Today, eintrag.Datum.Date);
@@ -115,14 +104,6 @@ namespace JallaTia.Tests
                 DATEN.Datenbank.Close();
                 DATEN.Programmparameter = null;
             }
-        }
-
-        static async Task WartenAsync(Func<bool> bedingung)
-        {
-            var bis = DateTime.UtcNow.AddSeconds(15);
-            while (!bedingung() && DateTime.UtcNow < bis)
-                await Task.Delay(100);
-            Assert.True(bedingung());
         }
     }
 }
