@@ -21,22 +21,16 @@ namespace DevExpress.XamarinForms.CollectionView
 
     public class CollectionViewGestureEventArgs : EventArgs
     {
-        public CollectionViewGestureEventArgs(int itemHandle, object item)
+        public CollectionViewGestureEventArgs(object item)
         {
-            ItemHandle = itemHandle;
             Item = item;
         }
-
-        public int ItemHandle { get; }
 
         public object Item { get; }
     }
 
     public class DXCollectionView : Xamarin.Forms.CollectionView
     {
-        public static readonly BindableProperty ItemSizeProperty =
-            BindableProperty.Create(nameof(ItemSize), typeof(double), typeof(DXCollectionView), -1d);
-
         public static readonly BindableProperty IsLoadMoreEnabledProperty =
             BindableProperty.Create(nameof(IsLoadMoreEnabled), typeof(bool), typeof(DXCollectionView), false,
                 propertyChanged: (b, alt, neu) => { if ((bool)neu) ((DXCollectionView)b).MehrLadenAnfordern(); });
@@ -44,9 +38,6 @@ namespace DevExpress.XamarinForms.CollectionView
         public static readonly BindableProperty IsRefreshingProperty =
             BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(DXCollectionView), false, BindingMode.TwoWay,
                 propertyChanged: (b, alt, neu) => { if (!(bool)neu) ((DXCollectionView)b).MehrLadenAnfordern(); });
-
-        public static readonly BindableProperty GroupDescriptionProperty =
-            BindableProperty.Create(nameof(GroupDescription), typeof(GroupDescription), typeof(DXCollectionView), null);
 
         bool anfrageOffen;
 
@@ -59,11 +50,7 @@ namespace DevExpress.XamarinForms.CollectionView
 
         public event EventHandler LoadMore;
 
-        public double ItemSize
-        {
-            get => (double)GetValue(ItemSizeProperty);
-            set => SetValue(ItemSizeProperty, value);
-        }
+        public double ItemSize { get; set; } = -1;
 
         public bool IsLoadMoreEnabled
         {
@@ -77,11 +64,7 @@ namespace DevExpress.XamarinForms.CollectionView
             set => SetValue(IsRefreshingProperty, value);
         }
 
-        public GroupDescription GroupDescription
-        {
-            get => (GroupDescription)GetValue(GroupDescriptionProperty);
-            set => SetValue(GroupDescriptionProperty, value);
-        }
+        public GroupDescription GroupDescription { get; set; }
 
         /// <summary>
         /// The rows in the order the list shows them: grouped by GroupDescription (groups in the order they first
@@ -109,7 +92,7 @@ namespace DevExpress.XamarinForms.CollectionView
         public void SimulateTap(object item)
         {
             SelectedItem = item;
-            Tap?.Invoke(this, new CollectionViewGestureEventArgs(AngezeigteZeilen().IndexOf(item), item));
+            Tap?.Invoke(this, new CollectionViewGestureEventArgs(item));
         }
 
         protected override void OnPropertyChanged(string propertyName = null)

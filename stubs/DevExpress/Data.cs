@@ -3,7 +3,6 @@ namespace DevExpress.Data
 {
     public enum ColumnGroupInterval
     {
-        Default,
         Value
     }
 }

@@ -9,24 +9,14 @@ namespace DevExpress.XamarinForms.Editors
 {
     public enum CornerMode
     {
-        Round,
-        Cut
+        Round
     }
 
     public class SimpleButton : Button
     {
-        public static readonly BindableProperty IconColorProperty =
-            BindableProperty.Create(nameof(IconColor), typeof(Color), typeof(SimpleButton), Color.Default);
-
         public static readonly new BindableProperty CornerRadiusProperty =
             BindableProperty.Create(nameof(CornerRadius), typeof(CornerRadius), typeof(SimpleButton), default(CornerRadius),
                 propertyChanged: (b, alt, neu) => ((Button)b).CornerRadius = (int)((CornerRadius)neu).TopLeft);
-
-        public static readonly BindableProperty CornerModeProperty =
-            BindableProperty.Create(nameof(CornerMode), typeof(CornerMode), typeof(SimpleButton), CornerMode.Round);
-
-        public static readonly BindableProperty HorizontalContentAlignmentProperty =
-            BindableProperty.Create(nameof(HorizontalContentAlignment), typeof(TextAlignment), typeof(SimpleButton), TextAlignment.Center);
 
         /// <summary>The button's image, shown beside its text.</summary>
         public ImageSource Icon
@@ -35,11 +25,7 @@ namespace DevExpress.XamarinForms.Editors
             set => ImageSource = value;
         }
 
-        public Color IconColor
-        {
-            get => (Color)GetValue(IconColorProperty);
-            set => SetValue(IconColorProperty, value);
-        }
+        public Color IconColor { get; set; } = Color.Default;
 
         public double BorderThickness
         {
@@ -53,17 +39,9 @@ namespace DevExpress.XamarinForms.Editors
             set => SetValue(CornerRadiusProperty, value);
         }
 
-        public CornerMode CornerMode
-        {
-            get => (CornerMode)GetValue(CornerModeProperty);
-            set => SetValue(CornerModeProperty, value);
-        }
+        public CornerMode CornerMode { get; set; } = CornerMode.Round;
 
-        public TextAlignment HorizontalContentAlignment
-        {
-            get => (TextAlignment)GetValue(HorizontalContentAlignmentProperty);
-            set => SetValue(HorizontalContentAlignmentProperty, value);
-        }
+        public TextAlignment HorizontalContentAlignment { get; set; } = TextAlignment.Center;
     }
 
     public class ComboBoxEdit : Picker

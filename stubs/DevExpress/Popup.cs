@@ -6,17 +6,13 @@ namespace DevExpress.XamarinForms.Popup
 {
     public enum PopupVerticalAlignment
     {
-        Top,
         Center,
-        Bottom,
-        Stretch
+        Bottom
     }
 
     public enum PopupHorizontalAlignment
     {
-        Left,
         Center,
-        Right,
         Stretch
     }
 
@@ -25,18 +21,6 @@ namespace DevExpress.XamarinForms.Popup
         public static readonly BindableProperty IsOpenProperty =
             BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(DXPopup), false, BindingMode.TwoWay,
                 propertyChanged: (b, alt, neu) => ((DXPopup)b).IsVisible = (bool)neu);
-
-        public static readonly BindableProperty AllowScrimProperty =
-            BindableProperty.Create(nameof(AllowScrim), typeof(bool), typeof(DXPopup), true);
-
-        public static readonly BindableProperty VerticalAlignmentProperty =
-            BindableProperty.Create(nameof(VerticalAlignment), typeof(PopupVerticalAlignment), typeof(DXPopup), PopupVerticalAlignment.Center);
-
-        public static readonly BindableProperty HorizontalAlignmentProperty =
-            BindableProperty.Create(nameof(HorizontalAlignment), typeof(PopupHorizontalAlignment), typeof(DXPopup), PopupHorizontalAlignment.Center);
-
-        public static readonly BindableProperty CornerRadiusProperty =
-            BindableProperty.Create(nameof(CornerRadius), typeof(CornerRadius), typeof(DXPopup), default(CornerRadius));
 
         public DXPopup()
         {
@@ -49,28 +33,12 @@ namespace DevExpress.XamarinForms.Popup
             set => SetValue(IsOpenProperty, value);
         }
 
-        public bool AllowScrim
-        {
-            get => (bool)GetValue(AllowScrimProperty);
-            set => SetValue(AllowScrimProperty, value);
-        }
+        public bool AllowScrim { get; set; } = true;
 
-        public PopupVerticalAlignment VerticalAlignment
-        {
-            get => (PopupVerticalAlignment)GetValue(VerticalAlignmentProperty);
-            set => SetValue(VerticalAlignmentProperty, value);
-        }
+        public PopupVerticalAlignment VerticalAlignment { get; set; } = PopupVerticalAlignment.Center;
 
-        public PopupHorizontalAlignment HorizontalAlignment
-        {
-            get => (PopupHorizontalAlignment)GetValue(HorizontalAlignmentProperty);
-            set => SetValue(HorizontalAlignmentProperty, value);
-        }
+        public PopupHorizontalAlignment HorizontalAlignment { get; set; } = PopupHorizontalAlignment.Center;
 
-        public CornerRadius CornerRadius
-        {
-            get => (CornerRadius)GetValue(CornerRadiusProperty);
-            set => SetValue(CornerRadiusProperty, value);
-        }
+        public CornerRadius CornerRadius { get; set; }
     }
 }

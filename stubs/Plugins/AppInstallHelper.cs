@@ -7,13 +7,8 @@ namespace Plugin.XF.AppInstallHelper
 {
     public static class InstallationHelper
     {
-        static string authority;
-
-        /// <summary>The file provider authority through which the APK is handed to the installer.</summary>
-        public static void Init(string fileProviderAuthority)
-        {
-            authority = fileProviderAuthority;
-        }
+        // The file provider authority is the Android side of handing the APK over; this device needs none.
+        public static void Init(string fileProviderAuthority) { }
 
         // The installer's answers come back as intents on Android; this device answers none.
         public static void OnNewIntent(object intent) { }

@@ -9,27 +9,16 @@ namespace Plugin.Fingerprint.Abstractions
 {
     public enum FingerprintAuthenticationResultStatus
     {
+        // First, so that a result without a status is no success.
         Unknown,
         Succeeded,
-        FallbackRequested,
-        Failed,
-        Canceled,
-        TooManyAttempts,
-        UnknownError,
         NotAvailable
     }
 
     public class AuthenticationRequestConfiguration
     {
-        public AuthenticationRequestConfiguration(string title, string reason)
-        {
-            Title = title;
-            Reason = reason;
-        }
-
-        public string Title { get; }
-
-        public string Reason { get; }
+        // Title and reason are the text of the sensor dialog, which this device never shows.
+        public AuthenticationRequestConfiguration(string title, string reason) { }
     }
 
     public class FingerprintAuthenticationResult
@@ -37,8 +26,6 @@ namespace Plugin.Fingerprint.Abstractions
         public bool Authenticated => Status == FingerprintAuthenticationResultStatus.Succeeded;
 
         public FingerprintAuthenticationResultStatus Status { get; set; }
-
-        public string ErrorMessage { get; set; }
     }
 
     public interface IFingerprint
@@ -65,11 +52,7 @@ namespace Plugin.Fingerprint
             public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(false);
 
             public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
-                => Task.FromResult(new FingerprintAuthenticationResult
-                {
-                    Status = FingerprintAuthenticationResultStatus.NotAvailable,
-                    ErrorMessage = "Kein Fingerabdrucksensor"
-                });
+                => Task.FromResult(new FingerprintAuthenticationResult { Status = FingerprintAuthenticationResultStatus.NotAvailable });
         }
     }
 }

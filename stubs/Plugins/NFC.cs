@@ -13,14 +13,8 @@ namespace Plugin.NFC
 {
     public enum NFCNdefTypeFormat
     {
-        Empty,
         WellKnown,
-        Mime,
-        Uri,
-        External,
-        Unknown,
-        Unchanged,
-        Reserved
+        Unknown
     }
 
     public class NFCNdefRecord

@@ -19,11 +19,8 @@ namespace Plugin.SimpleAudioPlayer
 
         class StummerPlayer : ISimpleAudioPlayer
         {
-            string geladen;
-
             public bool Load(string fileName)
             {
-                geladen = fileName;
                 return true;
             }
 

@@ -6,7 +6,7 @@ namespace JallaTia.Converter
 {
     /// <summary>
     /// Turns the data's System.Drawing.Color (order and order-type colours) into a Xamarin.Forms
-    /// Color for BackgroundColor bindings; a Xamarin.Forms Color passes unchanged.
+    /// Color for the one-way BackgroundColor bindings; a Xamarin.Forms Color passes unchanged.
     /// </summary>
     class ColorConverter : IValueConverter
     {
@@ -21,9 +21,7 @@ namespace JallaTia.Converter
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is Color farbe)
-                return System.Drawing.Color.FromArgb((int)(farbe.A * 255), (int)(farbe.R * 255), (int)(farbe.G * 255), (int)(farbe.B * 255));
-            return value;
+            throw new NotImplementedException();
         }
     }
 }

@@ -41,7 +41,10 @@ namespace IXRITRA.Funktionen.JsonRpc
                 throw new InvalidOperationException("KanalClient ist nicht verbunden");
             var kanal = await _multiplexer.OfferChannelAsync(name);
             var rpc = KanalFormat.Erzeuge(kanal.AsStream(), _formatter);
-            lock (_kanäle) _kanäle.Add(rpc);
+            lock (_kanäle)
+            {
+                _kanäle.Add(rpc);
+            }
             // Arguments go by name, so overloads of the same arity (by number / by ID) are told apart.
             var proxy = rpc.Attach<T>(new JsonRpcProxyOptions { ServerRequiresNamedArguments = true });
             rpc.StartListening();
@@ -52,7 +55,8 @@ namespace IXRITRA.Funktionen.JsonRpc
         {
             lock (_kanäle)
             {
-                foreach (var k in _kanäle) k.Dispose();
+                foreach (var k in _kanäle)
+                    k.Dispose();
                 _kanäle.Clear();
             }
             _multiplexer?.Dispose();
@@ -103,8 +107,14 @@ namespace IXRITRA.Funktionen.JsonRpc
             while (!_ende.IsCancellationRequested)
             {
                 TcpClient client;
-                try { client = await _listener.AcceptTcpClientAsync(_ende.Token); }
-                catch { return; }
+                try
+                {
+                    client = await _listener.AcceptTcpClientAsync(_ende.Token);
+                }
+                catch
+                {
+                    return;
+                }
                 _ = Task.Run(() => VerbindungAsync(client));
             }
         }
@@ -125,12 +135,19 @@ namespace IXRITRA.Funktionen.JsonRpc
                             var kanal = await mx.AcceptChannelAsync(ziel.Key, _ende.Token);
                             var rpc = KanalFormat.Erzeuge(kanal.AsStream(), _formatter);
                             rpc.AddLocalRpcTarget(ziel.Value, new JsonRpcTargetOptions { DisposeOnDisconnect = false });
-                            lock (rpcs) rpcs.Add(rpc);
+                            lock (rpcs)
+                            {
+                                rpcs.Add(rpc);
+                            }
                             rpc.StartListening();
                         }));
                     }
                     await Task.WhenAny(mx.Completion, Task.Delay(Timeout.Infinite, _ende.Token));
-                    lock (rpcs) foreach (var r in rpcs) r.Dispose();
+                    lock (rpcs)
+                    {
+                        foreach (var r in rpcs)
+                            r.Dispose();
+                    }
                 }
                 catch (Exception)
                 {

@@ -10,14 +10,7 @@ namespace IXRITRA.XF.Controls
 
         public GsButton(eFont font, NamedSize size)
         {
-            SetFont(font, size);
-        }
-
-        public void SetFont(eFont font, NamedSize size)
-        {
-            FontFamily = GsControls.GetFontFamily(font);
-            FontAttributes = GsControls.GetFontAttributes(font);
-            FontSize = GsControls.GetNamedSize(size, typeof(Button));
+            GsControls.SchriftSetzen(this, font, size);
         }
     }
 

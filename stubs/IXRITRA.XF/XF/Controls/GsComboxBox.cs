@@ -17,9 +17,7 @@ namespace IXRITRA.XF.Controls
 
         public void SetFont(eFont font, NamedSize size)
         {
-            FontFamily = GsControls.GetFontFamily(font);
-            FontAttributes = GsControls.GetFontAttributes(font);
-            FontSize = GsControls.GetNamedSize(size, typeof(Picker));
+            GsControls.SchriftSetzen(this, font, size);
         }
     }
 }

@@ -18,9 +18,7 @@ namespace IXRITRA.XF.Controls
         /// <summary>Setzt Schrift und benannte Größe.</summary>
         public void SetFont(eFont font, NamedSize size)
         {
-            FontFamily = GsControls.GetFontFamily(font);
-            FontAttributes = GsControls.GetFontAttributes(font);
-            FontSize = GsControls.GetNamedSize(size, typeof(Label));
+            GsControls.SchriftSetzen(this, font, size);
         }
 
         /// <summary>Eine Überschrift, wie Dialoge sie oben zeigen.</summary>

@@ -6,8 +6,6 @@ namespace IXRITRA.XF.Controls
 {
     public class GsTimePicker : TimePicker
     {
-        public GsTimePicker() : this(eFont.Regular, NamedSize.Default) { }
-
         public GsTimePicker(NamedSize size) : this(eFont.Regular, size) { }
 
         public GsTimePicker(eFont font, NamedSize size)
@@ -18,9 +16,7 @@ namespace IXRITRA.XF.Controls
 
         public void SetFont(eFont font, NamedSize size)
         {
-            FontFamily = GsControls.GetFontFamily(font);
-            FontAttributes = GsControls.GetFontAttributes(font);
-            FontSize = GsControls.GetNamedSize(size, typeof(TimePicker));
+            GsControls.SchriftSetzen(this, font, size);
         }
     }
 }

@@ -76,6 +76,17 @@ namespace IXRITRA.XF.Controls
             }
         }
 
+        /// <summary>
+        /// Setzt Schrift, Schriftattribute und benannte Größe eines Gs-Steuerelements (Label, Button, Entry, Picker und
+        /// TimePicker teilen sich diese Eigenschaften).
+        /// </summary>
+        internal static void SchriftSetzen(View element, eFont font, NamedSize size)
+        {
+            element.SetValue(Label.FontFamilyProperty, GetFontFamily(font));
+            element.SetValue(Label.FontAttributesProperty, GetFontAttributes(font));
+            element.SetValue(Label.FontSizeProperty, GetNamedSize(size, element.GetType()));
+        }
+
         /// <summary>Die Größe in Punkten zu einer benannten Größe, wie Android sie für ein Element dieser Art setzt.</summary>
         public static double GetNamedSize(NamedSize size, Type targetElementType)
         {

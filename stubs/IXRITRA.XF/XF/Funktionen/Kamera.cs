@@ -13,20 +13,15 @@ namespace IXRITRA.XF.Funktionen
     {
         public enum eAuflösung
         {
-            QVGA,
-            VGA,
             WVGA,
             HD,
-            FullHD,
             Original,
         }
 
         public enum eJpgQualität
         {
             Gering,
-            Mittel,
             Hoch,
-            Maximal,
         }
 
         /// <summary>Das aufgenommene Foto.</summary>

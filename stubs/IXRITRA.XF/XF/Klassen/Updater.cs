@@ -15,8 +15,6 @@ namespace IXRITRA.XF.Klassen.Updater
     {
         /// <summary>Über den Paket-Installer des Systems (Intent).</summary>
         PER_INTENT,
-        /// <summary>Über die Paketverwaltung im Hintergrund.</summary>
-        PACKAGE_INSTALLER,
     }
 
     /// <summary>Eine Version im Update-Verzeichnis.</summary>
@@ -93,9 +91,7 @@ namespace IXRITRA.XF.Klassen.Updater
                 throw new FileNotFoundException("Das Update-Paket wurde nicht gefunden.", quelle);
             string ziel = Path.Combine(FileSystem.CacheDirectory, Path.GetFileName(quelle));
             await Task.Run(() => File.Copy(quelle, ziel, true));
-            Console.WriteLine(InstallationsModus == InstallationsModus.PER_INTENT
-                ? $"[Gerät] Installieren: {ziel}"
-                : $"[Gerät] Paket installieren: {ziel}");
+            Console.WriteLine($"[Gerät] Installieren: {ziel}");
         }
 
         private static Version Normalisieren(Version v)

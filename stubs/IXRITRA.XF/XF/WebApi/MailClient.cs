@@ -22,8 +22,6 @@ namespace IXRITRA.Funktionen.WebApi
             }
 
             public string Address { get; }
-
-            public override string ToString() => Address;
         }
 
         /// <summary>Der Ordner, in dem gesendete Mails landen.</summary>
