@@ -21,10 +21,17 @@ namespace GeorgServer
     public abstract class GeorgKanal
     {
         protected readonly GeorgSpeicher Speicher;
-        protected GeorgKanal(GeorgSpeicher speicher) { Speicher = speicher; }
+
+        protected GeorgKanal(GeorgSpeicher speicher)
+        {
+            Speicher = speicher;
+        }
 
         protected GeorgBenutzer Prüfen(RpcAnfrageHeader kopf) =>
             Speicher.BenutzerZuToken(kopf?.Authentication?.UserToken) ?? throw new UnauthorizedAccessException("Benutzertoken unbekannt");
+
+        /// <summary>The answer to a call of the user the request header names (Prüfen refuses an unknown token).</summary>
+        protected Task<T> AntwortAsync<T>(RpcAnfrageHeader kopf, Func<GeorgBenutzer, T> antwort) => Task.FromResult(antwort(Prüfen(kopf)));
 
         /// <summary>Channel name -> channel object, as the client opens them.</summary>
         public static IReadOnlyDictionary<string, object> Alle(GeorgSpeicher s) => new Dictionary<string, object>
@@ -61,77 +68,77 @@ namespace GeorgServer
     {
         public AdressverwaltungKanal(GeorgSpeicher s) : base(s) { }
         public Task<List<int>> SucheAsync(string Volltextsuchbegriff, bool PrivatAdressen, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.AdressenSuchen(Volltextsuchbegriff, PrivatAdressen)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.AdressenSuchen(Volltextsuchbegriff, PrivatAdressen));
         public Task<DORRENIX_Adresse> GetAdresseAsync(int AdrId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetAdresse(AdrId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetAdresse(AdrId));
         public Task<List<DORRENIX_Adresse>> GetAdresseGruppierungAsync(int AdrId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetAdresseGruppierung(AdrId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetAdresseGruppierung(AdrId));
     }
 
     public class AuftragsverwaltungKanal : GeorgKanal, IAuftragsverwaltungKanal
     {
         public AuftragsverwaltungKanal(GeorgSpeicher s) : base(s) { }
         public Task<Dictionary<string, int>> GetAuftragExistAsync(IEnumerable<string> AuftragsNrIntern, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetAuftragExist(AuftragsNrIntern)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetAuftragExist(AuftragsNrIntern));
         public Task<Koordinate> GetAuftragKoordinateAsync(string AuftragsNrInter, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetAuftragKoordinate(AuftragsNrInter)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetAuftragKoordinate(AuftragsNrInter));
         public Task<string> PostAuftragAsync(string AuftragsNrIntern, DORRENIX_Datenrücktransport_Auftrag Data, RpcAnfrageHeader rpcAnfrageHeader)
-            => Task.FromResult(Speicher.PostAuftrag(AuftragsNrIntern, Data, Prüfen(rpcAnfrageHeader)));
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.PostAuftrag(AuftragsNrIntern, Data, b));
         public Task<string> PostAuftragsFotoAsync(string AuftragsNrIntern, DORRENIX_Auftrags_Foto Data, RpcAnfrageHeader rpcAnfrageHeader)
-            => Task.FromResult(Speicher.PostAuftragsFoto(AuftragsNrIntern, Data, Prüfen(rpcAnfrageHeader)));
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.PostAuftragsFoto(AuftragsNrIntern, Data, b));
         public Task<DORRENIX_Auftrag> GetKurzAuftragAsync(string AuftragsNr, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetKurzAuftrag(AuftragsNr)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetKurzAuftrag(AuftragsNr));
         public Task<DORRENIX_Auftrag> GetVorschauAuftragAsync(int AufId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetVorschauAuftrag(AufId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetVorschauAuftrag(AufId));
         public Task<DORRENIX_Auftrag> GetKurzAuftragAsync(int AufId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetKurzAuftrag(AufId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetKurzAuftrag(AufId));
         public Task<DORRENIX_Auftrag> GetGeorgAuftragAsync(int AufId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetGeorgAuftrag(AufId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetGeorgAuftrag(AufId));
         public Task<byte[]> DownloadDokExFileAsync(int AufId, string File, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.DownloadDokExFile(AufId, File)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.DownloadDokExFile(AufId, File));
         public Task<byte[]> DownloadDokExFilePreviewAsync(int AufId, string File, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.DownloadDokExFile(AufId, File)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.DownloadDokExFile(AufId, File));
         public Task<DORRENIX_Auftrag_Sperrinformation> GetSperrinformationAsync(int AufId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetSperrinformation(AufId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetSperrinformation(AufId));
         public Task<bool> UpdateAuftragAsync(DORRENIX_Auftrag Auftrag, RpcAnfrageHeader rpcAnfrageHeader)
-            => Task.FromResult(Speicher.UpdateAuftrag(Auftrag, Prüfen(rpcAnfrageHeader)));
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.UpdateAuftrag(Auftrag, b));
         public Task<int> AuftragSuchenAsync(string Suchbegriff, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.AuftragSuchen(Suchbegriff)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.AuftragSuchen(Suchbegriff));
     }
 
     public class DatenkarussellKanal : GeorgKanal, IDatenkarussellKanal
     {
         public DatenkarussellKanal(GeorgSpeicher s) : base(s) { }
         public Task<List<string>> GetSucheGeoProjekteAsync(string AuftragsNrIntern, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetSucheGeoProjekte(AuftragsNrIntern)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetSucheGeoProjekte(AuftragsNrIntern));
         public Task<byte[]> GetGeoProjektAsync(string AuftragsNrIntern, string ProjektDatei, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetGeoProjekt(AuftragsNrIntern, ProjektDatei)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetGeoProjekt(AuftragsNrIntern, ProjektDatei));
     }
 
     public class FilterKanal : GeorgKanal, IFilterKanal
     {
         public FilterKanal(GeorgSpeicher s) : base(s) { }
         public Task<List<DORRENIX_Filter>> GetFilterAsync(RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetFilter()); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetFilter());
         public Task<List<int>> FilterAusführenNurAufIDsAsync(int FilterId, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.FilterAusführen(FilterId)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.FilterAusführen(FilterId));
         public Task<List<DORRENIX_Filter_Ergebnis>> VolltextfilterAsync(string Suchbegriff, RpcAnfrageHeader rpcAnfrageHeader, int Limit = 50)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.Volltextfilter(Suchbegriff, Limit)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.Volltextfilter(Suchbegriff, Limit));
     }
 
     public class KonfigurationKanal : GeorgKanal, IKonfigurationKanal
     {
         public KonfigurationKanal(GeorgSpeicher s) : base(s) { }
-        public Task<byte[]> GetKonfigAsync(RpcAnfrageHeader rpcAnfrageHeader) => Task.FromResult(Speicher.GetKonfig(Prüfen(rpcAnfrageHeader)));
+        public Task<byte[]> GetKonfigAsync(RpcAnfrageHeader rpcAnfrageHeader) => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetKonfig(b));
     }
 
     public class TimKanal : GeorgKanal, ITimKanal
     {
         public TimKanal(GeorgSpeicher s) : base(s) { }
         public Task<List<ZeitkontoEintrag>> GetGeorgBenutzerAnwesenheitAsync(int MitarbeiterId, DateTime Datum, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetAnwesenheit(MitarbeiterId, Datum)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetAnwesenheit(MitarbeiterId, Datum));
         public Task<int> AddOrUpdateBenutzerAnwesenheitAsync(ZeitkontoEintrag Eintrag, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.AddOrUpdateAnwesenheit(Eintrag)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.AddOrUpdateAnwesenheit(Eintrag));
     }
 
     public class LoginKanal : GeorgKanal, ILoginKanal
@@ -145,27 +152,27 @@ namespace GeorgServer
     {
         public StundenzettelImportKanal(GeorgSpeicher s) : base(s) { }
         public Task<string> StartTransaktionAsync(RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.StartTransaktion()); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.StartTransaktion());
         public Task<string> CommitTransaktionAsync(string Transaktion, RpcAnfrageHeader rpcAnfrageHeader)
-            => Task.FromResult(Speicher.CommitTransaktion(Transaktion, Prüfen(rpcAnfrageHeader)));
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.CommitTransaktion(Transaktion, b));
         public Task<bool> PostAuftragAsync(string Transaktion, DORRENIX_Datenrücktransport_Auftrag Data, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.TransaktionHinzufügen(Transaktion, GeorgSpeicher.NummerAus(Data), Data)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.TransaktionHinzufügen(Transaktion, GeorgSpeicher.NummerAus(Data), Data));
         public Task<bool> PostAuftragsFotoAsync(string Transaktion, DORRENIX_Auftrags_Foto Data, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.TransaktionHinzufügen(Transaktion, Data?.AuftragsNrIntern, Data)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.TransaktionHinzufügen(Transaktion, Data?.AuftragsNrIntern, Data));
     }
 
     public class FahrtenbuchKanal : GeorgKanal, IFahrtenbuchKanal
     {
         public FahrtenbuchKanal(GeorgSpeicher s) : base(s) { }
         public Task<List<DORRENIX_Fahrzeug>> GetFahrzeugeAsync(RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.GetFahrzeuge()); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.GetFahrzeuge());
         public Task<bool> SetFahrzeugAsync(DORRENIX_Fahrzeug fahrzeug, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(Speicher.SetFahrzeug(fahrzeug)); }
+            => AntwortAsync(rpcAnfrageHeader, b => Speicher.SetFahrzeug(fahrzeug));
         /// <summary>The logbook licence check stays in force: this stand-in holds no licence and always refuses.</summary>
         public Task<bool> IstLizenziertAsync(RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(false); }
+            => AntwortAsync(rpcAnfrageHeader, b => false);
         /// <summary>Plain stand-in of the odometer reading: reads no number from the photo.</summary>
         public Task<int> TachostandAuswertenAsync(byte[] b, RpcAnfrageHeader rpcAnfrageHeader)
-        { Prüfen(rpcAnfrageHeader); return Task.FromResult(0); }
+            => AntwortAsync(rpcAnfrageHeader, b => 0);
     }
 }

@@ -1,9 +1,8 @@
 // Part of the office server stand-in (see Program.cs): the HTTP routes GEORG_Connect calls. Answers are
-// JSON written with Newtonsoft.Json (as the client reads them); every route except ping, version and
-// login needs "Authorization: Bearer <token>" of a known user, else 401.
+// JSON written with Newtonsoft.Json (as the client reads them); every route except ping and version needs
+// "Authorization: Bearer <token>" of a known user, else 401.
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 using JallaTia.Data.Datenhaltung.DORRENIX_Fahrtenbuch;
-using JallaTia.Data.Datenhaltung.DORRENIX_Login;
 using JallaTia.Data.Datenrücktransport;
 using JallaTia.Data.TIM.Zeitkonto;
 using Microsoft.AspNetCore.Builder;
@@ -40,12 +39,11 @@ namespace GeorgServer
                 return h.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? s.BenutzerZuToken(h.Substring(7).Trim()) : null;
             }
             // Route that needs a known user.
-            void Get(string pfad, Func<HttpContext, GeorgBenutzer, Task<IResult>> f) =>
-                app.MapGet(pfad, async Task<IResult> (HttpContext c) => Benutzer(c) is { } b ? await f(c, b) : Results.Unauthorized());
-            void Post(string pfad, Func<HttpContext, GeorgBenutzer, Task<IResult>> f) =>
-                app.MapPost(pfad, async Task<IResult> (HttpContext c) => Benutzer(c) is { } b ? await f(c, b) : Results.Unauthorized());
-            void Put(string pfad, Func<HttpContext, GeorgBenutzer, Task<IResult>> f) =>
-                app.MapPut(pfad, async Task<IResult> (HttpContext c) => Benutzer(c) is { } b ? await f(c, b) : Results.Unauthorized());
+            Func<HttpContext, Task<IResult>> MitBenutzer(Func<HttpContext, GeorgBenutzer, Task<IResult>> f) =>
+                async c => Benutzer(c) is { } b ? await f(c, b) : Results.Unauthorized();
+            void Get(string pfad, Func<HttpContext, GeorgBenutzer, Task<IResult>> f) => app.MapGet(pfad, MitBenutzer(f));
+            void Post(string pfad, Func<HttpContext, GeorgBenutzer, Task<IResult>> f) => app.MapPost(pfad, MitBenutzer(f));
+            void Put(string pfad, Func<HttpContext, GeorgBenutzer, Task<IResult>> f) => app.MapPut(pfad, MitBenutzer(f));
             string R(HttpContext c, string name) => c.Request.RouteValues[name]?.ToString();
             int Id(HttpContext c, string name) => int.TryParse(Nummer(R(c, name)), out var i) ? i : -1;
 
@@ -54,10 +52,6 @@ namespace GeorgServer
             app.MapGet("api/version", () => Json(s.Version.ToString()));
             Get("api/auth/check", async (c, b) => Json(true));
             Get(V1 + "konfiguration", async (c, b) => Json(s.GetKonfig(b)));
-
-            // Login (before a token exists)
-            app.MapGet(V1 + "login/getuser", () => Json(s.GetBenutzer()));
-            app.MapPost(V1 + "login", async Task<IResult> (HttpContext c) => Json(s.Login(await Lesen<DORRENIX_Anmeldedaten>(c))));
 
             // Adressen
             Get(V2 + "adressen", async (c, b) => Json(s.AdressenSuchen(c.Request.Query["q"], bool.TryParse(c.Request.Query["privat"], out var p) && p)));
@@ -81,10 +75,6 @@ namespace GeorgServer
             Get(V5 + "auftrag/{id}/sperrinformation", async (c, b) => Json(s.GetSperrinformation(Id(c, "id"))));
             Put(V5 + "Auftrag", async (c, b) => Json(s.UpdateAuftrag(await Lesen<DORRENIX_Auftrag>(c), b)));
             Get(V4 + "auftrag/suchen/{q}", async (c, b) => Json(s.AuftragSuchen(Nummer(R(c, "q")))));
-
-            // Datenkarussell
-            Get(V5 + "auftrag/{nr}/datenkarussell/geoprojekte", async (c, b) => Json(s.GetSucheGeoProjekte(Nummer(R(c, "nr")))));
-            Post(V5 + "auftrag/{nr}/datenkarussell/geoprojekte/download", async (c, b) => Json(s.GetGeoProjekt(Nummer(R(c, "nr")), await Lesen<string>(c))));
 
             // Fahrtenbuch
             Get(V1 + "fahrtenbuch", async (c, b) => Json(s.GetFahrzeuge()));

@@ -99,13 +99,18 @@ namespace GeorgServer
         public GeorgBenutzer BenutzerZuToken(string token)
         {
             if (string.IsNullOrWhiteSpace(token)) return null;
-            lock (_sperre) return _daten.Benutzer.FirstOrDefault(b => b.Token == token);
+            lock (_sperre)
+            {
+                return _daten.Benutzer.FirstOrDefault(b => b.Token == token);
+            }
         }
 
         public List<DORRENIX_Programmparameter_GEORG_Benutzer> GetBenutzer()
         {
             lock (_sperre)
+            {
                 return _daten.Benutzer.Select(b => new DORRENIX_Programmparameter_GEORG_Benutzer { ID = b.ID, Login = b.Login, Echtername = b.Echtername, Administrator = b.Administrator }).ToList();
+            }
         }
 
         public DORRENIX_Usertoken Login(DORRENIX_Anmeldedaten anmeldedaten)
@@ -122,7 +127,9 @@ namespace GeorgServer
         {
             DORRENIX_Programmparameter p;
             lock (_sperre)
+            {
                 p = JsonConvert.DeserializeObject<DORRENIX_Programmparameter>(_daten.Konfiguration.ToString(), JsonEinstellungen);
+            }
             p.GEORGVersion = Version;
             if (string.IsNullOrEmpty(p.JallaTiaServer))
                 p.JallaTiaServer = Adresse;
@@ -141,12 +148,18 @@ namespace GeorgServer
         {
             if (privat) return new List<int>();
             suchtext = suchtext?.TrimStart('\'');
-            lock (_sperre) return _daten.Adressen.Where(a => Passt(a, suchtext)).Select(a => a.AdressId).ToList();
+            lock (_sperre)
+            {
+                return _daten.Adressen.Where(a => Passt(a, suchtext)).Select(a => a.AdressId).ToList();
+            }
         }
 
         public DORRENIX_Adresse GetAdresse(int id)
         {
-            lock (_sperre) return Kopie(_daten.Adressen.FirstOrDefault(a => a.AdressId == id));
+            lock (_sperre)
+            {
+                return Kopie(_daten.Adressen.FirstOrDefault(a => a.AdressId == id));
+            }
         }
 
         public List<DORRENIX_Adresse> GetAdresseGruppierung(int id)
@@ -182,18 +195,24 @@ namespace GeorgServer
         public Dictionary<string, int> GetAuftragExist(IEnumerable<string> nummern)
         {
             lock (_sperre)
+            {
                 return (nummern ?? Enumerable.Empty<string>()).Distinct().ToDictionary(n => n, n => _daten.Auftraege.FirstOrDefault(e => e.Auftrag.AuftragsnummerIntern == n)?.Auftrag.AufId ?? 0);
+            }
         }
 
         public Koordinate GetAuftragKoordinate(string nr)
         {
-            lock (_sperre) return Kopie(Eintrag(nr)?.Auftrag.Koordinate);
+            lock (_sperre)
+            {
+                return Kopie(Eintrag(nr)?.Auftrag.Koordinate);
+            }
         }
 
-        /// <summary>Short form: master data and parties, without process data, parcels and documents.</summary>
-        static DORRENIX_Auftrag Kurz(DORRENIX_Auftrag a)
+        /// <summary>Short form of the entry's order: master data and parties, without process data, parcels and documents.</summary>
+        static DORRENIX_Auftrag Kurz(GeorgAuftragEintrag e)
         {
-            var k = Kopie(a);
+            if (e == null) return null;
+            var k = Kopie(e.Auftrag);
             k.Ablaufdaten = new();
             k.Flurstücke = new();
             k.RemoteDokEx = new();
@@ -202,12 +221,18 @@ namespace GeorgServer
 
         public DORRENIX_Auftrag GetKurzAuftrag(string nr)
         {
-            lock (_sperre) { var e = Eintrag(nr); return e == null ? null : Kurz(e.Auftrag); }
+            lock (_sperre)
+            {
+                return Kurz(Eintrag(nr));
+            }
         }
 
         public DORRENIX_Auftrag GetKurzAuftrag(int aufId)
         {
-            lock (_sperre) { var e = Eintrag(aufId); return e == null ? null : Kurz(e.Auftrag); }
+            lock (_sperre)
+            {
+                return Kurz(Eintrag(aufId));
+            }
         }
 
         public DORRENIX_Auftrag GetVorschauAuftrag(int aufId)
@@ -444,7 +469,10 @@ namespace GeorgServer
 
         public List<DORRENIX_Filter> GetFilter()
         {
-            lock (_sperre) return _daten.Filter.Select(f => new DORRENIX_Filter { ID = f.ID, Bezeichnung = f.Bezeichnung, Ordner = f.Ordner, Favorit = f.Favorit }).ToList();
+            lock (_sperre)
+            {
+                return _daten.Filter.Select(f => new DORRENIX_Filter { ID = f.ID, Bezeichnung = f.Bezeichnung, Ordner = f.Ordner, Favorit = f.Favorit }).ToList();
+            }
         }
 
         public List<int> FilterAusführen(int filterId)
@@ -464,6 +492,7 @@ namespace GeorgServer
         public List<DORRENIX_Filter_Ergebnis> Volltextfilter(string suchtext, int limit)
         {
             lock (_sperre)
+            {
                 return _daten.Auftraege.Select(e => e.Auftrag).Where(a => Passt(a, suchtext)).Take(limit > 0 ? limit : int.MaxValue)
                     .Select(a => new DORRENIX_Filter_Ergebnis
                     {
@@ -472,6 +501,7 @@ namespace GeorgServer
                         Auftragsart = string.Join(", ", a.Auftragsarten.Select(x => x.Bezeichnung)),
                         Beteiligte = string.Join("; ", a.Auftragsbeteiligte.Select(b => { try { return b.Adresse.AlsText; } catch { return ""; } })),
                     }).ToList();
+            }
         }
 
         #endregion
@@ -480,7 +510,10 @@ namespace GeorgServer
 
         public List<DORRENIX_Fahrzeug> GetFahrzeuge()
         {
-            lock (_sperre) return Kopie(_daten.Fahrzeuge);
+            lock (_sperre)
+            {
+                return Kopie(_daten.Fahrzeuge);
+            }
         }
 
         /// <summary>Adds (Id 0) or replaces a vehicle with its odometer readings; new readings get an Id.</summary>
@@ -512,7 +545,9 @@ namespace GeorgServer
         public List<ZeitkontoEintrag> GetAnwesenheit(int mitarbeiterId, DateTime datum)
         {
             lock (_sperre)
+            {
                 return Kopie(_daten.Anwesenheiten.Where(x => x.BenutzerId == mitarbeiterId && x.Start.Date == datum.Date).OrderBy(x => x.Start).ToList());
+            }
         }
 
         /// <summary>Adds (Id 0) or changes an entry of a known employee; returns its Id, 0 when refused.</summary>

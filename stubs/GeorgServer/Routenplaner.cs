@@ -24,7 +24,7 @@ namespace GeorgServer
                 if (Punkt(c.Request.Query["origin"], out double breite1, out double länge1) && Punkt(c.Request.Query["destination"], out double breite2, out double länge2))
                 {
                     double meter = Math.Round(Entfernung(breite1, länge1, breite2, länge2));
-                    antwort = new { status = "OK", routes = new[] { new { legs = new[] { new { distance = new { value = meter, text = (meter / 1000d).ToString("0.0", CultureInfo.InvariantCulture) + " km" } } } } } };
+                    antwort = new { status = "OK", routes = new[] { new { legs = new[] { new { distance = new { value = meter } } } } } };
                 }
                 else
                     antwort = new { status = "INVALID_REQUEST", routes = new object[0] };

@@ -1,3 +1,0 @@
-GSP 1
-PROJEKT Lindenau Flur 3
-PUNKTE 24
