@@ -9,19 +9,15 @@ using Android.OS;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { }
 
-    public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+    public enum StartCommandResult { Sticky = 1, NotSticky = 2 }
 
-    [Flags]
-    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+    public enum StartCommandFlags { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -34,24 +30,18 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public bool Enabled { get; set; } = true;
-        public bool Exported { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; } = true;
+        public bool Enabled { get; set; }
         public bool Exported { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>The process-wide application object; Application.Context is the one created at launch.</summary>
@@ -60,12 +50,9 @@ namespace Android.App
         public interface IActivityLifecycleCallbacks
         {
             void OnActivityCreated(Activity activity, Bundle savedInstanceState);
-            void OnActivityDestroyed(Activity activity);
             void OnActivityPaused(Activity activity);
             void OnActivityResumed(Activity activity);
-            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
             void OnActivityStarted(Activity activity);
-            void OnActivityStopped(Activity activity);
         }
 
         static Context _Context;
@@ -110,41 +97,15 @@ namespace Android.App
     /// <summary>An activity with the lifecycle Android drives: create, start, resume, pause, new intents.</summary>
     public class Activity : ContextWrapper
     {
-        Configuration _Ueberschreibung;
-
-        public Activity() { }
-        protected Activity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public Intent Intent { get; set; }
 
-        public ScreenOrientation RequestedOrientation
-        {
-            get => _Ausrichtung;
-            set
-            {
-                _Ausrichtung = value;
-                if (value == ScreenOrientation.Portrait)
-                    Resources.System.Configuration.Orientation = Orientation.Portrait;
-                else if (value == ScreenOrientation.Landscape)
-                    Resources.System.Configuration.Orientation = Orientation.Landscape;
-            }
-        }
-        ScreenOrientation _Ausrichtung = ScreenOrientation.Unspecified;
+        /// <summary>The device is held upright, so the requested orientation changes nothing.</summary>
+        public ScreenOrientation RequestedOrientation { get; set; }
 
-        public override Resources Resources
-            => _Ueberschreibung != null ? (_UeberschriebeneResources ??= new Resources(_Ueberschreibung)) : base.Resources;
-        Resources _UeberschriebeneResources;
-
-        public void ApplyOverrideConfiguration(Configuration overrideConfiguration)
-        {
-            if (BaseContext != null)
-                throw new InvalidOperationException("getResources() or getAssets() has already been called");
-            _Ueberschreibung = overrideConfiguration;
-        }
+        /// <summary>The stand-in's configuration has the font scale the app asks for (1.0) already.</summary>
+        public void ApplyOverrideConfiguration(Configuration overrideConfiguration) { }
 
         public virtual void SetTheme(int resid) { }
-
-        public Application Application => Application.Context as Application;
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -154,19 +115,12 @@ namespace Android.App
         protected virtual void OnStart() { Application.Melden(r => r.OnActivityStarted(this)); }
         protected virtual void OnResume() { Application.Melden(r => r.OnActivityResumed(this)); }
         protected virtual void OnPause() { Application.Melden(r => r.OnActivityPaused(this)); }
-        protected virtual void OnStop() { Application.Melden(r => r.OnActivityStopped(this)); }
-        protected virtual void OnDestroy() { Application.Melden(r => r.OnActivityDestroyed(this)); }
         protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
-        public virtual void OnBackPressed() { Finish(); }
-
-        public virtual void Finish()
-        {
-            Aktivitaeten.Beendet(this);
-        }
+        public virtual void OnBackPressed() { }
 
         // Called by the launcher and by StartActivity, as Android's activity thread does.
         internal void LebenszyklusErstellen(Intent intent, Bundle bundle)
@@ -178,7 +132,6 @@ namespace Android.App
 
         internal void LebenszyklusFortsetzen() => OnResume();
         internal void LebenszyklusPausieren() => OnPause();
-        internal void LebenszyklusBeenden() { OnStop(); OnDestroy(); }
         internal void NeuerIntent(Intent intent) => OnNewIntent(intent);
 
         // The back button goes to the app in front: another app that ours started closes, and ours resumes.
@@ -198,8 +151,6 @@ namespace Android.App
     public static class Aktivitaeten
     {
         public static Activity Aktuelle { get; internal set; }
-
-        public static event EventHandler<Activity> AktivitaetBeendet;
 
         /// <summary>True while another app that ours started is in front.</summary>
         public static bool AndereAppVorn { get; internal set; }
@@ -224,19 +175,11 @@ namespace Android.App
             else
                 Console.WriteLine($"[Gerät] Aktivität: {ziel?.FullName ?? intent?.Action}");
         }
-
-        internal static void Beendet(Activity activity)
-        {
-            AktivitaetBeendet?.Invoke(null, activity);
-        }
     }
 
     /// <summary>A service with Android's lifecycle: created on the first start, OnStartCommand per start, destroyed on stop.</summary>
     public abstract class Service : ContextWrapper
     {
-        protected Service() { }
-        protected Service(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public virtual void OnCreate() { }
 
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
@@ -265,9 +208,7 @@ namespace Android.App
 
         internal static ComponentName Starten(Context context, Intent intent)
         {
-            var klasse = intent?.Component?.Klasse;
-            if (klasse == null || !typeof(Service).IsAssignableFrom(klasse))
-                throw new InvalidOperationException("Service Intent must be explicit: " + intent?.Action);
+            var klasse = intent.Component.Klasse;
             Auf(() =>
             {
                 Service dienst;
@@ -291,14 +232,7 @@ namespace Android.App
 
         internal static bool Stoppen(Intent intent)
         {
-            var klasse = intent?.Component?.Klasse;
-            if (klasse == null)
-                return false;
-            return Beenden(klasse);
-        }
-
-        internal static bool Beenden(Type klasse)
-        {
+            var klasse = intent.Component.Klasse;
             Service dienst;
             lock (Laufende)
             {
@@ -322,7 +256,3 @@ namespace Android.App
     }
 }
 
-namespace Android.Content.PM
-{
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-}

@@ -28,9 +28,8 @@ namespace Android.App
             }
 
             var typen = app.GetTypes();
-            var appTyp = typen.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null && typeof(Application).IsAssignableFrom(t));
-            var aktivitaetTyp = typen.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
-                ?? throw new InvalidOperationException("Keine Aktivität mit MainLauncher = true in " + app.GetName().Name);
+            var appTyp = typen.First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            var aktivitaetTyp = typen.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             intent.Component = new ComponentName(aktivitaetTyp);
 
             var schleife = Hauptschleife.Erstellen();
@@ -38,10 +37,7 @@ namespace Android.App
             bildschirm.EingabeLesen();
             schleife.Posten(() =>
             {
-                Application anwendung = appTyp == null ? new Application()
-                    : (Application)(appTyp.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null)
-                        ?.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
-                        ?? Activator.CreateInstance(appTyp, true));
+                var anwendung = (Application)Activator.CreateInstance(appTyp, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
                 anwendung.OnCreate();
 
                 var aktivitaet = (Activity)Activator.CreateInstance(aktivitaetTyp, true);

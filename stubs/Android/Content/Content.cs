@@ -31,8 +31,6 @@ namespace Android.Content
         public virtual bool StopService(Intent service) => Dienste.Stoppen(service);
 
         public virtual void StartActivity(Intent intent) => Aktivitaeten.Starten(intent);
-
-        public virtual string PackageName => "de.ixritra.georg";
     }
 
     /// <summary>A context that hands every call to its base context.</summary>
@@ -48,8 +46,6 @@ namespace Android.Content
 
         protected virtual void AttachBaseContext(Context @base)
         {
-            if (_Basis != null)
-                throw new InvalidOperationException("Base context already set");
             _Basis = @base;
         }
 
@@ -75,11 +71,10 @@ namespace Android.Content
     {
         NewTask = 0x10000000,
         SingleTop = 0x20000000,
-        ClearTop = 0x04000000,
         ClearTask = 0x00008000,
     }
 
-    /// <summary>An intent: action, target class, flags and extras.</summary>
+    /// <summary>An intent: action, target class, data and extras.</summary>
     public class Intent : Java.Lang.Object
     {
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
@@ -87,31 +82,24 @@ namespace Android.Content
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ActionView = "android.intent.action.VIEW";
 
-        public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(Context packageContext, Type type) { Component = new ComponentName(type); }
 
         public string Action { get; set; }
         public ComponentName Component { get; set; }
-        public ActivityFlags Flags { get; set; }
         public Bundle Extras { get; private set; }
         public Android.Net.Uri Data { get; private set; }
-        public string Type { get; private set; }
 
-        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
+        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; return this; }
 
         public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+
+        /// <summary>The stand-in has one task and one activity: the flags change nothing.</summary>
+        public Intent SetFlags(ActivityFlags flags) { return this; }
 
         public Intent PutExtra(string name, string value)
         {
             (Extras ??= new Bundle()).PutString(name, value);
-            return this;
-        }
-
-        public Intent PutExtra(string name, int value)
-        {
-            (Extras ??= new Bundle()).PutInt(name, value);
             return this;
         }
 
@@ -157,21 +145,16 @@ namespace Android.Content.PM
     public enum ConfigChanges
     {
         Orientation = 0x80,
-        ScreenLayout = 0x100,
-        UiMode = 0x200,
         ScreenSize = 0x400,
-        SmallestScreenSize = 0x800,
-        Locale = 0x4,
-        FontScale = 0x40000000,
     }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Sensor = 4 }
+    public enum ScreenOrientation { Portrait = 1 }
 
-    public enum Permission { Denied = -1, Granted = 0 }
+    public enum Permission { }
 
     public enum PackageInstallStatus
     {
-        PendingUserAction = -1, Success = 0, Failure = 1, FailureBlocked = 2, FailureAborted = 3,
+        PendingUserAction = -1, Success = 0, FailureBlocked = 2,
         FailureInvalid = 4, FailureConflict = 5, FailureStorage = 6, FailureIncompatible = 7,
     }
 
@@ -184,35 +167,20 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+    public enum Orientation { Portrait = 1 }
 
-    /// <summary>Device configuration: font scale and orientation.</summary>
+    /// <summary>Device configuration: font scale and orientation (the stand-in device is held upright).</summary>
     public class Configuration : Java.Lang.Object
     {
         public float FontScale { get; set; } = 1.0f;
-        public Orientation Orientation { get; set; } = Orientation.Portrait;
-        public int DensityDpi { get; set; } = 420;
+        public Orientation Orientation => Orientation.Portrait;
 
-        public void SetToDefaults()
-        {
-            FontScale = 1.0f;
-            Orientation = Orientation.Undefined;
-            DensityDpi = 0;
-        }
-
-        public void UpdateFrom(Configuration other)
-        {
-            FontScale = other.FontScale;
-            if (other.Orientation != Orientation.Undefined)
-                Orientation = other.Orientation;
-            if (other.DensityDpi != 0)
-                DensityDpi = other.DensityDpi;
-        }
+        /// <summary>A new configuration has the defaults already.</summary>
+        public void SetToDefaults() { }
     }
 
     public class DisplayMetrics : Java.Lang.Object
     {
-        public float Density { get; set; } = 2.625f;
     }
 
     /// <summary>The resources of a context: its configuration and display metrics.</summary>
@@ -223,10 +191,7 @@ namespace Android.Content.Res
 
         public Resources(Configuration configuration)
         {
-            Configuration = new Configuration();
-            Configuration.UpdateFrom(configuration);
-            if (configuration.Orientation == Orientation.Undefined && this != System && System != null)
-                Configuration.Orientation = System.Configuration.Orientation;
+            Configuration = configuration;
         }
 
         public Configuration Configuration { get; }
@@ -234,7 +199,7 @@ namespace Android.Content.Res
 
         public void UpdateConfiguration(Configuration config, DisplayMetrics metrics)
         {
-            Configuration.UpdateFrom(config);
+            Configuration.FontScale = config.FontScale;
         }
     }
 }

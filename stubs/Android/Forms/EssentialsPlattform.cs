@@ -18,10 +18,6 @@ namespace Xamarin.Essentials
             CurrentActivity = activity;
         }
 
-        public static void Init(Application application)
-        {
-        }
-
         /// <summary>Permissions of the stand-in device are granted at once; no request waits for a result.</summary>
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {

@@ -13,13 +13,8 @@ namespace Xamarin.Forms
     {
         public static bool IsInitialized { get; private set; }
 
-        [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
-        public static Context Context { get; private set; }
-
         public static void SetFlags(params string[] flags)
         {
-            if (IsInitialized)
-                throw new InvalidOperationException("SetFlags must be called before Init");
             Device.SetFlags(flags);
         }
 
@@ -27,9 +22,6 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             var schleife = Hauptschleife.Aktuelle ?? Hauptschleife.ImHintergrund();
-#pragma warning disable CS0618
-            Context = activity;
-#pragma warning restore CS0618
             Device.PlatformServices = new Plattformdienste(schleife);
             Device.Info = new Geraeteinfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -44,28 +36,23 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
     {
         Application _App;
-        bool _Fortgesetzt, _Gestartet;
+        bool _Gestartet;
 
         public static int TabLayoutResource { get; set; }
         public static int ToolbarResource { get; set; }
 
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
-
+        // The app loads in OnCreate, before the activity resumes; OnResume then starts it.
         protected void LoadApplication(Application application)
         {
-            if (!Forms.IsInitialized)
-                throw new InvalidOperationException("Call Forms.Init (Activity, Bundle) before LoadApplication.");
-            _App = application ?? throw new ArgumentNullException(nameof(application));
+            _App = application;
             Plattform.Laden(application);
-            if (_Fortgesetzt)
-                Starten();
         }
 
-        void Starten()
+        protected override void OnResume()
         {
+            base.OnResume();
+            if (_App == null)
+                return;
             if (_Gestartet)
                 _App.SendResume();
             else
@@ -73,17 +60,8 @@ namespace Xamarin.Forms.Platform.Android
             _Gestartet = true;
         }
 
-        protected override void OnResume()
-        {
-            base.OnResume();
-            _Fortgesetzt = true;
-            if (_App != null)
-                Starten();
-        }
-
         protected override void OnPause()
         {
-            _Fortgesetzt = false;
             _App?.SendSleep();
             base.OnPause();
         }

@@ -29,8 +29,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public bool IstHauptthread => _Thread == null || Thread.CurrentThread == _Thread;
 
-        public bool Beendet => _Beendet;
-
         /// <summary>Milliseconds since the last work item ran.</summary>
         public long RuheSeit => _Uhr.ElapsedMilliseconds - Interlocked.Read(ref _LetzteArbeit);
 

@@ -1,6 +1,6 @@
 // Stands in for the platform object of Xamarin.Forms' Android platform, without renderers: it holds the loaded
 // Application, keeps the modal stack, marks shown pages platform-enabled, creates the Shell's current content,
-// sends Appearing/Disappearing as pages come and go, and takes the alerts, action sheets and prompts of pages.
+// sends Appearing/Disappearing as pages come and go, and takes the alerts and action sheets of pages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,41 +9,27 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    public enum Dialogart { Hinweis, Auswahl, Eingabe }
-
-    /// <summary>An open alert, action sheet or prompt; answered by a button's text or number (prompt: the text).</summary>
+    /// <summary>An open alert or action sheet; answered by a button's text or number.</summary>
     public sealed class OffenerDialog
     {
         readonly Action<string> _Ergebnis;
 
-        internal OffenerDialog(Dialogart art, string titel, string nachricht, IList<string> knoepfe, Action<string> ergebnis)
+        internal OffenerDialog(string titel, string nachricht, IList<string> knoepfe, Action<string> ergebnis)
         {
-            Art = art;
             Titel = titel;
             Nachricht = nachricht;
             Knoepfe = knoepfe;
             _Ergebnis = ergebnis;
         }
 
-        public Dialogart Art { get; }
         public string Titel { get; }
         public string Nachricht { get; }
         public IList<string> Knoepfe { get; }
-        public string Platzhalter { get; internal set; }
 
         /// <summary>Answers the dialog; false when the answer names no button.</summary>
         internal bool Beantworten(string antwort)
         {
-            antwort = antwort?.Trim() ?? "";
-            if (Art == Dialogart.Eingabe)
-            {
-                // The last button is the cancel button of a prompt.
-                if (Knoepfe.Count > 1 && string.Equals(antwort, Knoepfe[Knoepfe.Count - 1], StringComparison.OrdinalIgnoreCase))
-                    _Ergebnis(null);
-                else
-                    _Ergebnis(antwort);
-                return true;
-            }
+            antwort = antwort.Trim();
             string knopf = null;
             if (int.TryParse(antwort, out int nr) && nr >= 1 && nr <= Knoepfe.Count && !Knoepfe.Contains(antwort))
                 knopf = Knoepfe[nr - 1];
@@ -71,7 +57,7 @@ namespace Xamarin.Forms.Platform.Android
                 var knoepfe = new List<string>();
                 if (a.Accept != null) knoepfe.Add(a.Accept);
                 if (a.Cancel != null) knoepfe.Add(a.Cancel);
-                Oeffnen(new OffenerDialog(Dialogart.Hinweis, a.Title, a.Message, knoepfe, k => a.SetResult(k == a.Accept && a.Accept != null)));
+                Oeffnen(new OffenerDialog(a.Title, a.Message, knoepfe, k => a.SetResult(k == a.Accept && a.Accept != null)));
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (seite, a) =>
             {
@@ -79,18 +65,7 @@ namespace Xamarin.Forms.Platform.Android
                 if (a.Destruction != null) knoepfe.Add(a.Destruction);
                 if (a.Buttons != null) knoepfe.AddRange(a.Buttons.Where(b => b != null));
                 if (a.Cancel != null) knoepfe.Add(a.Cancel);
-                Oeffnen(new OffenerDialog(Dialogart.Auswahl, a.Title, null, knoepfe, k => a.SetResult(k)));
-            });
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (seite, a) =>
-            {
-                var knoepfe = new List<string> { a.Accept ?? "OK", a.Cancel ?? "Cancel" };
-                Oeffnen(new OffenerDialog(Dialogart.Eingabe, a.Title, a.Message, knoepfe, t =>
-                {
-                    if (t != null && a.MaxLength >= 0 && t.Length > a.MaxLength)
-                        t = t.Substring(0, a.MaxLength);
-                    a.SetResult(t);
-                })
-                { Platzhalter = string.IsNullOrEmpty(a.InitialValue) ? a.Placeholder : a.InitialValue });
+                Oeffnen(new OffenerDialog(a.Title, null, knoepfe, k => a.SetResult(k)));
             });
             MessagingCenter.Subscribe<Page, bool>(this, Page.BusySetSignalName, (seite, an) => IstBeschaeftigt = an);
             app.PropertyChanged += (s, e) =>
@@ -112,14 +87,13 @@ namespace Xamarin.Forms.Platform.Android
 
         public OffenerDialog OffenerDialog { get { lock (_Dialoge) return _Dialoge.FirstOrDefault(); } }
 
-        internal static Plattform Laden(Application app)
+        internal static void Laden(Application app)
         {
             Application.SetCurrentApplication(app);
             var plattform = new Plattform(app);
             Aktuelle = plattform;
             app.NavigationProxy.Inner = plattform;
             plattform.Aktualisieren();
-            return plattform;
         }
 
         void Oeffnen(OffenerDialog dialog)
@@ -164,10 +138,6 @@ namespace Xamarin.Forms.Platform.Android
                     return inhalt != null ? ((IShellContentController)inhalt).Page : shell.CurrentPage;
                 case NavigationPage nav:
                     return nav.CurrentPage;
-                case FlyoutPage flyout:
-                    return flyout.IsPresented ? flyout.Flyout : flyout.Detail;
-                case IPageContainer<Page> container:
-                    return container.CurrentPage;
             }
             return null;
         }
@@ -296,21 +266,9 @@ namespace Xamarin.Forms.Platform.Android
         public void RemovePage(Page page) => throw new InvalidOperationException("RemovePage is not supported globally on Android, please use a NavigationPage.");
     }
 
-    /// <summary>The system styles Application asks for (Device.Styles keys).</summary>
+    /// <summary>The system resources Application asks for; no page uses a Device.Styles style.</summary>
     sealed class Systemressourcen : ISystemResourcesProvider
     {
-        public IResourceDictionary GetSystemResources()
-        {
-            var d = new ResourceDictionary();
-            d[Device.Styles.TitleStyleKey] = Stil(24);
-            d[Device.Styles.SubtitleStyleKey] = Stil(16);
-            d[Device.Styles.BodyStyleKey] = Stil(16);
-            d[Device.Styles.CaptionStyleKey] = Stil(12);
-            d[Device.Styles.ListItemTextStyleKey] = Stil(16);
-            d[Device.Styles.ListItemDetailTextStyleKey] = Stil(14);
-            return d;
-        }
-
-        static Style Stil(double groesse) => new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = groesse } } };
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 }

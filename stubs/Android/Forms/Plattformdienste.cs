@@ -1,13 +1,10 @@
 // Stands in for the platform services of Xamarin.Forms' Android platform (Device.PlatformServices, Device.Info,
-// the animation ticker, isolated storage): headless, on the main loop, no drawing.
+// the animation ticker): headless, on the main loop, no drawing.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -16,7 +13,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public sealed class Plattformdienste : IPlatformServices
     {
-        static readonly HttpClient Http = new HttpClient();
         readonly Hauptschleife _Schleife;
 
         public Plattformdienste(Hauptschleife schleife) { _Schleife = schleife; }
@@ -63,17 +59,11 @@ namespace Xamarin.Forms.Platform.Android
             return geladen.Values.Where(a => a != null).ToArray();
         }
 
-        public string GetHash(string input)
-        {
-            using var sha = SHA256.Create();
-            return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
-        }
-
-        public string GetMD5Hash(string input)
-        {
-            using var md5 = MD5.Create();
-            return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
-        }
+        // Images from a web address (their download, cache and cache keys): no page of the app shows one.
+        public string GetHash(string input) => throw new NotSupportedException();
+        public string GetMD5Hash(string input) => throw new NotSupportedException();
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
         /// <summary>Android's text sizes in device-independent units.</summary>
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
@@ -91,17 +81,6 @@ namespace Xamarin.Forms.Platform.Android
         };
 
         public Color GetNamedColor(string name) => Color.Default;
-
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-        {
-            var antwort = await Http.GetAsync(uri, cancellationToken).ConfigureAwait(false);
-            if (!antwort.IsSuccessStatusCode)
-                return null;
-            return await antwort.Content.ReadAsStreamAsync().ConfigureAwait(false);
-        }
-
-        public IIsolatedStorageFile GetUserStoreForApplication()
-            => new Speicherdatei(Path.Combine(Xamarin.Essentials.Geraetespeicher.Wurzel, "isolated"));
 
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[Gerät] Browser: {uri}");
 
@@ -144,28 +123,5 @@ namespace Xamarin.Forms.Platform.Android
             _Timer?.Dispose();
             _Timer = null;
         }
-    }
-
-    /// <summary>Isolated storage of the app: a folder in the device storage.</summary>
-    sealed class Speicherdatei : IIsolatedStorageFile
-    {
-        readonly string _Wurzel;
-
-        public Speicherdatei(string wurzel)
-        {
-            _Wurzel = wurzel;
-            Directory.CreateDirectory(wurzel);
-        }
-
-        string Pfad(string p) => Path.Combine(_Wurzel, p);
-
-        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(Pfad(path)); return Task.CompletedTask; }
-        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Pfad(path)));
-        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Pfad(path)));
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Pfad(path))));
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
-            => Task.FromResult<Stream>(new FileStream(Pfad(path), mode, access));
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
-            => Task.FromResult<Stream>(new FileStream(Pfad(path), mode, access, share));
     }
 }

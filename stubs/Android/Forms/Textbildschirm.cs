@@ -3,19 +3,19 @@
 //   show               prints the current page: "Seite: <Title> [<Type>]", then "  Reiter: A* | B" (Shell tabs, * = current),
 //                      "  Unterreiter: ...", "  Symbolleiste: <text>", "  Suche: "<query>" (<placeholder>)", and each visible
 //                      element as "<Type> #<x:Name>: <text>", inputs as '<Type> #<name>: "<value>" (<placeholder>)',
-//                      switches/checkboxes as "<Type> = an|aus|[x]|[ ]", lists as "<Type> #<name>" with rows "- a | b",
+//                      switches as "<Type> = an|aus", lists as "<Type> #<name>" with rows "- a | b",
 //                      a row's context menu as "Kontextmenü: <text>", tappable groups as "<Type>: a | b [tippbar]";
 //                      for a Shell: "Flyout-Kopf" with its elements and "Flyout: A* | B | C"
 //   go //Route         navigates the Shell
 //   tap NAME|TEXT      taps a button, cell, toolbar item, list row, gesture, tab, flyout item or the flyout header;
 //                      found by x:Name, then text (whole, then part), then type; "tap A > B" = B within A's row or group
-//   type NAME TEXT     fills an entry, editor, search bar, picker, date/time picker (or "Suche": the Shell's search) and
+//   type NAME TEXT     fills an entry, editor, picker, date/time picker (or "Suche": the Shell's search) and
 //                      completes it; NAME may be quoted ("type \"A > B\" 5")
-//   swipe NAME|TEXT links|rechts|oben|unten   swipes the element (or its nearest parent with a swipe recognizer)
+//   swipe NAME|TEXT links|rechts   swipes the element (or its nearest parent with a swipe recognizer)
 //   back               the Android back button
 //   quit               ends the program (so does the end of input)
-// An open dialog is printed at once ("Dialog: <Title>", message lines, "  Eingabe: <preset>" for a prompt, "  [n] <button>");
-// the next line answers it: a button's text or number (a prompt: the text; its cancel button's text cancels).
+// An open dialog is printed at once ("Dialog: <Title>", message lines, "  [n] <button>");
+// the next line answers it: a button's text or number.
 // After each line has been handled and the loop has gone quiet, "#fertig <n>" is printed (n counts the lines;
 // "#fertig 0" once the app has started). Errors of a command: "[Bildschirm] ...", exceptions on the loop: "[Fehler] ...".
 using System;
@@ -66,8 +66,6 @@ namespace Xamarin.Forms.Platform.Android
             t.Start();
         }
 
-        public void Zeile(string zeile) => _Zeilen.Add(zeile);
-
         static Plattform P => Plattform.Aktuelle;
 
         bool Leerlauf()
@@ -116,8 +114,6 @@ namespace Xamarin.Forms.Platform.Android
             if (!string.IsNullOrEmpty(d.Nachricht))
                 foreach (var z in d.Nachricht.Replace("\r", "").Split('\n'))
                     Console.WriteLine("  " + z);
-            if (d.Art == Dialogart.Eingabe)
-                Console.WriteLine("  Eingabe: " + (d.Platzhalter ?? ""));
             for (int i = 0; i < d.Knoepfe.Count; i++)
                 Console.WriteLine($"  [{i + 1}] {d.Knoepfe[i]}");
         }
@@ -280,7 +276,7 @@ namespace Xamarin.Forms.Platform.Android
             var suche = Shell.GetSearchHandler(seite);
             if (suche != null && suche.SearchBoxVisibility != SearchBoxVisibility.Hidden)
             {
-                var sk = wurzel.Add(new Knoten
+                wurzel.Add(new Knoten
                 {
                     Ding = suche, Typ = "Suche", Wert = suche.Query ?? "", Text = suche.Placeholder, Bedienbar = true,
                     Eintippen = s =>
@@ -289,11 +285,8 @@ namespace Xamarin.Forms.Platform.Android
                         ((ISearchHandlerController)suche).QueryConfirmed();
                     },
                 });
-                // The suggestions below the search box.
-                if (suche.ShowsResults && suche.ItemsSource != null)
-                    Zeilen(sk, suche.ItemsSource, item => ((ISearchHandlerController)suche).ItemSelected(item), suche, suche.ItemTemplate, namen, seite);
             }
-            Gehen(seite is ContentPage cp ? (Element)cp.Content : seite is TemplatedPage ? seite : null, wurzel, namen, false);
+            Gehen((seite as ContentPage)?.Content, wurzel, namen, false);
             if (p.ModalStack.Count == 0 && p.App.MainPage is Shell shell && shell.FlyoutBehavior != FlyoutBehavior.Disabled)
                 Flyout(shell, wurzel, namen);
             return wurzel;
@@ -339,14 +332,9 @@ namespace Xamarin.Forms.Platform.Android
 
         void Flyout(Shell shell, Knoten wurzel, Namen namen)
         {
-            object kopf = shell.FlyoutHeader;
-            View kopfAnsicht = kopf as View;
-            if (kopfAnsicht == null && shell.FlyoutHeaderTemplate != null)
+            if (shell.FlyoutHeaderTemplate != null)
             {
-                kopfAnsicht = ZeilenAnsicht(shell, shell.FlyoutHeaderTemplate, kopf ?? shell.BindingContext, shell);
-            }
-            if (kopfAnsicht != null)
-            {
+                var kopfAnsicht = ZeilenAnsicht(shell, shell.FlyoutHeaderTemplate, shell.BindingContext);
                 var k = wurzel.Add(new Knoten { Ding = kopfAnsicht, Typ = "Flyout-Kopf", Zusammenfassung = true, Bedienbar = true });
                 namen.Lernen(kopfAnsicht);
                 Gehen(kopfAnsicht, k, namen, true);
@@ -371,40 +359,17 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        static View ZeilenAnsicht(object liste, DataTemplate vorlage, object item, Element eltern)
+        static View ZeilenAnsicht(Element liste, DataTemplate vorlage, object item)
         {
             var cache = ZeilenAnsichten.GetOrCreateValue(liste);
             object schluessel = item ?? liste;
-            var gewaehlt = vorlage;
-            if (cache.TryGetValue(schluessel, out var alt) && alt.Item1 == gewaehlt)
+            if (cache.TryGetValue(schluessel, out var alt) && alt.Item1 == vorlage)
                 return alt.Item2;
-            View ansicht;
-            if (vorlage is DataTemplateSelector sel)
-                vorlage = sel.SelectTemplate(item, eltern);
-            object inhalt = vorlage?.CreateContent();
-            ansicht = inhalt is ViewCell vc ? vc.View : inhalt as View;
-            if (inhalt is Cell zelle && ansicht == null)
-                ansicht = new ContentView { Content = new Label { Text = ZellenText(zelle, item) } };
-            if (ansicht == null)
-                ansicht = new Label { Text = item?.ToString() };
-            if (inhalt is BindableObject bo && bo != ansicht)
-                bo.BindingContext = item;
+            var ansicht = (View)vorlage.CreateContent();
             ansicht.BindingContext = item;
-            ansicht.Parent = eltern;
-            cache[schluessel] = (gewaehlt, ansicht);
+            ansicht.Parent = liste;
+            cache[schluessel] = (vorlage, ansicht);
             return ansicht;
-        }
-
-        static string ZellenText(Cell zelle, object item)
-        {
-            zelle.BindingContext = item;
-            return zelle switch
-            {
-                TextCell t => string.IsNullOrEmpty(t.Detail) ? t.Text : t.Text + " | " + t.Detail,
-                SwitchCell s => s.Text + ": " + (s.On ? "an" : "aus"),
-                EntryCell en => en.Label + ": " + en.Text,
-                _ => item?.ToString(),
-            };
         }
 
         static Action Gesten(View v)
@@ -412,9 +377,6 @@ namespace Xamarin.Forms.Platform.Android
             var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
             if (tap != null)
                 return () => tap.SendTapped(v);
-            var klick = v.GestureRecognizers.OfType<ClickGestureRecognizer>().FirstOrDefault();
-            if (klick != null)
-                return () => klick.SendClicked(v, ButtonsMask.Primary);
             return null;
         }
 
@@ -460,18 +422,7 @@ namespace Xamarin.Forms.Platform.Android
             switch (e)
             {
                 case Label l:
-                    string text = l.FormattedText != null ? l.FormattedText.ToString() : l.Text;
-                    k = new Knoten { Text = text };
-                    if (l.FormattedText != null)
-                    {
-                        var span = l.FormattedText.Spans.FirstOrDefault(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-                        if (span != null)
-                        {
-                            var tap = span.GestureRecognizers.OfType<TapGestureRecognizer>().First();
-                            k.Tippen = () => tap.SendTapped(l);
-                            k.Bedienbar = true;
-                        }
-                    }
+                    k = new Knoten { Text = l.Text };
                     break;
                 case Button b:
                     k = new Knoten { Text = b.Text, Bedienbar = true, Tippen = () => b.SendClicked() };
@@ -485,17 +436,8 @@ namespace Xamarin.Forms.Platform.Android
                 case Editor ed:
                     k = new Knoten { Wert = ed.Text ?? "", Text = ed.Placeholder, Bedienbar = true, Eintippen = s => Fuellen(ed, s, () => ed.SendCompleted()) };
                     break;
-                case SearchBar sb:
-                    k = new Knoten { Wert = sb.Text ?? "", Text = sb.Placeholder, Bedienbar = true, Eintippen = s => Fuellen(sb, s, () => ((ISearchBarController)sb).OnSearchButtonPressed()) };
-                    break;
                 case Switch sw:
                     k = new Knoten { Wert = sw.IsToggled ? "an" : "aus", Bedienbar = true, Tippen = () => sw.IsToggled = !sw.IsToggled };
-                    break;
-                case CheckBox cb:
-                    k = new Knoten { Wert = cb.IsChecked ? "[x]" : "[ ]", Bedienbar = true, Tippen = () => cb.IsChecked = !cb.IsChecked };
-                    break;
-                case RadioButton rb:
-                    k = new Knoten { Text = rb.Content?.ToString(), Wert = rb.IsChecked ? "(o)" : "( )", Bedienbar = true, Tippen = () => rb.IsChecked = true };
                     break;
                 case Picker pk:
                     k = new Knoten { Text = pk.Title, Wert = pk.SelectedIndex >= 0 && pk.SelectedIndex < pk.Items.Count ? pk.Items[pk.SelectedIndex] : "", Bedienbar = true };
@@ -508,18 +450,9 @@ namespace Xamarin.Forms.Platform.Android
                 case TimePicker tp:
                     k = new Knoten { Wert = DateTime.Today.Add(tp.Time).ToString(string.IsNullOrEmpty(tp.Format) ? "t" : tp.Format, CultureInfo.CurrentCulture), Bedienbar = true, Eintippen = s => tp.Time = TimeSpan.Parse(s, CultureInfo.CurrentCulture) };
                     break;
-                case Stepper st:
-                    k = new Knoten { Wert = st.Value.ToString(CultureInfo.CurrentCulture), Bedienbar = true, Eintippen = s => st.Value = double.Parse(s, CultureInfo.CurrentCulture) };
-                    break;
-                case Slider sl:
-                    k = new Knoten { Wert = sl.Value.ToString(CultureInfo.CurrentCulture), Bedienbar = true, Eintippen = s => sl.Value = double.Parse(s, CultureInfo.CurrentCulture) };
-                    break;
                 case ActivityIndicator ai:
                     if (ai.IsRunning)
                         k = new Knoten { Text = "läuft" };
-                    break;
-                case ProgressBar pb:
-                    k = new Knoten { Wert = pb.Progress.ToString("P0", CultureInfo.CurrentCulture) };
                     break;
                 case Image img:
                     if (name != null)
@@ -529,9 +462,6 @@ namespace Xamarin.Forms.Platform.Android
                 case TableView _:
                 case ItemsView _:
                     k = new Knoten();
-                    break;
-                case WebView wv:
-                    k = new Knoten { Text = wv.Source is UrlWebViewSource u ? u.Url : wv.Source?.GetType().Name };
                     break;
             }
             if (k == null && e.GetType().GetMethod("SimulateTap", new[] { typeof(object) }) != null)
@@ -580,8 +510,6 @@ namespace Xamarin.Forms.Platform.Android
         static string Quelle(ImageSource s) => s switch
         {
             FileImageSource f => f.File,
-            UriImageSource u => u.Uri?.ToString(),
-            FontImageSource fi => fi.Glyph,
             null => null,
             _ => s.GetType().Name,
         };
@@ -645,28 +573,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 case ListView lv:
                     var vorlagen = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
-                    if (lv.IsGroupingEnabled)
+                    for (int i = 0; i < vorlagen.Count; i++)
                     {
-                        for (int g = 0; g < vorlagen.Count; g++)
-                        {
-                            var gruppe = vorlagen.GetGroup(g);
-                            k.Add(new Knoten { Ding = gruppe, Typ = "Gruppe", Text = gruppe.Name ?? gruppe.BindingContext?.ToString() });
-                            for (int j = 0; j < gruppe.Count; j++)
-                            {
-                                int gi = g, ji = j;
-                                var zelle = gruppe[j];
-                                Zelle(k, zelle, () => lv.NotifyRowTapped(gi, ji, zelle), namen);
-                            }
-                        }
-                    }
-                    else
-                    {
-                        for (int i = 0; i < vorlagen.Count; i++)
-                        {
-                            int ii = i;
-                            var zelle = vorlagen[i];
-                            Zelle(k, zelle, () => lv.NotifyRowTapped(ii, zelle), namen);
-                        }
+                        int ii = i;
+                        var zelle = vorlagen[i];
+                        Zelle(k, zelle, () => lv.NotifyRowTapped(ii, zelle), namen);
                     }
                     return true;
                 case TableView tv:
@@ -682,19 +593,7 @@ namespace Xamarin.Forms.Platform.Android
                     }
                     return true;
                 case ItemsView iv:
-                    var items = iv.ItemsSource;
-                    if (iv is GroupableItemsView gv && gv.IsGrouped && items != null)
-                    {
-                        foreach (var gruppe in items)
-                        {
-                            k.Add(new Knoten { Ding = gruppe, Typ = "Gruppe", Text = gruppe?.ToString() });
-                            Zeilen(k, gruppe as IEnumerable, item => Auswaehlen(iv, item), iv, iv.ItemTemplate, namen);
-                        }
-                    }
-                    else
-                    {
-                        Zeilen(k, items, item => Auswaehlen(iv, item), iv, iv.ItemTemplate, namen);
-                    }
+                    Zeilen(k, iv.ItemsSource, item => Auswaehlen(iv, item), iv, iv.ItemTemplate, namen);
                     return true;
             }
             return false;
@@ -706,13 +605,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (sv.SelectionMode == SelectionMode.Single)
                     sv.SelectedItem = item;
-                else if (sv.SelectionMode == SelectionMode.Multiple)
-                {
-                    if (sv.SelectedItems.Contains(item))
-                        sv.SelectedItems.Remove(item);
-                    else
-                        sv.SelectedItems.Add(item);
-                }
                 else
                     Fehler("Zeile nicht auswählbar");
             }
@@ -720,11 +612,6 @@ namespace Xamarin.Forms.Platform.Android
 
         static void ZelleGetippt(Cell zelle)
         {
-            if (zelle is SwitchCell sc)
-            {
-                sc.On = !sc.On;
-                return;
-            }
             typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(zelle, null);
         }
 
@@ -743,15 +630,6 @@ namespace Xamarin.Forms.Platform.Android
                         Gehen(vc.View, zeile, namen, true);
                     }
                     break;
-                case EntryCell ec:
-                    zeile.Text = ec.Label;
-                    zeile.Wert = ec.Text ?? "";
-                    zeile.Eintippen = s => { ec.Text = s; ec.SendCompleted(); };
-                    break;
-                case SwitchCell sc:
-                    zeile.Text = sc.Text;
-                    zeile.Wert = sc.On ? "an" : "aus";
-                    break;
                 case TextCell tc:
                     zeile.Text = string.IsNullOrEmpty(tc.Detail) ? tc.Text : tc.Text + " | " + tc.Detail;
                     break;
@@ -764,7 +642,7 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        void Zeilen(Knoten k, IEnumerable items, Action<object> tippen, object liste, DataTemplate vorlage, Namen namen, Element eltern = null)
+        void Zeilen(Knoten k, IEnumerable items, Action<object> tippen, Element liste, DataTemplate vorlage, Namen namen)
         {
             if (items == null)
                 return;
@@ -777,7 +655,7 @@ namespace Xamarin.Forms.Platform.Android
                     zeile.Text = Einfach(item);
                     continue;
                 }
-                var ansicht = ZeilenAnsicht(liste, vorlage, item, eltern ?? (Element)liste);
+                var ansicht = ZeilenAnsicht(liste, vorlage, item);
                 namen.Lernen(ansicht);
                 Gehen(ansicht, zeile, namen, true);
             }
@@ -940,21 +818,18 @@ namespace Xamarin.Forms.Platform.Android
             return null;
         }
 
-        static bool ImFlyout(Knoten k)
+        /// <summary>k itself or its nearest parent that passes, else null.</summary>
+        static Knoten Vorfahr(Knoten k, Func<Knoten, bool> passt)
         {
             for (var e = k; e != null; e = e.Eltern)
-                if (e.Typ == "Flyout" || e.Typ == "Flyout-Kopf")
-                    return true;
-            return false;
-        }
-
-        static Action Tippbar(Knoten k)
-        {
-            for (var e = k; e != null; e = e.Eltern)
-                if (e.Tippen != null)
-                    return e.Tippen;
+                if (passt(e))
+                    return e;
             return null;
         }
+
+        static bool ImFlyout(Knoten k) => Vorfahr(k, e => e.Typ == "Flyout" || e.Typ == "Flyout-Kopf") != null;
+
+        static Action Tippbar(Knoten k) => Vorfahr(k, e => e.Tippen != null)?.Tippen;
 
         void Tippen(Plattform p, string was)
         {
@@ -975,7 +850,7 @@ namespace Xamarin.Forms.Platform.Android
             Tippbar(k)();
         }
 
-        /// <summary>"swipe NAME|TEXT links|rechts|oben|unten": the element's (or its nearest parent's) swipe recognizer of that direction.</summary>
+        /// <summary>"swipe NAME|TEXT links|rechts": the element's (or its nearest parent's) swipe recognizer of that direction.</summary>
         void Wischen(Plattform p, string rest)
         {
             rest = rest.Trim();
@@ -983,15 +858,13 @@ namespace Xamarin.Forms.Platform.Android
             string richtungText = leer < 0 ? "" : rest.Substring(leer + 1).ToLowerInvariant();
             SwipeDirection? richtung = richtungText switch
             {
-                "links" or "left" => SwipeDirection.Left,
-                "rechts" or "right" => SwipeDirection.Right,
-                "oben" or "up" => SwipeDirection.Up,
-                "unten" or "down" => SwipeDirection.Down,
+                "links" => SwipeDirection.Left,
+                "rechts" => SwipeDirection.Right,
                 _ => null,
             };
             if (richtung == null)
             {
-                Fehler("Richtung fehlt: swipe NAME|TEXT links|rechts|oben|unten");
+                Fehler("Richtung fehlt: swipe NAME|TEXT links|rechts");
                 return;
             }
             string was = Unquote(rest.Substring(0, leer));
@@ -1029,7 +902,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             var wurzel = Modell(p, out _);
             var k = Finden(wurzel, name, x => x.Eintippen != null);
-            if (k == null && (string.Equals(name, "Suche", StringComparison.OrdinalIgnoreCase) || string.Equals(name, "SearchHandler", StringComparison.OrdinalIgnoreCase)))
+            if (k == null && string.Equals(name, "Suche", StringComparison.OrdinalIgnoreCase))
                 k = wurzel.Alle().FirstOrDefault(x => x.Typ == "Suche");
             if (k == null)
             {

@@ -30,46 +30,38 @@ namespace Android.Gms.Common
 
 namespace Android.Gms.Common.Apis
 {
+    /// <summary>A Play services API; the stand-in device has them all.</summary>
     public sealed class Api : Java.Lang.Object
     {
-        internal Api(string name) { Name = name; }
-        public string Name { get; }
     }
 
     /// <summary>Client of Play services: Connect reports the connection to its callbacks on the main loop.</summary>
     public class GoogleApiClient : Java.Lang.Object
     {
-        readonly List<Api> _Apis;
         readonly List<Action> _Verbunden;
 
-        GoogleApiClient(List<Api> apis, List<Action> verbunden) { _Apis = apis; _Verbunden = verbunden; }
-
-        public bool IsConnected { get; private set; }
+        GoogleApiClient(List<Action> verbunden) { _Verbunden = verbunden; }
 
         public void Connect()
         {
-            if (IsConnected)
-                return;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
-                IsConnected = true;
                 foreach (var r in _Verbunden)
                     r();
             });
         }
 
-        public void Disconnect() { IsConnected = false; }
+        public void Disconnect() { }
 
         public class Builder : Java.Lang.Object
         {
-            readonly List<Api> _Apis = new List<Api>();
             readonly List<Action> _Verbunden = new List<Action>();
 
             public Builder(Context context) { }
 
-            public Builder AddApi(Api api) { _Apis.Add(api); return this; }
+            public Builder AddApi(Api api) { return this; }
             public Builder AddConnectionCallbacks(Action onConnected) { _Verbunden.Add(onConnected); return this; }
-            public GoogleApiClient Build() => new GoogleApiClient(_Apis, _Verbunden);
+            public GoogleApiClient Build() => new GoogleApiClient(_Verbunden);
         }
     }
 }
@@ -84,14 +76,14 @@ namespace Android.Gms.Location
 
     public static class LocationServices
     {
-        public static Api API { get; } = new Api("LocationServices.API");
+        public static Api API { get; } = new Api();
 
         public static IFusedLocationProviderClient GetFusedLocationProviderClient(Context context) => new FusedLocationProviderClient();
     }
 
     public static class ActivityRecognition
     {
-        public static Api API { get; } = new Api("ActivityRecognition.API");
+        public static Api API { get; } = new Api();
     }
 }
 
@@ -119,8 +111,6 @@ namespace Firebase.Messaging
 
         public void SubscribeToTopic(string topic)
         {
-            if (string.IsNullOrEmpty(topic))
-                throw new ArgumentException("Topic must not be empty", nameof(topic));
             lock (_Themen)
             {
                 if (_Ordner == null)
@@ -144,10 +134,8 @@ namespace Firebase.Messaging
                 var daten = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(datei));
                 File.Delete(datei);
                 // The app's registration: a [Service] with an intent filter for the messaging event.
-                var dienst = Assembly.GetEntryAssembly()?.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ServiceAttribute>() != null
+                var dienst = Assembly.GetEntryAssembly().GetTypes().First(t => t.GetCustomAttribute<ServiceAttribute>() != null
                     && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Nachrichtenereignis)));
-                if (dienst == null)
-                    continue;
                 var intent = new Intent(Nachrichtenereignis) { Component = new ComponentName(dienst) };
                 foreach (var wert in daten)
                     intent.PutExtra(wert.Key, wert.Value);

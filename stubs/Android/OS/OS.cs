@@ -5,7 +5,7 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33
+        Lollipop = 21, O = 26, Tiramisu = 33
     }
 
     public static class Build
@@ -25,16 +25,14 @@ namespace Android.OS
         internal readonly Dictionary<string, object> Werte = new Dictionary<string, object>();
 
         public void PutString(string key, string value) => Werte[key] = value;
-        public void PutInt(string key, int value) => Werte[key] = value;
         public string GetString(string key) => Werte.TryGetValue(key, out var w) ? w as string : null;
         public int GetInt(string key) => Werte.TryGetValue(key, out var w) && w is int i ? i : 0;
         public object Get(string key) => Werte.TryGetValue(key, out var w) ? w : null;
-        public bool ContainsKey(string key) => Werte.ContainsKey(key);
     }
 }
 
 namespace Android.Views
 {
     [System.Flags]
-    public enum SoftInput { StateUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48 }
+    public enum SoftInput { AdjustPan = 32 }
 }

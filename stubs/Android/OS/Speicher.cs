@@ -1,6 +1,5 @@
 // Stands in for Android.OS.Environment (external storage), Android.Net.Uri and Android.Media.MediaScannerConnection
-// (the media index of the device; the stand-in device has no gallery, so a scan only reports back).
-using System;
+// (the media index of the device; the stand-in device has no gallery, so a scan changes nothing).
 using Android.Content;
 
 namespace Android.OS
@@ -16,12 +15,9 @@ namespace Android.Net
 {
     public sealed class Uri : Java.Lang.Object
     {
-        readonly string _Text;
-        Uri(string text) { _Text = text; }
-        public static Uri Parse(string uriString) => new Uri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-        public string Path => _Text.StartsWith("file://") ? _Text.Substring(7) : new System.Uri(_Text).AbsolutePath;
-        public override string ToString() => _Text;
+        Uri(string path) { Path = path; }
+        public static Uri FromFile(Java.IO.File file) => new Uri(file.AbsolutePath);
+        public string Path { get; }
     }
 }
 
@@ -32,13 +28,11 @@ namespace Android.Media
     {
         public interface IOnScanCompletedListener
         {
-            void OnScanCompleted(string path, Android.Net.Uri uri);
         }
 
+        /// <summary>The app asks for no report of the scan, and no gallery of the stand-in device sees the index.</summary>
         public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
         {
-            foreach (var p in paths ?? Array.Empty<string>())
-                callback?.OnScanCompleted(p, Android.Net.Uri.FromFile(new Java.IO.File(p)));
         }
     }
 }

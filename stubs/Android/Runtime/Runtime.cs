@@ -3,7 +3,7 @@ using System;
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     /// <summary>Resource ids are compiled constants here; nothing needs updating at run time.</summary>
     public static class ResourceIdManager
@@ -16,21 +16,12 @@ namespace Android.Runtime
 
 namespace Java.Lang
 {
-    /// <summary>Base of the Java-backed objects; the handle is kept as given.</summary>
-    public class Object : IDisposable
+    /// <summary>Base of the Java-backed objects; no Java object stands behind them.</summary>
+    public class Object
     {
-        public IntPtr Handle { get; }
-
         public Object() { }
 
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
-        {
-            Handle = handle;
-        }
-
-        public void Dispose() { Dispose(true); }
-
-        protected virtual void Dispose(bool disposing) { }
+        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
     }
 }
 
@@ -41,6 +32,5 @@ namespace Java.IO
     {
         public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
         public string AbsolutePath { get; }
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
     }
 }
