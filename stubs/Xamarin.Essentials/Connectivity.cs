@@ -6,8 +6,6 @@ namespace Xamarin.Essentials
 {
     public enum NetworkAccess
     {
-        Unknown,
-        None,
         Local,
         ConstrainedInternet,
         Internet
@@ -15,10 +13,6 @@ namespace Xamarin.Essentials
 
     public enum ConnectionProfile
     {
-        Unknown,
-        Bluetooth,
-        Cellular,
-        Ethernet,
         WiFi
     }
 

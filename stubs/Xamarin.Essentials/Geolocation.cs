@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials.Geolocation (Android build: the phone's GPS through LocationManager). The GPS
 // fix of this device is the file Geraetespeicher.Ordner("GPS")/Position.txt: its first line holds latitude and
-// longitude in WGS84 (invariant numbers, separated by a blank or semicolon), its time of writing is the fix's time.
+// longitude in WGS84 (invariant numbers, separated by a blank or semicolon).
 // Without that file the device has no fix, and both calls answer null.
 using System;
 using System.Globalization;
@@ -12,27 +12,15 @@ namespace Xamarin.Essentials
 {
     public enum GeolocationAccuracy
     {
-        Default,
-        Lowest,
-        Low,
-        Medium,
-        High,
         Best
     }
 
+    /// <summary>The file's fix answers at once, whatever accuracy and time-out are asked for.</summary>
     public class GeolocationRequest
     {
-        public GeolocationRequest() { }
-
         public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
         {
-            DesiredAccuracy = accuracy;
-            Timeout = timeout;
         }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; }
-
-        public TimeSpan Timeout { get; set; }
     }
 
     public static class Geolocation
@@ -52,7 +40,7 @@ namespace Xamarin.Essentials
                 || !double.TryParse(teile[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double breite)
                 || !double.TryParse(teile[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double laenge))
                 return null;
-            return new Location(breite, laenge) { Timestamp = new DateTimeOffset(File.GetLastWriteTimeUtc(datei)) };
+            return new Location(breite, laenge);
         }
     }
 }

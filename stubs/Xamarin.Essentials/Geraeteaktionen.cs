@@ -23,9 +23,6 @@ namespace Xamarin.Essentials
 
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException() { }
-
-        public FeatureNotSupportedException(string message) : base(message) { }
     }
 
     public static class PhoneDialer
@@ -35,8 +32,6 @@ namespace Xamarin.Essentials
 
     public class SmsMessage
     {
-        public SmsMessage() { }
-
         public SmsMessage(string body, string recipient)
         {
             Body = body;
@@ -44,16 +39,16 @@ namespace Xamarin.Essentials
                 Recipients = new[] { recipient };
         }
 
-        public string Body { get; set; }
+        public string Body { get; }
 
-        public string[] Recipients { get; set; } = new string[0];
+        public string[] Recipients { get; } = new string[0];
     }
 
     public static class Sms
     {
         public static Task ComposeAsync(SmsMessage message)
         {
-            Geraeteausgabe.Zeile("SMS", $"{string.Join(", ", message?.Recipients ?? new string[0])} \"{message?.Body}\"");
+            Geraeteausgabe.Zeile("SMS", $"{string.Join(", ", message.Recipients)} \"{message.Body}\"");
             return Task.CompletedTask;
         }
     }
@@ -62,27 +57,22 @@ namespace Xamarin.Essentials
     {
         public static Task ComposeAsync(string subject, string body, params string[] to)
         {
-            Geraeteausgabe.Zeile("E-Mail", $"{string.Join(", ", to ?? new string[0])} \"{subject}\" \"{body}\"");
+            Geraeteausgabe.Zeile("E-Mail", $"{string.Join(", ", to)} \"{subject}\" \"{body}\"");
             return Task.CompletedTask;
         }
     }
 
     public class Location
     {
-        public Location() { }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
-        public double Latitude { get; set; }
+        public double Latitude { get; }
 
-        public double Longitude { get; set; }
-
-        public DateTimeOffset Timestamp { get; set; }
+        public double Longitude { get; }
     }
 
     public class Placemark
@@ -97,11 +87,7 @@ namespace Xamarin.Essentials
     public enum NavigationMode
     {
         None,
-        Default,
-        Bicycling,
-        Driving,
-        Transit,
-        Walking
+        Driving
     }
 
     public class MapLaunchOptions
@@ -129,8 +115,6 @@ namespace Xamarin.Essentials
 
         static string Optionen(MapLaunchOptions options)
         {
-            if (options == null)
-                return string.Empty;
             string text = string.IsNullOrEmpty(options.Name) ? string.Empty : $" \"{options.Name}\"";
             if (options.NavigationMode != NavigationMode.None)
                 text += $" Navigation {options.NavigationMode}";
@@ -150,13 +134,9 @@ namespace Xamarin.Essentials
 
         public static Task OpenAsync(string uri, BrowserLaunchMode launchMode)
         {
-            // Android hands a tel:, sms: or mailto: address to the phone, SMS or mail app.
-            if (uri != null && uri.StartsWith("tel:", StringComparison.OrdinalIgnoreCase))
+            // Android hands a tel: address to the phone app.
+            if (uri.StartsWith("tel:", StringComparison.OrdinalIgnoreCase))
                 Geraeteausgabe.Zeile("Telefon", Uri.UnescapeDataString(uri.Substring(4)));
-            else if (uri != null && uri.StartsWith("sms:", StringComparison.OrdinalIgnoreCase))
-                Geraeteausgabe.Zeile("SMS", Uri.UnescapeDataString(uri.Substring(4)));
-            else if (uri != null && uri.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase))
-                Geraeteausgabe.Zeile("E-Mail", Uri.UnescapeDataString(uri.Substring(7)));
             else
                 Geraeteausgabe.Zeile("Browser", uri);
             return Task.CompletedTask;
@@ -182,7 +162,7 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(OpenFileRequest request)
         {
-            Geraeteausgabe.Zeile("Datei öffnen", request?.File?.FullPath);
+            Geraeteausgabe.Zeile("Datei öffnen", request.File.FullPath);
             return Task.CompletedTask;
         }
     }

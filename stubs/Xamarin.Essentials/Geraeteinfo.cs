@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials.DeviceInfo, AppInfo and DeviceDisplay (Android build: Build, PackageManager,
-// the display metrics). The device is a real phone (not an emulator) held upright, 1080 x 2340 pixels at density 2.75; the app's
+// the display metrics). The device is a real phone (not an emulator) held upright, 1080 pixels wide at density 2.75; the app's
 // package name and version come from the app's assembly (the one with the launcher activity), as Android reads them
 // from the APK's manifest.
 using System;
@@ -10,17 +10,11 @@ namespace Xamarin.Essentials
 {
     public enum DeviceIdiom
     {
-        Unknown,
-        Phone,
-        Tablet,
-        Desktop,
-        TV,
-        Watch
+        Phone
     }
 
     public enum DeviceType
     {
-        Unknown,
         Physical,
         Virtual
     }
@@ -83,24 +77,20 @@ namespace Xamarin.Essentials
 
     public enum DisplayOrientation
     {
-        Unknown,
         Portrait,
         Landscape
     }
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation)
+        public DisplayInfo(double width, double density, DisplayOrientation orientation)
         {
             Width = width;
-            Height = height;
             Density = density;
             Orientation = orientation;
         }
 
         public double Width { get; }
-
-        public double Height { get; }
 
         public double Density { get; }
 
@@ -119,7 +109,7 @@ namespace Xamarin.Essentials
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 2340, 2.75, DisplayOrientation.Portrait);
+        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 2.75, DisplayOrientation.Portrait);
 
         // The display of this device is never turned, so the event is never raised.
         public static event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged;

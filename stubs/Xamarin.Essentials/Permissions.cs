@@ -6,8 +6,6 @@ namespace Xamarin.Essentials
 {
     public enum PermissionStatus
     {
-        Unknown,
-        Denied,
         Granted
     }
 
