@@ -115,14 +115,14 @@ namespace DevExpress.XamarinForms.Editors
     {
         public static readonly BindableProperty ValueProperty =
             BindableProperty.Create(nameof(Value), typeof(decimal?), typeof(NumericEdit), null, BindingMode.TwoWay,
-                propertyChanged: (b, alt, neu) => ((NumericEdit)b).WertGeaendert());
+                propertyChanged: (b, alt, neu) => ((NumericEdit)b).WertGeändert());
 
         bool tippt;
 
         public NumericEdit()
         {
             Keyboard = Keyboard.Numeric;
-            TextChanged += (s, e) => TextUebernehmen();
+            TextChanged += (s, e) => TextÜbernehmen();
         }
 
         public event EventHandler ValueChanged;
@@ -163,7 +163,7 @@ namespace DevExpress.XamarinForms.Editors
             set => FontFamily = value;
         }
 
-        void TextUebernehmen()
+        void TextÜbernehmen()
         {
             if (tippt)
                 return;
@@ -190,7 +190,7 @@ namespace DevExpress.XamarinForms.Editors
             }
         }
 
-        void WertGeaendert()
+        void WertGeändert()
         {
             if (!tippt)
             {

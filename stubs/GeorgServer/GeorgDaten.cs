@@ -23,7 +23,7 @@ namespace GeorgServer
         /// <summary>The configuration every user gets at setup, in the shape of DORRENIX_Programmparameter.</summary>
         public JObject Konfiguration { get; set; } = new();
 
-        public List<GeorgAuftragEintrag> Auftraege { get; set; } = new();
+        public List<GeorgAuftragEintrag> Aufträge { get; set; } = new();
 
         public List<GeorgFilter> Filter { get; set; } = new();
 

@@ -60,7 +60,7 @@ namespace GeorgServer
                     Id = _daten.Anwesenheiten.Select(x => x.Id).DefaultIfEmpty(0).Max() + 1,
                     BenutzerId = h.BenutzerId, Start = DateTime.Today + h.Start, Ende = DateTime.Today + h.Ende, Tätigkeit = h.Tätigkeit, Pause = h.Pause,
                 });
-            foreach (var e in _daten.Auftraege)
+            foreach (var e in _daten.Aufträge)
                 _dokumente[e.Auftrag.AuftragsnummerIntern] = DokumenteLesen(Path.Combine(_ordner, "dokumente", e.Auftrag.AuftragsnummerIntern));
         }
 
@@ -175,11 +175,11 @@ namespace GeorgServer
 
         #region Aufträge
 
-        GeorgAuftragEintrag Eintrag(int aufId) => _daten.Auftraege.FirstOrDefault(e => e.Auftrag.AufId == aufId);
+        GeorgAuftragEintrag Eintrag(int aufId) => _daten.Aufträge.FirstOrDefault(e => e.Auftrag.AufId == aufId);
 
         GeorgAuftragEintrag Eintrag(string nr) =>
-            _daten.Auftraege.FirstOrDefault(e => e.Auftrag.AuftragsnummerIntern == nr)
-            ?? _daten.Auftraege.FirstOrDefault(e => AnzeigeNummer(e.Auftrag) == nr);
+            _daten.Aufträge.FirstOrDefault(e => e.Auftrag.AuftragsnummerIntern == nr)
+            ?? _daten.Aufträge.FirstOrDefault(e => AnzeigeNummer(e.Auftrag) == nr);
 
         /// <summary>The order number as the client shows it (internal number without the year, as configured).</summary>
         string AnzeigeNummer(DORRENIX_Auftrag a)
@@ -196,7 +196,7 @@ namespace GeorgServer
         {
             lock (_sperre)
             {
-                return (nummern ?? Enumerable.Empty<string>()).Distinct().ToDictionary(n => n, n => _daten.Auftraege.FirstOrDefault(e => e.Auftrag.AuftragsnummerIntern == n)?.Auftrag.AufId ?? 0);
+                return (nummern ?? Enumerable.Empty<string>()).Distinct().ToDictionary(n => n, n => _daten.Aufträge.FirstOrDefault(e => e.Auftrag.AuftragsnummerIntern == n)?.Auftrag.AufId ?? 0);
             }
         }
 
@@ -332,7 +332,7 @@ namespace GeorgServer
             {
                 var e = Eintrag((suchtext ?? "").Trim());
                 if (e != null) return e.Auftrag.AufId;
-                var treffer = _daten.Auftraege.Where(x => Passt(x.Auftrag, suchtext)).ToList();
+                var treffer = _daten.Aufträge.Where(x => Passt(x.Auftrag, suchtext)).ToList();
                 return treffer.Count == 1 ? treffer[0].Auftrag.AufId : 0;
             }
         }
@@ -351,11 +351,11 @@ namespace GeorgServer
                 var e = Eintrag(nr);
                 if (e == null || e.Auftrag.AuftragsnummerIntern != nr)
                 {
-                    hochgeladen.AufId = _daten.Auftraege.Select(x => x.Auftrag.AufId).DefaultIfEmpty(0).Max() + 1;
+                    hochgeladen.AufId = _daten.Aufträge.Select(x => x.Auftrag.AufId).DefaultIfEmpty(0).Max() + 1;
                     hochgeladen.AuftragsnummerIntern = nr;
                     hochgeladen.Auftragfotos = null;
                     hochgeladen.Erstellt = new ErstellerBearbeiter(DateTime.Now, benutzer.Echtername);
-                    _daten.Auftraege.Add(new GeorgAuftragEintrag { Auftrag = Kopie(hochgeladen) });
+                    _daten.Aufträge.Add(new GeorgAuftragEintrag { Auftrag = Kopie(hochgeladen) });
                     _dokumente[nr] = new SortedDictionary<string, GeorgDatei>(StringComparer.OrdinalIgnoreCase);
                 }
                 else
@@ -481,7 +481,7 @@ namespace GeorgServer
             {
                 var f = _daten.Filter.FirstOrDefault(x => x.ID == filterId);
                 if (f == null) return null;
-                return _daten.Auftraege.Select(e => e.Auftrag)
+                return _daten.Aufträge.Select(e => e.Auftrag)
                     .Where(a => f.Auftragsart == null || (a.Auftragsarten.FirstOrDefault()?.Bezeichnung ?? "") == f.Auftragsart)
                     .Where(a => f.Erledigt == null || a.AuftragErledigtAm.HasValue == f.Erledigt)
                     .Where(a => f.Suchtext == null || Passt(a, f.Suchtext))
@@ -493,7 +493,7 @@ namespace GeorgServer
         {
             lock (_sperre)
             {
-                return _daten.Auftraege.Select(e => e.Auftrag).Where(a => Passt(a, suchtext)).Take(limit > 0 ? limit : int.MaxValue)
+                return _daten.Aufträge.Select(e => e.Auftrag).Where(a => Passt(a, suchtext)).Take(limit > 0 ? limit : int.MaxValue)
                     .Select(a => new DORRENIX_Filter_Ergebnis
                     {
                         ID = a.AufId,

@@ -1,6 +1,6 @@
 // Stand-in for Plugin.NFC (Android build: the phone's NFC adapter). The phone has NFC, switched on. While the app
 // listens and publishes, a writable tag is held to the phone: it is "discovered" shortly after publishing starts.
-// Writing puts the tag's records into the file Geraetespeicher.Ordner("NFC")/Tag.txt (one record a line:
+// Writing puts the tag's records into the file Gerätespeicher.Ordner("NFC")/Tag.txt (one record a line:
 // type format, MIME type and the payload as UTF-8 text, separated by tabs), where a test can read the tag.
 using System;
 using System.IO;
@@ -95,7 +95,7 @@ namespace Plugin.NFC
 
     public static class CrossNFC
     {
-        static readonly Lazy<INFC> nfc = new Lazy<INFC>(() => new NfcGeraet());
+        static readonly Lazy<INFC> nfc = new Lazy<INFC>(() => new NfcGerät());
 
         public static INFC Current => nfc.Value;
 
@@ -107,11 +107,11 @@ namespace Plugin.NFC
         public static void OnResume() { }
     }
 
-    class NfcGeraet : INFC
+    class NfcGerät : INFC
     {
         readonly object sperre = new object();
-        bool hoert;
-        bool veroeffentlicht;
+        bool hört;
+        bool veröffentlicht;
         bool leeren;
         NfcConfiguration konfiguration = new NfcConfiguration();
 
@@ -131,26 +131,26 @@ namespace Plugin.NFC
 
         public void StartListening()
         {
-            bool geaendert;
+            bool geändert;
             lock (sperre)
             {
-                geaendert = !hoert;
-                hoert = true;
+                geändert = !hört;
+                hört = true;
             }
-            if (geaendert)
+            if (geändert)
                 OnTagListeningStatusChanged?.Invoke(true);
             TagAnhalten();
         }
 
         public void StopListening()
         {
-            bool geaendert;
+            bool geändert;
             lock (sperre)
             {
-                geaendert = hoert;
-                hoert = false;
+                geändert = hört;
+                hört = false;
             }
-            if (geaendert)
+            if (geändert)
                 OnTagListeningStatusChanged?.Invoke(false);
         }
 
@@ -158,7 +158,7 @@ namespace Plugin.NFC
         {
             lock (sperre)
             {
-                veroeffentlicht = true;
+                veröffentlicht = true;
                 leeren = clearMessage;
             }
             TagAnhalten();
@@ -167,7 +167,7 @@ namespace Plugin.NFC
         public void StopPublishing()
         {
             lock (sperre)
-                veroeffentlicht = false;
+                veröffentlicht = false;
         }
 
         public void PublishMessage(ITagInfo tagInfo, bool makeReadOnly = false)
@@ -192,7 +192,7 @@ namespace Plugin.NFC
         {
             lock (sperre)
             {
-                if (!hoert || !veroeffentlicht)
+                if (!hört || !veröffentlicht)
                     return;
             }
             Task.Run(async () =>
@@ -203,7 +203,7 @@ namespace Plugin.NFC
                     bool format;
                     lock (sperre)
                     {
-                        if (!hoert || !veroeffentlicht)
+                        if (!hört || !veröffentlicht)
                             return;
                         format = leeren;
                     }
@@ -212,7 +212,7 @@ namespace Plugin.NFC
             });
         }
 
-        static string TagDatei => Path.Combine(Geraetespeicher.Ordner("NFC"), "Tag.txt");
+        static string TagDatei => Path.Combine(Gerätespeicher.Ordner("NFC"), "Tag.txt");
 
         static ITagInfo TagLesen()
         {

@@ -1,5 +1,5 @@
 // Stand-in for ZXing.Net.Mobile (namespace ZXing.Mobile): the camera scanner. Scanning "photographs" the newest
-// picture in the camera folder of the device storage (Geraetespeicher.Ordner("Kamera")) and decodes it with the
+// picture in the camera folder of the device storage (Gerätespeicher.Ordner("Kamera")) and decodes it with the
 // served ZXing.Net (SixLabors.ImageSharp reads the picture). No picture, or none that holds a code of the asked
 // formats, is a cancelled scan: the result is null.
 using System;
@@ -36,12 +36,12 @@ namespace ZXing.Mobile
 
         public Task<Result> Scan(MobileBarcodeScanningOptions options)
         {
-            return Task.Run(() => Entschluesseln(NeuestesBild(), options));
+            return Task.Run(() => Entschlüsseln(NeuestesBild(), options));
         }
 
         static string NeuestesBild()
         {
-            return new DirectoryInfo(Geraetespeicher.Ordner("Kamera"))
+            return new DirectoryInfo(Gerätespeicher.Ordner("Kamera"))
                 .GetFiles()
                 .OrderByDescending(f => f.LastWriteTimeUtc)
                 .ThenByDescending(f => f.Name, StringComparer.Ordinal)
@@ -49,20 +49,20 @@ namespace ZXing.Mobile
                 .FirstOrDefault();
         }
 
-        static Result Entschluesseln(string bild, MobileBarcodeScanningOptions options)
+        static Result Entschlüsseln(string bild, MobileBarcodeScanningOptions options)
         {
             if (bild == null)
                 return null;
 
             byte[] grau;
-            int breite, hoehe;
+            int breite, höhe;
             try
             {
                 using (Image<L8> image = Image.Load<L8>(bild))
                 {
                     breite = image.Width;
-                    hoehe = image.Height;
-                    grau = new byte[breite * hoehe];
+                    höhe = image.Height;
+                    grau = new byte[breite * höhe];
                     image.CopyPixelDataTo(grau);
                 }
             }
@@ -80,7 +80,7 @@ namespace ZXing.Mobile
             if (options?.PossibleFormats != null && options.PossibleFormats.Count > 0)
                 reader.Options.PossibleFormats = options.PossibleFormats.ToList();
 
-            return reader.Decode(new RGBLuminanceSource(grau, breite, hoehe, RGBLuminanceSource.BitmapFormat.Gray8));
+            return reader.Decode(new RGBLuminanceSource(grau, breite, höhe, RGBLuminanceSource.BitmapFormat.Gray8));
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials.Geocoding (Android build: the platform's Geocoder, a service on the internet). The
-// places this device's geocoder knows are the file Geraetespeicher.Wurzel/Geocoding.txt, a line per place:
+// places this device's geocoder knows are the file Gerätespeicher.Wurzel/Geocoding.txt, a line per place:
 // "address;latitude;longitude" (WGS84, invariant numbers). An address is found where it equals a line's address, case
 // and surrounding blanks aside; otherwise (or without that file) the result is empty, as the Geocoder answers for an
 // unknown address.
@@ -16,7 +16,7 @@ namespace Xamarin.Essentials
         public static Task<IEnumerable<Location>> GetLocationsAsync(string address)
         {
             var orte = new List<Location>();
-            string datei = Path.Combine(Geraetespeicher.Wurzel, "Geocoding.txt");
+            string datei = Path.Combine(Gerätespeicher.Wurzel, "Geocoding.txt");
             if (address != null && File.Exists(datei))
             {
                 foreach (string zeile in File.ReadLines(datei))
@@ -25,8 +25,8 @@ namespace Xamarin.Essentials
                     if (teile.Length == 3
                         && string.Equals(teile[0].Trim(), address.Trim(), StringComparison.OrdinalIgnoreCase)
                         && double.TryParse(teile[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double breite)
-                        && double.TryParse(teile[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double laenge))
-                        orte.Add(new Location(breite, laenge));
+                        && double.TryParse(teile[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double länge))
+                        orte.Add(new Location(breite, länge));
                 }
             }
             return Task.FromResult<IEnumerable<Location>>(orte);

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials.Geolocation (Android build: the phone's GPS through LocationManager). The GPS
-// fix of this device is the file Geraetespeicher.Ordner("GPS")/Position.txt: its first line holds latitude and
+// fix of this device is the file Gerätespeicher.Ordner("GPS")/Position.txt: its first line holds latitude and
 // longitude in WGS84 (invariant numbers, separated by a blank or semicolon).
 // Without that file the device has no fix, and both calls answer null.
 using System;
@@ -31,16 +31,16 @@ namespace Xamarin.Essentials
 
         static Location PositionLesen()
         {
-            string datei = Path.Combine(Geraetespeicher.Ordner("GPS"), "Position.txt");
+            string datei = Path.Combine(Gerätespeicher.Ordner("GPS"), "Position.txt");
             if (!File.Exists(datei))
                 return null;
             string[] teile = (File.ReadLines(datei).FirstOrDefault() ?? string.Empty)
                 .Split(new[] { ' ', ';', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             if (teile.Length < 2
                 || !double.TryParse(teile[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double breite)
-                || !double.TryParse(teile[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double laenge))
+                || !double.TryParse(teile[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double länge))
                 return null;
-            return new Location(breite, laenge);
+            return new Location(breite, länge);
         }
     }
 }

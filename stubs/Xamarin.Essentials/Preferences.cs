@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials.Preferences (Android build: SharedPreferences). The values are kept in one
-// file in the device storage, Geraetespeicher.Ordner("shared_prefs")/preferences.json, read and written on each call.
+// file in the device storage, Gerätespeicher.Ordner("shared_prefs")/preferences.json, read and written on each call.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,7 +12,7 @@ namespace Xamarin.Essentials
     {
         static readonly object sperre = new object();
 
-        static string Datei => Path.Combine(Geraetespeicher.Ordner("shared_prefs"), "preferences.json");
+        static string Datei => Path.Combine(Gerätespeicher.Ordner("shared_prefs"), "preferences.json");
 
         public static bool Get(string key, bool defaultValue)
             => Lesen(key, out string wert) && bool.TryParse(wert, out bool b) ? b : defaultValue;

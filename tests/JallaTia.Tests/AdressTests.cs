@@ -7,7 +7,7 @@ namespace JallaTia.Tests
     public class AdressTests
     {
         [Fact]
-        public async Task SucheListetTrefferUndAdresseZeigtNummernMailsUndWaehlt()
+        public async Task SucheListetTrefferUndAdresseZeigtNummernMailsUndWählt()
         {
             await using var u = await Umgebung.StartenAsync();
             using var app = u.AppStarten("go //Adressverwaltung", "[frmAdressverwaltungShell]");
@@ -30,7 +30,7 @@ namespace JallaTia.Tests
         }
 
         [Fact]
-        public async Task InstitutionOeffnetIhreAnsprechpartner()
+        public async Task InstitutionÖffnetIhreAnsprechpartner()
         {
             await using var u = await Umgebung.StartenAsync();
             using var app = u.AppStarten("go //Adressverwaltung", "[frmAdressverwaltungShell]");

@@ -34,15 +34,15 @@ namespace JallaTia.Tests
 
         readonly Process _Prozess;
         readonly List<string> _Zeilen = new List<string>();
-        readonly bool _HomeLoeschen;
+        readonly bool _HomeLöschen;
         int _Gesendet;
         int _Start;
 
-        AppTreiber(Process prozess, string home, bool homeLoeschen)
+        AppTreiber(Process prozess, string home, bool homeLöschen)
         {
             _Prozess = prozess;
             Home = home;
-            _HomeLoeschen = homeLoeschen;
+            _HomeLöschen = homeLöschen;
         }
 
         /// <summary>The app's device storage (JALLATIA_HOME).</summary>
@@ -57,7 +57,7 @@ namespace JallaTia.Tests
         /// <summary>Starts the app; home null = a new temporary folder, deleted on Dispose. Waits for the start marker.</summary>
         public static AppTreiber Starten(string home = null, params string[] argumente)
         {
-            bool loeschen = home == null;
+            bool löschen = home == null;
             home ??= Path.Combine(Path.GetTempPath(), "jallatia-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             string dll = Path.Combine(AppContext.BaseDirectory, "JallaTia.Droid.dll");
@@ -85,7 +85,7 @@ namespace JallaTia.Tests
             info.Environment["JALLATIA_HOME"] = home;
             info.Environment["DOTNET_CLI_TELEMETRY_OPTOUT"] = "1";
 
-            var treiber = new AppTreiber(new Process { StartInfo = info }, home, loeschen);
+            var treiber = new AppTreiber(new Process { StartInfo = info }, home, löschen);
             treiber._Prozess.OutputDataReceived += (s, e) => treiber.Empfangen(e.Data);
             treiber._Prozess.ErrorDataReceived += (s, e) => { if (e.Data != null) treiber.Empfangen("[stderr] " + e.Data); };
             treiber._Prozess.Start();
@@ -127,7 +127,7 @@ namespace JallaTia.Tests
             => ZeigenBis(seite => texte.All(seite.Contains), string.Join(", ", texte));
 
         /// <summary>Sends "show" until the page fits, e.g. also lacks a text that has to go; returns the last page.</summary>
-        public string ZeigenBis(Func<string, bool> passt, string wofuer = "Seite")
+        public string ZeigenBis(Func<string, bool> passt, string wofür = "Seite")
         {
             var bis = DateTime.UtcNow.AddMilliseconds(30000);
             while (true)
@@ -136,7 +136,7 @@ namespace JallaTia.Tests
                 if (passt(seite))
                     return seite;
                 if (DateTime.UtcNow > bis)
-                    throw new TimeoutException($"\"{wofuer}\" nicht erreicht:\n" + seite);
+                    throw new TimeoutException($"\"{wofür}\" nicht erreicht:\n" + seite);
                 Thread.Sleep(200);
             }
         }
@@ -148,7 +148,7 @@ namespace JallaTia.Tests
             lock (_Zeilen) return _Zeilen[i];
         }
 
-        int WarteAufZeile(Func<string, bool> passt, int ab, int timeoutMs, string wofuer)
+        int WarteAufZeile(Func<string, bool> passt, int ab, int timeoutMs, string wofür)
         {
             var bis = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             lock (_Zeilen)
@@ -161,7 +161,7 @@ namespace JallaTia.Tests
                             return i;
                     var rest = bis - DateTime.UtcNow;
                     if (rest <= TimeSpan.Zero || _Prozess.HasExited && i >= _Zeilen.Count && !Monitor.Wait(_Zeilen, 200))
-                        throw new TimeoutException($"Keine Antwort auf \"{wofuer}\". Ausgabe:\n" + string.Join("\n", _Zeilen));
+                        throw new TimeoutException($"Keine Antwort auf \"{wofür}\". Ausgabe:\n" + string.Join("\n", _Zeilen));
                     Monitor.Wait(_Zeilen, rest < TimeSpan.FromMilliseconds(200) ? rest : TimeSpan.FromMilliseconds(200));
                 }
             }
@@ -181,7 +181,7 @@ namespace JallaTia.Tests
             }
             catch (Exception) { }
             _Prozess.Dispose();
-            if (_HomeLoeschen)
+            if (_HomeLöschen)
             {
                 try { Directory.Delete(Home, true); }
                 catch (Exception) { }

@@ -16,7 +16,7 @@ namespace JallaTia.Tests
         static async Task<Umgebung> UmgebungAsync()
         {
             var daten = JObject.Parse(File.ReadAllText(Umgebung.Beispieldaten));
-            var aufträge = (JArray)daten["Auftraege"];
+            var aufträge = (JArray)daten["Aufträge"];
             while (aufträge.Count > 2)
                 aufträge.RemoveAt(2);
             var u = await Umgebung.StartenAsync(daten.ToString(), dokumente: ordner =>
@@ -27,7 +27,7 @@ namespace JallaTia.Tests
                 File.WriteAllText(Path.Combine(nr, "Pläne", "Skizze.txt"), "Skizze");
                 File.WriteAllText(Path.Combine(nr, "Schriftverkehr", "Anschreiben.txt"), "Sehr geehrter Herr Becker,");
                 File.WriteAllText(Path.Combine(nr, "Vermessungsantrag.pdf"), "%PDF-1.4 Antrag");
-                File.WriteAllText(Path.Combine(nr, "Rueckfrage Becker.eml"), "Subject: Rueckfrage\n\nWann kommen Sie?");
+                File.WriteAllText(Path.Combine(nr, "Rückfrage Becker.eml"), "Subject: Rückfrage\n\nWann kommen Sie?");
                 File.WriteAllText(Path.Combine(nr, "Punkte.csv"), "Geo8PktList\n7;12.3758;51.3327\n8;12.3761;51.3329\n");
             });
 
@@ -137,7 +137,7 @@ namespace JallaTia.Tests
             app.Befehl("back");
 
             app.Befehl("go //Aufträge/Emails");
-            string mails = app.ZeigenBis("- Rueckfrage Becker.eml");
+            string mails = app.ZeigenBis("- Rückfrage Becker.eml");
             Assert.DoesNotContain("Vermessungsantrag.pdf", mails);
             Assert.DoesNotContain("Schriftverkehr", mails);
 

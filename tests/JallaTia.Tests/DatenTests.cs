@@ -62,7 +62,7 @@ namespace JallaTia.Tests
         }
 
         [Fact]
-        public void GaussKruegerNachUtmUndGeografischMitBeta2007()
+        public void GaußKrügerNachUtmUndGeografischMitBeta2007()
         {
             // Reference: PROJ (cct) with BETA2007.gsb: tmerc(Bessel, zone 3) -> hgridshift -> UTM 32 / geographic.
             var gk = new Koordinate(Koordinate.KoordSystem.GaußKrüger, 5620000, 3480000);

@@ -16,7 +16,7 @@ namespace JallaTia.Tests
         const string Daten = """
             { "Version": "26.1.1.1",
               "Benutzer": [ { "ID": 1, "Login": "anna", "Echtername": "Anna Berg", "Token": "tok-anna" } ],
-              "Auftraege": [ { "Auftrag": { "AufId": 7, "AuftragsnummerIntern": "20250007", "Auftragsarten": [ { "Bezeichnung": "Gebäudeeinmessung" } ],
+              "Aufträge": [ { "Auftrag": { "AufId": 7, "AuftragsnummerIntern": "20250007", "Auftragsarten": [ { "Bezeichnung": "Gebäudeeinmessung" } ],
                   "Auftragsbeteiligte": [ { "Adresse": { "AdressId": 3, "natürlichePerson1": { "Anrede": "Herr", "Vorname": "Tom", "Nachname": "Weiß" } },
                                             "Felder": [ {}, {}, {}, {} ] } ] } } ] }
             """;

@@ -59,7 +59,7 @@ namespace JallaTia.Tests
         }
 
         [Fact]
-        public void AnrufExtraBeimStartWaehltDieNummer()
+        public void AnrufExtraBeimStartWähltDieNummer()
         {
             using var app = AppTreiber.Starten(null, "--extra", "anruf=0123 456");
 

@@ -60,7 +60,7 @@ namespace JallaTia.Tests
         /// it (fahrzeugAuswählenAsync), then enters a reading and saves as the page's buttons do.
         /// </summary>
         [Fact]
-        public async Task HinterDerLizenzpruefungSpeichertNeuenKmStand()
+        public async Task HinterDerLizenzprüfungSpeichertNeuenKmStand()
         {
             await using var u = await Umgebung.StartenAsync();
             if (!Xamarin.Forms.Forms.IsInitialized)

@@ -56,7 +56,7 @@ namespace Android.App
         }
 
         static Context _Context;
-        readonly List<IActivityLifecycleCallbacks> _Rueckrufe = new List<IActivityLifecycleCallbacks>();
+        readonly List<IActivityLifecycleCallbacks> _Rückrufe = new List<IActivityLifecycleCallbacks>();
 
         /// <summary>The application context; before launch a plain context of the device.</summary>
         public static Context Context => _Context ??= new Application();
@@ -74,12 +74,12 @@ namespace Android.App
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
         {
-            lock (_Rueckrufe) _Rueckrufe.Add(callback);
+            lock (_Rückrufe) _Rückrufe.Add(callback);
         }
 
         public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
         {
-            lock (_Rueckrufe) _Rueckrufe.Remove(callback);
+            lock (_Rückrufe) _Rückrufe.Remove(callback);
         }
 
         internal static void Melden(Action<IActivityLifecycleCallbacks> aufruf)
@@ -87,7 +87,7 @@ namespace Android.App
             if (_Context is Application app)
             {
                 IActivityLifecycleCallbacks[] liste;
-                lock (app._Rueckrufe) liste = app._Rueckrufe.ToArray();
+                lock (app._Rückrufe) liste = app._Rückrufe.ToArray();
                 foreach (var r in liste)
                     aufruf(r);
             }
@@ -135,11 +135,11 @@ namespace Android.App
         internal void NeuerIntent(Intent intent) => OnNewIntent(intent);
 
         // The back button goes to the app in front: another app that ours started closes, and ours resumes.
-        internal void ZurueckGedrueckt()
+        internal void ZurückGedrückt()
         {
-            if (Aktivitaeten.AndereAppVorn)
+            if (Aktivitäten.AndereAppVorn)
             {
-                Aktivitaeten.AndereAppVorn = false;
+                Aktivitäten.AndereAppVorn = false;
                 LebenszyklusFortsetzen();
             }
             else
@@ -148,7 +148,7 @@ namespace Android.App
     }
 
     /// <summary>The running activities; StartActivity of the running one hands it the new intent.</summary>
-    public static class Aktivitaeten
+    public static class Aktivitäten
     {
         public static Activity Aktuelle { get; internal set; }
 

@@ -29,8 +29,8 @@ namespace Android.App
 
             var typen = app.GetTypes();
             var appTyp = typen.First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
-            var aktivitaetTyp = typen.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-            intent.Component = new ComponentName(aktivitaetTyp);
+            var aktivitätTyp = typen.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            intent.Component = new ComponentName(aktivitätTyp);
 
             var schleife = Hauptschleife.Erstellen();
             var bildschirm = new Textbildschirm(schleife);
@@ -40,11 +40,11 @@ namespace Android.App
                 var anwendung = (Application)Activator.CreateInstance(appTyp, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
                 anwendung.OnCreate();
 
-                var aktivitaet = (Activity)Activator.CreateInstance(aktivitaetTyp, true);
-                aktivitaet.BasisSetzen(Application.Context);
-                Aktivitaeten.Aktuelle = aktivitaet;
-                aktivitaet.LebenszyklusErstellen(intent, null);
-                aktivitaet.LebenszyklusFortsetzen();
+                var aktivität = (Activity)Activator.CreateInstance(aktivitätTyp, true);
+                aktivität.BasisSetzen(Application.Context);
+                Aktivitäten.Aktuelle = aktivität;
+                aktivität.LebenszyklusErstellen(intent, null);
+                aktivität.LebenszyklusFortsetzen();
             });
             schleife.Laufen();
             return 0;

@@ -30,7 +30,7 @@ namespace Android.Content
 
         public virtual bool StopService(Intent service) => Dienste.Stoppen(service);
 
-        public virtual void StartActivity(Intent intent) => Aktivitaeten.Starten(intent);
+        public virtual void StartActivity(Intent intent) => Aktivitäten.Starten(intent);
     }
 
     /// <summary>A context that hands every call to its base context.</summary>

@@ -23,7 +23,7 @@ namespace Xamarin.Forms
         {
             var schleife = Hauptschleife.Aktuelle ?? Hauptschleife.ImHintergrund();
             Device.PlatformServices = new Plattformdienste(schleife);
-            Device.Info = new Geraeteinfo();
+            Device.Info = new Geräteinfo();
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             IsInitialized = true;
@@ -74,12 +74,12 @@ namespace Xamarin.Forms.Platform.Android
                 base.OnBackPressed();
                 return;
             }
-            _ = ZurueckAsync(plattform);
+            _ = ZurückAsync(plattform);
         }
 
-        async System.Threading.Tasks.Task ZurueckAsync(Plattform plattform)
+        async System.Threading.Tasks.Task ZurückAsync(Plattform plattform)
         {
-            if (!await plattform.Zurueck())
+            if (!await plattform.Zurück())
                 Console.WriteLine("[Gerät] Zurück: die App geht in den Hintergrund");
         }
     }

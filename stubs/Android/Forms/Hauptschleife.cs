@@ -83,13 +83,13 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>Calls the callback on the loop after each interval while it returns true.</summary>
-        public void Zeitgeber(TimeSpan intervall, Func<bool> rueckruf)
+        public void Zeitgeber(TimeSpan intervall, Func<bool> rückruf)
         {
             Timer timer = null;
             timer = new Timer(_ => Posten(() =>
             {
                 bool weiter;
-                try { weiter = rueckruf(); }
+                try { weiter = rückruf(); }
                 catch { timer.Dispose(); throw; }
                 if (weiter && !_Beendet)
                     timer.Change(intervall, Timeout.InfiniteTimeSpan);
@@ -113,7 +113,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 if (aktion != null)
                 {
-                    Ausfuehren(aktion);
+                    Ausführen(aktion);
                     Interlocked.Exchange(ref _LetzteArbeit, _Uhr.ElapsedMilliseconds);
                     continue;
                 }
@@ -131,7 +131,7 @@ namespace Xamarin.Forms.Platform.Android
             _Signal.Set();
         }
 
-        static void Ausfuehren(Action aktion)
+        static void Ausführen(Action aktion)
         {
             try { aktion(); }
             catch (Exception ex) { Melden(ex); }

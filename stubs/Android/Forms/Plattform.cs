@@ -14,27 +14,27 @@ namespace Xamarin.Forms.Platform.Android
     {
         readonly Action<string> _Ergebnis;
 
-        internal OffenerDialog(string titel, string nachricht, IList<string> knoepfe, Action<string> ergebnis)
+        internal OffenerDialog(string titel, string nachricht, IList<string> knöpfe, Action<string> ergebnis)
         {
             Titel = titel;
             Nachricht = nachricht;
-            Knoepfe = knoepfe;
+            Knöpfe = knöpfe;
             _Ergebnis = ergebnis;
         }
 
         public string Titel { get; }
         public string Nachricht { get; }
-        public IList<string> Knoepfe { get; }
+        public IList<string> Knöpfe { get; }
 
         /// <summary>Answers the dialog; false when the answer names no button.</summary>
         internal bool Beantworten(string antwort)
         {
             antwort = antwort.Trim();
             string knopf = null;
-            if (int.TryParse(antwort, out int nr) && nr >= 1 && nr <= Knoepfe.Count && !Knoepfe.Contains(antwort))
-                knopf = Knoepfe[nr - 1];
+            if (int.TryParse(antwort, out int nr) && nr >= 1 && nr <= Knöpfe.Count && !Knöpfe.Contains(antwort))
+                knopf = Knöpfe[nr - 1];
             else
-                knopf = Knoepfe.FirstOrDefault(k => k == antwort) ?? Knoepfe.FirstOrDefault(k => string.Equals(k, antwort, StringComparison.OrdinalIgnoreCase));
+                knopf = Knöpfe.FirstOrDefault(k => k == antwort) ?? Knöpfe.FirstOrDefault(k => string.Equals(k, antwort, StringComparison.OrdinalIgnoreCase));
             if (knopf == null)
                 return false;
             _Ergebnis(knopf);
@@ -54,20 +54,20 @@ namespace Xamarin.Forms.Platform.Android
             App = app;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (seite, a) =>
             {
-                var knoepfe = new List<string>();
-                if (a.Accept != null) knoepfe.Add(a.Accept);
-                if (a.Cancel != null) knoepfe.Add(a.Cancel);
-                Oeffnen(new OffenerDialog(a.Title, a.Message, knoepfe, k => a.SetResult(k == a.Accept && a.Accept != null)));
+                var knöpfe = new List<string>();
+                if (a.Accept != null) knöpfe.Add(a.Accept);
+                if (a.Cancel != null) knöpfe.Add(a.Cancel);
+                Oeffnen(new OffenerDialog(a.Title, a.Message, knöpfe, k => a.SetResult(k == a.Accept && a.Accept != null)));
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (seite, a) =>
             {
-                var knoepfe = new List<string>();
-                if (a.Destruction != null) knoepfe.Add(a.Destruction);
-                if (a.Buttons != null) knoepfe.AddRange(a.Buttons.Where(b => b != null));
-                if (a.Cancel != null) knoepfe.Add(a.Cancel);
-                Oeffnen(new OffenerDialog(a.Title, null, knoepfe, k => a.SetResult(k)));
+                var knöpfe = new List<string>();
+                if (a.Destruction != null) knöpfe.Add(a.Destruction);
+                if (a.Buttons != null) knöpfe.AddRange(a.Buttons.Where(b => b != null));
+                if (a.Cancel != null) knöpfe.Add(a.Cancel);
+                Oeffnen(new OffenerDialog(a.Title, null, knöpfe, k => a.SetResult(k)));
             });
-            MessagingCenter.Subscribe<Page, bool>(this, Page.BusySetSignalName, (seite, an) => IstBeschaeftigt = an);
+            MessagingCenter.Subscribe<Page, bool>(this, Page.BusySetSignalName, (seite, an) => IstBeschäftigt = an);
             app.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
@@ -80,10 +80,10 @@ namespace Xamarin.Forms.Platform.Android
 
         public Application App { get; }
 
-        public bool IstBeschaeftigt { get; private set; }
+        public bool IstBeschäftigt { get; private set; }
 
         /// <summary>Raised on the main loop when a dialog opens.</summary>
-        public event Action<OffenerDialog> DialogGeoeffnet;
+        public event Action<OffenerDialog> DialogGeöffnet;
 
         public OffenerDialog OffenerDialog { get { lock (_Dialoge) return _Dialoge.FirstOrDefault(); } }
 
@@ -99,7 +99,7 @@ namespace Xamarin.Forms.Platform.Android
         void Oeffnen(OffenerDialog dialog)
         {
             lock (_Dialoge) _Dialoge.Add(dialog);
-            DialogGeoeffnet?.Invoke(dialog);
+            DialogGeöffnet?.Invoke(dialog);
         }
 
         /// <summary>Answers the first open dialog; false when the answer names none of its buttons.</summary>
@@ -147,7 +147,7 @@ namespace Xamarin.Forms.Platform.Android
         /// the page below (iOS-specific ModalPresentationStyle OverFullScreen, the Forms way of saying the page below
         /// stays visible): as with a dialog on Android, the page below neither disappears nor appears again.
         /// </summary>
-        public static bool IstUeberlagerung(Page seite)
+        public static bool IstÜberlagerung(Page seite)
             => (PlatformConfiguration.iOSSpecific.UIModalPresentationStyle)seite.GetValue(PlatformConfiguration.iOSSpecific.Page.ModalPresentationStyleProperty)
                 == PlatformConfiguration.iOSSpecific.UIModalPresentationStyle.OverFullScreen;
 
@@ -155,7 +155,7 @@ namespace Xamarin.Forms.Platform.Android
         List<Page> Sichtbar()
         {
             var sichtbar = Kette(_Modal.Count);
-            for (int i = _Modal.Count - 1; i >= 0 && IstUeberlagerung(_Modal[i]); i--)
+            for (int i = _Modal.Count - 1; i >= 0 && IstÜberlagerung(_Modal[i]); i--)
                 sichtbar.InsertRange(0, Kette(i));
             return sichtbar;
         }
@@ -217,7 +217,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>The Android back button: the top page may handle it, else a modal page closes.</summary>
-        public async Task<bool> Zurueck()
+        public async Task<bool> Zurück()
         {
             if (_Modal.Count > 0)
             {

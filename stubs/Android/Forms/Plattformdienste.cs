@@ -94,11 +94,11 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     /// <summary>Screen facts of the stand-in phone (1080 x 2160 pixels, 2.625 pixels per unit).</summary>
-    public sealed class Geraeteinfo : DeviceInfo
+    public sealed class Geräteinfo : DeviceInfo
     {
         const double Faktor = 2.625;
 
-        public Geraeteinfo() { CurrentOrientation = DeviceOrientation.Portrait; }
+        public Geräteinfo() { CurrentOrientation = DeviceOrientation.Portrait; }
 
         public override Size PixelScreenSize => new Size(1080, 2160);
         public override Size ScaledScreenSize => new Size(1080 / Faktor, 2160 / Faktor);

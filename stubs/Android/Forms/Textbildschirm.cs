@@ -39,8 +39,8 @@ namespace Xamarin.Forms.Platform.Android
         readonly BlockingCollection<string> _Zeilen = new BlockingCollection<string>();
         readonly bool _Echo;
         volatile bool _EingabeEnde;
-        bool _Gestartet, _Laeuft;
-        int _Zaehler;
+        bool _Gestartet, _Läuft;
+        int _Zähler;
         DateTime _BefehlSeit = DateTime.UtcNow;
         Plattform _Angemeldet;
 
@@ -74,28 +74,28 @@ namespace Xamarin.Forms.Platform.Android
             if (p != null && _Angemeldet != p)
             {
                 _Angemeldet = p;
-                p.DialogGeoeffnet += DialogZeigen;
+                p.DialogGeöffnet += DialogZeigen;
                 // A dialog opened before this first idle tick is printed now.
                 if (p.OffenerDialog != null)
                     DialogZeigen(p.OffenerDialog);
             }
             p?.Aktualisieren();
             double seitBefehl = (DateTime.UtcNow - _BefehlSeit).TotalMilliseconds;
-            if (!_Gestartet || _Laeuft)
+            if (!_Gestartet || _Läuft)
             {
                 bool ruhig = _Schleife.RuheSeit >= 150 && seitBefehl >= 150;
                 if (!_Gestartet && p == null && seitBefehl < 20000)
                     ruhig = false;
                 if (!ruhig && seitBefehl < 5000)
                     return false;
-                Console.WriteLine($"{Marke} {_Zaehler}");
+                Console.WriteLine($"{Marke} {_Zähler}");
                 _Gestartet = true;
-                _Laeuft = false;
+                _Läuft = false;
             }
             if (_Zeilen.TryTake(out string zeile))
             {
-                _Zaehler++;
-                _Laeuft = true;
+                _Zähler++;
+                _Läuft = true;
                 if (_Echo)
                     Console.WriteLine("> " + zeile);
                 try { Behandeln(zeile); }
@@ -114,8 +114,8 @@ namespace Xamarin.Forms.Platform.Android
             if (!string.IsNullOrEmpty(d.Nachricht))
                 foreach (var z in d.Nachricht.Replace("\r", "").Split('\n'))
                     Console.WriteLine("  " + z);
-            for (int i = 0; i < d.Knoepfe.Count; i++)
-                Console.WriteLine($"  [{i + 1}] {d.Knoepfe[i]}");
+            for (int i = 0; i < d.Knöpfe.Count; i++)
+                Console.WriteLine($"  [{i + 1}] {d.Knöpfe[i]}");
         }
 
         void Behandeln(string zeile)
@@ -145,7 +145,7 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case "go":
                     if (p.App.MainPage is Shell shell)
-                        _ = Ausfuehren(shell.GoToAsync(rest));
+                        _ = Ausführen(shell.GoToAsync(rest));
                     else
                         Fehler("keine Shell");
                     break;
@@ -160,10 +160,10 @@ namespace Xamarin.Forms.Platform.Android
                     Wischen(p, rest);
                     break;
                 case "back":
-                    if (global::Android.App.Aktivitaeten.Aktuelle != null)
-                        global::Android.App.Aktivitaeten.Aktuelle.ZurueckGedrueckt();
+                    if (global::Android.App.Aktivitäten.Aktuelle != null)
+                        global::Android.App.Aktivitäten.Aktuelle.ZurückGedrückt();
                     else
-                        _ = Ausfuehren(p.Zurueck());
+                        _ = Ausführen(p.Zurück());
                     break;
                 case "quit":
                     _Schleife.Beenden();
@@ -174,7 +174,7 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        static async System.Threading.Tasks.Task Ausfuehren(System.Threading.Tasks.Task t)
+        static async System.Threading.Tasks.Task Ausführen(System.Threading.Tasks.Task t)
         {
             try { await t; }
             catch (Exception ex) { Hauptschleife.Melden(ex); }
@@ -354,7 +354,7 @@ namespace Xamarin.Forms.Platform.Android
                 flyout.Add(new Knoten
                 {
                     Ding = eintrag, Typ = "Flyout", Text = text, Wert = aktuell ? "gewählt" : null, Bedienbar = true,
-                    Tippen = () => _ = Ausfuehren(((IShellController)shell).OnFlyoutItemSelectedAsync(ziel)),
+                    Tippen = () => _ = Ausführen(((IShellController)shell).OnFlyoutItemSelectedAsync(ziel)),
                 });
             }
         }
@@ -362,13 +362,13 @@ namespace Xamarin.Forms.Platform.Android
         static View ZeilenAnsicht(Element liste, DataTemplate vorlage, object item)
         {
             var cache = ZeilenAnsichten.GetOrCreateValue(liste);
-            object schluessel = item ?? liste;
-            if (cache.TryGetValue(schluessel, out var alt) && alt.Item1 == vorlage)
+            object schlüssel = item ?? liste;
+            if (cache.TryGetValue(schlüssel, out var alt) && alt.Item1 == vorlage)
                 return alt.Item2;
             var ansicht = (View)vorlage.CreateContent();
             ansicht.BindingContext = item;
             ansicht.Parent = liste;
-            cache[schluessel] = (vorlage, ansicht);
+            cache[schlüssel] = (vorlage, ansicht);
             return ansicht;
         }
 
@@ -431,17 +431,17 @@ namespace Xamarin.Forms.Platform.Android
                     k = new Knoten { Text = Quelle(ib.Source), Bedienbar = true, Tippen = () => ib.SendClicked() };
                     break;
                 case Entry en:
-                    k = new Knoten { Wert = en.IsPassword && !string.IsNullOrEmpty(en.Text) ? new string('*', en.Text.Length) : en.Text ?? "", Text = en.Placeholder, Bedienbar = true, Eintippen = s => Fuellen(en, s, () => en.SendCompleted()) };
+                    k = new Knoten { Wert = en.IsPassword && !string.IsNullOrEmpty(en.Text) ? new string('*', en.Text.Length) : en.Text ?? "", Text = en.Placeholder, Bedienbar = true, Eintippen = s => Füllen(en, s, () => en.SendCompleted()) };
                     break;
                 case Editor ed:
-                    k = new Knoten { Wert = ed.Text ?? "", Text = ed.Placeholder, Bedienbar = true, Eintippen = s => Fuellen(ed, s, () => ed.SendCompleted()) };
+                    k = new Knoten { Wert = ed.Text ?? "", Text = ed.Placeholder, Bedienbar = true, Eintippen = s => Füllen(ed, s, () => ed.SendCompleted()) };
                     break;
                 case Switch sw:
                     k = new Knoten { Wert = sw.IsToggled ? "an" : "aus", Bedienbar = true, Tippen = () => sw.IsToggled = !sw.IsToggled };
                     break;
                 case Picker pk:
                     k = new Knoten { Text = pk.Title, Wert = pk.SelectedIndex >= 0 && pk.SelectedIndex < pk.Items.Count ? pk.Items[pk.SelectedIndex] : "", Bedienbar = true };
-                    k.Eintippen = s => Waehlen(pk, s);
+                    k.Eintippen = s => Wählen(pk, s);
                     k.Tippen = () => PickerDialog(pk);
                     break;
                 case DatePicker dp:
@@ -514,7 +514,7 @@ namespace Xamarin.Forms.Platform.Android
             _ => s.GetType().Name,
         };
 
-        static void Fuellen(InputView ansicht, string text, Action fertig)
+        static void Füllen(InputView ansicht, string text, Action fertig)
         {
             ((IVisualElementController)ansicht).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             if (ansicht.MaxLength >= 0 && text.Length > ansicht.MaxLength)
@@ -524,7 +524,7 @@ namespace Xamarin.Forms.Platform.Android
             ((IVisualElementController)ansicht).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
-        static void Waehlen(Picker pk, string text)
+        static void Wählen(Picker pk, string text)
         {
             int i = pk.Items.IndexOf(text);
             if (i < 0)
@@ -548,10 +548,10 @@ namespace Xamarin.Forms.Platform.Android
             while (seite != null && !(seite is Page))
                 seite = seite.Parent;
             if (seite is Page p)
-                _ = Ausfuehren(WaehlenAsync(p, pk));
+                _ = Ausführen(WählenAsync(p, pk));
         }
 
-        static async System.Threading.Tasks.Task WaehlenAsync(Page p, Picker pk)
+        static async System.Threading.Tasks.Task WählenAsync(Page p, Picker pk)
         {
             string wahl = await p.DisplayActionSheet(pk.Title ?? "", "Abbrechen", null, pk.Items.ToArray());
             if (wahl != null && wahl != "Abbrechen")
@@ -593,13 +593,13 @@ namespace Xamarin.Forms.Platform.Android
                     }
                     return true;
                 case ItemsView iv:
-                    Zeilen(k, iv.ItemsSource, item => Auswaehlen(iv, item), iv, iv.ItemTemplate, namen);
+                    Zeilen(k, iv.ItemsSource, item => Auswählen(iv, item), iv, iv.ItemTemplate, namen);
                     return true;
             }
             return false;
         }
 
-        static void Auswaehlen(ItemsView iv, object item)
+        static void Auswählen(ItemsView iv, object item)
         {
             if (iv is SelectableItemsView sv)
             {
@@ -637,8 +637,8 @@ namespace Xamarin.Forms.Platform.Android
             // The cell's context menu (a long press on Android).
             foreach (var m in zelle.ContextActions.ToList())
             {
-                var menue = m;
-                zeile.Add(new Knoten { Ding = m, Typ = "Kontextmenü", Text = m.Text, Bedienbar = true, Tippen = () => ((IMenuItemController)menue).Activate() });
+                var menü = m;
+                zeile.Add(new Knoten { Ding = m, Typ = "Kontextmenü", Text = m.Text, Bedienbar = true, Tippen = () => ((IMenuItemController)menü).Activate() });
             }
         }
 
@@ -713,7 +713,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (flyout.Count > 0)
                 Console.WriteLine("Flyout: " + string.Join(" | ", flyout));
-            if (p.IstBeschaeftigt)
+            if (p.IstBeschäftigt)
                 Console.WriteLine("  (beschäftigt)");
         }
 
@@ -789,13 +789,13 @@ namespace Xamarin.Forms.Platform.Android
             int pfeil = was.IndexOf(" > ", StringComparison.Ordinal);
             if (pfeil > 0)
             {
-                var aussen = Finden(wurzel, was.Substring(0, pfeil).Trim(), _ => true);
-                if (aussen == null)
+                var außen = Finden(wurzel, was.Substring(0, pfeil).Trim(), _ => true);
+                if (außen == null)
                     return null;
-                while (aussen.Eltern != null && !aussen.Zusammenfassung && aussen.Kinder.Count == 0)
-                    aussen = aussen.Eltern;
+                while (außen.Eltern != null && !außen.Zusammenfassung && außen.Kinder.Count == 0)
+                    außen = außen.Eltern;
                 var bereich = new Knoten();
-                bereich.Kinder.AddRange(aussen.Kinder);
+                bereich.Kinder.AddRange(außen.Kinder);
                 var treffer = Finden(bereich, was.Substring(pfeil + 3).Trim(), passt);
                 return treffer;
             }

@@ -115,7 +115,7 @@ namespace Firebase.Messaging
             {
                 if (_Ordner == null)
                 {
-                    _Ordner = Xamarin.Essentials.Geraetespeicher.Ordner("Firebase");
+                    _Ordner = Xamarin.Essentials.Gerätespeicher.Ordner("Firebase");
                     Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(500), Zustellen);
                 }
                 _Themen.Add(topic);

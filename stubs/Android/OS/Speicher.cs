@@ -7,7 +7,7 @@ namespace Android.OS
     public static class Environment
     {
         /// <summary>The shared external storage: a folder of the device storage.</summary>
-        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Xamarin.Essentials.Geraetespeicher.Ordner("sdcard"));
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Xamarin.Essentials.Gerätespeicher.Ordner("sdcard"));
     }
 }
 

@@ -163,7 +163,7 @@ namespace JallaTia.Forms.Auftrag
 
                 if (tmp != null)
                 {
-                    // Entries of type Übergeordnet are folders and open a new instance of this
+                    // Entries of type Ordner are folders and open a new instance of this
                     // page on the navigation stack.
                     if (tmp.DORRENIX_DokEx.Typ == DORRENIX_DokEx.SystemEntry.Ordner)
                         await Shell.Current.Navigation.PushAsync(new frmDokEx(tmp.DORRENIX_DokEx), false);

@@ -1,7 +1,7 @@
 // Stand-in for the maker's IXRITRA.XF.Funktionen.Anwendung and Betriebssystem (IXRITRA.XF library): the app
 // itself (installation id, toast, closing) and the operating system (tablet, dark mode, other apps). Apps
 // "installed" on the stand-in device are the entries of the folder Apps/ in the device storage; starting one
-// is a device action printed as one line, and brings that app to the front (see Android.App.Aktivitaeten).
+// is a device action printed as one line, and brings that app to the front (see Android.App.Aktivitäten).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,7 +65,7 @@ namespace IXRITRA.XF.Funktionen
         {
             if (string.IsNullOrWhiteSpace(paketName))
                 return false;
-            string ordner = Geraetespeicher.Ordner("Apps");
+            string ordner = Gerätespeicher.Ordner("Apps");
             return File.Exists(Path.Combine(ordner, paketName)) || Directory.Exists(Path.Combine(ordner, paketName));
         }
 
@@ -84,7 +84,7 @@ namespace IXRITRA.XF.Funktionen
                 ? string.Empty
                 : " " + string.Join(" ", parameter.Select(p => $"--extra {p.Key}={p.Value}"));
             Console.WriteLine($"[Gerät] App starten: {paketName}{extras}");
-            Android.App.Aktivitaeten.AndereAppStarten();
+            Android.App.Aktivitäten.AndereAppStarten();
         }
     }
 }

@@ -42,7 +42,7 @@ namespace IXRITRA.XF.Funktionen
         {
             return Task.Run(() =>
             {
-                FileInfo neuestes = new DirectoryInfo(Geraetespeicher.Ordner("Kamera"))
+                FileInfo neuestes = new DirectoryInfo(Gerätespeicher.Ordner("Kamera"))
                     .GetFiles()
                     .Where(f => Bildendungen.Contains(f.Extension.ToLowerInvariant()))
                     .OrderByDescending(f => f.LastWriteTimeUtc)

@@ -36,13 +36,13 @@ namespace IXRITRA.XF.Klassen.Updater
     public class ApkUpdater
     {
         private const string DateiName = "update.json";
-        private const string SchlüsselLetztePrüfung = "IXRITRA.Updater.LetztePruefung";
+        private const string SchlüsselLetztePrüfung = "IXRITRA.Updater.LetztePrüfung";
 
         /// <summary>Wie Updates installiert werden (für alle Updater).</summary>
         public static InstallationsModus InstallationsModus { get; set; } = InstallationsModus.PER_INTENT;
 
         // Das Update-Verzeichnis auf dem Gerät.
-        private static string UpdateOrdner => Geraetespeicher.Ordner("Updates");
+        private static string UpdateOrdner => Gerätespeicher.Ordner("Updates");
 
         private ApkUpdateInfo _geprüft;
 

@@ -23,7 +23,7 @@ namespace IXRITRA.Funktionen.WebApi.BlobStorage
                 throw new ArgumentException("Kein Container angegeben.", nameof(container));
             if (string.IsNullOrWhiteSpace(name))
                 throw new ArgumentException("Kein Name angegeben.", nameof(name));
-            string ordner = Path.Combine(Geraetespeicher.Ordner("BlobStorage"), Sicher(container));
+            string ordner = Path.Combine(Gerätespeicher.Ordner("BlobStorage"), Sicher(container));
             _datei = Path.Combine(ordner, Sicher(name) + ".json.gz");
         }
 

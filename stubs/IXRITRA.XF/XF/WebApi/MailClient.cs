@@ -25,7 +25,7 @@ namespace IXRITRA.Funktionen.WebApi
         }
 
         /// <summary>Der Ordner, in dem gesendete Mails landen.</summary>
-        public static string Postausgang => Geraetespeicher.Ordner("Postausgang");
+        public static string Postausgang => Gerätespeicher.Ordner("Postausgang");
 
         /// <summary>Sendet eine Mail mit Anhängen; gibt den Ordner der gesendeten Mail zurück.</summary>
         public async Task<string> SendenAsync(MailAddress empfänger, string betreff, string text, IEnumerable<string> anhänge)

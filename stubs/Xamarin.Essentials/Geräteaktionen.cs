@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    internal static class Geraeteausgabe
+    internal static class Geräteausgabe
     {
         static readonly object sperre = new object();
 
@@ -27,7 +27,7 @@ namespace Xamarin.Essentials
 
     public static class PhoneDialer
     {
-        public static void Open(string number) => Geraeteausgabe.Zeile("Telefon", number);
+        public static void Open(string number) => Geräteausgabe.Zeile("Telefon", number);
     }
 
     public class SmsMessage
@@ -48,7 +48,7 @@ namespace Xamarin.Essentials
     {
         public static Task ComposeAsync(SmsMessage message)
         {
-            Geraeteausgabe.Zeile("SMS", $"{string.Join(", ", message.Recipients)} \"{message.Body}\"");
+            Geräteausgabe.Zeile("SMS", $"{string.Join(", ", message.Recipients)} \"{message.Body}\"");
             return Task.CompletedTask;
         }
     }
@@ -57,7 +57,7 @@ namespace Xamarin.Essentials
     {
         public static Task ComposeAsync(string subject, string body, params string[] to)
         {
-            Geraeteausgabe.Zeile("E-Mail", $"{string.Join(", ", to)} \"{subject}\" \"{body}\"");
+            Geräteausgabe.Zeile("E-Mail", $"{string.Join(", ", to)} \"{subject}\" \"{body}\"");
             return Task.CompletedTask;
         }
     }
@@ -101,7 +101,7 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(Location location, MapLaunchOptions options)
         {
-            Geraeteausgabe.Zeile("Karte", $"{Geraeteausgabe.Zahl(location.Latitude)}, {Geraeteausgabe.Zahl(location.Longitude)}{Optionen(options)}");
+            Geräteausgabe.Zeile("Karte", $"{Geräteausgabe.Zahl(location.Latitude)}, {Geräteausgabe.Zahl(location.Longitude)}{Optionen(options)}");
             return Task.CompletedTask;
         }
 
@@ -109,7 +109,7 @@ namespace Xamarin.Essentials
         {
             string ort = string.Join(", ", new[] { placemark.Thoroughfare, placemark.Locality, placemark.CountryName }
                 .Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x.Trim()));
-            Geraeteausgabe.Zeile("Karte", ort + Optionen(options));
+            Geräteausgabe.Zeile("Karte", ort + Optionen(options));
             return Task.CompletedTask;
         }
 
@@ -136,9 +136,9 @@ namespace Xamarin.Essentials
         {
             // Android hands a tel: address to the phone app.
             if (uri.StartsWith("tel:", StringComparison.OrdinalIgnoreCase))
-                Geraeteausgabe.Zeile("Telefon", Uri.UnescapeDataString(uri.Substring(4)));
+                Geräteausgabe.Zeile("Telefon", Uri.UnescapeDataString(uri.Substring(4)));
             else
-                Geraeteausgabe.Zeile("Browser", uri);
+                Geräteausgabe.Zeile("Browser", uri);
             return Task.CompletedTask;
         }
     }
@@ -162,7 +162,7 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(OpenFileRequest request)
         {
-            Geraeteausgabe.Zeile("Datei öffnen", request.File.FullPath);
+            Geräteausgabe.Zeile("Datei öffnen", request.File.FullPath);
             return Task.CompletedTask;
         }
     }
@@ -172,6 +172,6 @@ namespace Xamarin.Essentials
         // Android vibrates 500 ms when no duration is given.
         public static void Vibrate() => Vibrate(500);
 
-        public static void Vibrate(double duration) => Geraeteausgabe.Zeile("Vibration", $"{Geraeteausgabe.Zahl(duration)} ms");
+        public static void Vibrate(double duration) => Geräteausgabe.Zeile("Vibration", $"{Geräteausgabe.Zahl(duration)} ms");
     }
 }

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Xamarin.Essentials
 {
-    public static class Geraetespeicher
+    public static class Gerätespeicher
     {
         public static string Wurzel
         {
