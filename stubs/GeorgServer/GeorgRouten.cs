@@ -82,7 +82,11 @@ namespace GeorgServer
             // The logbook licence check stays in force: this stand-in holds no licence and always refuses.
             Get(V1 + "fahrtenbuch/istlizensiert", async (c, b) => Json(false));
             // Plain stand-in of the odometer reading: reads no number from the photo.
-            Post(V1 + "fahrtenbuch/tachostandauswerten", async (c, b) => { await Lesen<byte[]>(c); return Json(0); });
+            Post(V1 + "fahrtenbuch/tachostandauswerten", async (c, b) =>
+            {
+                await Lesen<byte[]>(c);
+                return Json(0);
+            });
 
             // Filter
             Get(V3 + "auftragsfilter/alle", async (c, b) => Json(s.GetFilter()));

@@ -110,13 +110,19 @@ namespace JallaTia.Tests
         public string Befehl(string zeile, int timeoutMs = 60000)
         {
             int ab;
-            lock (_Zeilen) ab = _Zeilen.Count;
+            lock (_Zeilen)
+            {
+                ab = _Zeilen.Count;
+            }
             _Start = ab;
             _Gesendet++;
             _Prozess.StandardInput.WriteLine(zeile);
             _Prozess.StandardInput.Flush();
             int ende = WarteAufZeile(z => z == Marke + " " + _Gesendet, ab, timeoutMs, zeile);
-            lock (_Zeilen) return string.Join("\n", _Zeilen.Skip(ab).Take(ende - ab));
+            lock (_Zeilen)
+            {
+                return string.Join("\n", _Zeilen.Skip(ab).Take(ende - ab));
+            }
         }
 
         /// <summary>
@@ -145,7 +151,10 @@ namespace JallaTia.Tests
         public string WarteAuf(string text, int timeoutMs = 30000)
         {
             int i = WarteAufZeile(z => z.Contains(text), _Start, timeoutMs, text);
-            lock (_Zeilen) return _Zeilen[i];
+            lock (_Zeilen)
+            {
+                return _Zeilen[i];
+            }
         }
 
         int WarteAufZeile(Func<string, bool> passt, int ab, int timeoutMs, string wofür)

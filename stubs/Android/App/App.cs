@@ -74,12 +74,18 @@ namespace Android.App
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
         {
-            lock (_Rückrufe) _Rückrufe.Add(callback);
+            lock (_Rückrufe)
+            {
+                _Rückrufe.Add(callback);
+            }
         }
 
         public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
         {
-            lock (_Rückrufe) _Rückrufe.Remove(callback);
+            lock (_Rückrufe)
+            {
+                _Rückrufe.Remove(callback);
+            }
         }
 
         internal static void Melden(Action<IActivityLifecycleCallbacks> aufruf)
@@ -87,7 +93,10 @@ namespace Android.App
             if (_Context is Application app)
             {
                 IActivityLifecycleCallbacks[] liste;
-                lock (app._Rückrufe) liste = app._Rückrufe.ToArray();
+                lock (app._Rückrufe)
+                {
+                    liste = app._Rückrufe.ToArray();
+                }
                 foreach (var r in liste)
                     aufruf(r);
             }

@@ -47,7 +47,10 @@ namespace Android.App
 
         public void Notify(int id, Notification notification)
         {
-            lock (_Aktive) _Aktive[id] = notification;
+            lock (_Aktive)
+            {
+                _Aktive[id] = notification;
+            }
             Console.WriteLine($"[Gerät] Benachrichtigung: {notification.Title}: {notification.Text}");
         }
 
@@ -65,7 +68,10 @@ namespace Android.App
 
         public StatusBarNotification[] GetActiveNotifications()
         {
-            lock (_Aktive) return _Aktive.Values.Select(n => new StatusBarNotification(n)).ToArray();
+            lock (_Aktive)
+            {
+                return _Aktive.Values.Select(n => new StatusBarNotification(n)).ToArray();
+            }
         }
     }
 
@@ -89,8 +95,17 @@ namespace AndroidX.Core.App
 
             public Builder(Context context, string channelId) { }
 
-            public Builder SetContentTitle(string title) { _N.Title = title; return this; }
-            public Builder SetContentText(string text) { _N.Text = text; return this; }
+            public Builder SetContentTitle(string title)
+            {
+                _N.Title = title;
+                return this;
+            }
+
+            public Builder SetContentText(string text)
+            {
+                _N.Text = text;
+                return this;
+            }
 
             // Icon, tap target and ongoing mark are drawn on a real device only.
             public Builder SetSmallIcon(int icon) { return this; }

@@ -90,9 +90,17 @@ namespace Android.Content
         public Bundle Extras { get; private set; }
         public Android.Net.Uri Data { get; private set; }
 
-        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; return this; }
+        public Intent SetDataAndType(Android.Net.Uri data, string type)
+        {
+            Data = data;
+            return this;
+        }
 
-        public Intent SetAction(string action) { Action = action; return this; }
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
 
         /// <summary>The stand-in has one task and one activity: the flags change nothing.</summary>
         public Intent SetFlags(ActivityFlags flags) { return this; }

@@ -57,7 +57,10 @@ namespace Xamarin.Forms.Platform.Android
 
         public void Posten(Action aktion)
         {
-            lock (_Arbeit) _Arbeit.Enqueue(aktion);
+            lock (_Arbeit)
+            {
+                _Arbeit.Enqueue(aktion);
+            }
             _Signal.Set();
         }
 
@@ -90,7 +93,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 bool weiter;
                 try { weiter = rückruf(); }
-                catch { timer.Dispose(); throw; }
+                catch
+                {
+                    timer.Dispose();
+                    throw;
+                }
                 if (weiter && !_Beendet)
                     timer.Change(intervall, Timeout.InfiniteTimeSpan);
                 else

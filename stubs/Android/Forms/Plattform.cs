@@ -98,7 +98,10 @@ namespace Xamarin.Forms.Platform.Android
 
         void Oeffnen(OffenerDialog dialog)
         {
-            lock (_Dialoge) _Dialoge.Add(dialog);
+            lock (_Dialoge)
+            {
+                _Dialoge.Add(dialog);
+            }
             DialogGeöffnet?.Invoke(dialog);
         }
 
@@ -108,7 +111,10 @@ namespace Xamarin.Forms.Platform.Android
             OffenerDialog d = OffenerDialog;
             if (d == null || !d.Beantworten(antwort))
                 return false;
-            lock (_Dialoge) _Dialoge.Remove(d);
+            lock (_Dialoge)
+            {
+                _Dialoge.Remove(d);
+            }
             return true;
         }
 

@@ -219,7 +219,12 @@ namespace Xamarin.Forms.Platform.Android
             public Knoten Eltern;
             public readonly List<Knoten> Kinder = new List<Knoten>();
 
-            public Knoten Add(Knoten k) { k.Eltern = this; Kinder.Add(k); return k; }
+            public Knoten Add(Knoten k)
+            {
+                k.Eltern = this;
+                Kinder.Add(k);
+                return k;
+            }
 
             public IEnumerable<Knoten> Alle() => new[] { this }.Concat(Kinder.SelectMany(k => k.Alle()));
         }

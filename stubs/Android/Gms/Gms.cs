@@ -60,7 +60,11 @@ namespace Android.Gms.Common.Apis
             public Builder(Context context) { }
 
             public Builder AddApi(Api api) { return this; }
-            public Builder AddConnectionCallbacks(Action onConnected) { _Verbunden.Add(onConnected); return this; }
+            public Builder AddConnectionCallbacks(Action onConnected)
+            {
+                _Verbunden.Add(onConnected);
+                return this;
+            }
             public GoogleApiClient Build() => new GoogleApiClient(_Verbunden);
         }
     }
@@ -125,7 +129,10 @@ namespace Firebase.Messaging
         bool Zustellen()
         {
             string[] themen;
-            lock (_Themen) themen = _Themen.ToArray();
+            lock (_Themen)
+            {
+                themen = _Themen.ToArray();
+            }
             foreach (var thema in themen)
             {
                 string datei = Path.Combine(_Ordner, thema + ".json");

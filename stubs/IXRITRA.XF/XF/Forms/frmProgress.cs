@@ -119,7 +119,11 @@ namespace IXRITRA.XF.Forms.Progress
                 await navigation.PopModalAsync(false);
             else
                 // Über dem Dialog liegt noch eine andere Seite: schließen, sobald sie weg ist.
-                Device.StartTimer(TimeSpan.FromMilliseconds(200), () => { SeiteSchließen(); return false; });
+                Device.StartTimer(TimeSpan.FromMilliseconds(200), () =>
+                {
+                    SeiteSchließen();
+                    return false;
+                });
         }
 
         /// <summary>Zeigt den Dialog, führt die Aufgabe des Konstruktors aus und schließt ihn wieder.</summary>
