@@ -124,6 +124,7 @@ namespace JallaTia.Droid
                     {
                         GEORGVordergrundDienst.log.Information("Vordergrunddienst stoppen.");
                         Stoppen();
+                        StopSelf();
                     }
                 }
                 else

@@ -43,6 +43,17 @@ namespace JallaTia.Tests
             dienst.GPSTrackerStoppen();
             Assert.False(GPSKonstanten.isRunning);
             Assert.False(Benachrichtigt());
+
+            // The stop action delivered as a start command ends the service too (issue 32, find 3).
+            dienst.GPSTrackerStarten();
+            var stopp = new Intent(Application.Context, typeof(GEORGVordergrundDienst));
+            stopp.SetAction(JallaTia.Droid.KonstantenUndFunktionen.ACTION_STOP_SERVICE);
+            Application.Context.StartService(stopp);
+            Assert.False(GPSKonstanten.isRunning);
+            Assert.False(Benachrichtigt());
+            dienst.GPSTrackerStarten();
+            Assert.True(Benachrichtigt());
+            dienst.GPSTrackerStoppen();
         }
 
         [Fact]

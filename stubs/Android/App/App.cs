@@ -202,6 +202,8 @@ namespace Android.App
         {
             ((NotificationManager)GetSystemService(NotificationService)).Notify(id, notification);
         }
+
+        public void StopSelf() => Dienste.Stoppen(new Intent(this, GetType()));
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
