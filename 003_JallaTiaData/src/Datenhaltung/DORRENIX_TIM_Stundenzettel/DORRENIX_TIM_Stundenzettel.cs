@@ -100,9 +100,9 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
             // A 00:00 start or end counts as not set, so a shift starting at midnight is only
             // recognised through the hour/minute fallback below.
             if (StartZeit > TimeSpan.Zero & EndZeit > TimeSpan.Zero) { return true; }
-            // Fallback: both hours and minutes above zero also count as a start time, so 1 h 30
-            // min is true but 2 h 0 min is false.
-            if (Stunden > 0 & Minuten > 0) {  return true; }
+            // Fallback: with an end time set, both hours and minutes above zero also count as a
+            // start time, so 00:00 to 01:30 is true but 00:00 to 02:00 is false.
+            if (EndZeit > TimeSpan.Zero & Stunden > 0 & Minuten > 0) {  return true; }
 
             return false;
         }
@@ -221,8 +221,9 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         if(hatStartZeitUhrZeitDefiniert)
         {
             // Hours and Minutes take only those components of the difference, so days are dropped.
-            // An end before the start gives negative values: 10:00 to 08:30 yields -1 h -30 min.
+            // An end before the start counts as the next day: 22:00 to 01:30 yields 3 h 30 min.
             TimeSpan BerechneteDauer = EndZeit.Subtract(StartZeit);
+            if (BerechneteDauer < TimeSpan.Zero) { BerechneteDauer = BerechneteDauer.Add(TimeSpan.FromDays(1)); }
             Stunden = BerechneteDauer.Hours;
             Minuten = BerechneteDauer.Minutes;
         }
@@ -245,10 +246,9 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         }
         set
         {
-            // The parsed number is only held in a local; Stunden itself is not changed by this
-            // setter.
+            // A number that does not parse leaves Stunden unchanged.
             int dummyParsed = Stunden;
-            int.TryParse(value, out dummyParsed);
+            if (int.TryParse(value, out dummyParsed)) { Stunden = dummyParsed; }
             RaisePropertyChanged("StundenInterpretiert");
         }
     }
@@ -262,10 +262,9 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         }
         set
         {
-            // The parsed number is only held in a local; Minuten itself is not changed by this
-            // setter.
+            // A number that does not parse leaves Minuten unchanged.
             int dummyParsed = Minuten;
-            int.TryParse(value, out dummyParsed);
+            if (int.TryParse(value, out dummyParsed)) { Minuten = dummyParsed; }
             RaisePropertyChanged("MinutenInterpretiert");
         }
     }
@@ -446,12 +445,12 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         set
         {
             decimal CompareValue = Wert;
-            // A value that parses is not stored; only a failed parse changes Wert, setting it to
-            // zero.
-            if (!decimal.TryParse(value, out CompareValue))
+            // The currency text of the getter parses too; a failed parse sets Wert to zero.
+            if (!decimal.TryParse(value, System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out CompareValue))
             {
-                Wert = 0;
+                CompareValue = 0;
             }
+            Wert = CompareValue;
         }
     }
 
@@ -536,14 +535,15 @@ public class DORRENIX_TIM_Stundenzettel_Kilometer : IXRITRA.Funktionen.MVVM.gsBi
         }
         set
         {
-            // Only the literal "km" is removed; a reading that parses is not stored, and a failed
-            // parse clears the reading to zero.
+            // Only the literal "km" is removed; thousands separators parse, and a failed parse
+            // clears the reading to zero.
             value = value.Trim().Replace("km", "");
             int CheckValue = Tachostand1;
-            if (!Int32.TryParse(value, out CheckValue))
+            if (!Int32.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out CheckValue))
             {
-                Tachostand1 = 0;
+                CheckValue = 0;
             }
+            Tachostand1 = CheckValue;
             RaisePropertyChanged("KMInterpteriert");
         }
     }
@@ -574,14 +574,15 @@ public class DORRENIX_TIM_Stundenzettel_Kilometer : IXRITRA.Funktionen.MVVM.gsBi
         }
         set
         {
-            // Only the literal "km" is removed; a reading that parses is not stored, and a failed
-            // parse clears the reading to zero.
+            // Only the literal "km" is removed; thousands separators parse, and a failed parse
+            // clears the reading to zero.
             value = value.Trim().Replace("km", "");
             int CheckValue = Tachostand2;
-            if (!Int32.TryParse(value, out CheckValue))
+            if (!Int32.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out CheckValue))
             {
-                Tachostand2 = 0;
+                CheckValue = 0;
             }
+            Tachostand2 = CheckValue;
             RaisePropertyChanged("KMInterpteriert");
         }
     }
@@ -637,9 +638,9 @@ public class DORRENIX_TIM_Stundenzettel_Kilometer : IXRITRA.Funktionen.MVVM.gsBi
                 // would keep overriding the typed value in Strecke.
                 Tachostand1 = 0;
                 Tachostand2 = 0;
-                // Convert.ToInt32 can still throw if Funktionen.IsNumeric accepts a value that is
-                // not an integer, such as one with decimals.
-                Strecke = Convert.ToInt32(value);
+                // Parsed as Funktionen.IsNumeric does, so thousands separators pass and decimals
+                // are rounded.
+                Strecke = Convert.ToInt32(decimal.Parse(value));
             }
             else
             {
