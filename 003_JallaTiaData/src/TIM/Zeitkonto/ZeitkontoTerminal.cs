@@ -104,16 +104,15 @@ namespace JallaTia.Data.TIM.Zeitkonto
         public int MitarbeiterId { get; private set; }
 
         /// <summary>
-        /// Closed attendance minus closed breaks; open entries are left out of both sides.
+        /// Closed attendance; breaks are booked as separate entries between attendances and are
+        /// not part of it. Open entries are left out.
         /// </summary>
         public TimeSpan IstZeit
         {
             get
             {
                 var totZeit = this.TotalZeit;
-                // Because breaks are booked as separate entries between attendances, subtracting
-                // them can make this negative, e.g. 4h attendance and 5h break gives -1h.
-                return totZeit.Subtract(this.Pausenzeit);
+                return totZeit;
             }
         }
 
@@ -268,6 +267,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
             try
             {
                 SerilogExtension.TraceStart(logger);
+                var itms = await this.db.GetGeorgBenutzerAnwesenheitAsync(this.MitarbeiterId, this.Datum);
                 if (this.DbEinträge == null)
                 {
                     this.DbEinträge = new ObservableCollection<ZeitkontoEintrag>();
@@ -278,7 +278,6 @@ namespace JallaTia.Data.TIM.Zeitkonto
                     // keep their reference.
                     this.DbEinträge.Clear();
                 }
-                var itms = await this.db.GetGeorgBenutzerAnwesenheitAsync(this.MitarbeiterId, this.Datum);
                 if (itms != null)
                 {
                     foreach (var item in itms)
@@ -289,7 +288,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed; the collection may then stay empty after Clear.
+                // Errors are logged and swallowed; the entries loaded before are kept.
                 logger.Error(ex);
             }
         }
