@@ -142,9 +142,7 @@ namespace JallaTia.Data
                 Programmparameter = DORRENIX_Programmparameter.Datenladen();
                 if (Programmparameter != null)
                 {
-                    // Lizenz is used here before the null check below, so a Programmparameter
-                    // without Lizenz throws into the catch and skips the migrations.
-                    GsEmailSink.Kunde.Name = Programmparameter.Lizenz.Lizenznehmer;
+                    GsEmailSink.Kunde.Name = Programmparameter.Lizenz?.Lizenznehmer;
                     if (Programmparameter.GEORGVersion != null)
                         LogContext.PushProperty("GEORG-Version", Programmparameter.GEORGVersion);
                     else
@@ -224,7 +222,7 @@ namespace JallaTia.Data
                         File.Delete(datei);
                     }
                 }
-                catch (UnauthorizedAccessException ex)
+                catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
                 {
                     log.Error(ex, datei);
                 }
@@ -245,7 +243,7 @@ namespace JallaTia.Data
                             Directory.Delete(datei, true);
                         }
                     }
-                    catch (UnauthorizedAccessException ex)
+                    catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
                     {
                         log.Error(ex, datei);
                     }

@@ -576,9 +576,9 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
         }
 
         /// <summary>
-        /// Renames by moving the folder. The old .dorrenix file is deleted first and then rewritten
-        /// under the new name by Speichern. If the target folder already exists, nothing changes
-        /// and false is returned.
+        /// Renames by moving the folder. The old .dorrenix file is deleted after the move and then
+        /// rewritten under the new name by Speichern. If the target folder already exists, nothing
+        /// changes and false is returned.
         /// </summary>
         public bool AuftragsnummerÄndern(string NeueAuftragsnummer)
         {
@@ -591,9 +591,8 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
             var basis = Path.Combine(DATEN.Datenpfad,NeueAuftragsnummer);
             if (!Directory.Exists(basis))
             {
-                File.Delete(DORRENIXPfad);
-
                 Directory.Move(Path.GetDirectoryName(DORRENIXPfad), basis);
+                File.Delete(Path.Combine(basis, Path.GetFileName(DORRENIXPfad)));
                 AuftragsnummerIntern = NeueAuftragsnummer;
 
                 Speichern();
@@ -753,10 +752,10 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
                     AuftragInfo1.SetFeldbeschriftung(p.Feldbeschriftungen[0]);
 
                     //AuftragInfo2
-                    AuftragInfo2.SetFeldbeschriftung(p.Feldbeschriftungen[1]);
+                    if (p.Feldbeschriftungen.Count > 1) AuftragInfo2.SetFeldbeschriftung(p.Feldbeschriftungen[1]);
 
                     //Stammdatenfelder
-                    for (int i = 0; i <= Stammdatenfelder.Count - 1; i++)
+                    for (int i = 0; i <= Stammdatenfelder.Count - 1 && i + 2 < p.Feldbeschriftungen.Count; i++)
                     {
                         Stammdatenfelder[i].SetFeldbeschriftung(p.Feldbeschriftungen[i + 2]);
                     }

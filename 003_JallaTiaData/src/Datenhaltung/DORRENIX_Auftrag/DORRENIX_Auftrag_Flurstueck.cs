@@ -47,7 +47,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
 
         /// <summary>
         /// Parses an index shaped like "03503-001-00103/00002": the Land and Gemarkung part, then
-        /// Flur, then Flurstück/Zerlegung. Split('/')[1] throws when the third part has no slash.
+        /// Flur, then Flurstück/Zerlegung. Without a slash in the third part Zerlegung stays empty.
         /// </summary>
         public DORRENIX_Auftrag_Flurstueck(string Flurindex)
         {
@@ -91,7 +91,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
             Flurstück = s[2].Split('/')[0];
             Flurstück = Funktionen.VB_Val(Flurstück);
 
-            Zerlegung = s[2].Split('/')[1];
+            Zerlegung = s[2].Split('/').ElementAtOrDefault(1);
             Zerlegung = Funktionen.VB_Val(Zerlegung);
         }
 

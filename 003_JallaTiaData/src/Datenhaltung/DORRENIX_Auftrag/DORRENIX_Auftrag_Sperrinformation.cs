@@ -48,13 +48,13 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
         }
 
         /// <summary>
-        /// Returned in lower case so machine names compare without regard to case. The property is
-        /// get-only, so a contract serializer cannot write it back.
+        /// Returned in lower case so machine names compare without regard to case.
         /// </summary>
         [DataMember]
         public string GesperrtRechner
         {
             get { return _GesperrtRechner.ToLower(); }
+            set { SetGesperrtRechner(value); }
         }
 
         public override string ToString()

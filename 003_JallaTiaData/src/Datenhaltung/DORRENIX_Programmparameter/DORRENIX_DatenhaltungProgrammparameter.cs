@@ -468,12 +468,12 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter
 
 		public static DORRENIX_Programmparameter_GEORG_Benutzer LoadByPrimärschlüssel(string Schlüssel)
 		{
-			// A null key and a null Login both count as "", so they match each other. Throws
-			// KeyNotFoundException instead of returning null.
+			// A null key and a null Login both count as "", so they match each other. A missing
+			// user gives null, as in the ID overload.
 			var Result = DATEN.Programmparameter.GEORGBenutzer.Where(x => (x.Primärschlüssel ?? "") == (Schlüssel ?? "")).FirstOrDefault();
 			if (Result == null)
 			{
-				throw new KeyNotFoundException("Es wurde kein Benutzer mit dem Schlüssel " + Schlüssel + " gefunden");
+				return null;
 			}
 
 			return Result;
