@@ -1,11 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading.Tasks;
 using JallaTia.Data;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 using JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
+using JallaTia.Data.Datenhaltung.DORRENIX_TIM_Stundenzettel;
+using JallaTia.Data.Datenhaltung.JsonDB;
+using JallaTia.Data.TIM.Zeitkonto;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -74,6 +80,134 @@ namespace JallaTia.Tests
             var geo = utm.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
             Assert.Equal(8.71576611, geo.Y, 0.000001);
             Assert.Equal(50.71518770, geo.X, 0.000001);
+        }
+
+        [Fact]
+        public void StundenzettelÜbernimmtEingetrageneWerte()
+        {
+            var zettel = new DORRENIX_TIM_Stundenzettel { StundenInterpretiert = "2", MinutenInterpretiert = "45" };
+            zettel.WertInterpteriert = 250000m.ToString("C0");
+            zettel.Fahrstrecke.Tachostand1Interpretiert = 86500.ToString("N0") + " km";
+            zettel.Fahrstrecke.Tachostand2Interpretiert = "86523";
+
+            Assert.Equal(new TimeSpan(2, 45, 0), zettel.getZeitAlsZeitSpanne());
+            Assert.Equal(250000m, zettel.Wert);
+            Assert.Equal(23, zettel.Fahrstrecke.Strecke);
+            zettel.Fahrstrecke.KMInterpteriert = zettel.Fahrstrecke.Tachostand1Interpretiert;
+            Assert.Equal(86500, zettel.Fahrstrecke.Strecke);
+        }
+
+        [Fact]
+        public void StundenzettelDauerOhneUhrzeitenUndSchichtÜberMitternacht()
+        {
+            var dauer = new DORRENIX_TIM_Stundenzettel { Stunden = 1, Minuten = 30 };
+            dauer.BerechneDauerAusUhrzeiten();
+            Assert.True(dauer.hatNurDauerDefiniert);
+            Assert.Equal(new TimeSpan(1, 30, 0), dauer.getZeitAlsZeitSpanne());
+
+            var nacht = new DORRENIX_TIM_Stundenzettel { Datum = new DateTime(2024, 4, 3), StartZeit = new TimeSpan(22, 0, 0), EndZeit = new TimeSpan(1, 30, 0) };
+            Assert.Equal("03.04.24 3 Std. 30 Min.", nacht.ZeitFuerUebersicht);
+        }
+
+        [Fact]
+        public async Task ZeitkontoZiehtGebuchtePausenNichtAbUndBehältEinträgeBeiLadefehler()
+        {
+            var tag = DateTime.Today;
+            var db = new ZeitkontoDb
+            {
+                Einträge =
+                {
+                    new ZeitkontoEintrag { Start = tag.AddHours(8), Ende = tag.AddHours(12), Tätigkeit = eZeitArt.Anwesendheit },
+                    new ZeitkontoEintrag { Start = tag.AddHours(12), Ende = tag.AddHours(12.5), Tätigkeit = eZeitArt.Pause },
+                    new ZeitkontoEintrag { Start = tag.AddHours(12.5), Ende = tag.AddHours(16), Tätigkeit = eZeitArt.Anwesendheit },
+                }
+            };
+            var terminal = new ZeitkontoTerminal(1, tag, db);
+            await terminal.RefreshAsync();
+            Assert.Equal(TimeSpan.FromHours(7.5), terminal.IstZeit);
+
+            db.Ausfall = true;
+            await terminal.RefreshAsync();
+            Assert.Equal(3, terminal.DbEinträge.Count);
+            Assert.Equal(eAktuellerStatus.Ende, terminal.AktuellerStatus);
+        }
+
+        class ZeitkontoDb : iGEORGRsVerbindung
+        {
+            public List<ZeitkontoEintrag> Einträge { get; } = new();
+            public bool Ausfall;
+            public Task<List<ZeitkontoEintrag>> GetGeorgBenutzerAnwesenheitAsync(int MitarbeiterId, DateTime Datum) => Ausfall ? throw new IOException("keine Verbindung") : Task.FromResult(Einträge.ToList());
+            public Task<int> AddOrUpdateBenutzerAnwesenheitAsync(ZeitkontoEintrag Eintrag) => Task.FromResult(0);
+        }
+
+        [Fact]
+        public void DatenladenOhneLizenzMigriertAlteParameterdatei()
+        {
+            DATEN.Datenladen(pfad);
+            Assert.True(new DORRENIX_Programmparameter { GeorgEchtername = "Erika Muster", Lizenz = null }.Speichern());
+            Directory.CreateDirectory(Path.Combine(pfad, "Parameter"));
+            File.WriteAllBytes(DATEN.GetProgrammparameterPfad(), JsonDatenSpeicherung.AsByte(new DORRENIX_Programmparameter { GeorgEchtername = "Max Muster" }));
+
+            DATEN.Datenbank.Close();
+            DATEN.Datenladen(pfad);
+
+            Assert.Equal("Max Muster", DATEN.Programmparameter.GeorgEchtername);
+            Assert.False(File.Exists(DATEN.GetProgrammparameterPfad()));
+        }
+
+        [Fact]
+        public void AuftragMitWenigerFeldbeschriftungenWirdGeladen()
+        {
+            DATEN.Datenladen(pfad);
+            var art = new DORRENIX_Programmparameter_Auftragsart("Absteckung");
+            art.Feldbeschriftungen.AddRange(new[] { new DORRENIX_Programmparameter_Auftragsart_Feldbeschriftung("Objekt"), new DORRENIX_Programmparameter_Auftragsart_Feldbeschriftung("Hinweis"), new DORRENIX_Programmparameter_Auftragsart_Feldbeschriftung("Land") });
+            DATEN.Programmparameter = new DORRENIX_Programmparameter();
+            DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.Add(art);
+            Assert.True(DATEN.Programmparameter.Speichern());
+            Assert.True(new DORRENIX_Auftrag(false, "2024-0816", art).Speichern());
+
+            DATEN.Datenbank.Close();
+            DATEN.Datenladen(pfad);
+
+            var geladen = Assert.Single(DATEN.alleAufträge);
+            Assert.Equal("Land", geladen.Stammdatenfelder[0].FeldBeschriftung.Bezeichnung);
+        }
+
+        [Fact]
+        public void FlurstückAusIndexOhneZerlegung()
+        {
+            var flurstück = new DORRENIX_Auftrag_Flurstueck("03503-001-00103");
+            Assert.Equal("503", flurstück.Gemarkung);
+            Assert.Equal("00103", flurstück.Flurstück);
+            Assert.Equal("", flurstück.Zerlegung);
+        }
+
+        [Fact]
+        public void AktuellerBenutzerAußerhalbDerBenutzerliste()
+        {
+            DATEN.Programmparameter = new DORRENIX_Programmparameter { GeorgBenutzername = "mlindner", GeorgEchtername = "Martin Lindner" };
+            try
+            {
+                Assert.Equal("Martin Lindner", DATEN.Programmparameter.AktuellerBenutzer.Echtername);
+            }
+            finally
+            {
+                DATEN.Programmparameter = null;
+            }
+        }
+
+        [Fact]
+        public void SperrinformationBehältRechnerImDataContract()
+        {
+            var info = new DORRENIX_Auftrag_Sperrinformation { GesperrtVon = 3 };
+            info.SetGesperrtRechner("PC-Innendienst");
+            var serializer = new DataContractSerializer(typeof(DORRENIX_Auftrag_Sperrinformation));
+            using var ms = new MemoryStream();
+            serializer.WriteObject(ms, info);
+            ms.Position = 0;
+
+            var gelesen = (DORRENIX_Auftrag_Sperrinformation)serializer.ReadObject(ms);
+            Assert.Equal("pc-innendienst", gelesen.GesperrtRechner);
         }
     }
 }
