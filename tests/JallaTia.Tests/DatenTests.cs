@@ -6,6 +6,7 @@ using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
 using JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
+using JallaTia.Data.Datenhaltung.JsonDB;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -74,6 +75,19 @@ namespace JallaTia.Tests
             var geo = utm.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
             Assert.Equal(8.71576611, geo.Y, 0.000001);
             Assert.Equal(50.71518770, geo.X, 0.000001);
+        }
+
+        [Fact]
+        public void NamenOhneVornameOderAnredezeile()
+        {
+            byte[] json = System.Text.Encoding.UTF8.GetBytes("{\"AdressArt\":0,\"natürlichePerson1\":{\"Nachname\":\"Becker\",\"Vorname\":null}}");
+            var adresse = JsonDatenSpeicherung.FromByte<JallaTia.Data.Datenhaltung.DORRENIX_Adresse.DORRENIX_Adresse>(ref json);
+            Assert.Equal("Becker", adresse.ToString());
+            Assert.Equal("Becker", adresse.natürlichePerson1.EinzeiligeSchreibweise2);
+            Assert.Contains("Becker", adresse.getAdressKopfAlsString);
+
+            Assert.Equal("Stadt Lindenau", new DORRENIX_Adressat { Zeile1 = "Stadt Lindenau" }.Name);
+            Assert.Equal("Klaus Vogt", new DORRENIX_Adressat { Zeile0 = "Herr", Zeile1 = "Klaus Vogt" }.Name);
         }
     }
 }

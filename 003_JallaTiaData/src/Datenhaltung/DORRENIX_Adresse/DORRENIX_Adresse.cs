@@ -79,9 +79,8 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 				{
 					var ap = this;
 					var str = getNachnameFürDruck(ref ap, true);
-					// Trim throws when Vorname is null, which can happen after deserialization
-					// sets it to null.
-					if ((this.Vorname.Trim() ?? "") != (string.Empty ?? ""))
+					// Vorname can be null after deserialization sets it so; it then counts as blank.
+					if ((this.Vorname?.Trim() ?? "") != (string.Empty ?? ""))
 					{
 						str = str + ", " + this.Vorname;
 					}
@@ -99,7 +98,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 				{
 					var ap = this;
 					var str = getNachnameFürDruck(ref ap, false);
-					if ((this.Vorname.Trim() ?? "") != (string.Empty ?? ""))
+					if ((this.Vorname?.Trim() ?? "") != (string.Empty ?? ""))
 					{
 						str = this.Vorname + " " + str;
 					}
@@ -326,7 +325,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 				if (Ap.AkademischerTitel.Length > 0)
 					r = r + Ap.AkademischerTitel.Replace(" ", "_") + "_";
 			}
-			if (Ap.Vorname.Length > 0)
+			if (Ap.Vorname?.Length > 0)
 			{
 				r = r + Ap.Vorname + " ";
 			}

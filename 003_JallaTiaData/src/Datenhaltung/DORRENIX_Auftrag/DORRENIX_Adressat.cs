@@ -56,23 +56,22 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
 
         /// <summary>
         /// Zeile1 is always part of the result. Zeile2 is appended only when both Zeile0 and Zeile2
-        /// hold a salutation such as Frau, Herr or Herrn. Zeile0 and Zeile2 must not be null here,
-        /// because ToLower is called on them unconditionally.
+        /// hold a salutation such as Frau, Herr or Herrn; a null Zeile0 or Zeile2 holds none.
         /// </summary>
         public string Name
         {
             get
             {
                 //Wenn Zeile 0 gefüllt -> in der Zeile 0/1/2-Method werden verschiedene Zeilen zurückgegeben
-                if (Zeile0.ToLower() == "frau" |
-                    Zeile0.ToLower() == "herr" |
-                    Zeile0.ToLower() == "herrn")
+                if (Zeile0?.ToLower() == "frau" |
+                    Zeile0?.ToLower() == "herr" |
+                    Zeile0?.ToLower() == "herrn")
                 {
                     //Herr, Herrn, Frau
                     //Teilweise steht in Zeile2 auch nochmal Herr.
-                    if (Zeile2.ToLower() == "frau" |
-                        Zeile2.ToLower() == "herr" |
-                        Zeile2.ToLower() == "herrn")
+                    if (Zeile2?.ToLower() == "frau" |
+                        Zeile2?.ToLower() == "herr" |
+                        Zeile2?.ToLower() == "herrn")
                         return Zeile1 + " " + Zeile2;
                     else
                         return Zeile1;
