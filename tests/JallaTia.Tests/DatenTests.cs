@@ -4,6 +4,7 @@ using System.Linq;
 using JallaTia.Data;
 using JallaTia.Data.Datenhaltung;
 using JallaTia.Data.Datenhaltung.DORRENIX_Auftrag;
+using JallaTia.Data.Datenhaltung.DORRENIX_Filter;
 using JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter;
 using JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter;
 using JallaTia.Data.Datenhaltung.JsonDB;
@@ -88,6 +89,15 @@ namespace JallaTia.Tests
 
             Assert.Equal("Stadt Lindenau", new DORRENIX_Adressat { Zeile1 = "Stadt Lindenau" }.Name);
             Assert.Equal("Klaus Vogt", new DORRENIX_Adressat { Zeile0 = "Herr", Zeile1 = "Klaus Vogt" }.Name);
+        }
+
+        [Fact]
+        public void FilterergebnisOhneErsteAuftragsartIstWeiß()
+        {
+            DATEN.Datenladen(pfad);
+            DATEN.Programmparameter = new DORRENIX_Programmparameter();
+            Assert.Equal(System.Drawing.Color.White, new DORRENIX_Filter_Ergebnis { Auftragsart = " " }.Farbe);
+            Assert.Equal(System.Drawing.Color.White, new DORRENIX_Filter_Ergebnis { Auftragsart = ", Teilungsvermessung" }.Farbe);
         }
     }
 }

@@ -51,14 +51,15 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Filter
         }
 
         /// <summary>
-        /// A null Auftragsart makes Any() throw here; an empty one gives white.
+        /// A null Auftragsart makes Any() throw here; an empty one, or one whose first type is
+        /// blank, gives white.
         /// </summary>
         public Color Farbe
         {
             get
             {
                 if (Auftragsart.Any())
-                    return GetAuftragsart().FarbeMitAlphaAnpassung;
+                    return GetAuftragsart()?.FarbeMitAlphaAnpassung ?? System.Drawing.Color.White;
                 return System.Drawing.Color.White;
             }
         }
