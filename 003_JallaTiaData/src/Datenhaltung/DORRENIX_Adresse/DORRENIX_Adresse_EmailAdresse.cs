@@ -36,7 +36,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 			// Throws when EMailAdresse is null; an empty address opens nothing.
 			if (this.EMailAdresse.Length > 0)
 			{
-				System.Diagnostics.Process.Start("mailto://" + this.EMailAdresse);
+				System.Diagnostics.Process.Start("mailto:" + this.EMailAdresse);
 			}
 		}
 	}
