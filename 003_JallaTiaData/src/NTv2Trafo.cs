@@ -69,10 +69,10 @@ public class NTv2Trafo
         }
 
         UTMUmrechner umrechner = new UTMUmrechner();
-        umrechner.Bessel();
         GEO8_Koordinate[] array = Koordinaten;
         foreach (GEO8_Koordinate koordinate in array)
         {
+            umrechner.Bessel();
             double rechtswert = 0.0;
             double hochwert = 0.0;
             umrechner.GaussGeogr(koordinate.Y, koordinate.X, ref rechtswert, ref hochwert, ref _GKStreifen);
@@ -100,8 +100,8 @@ public class NTv2Trafo
     }
 
     /// <summary>
-    /// Expects Y as latitude and X as longitude in degrees. A zone of 0 is chosen from Y once, then
-    /// kept for all later points.
+    /// Expects Y as latitude and X as longitude in degrees. A zone of 0 is chosen from X once (32 up
+    /// to 12°, else 33), then kept for all later points.
     /// </summary>
     public void TransformGEOgrafToUTM(params GEO8_Koordinate[] Koordinaten)
     {
@@ -115,7 +115,7 @@ public class NTv2Trafo
             double x = koordinate.X;
             if (UTMZone == 0)
             {
-                if (y < 9.0)
+                if (x <= 12.0)
                 {
                     UTMZone = 32;
                 }
@@ -177,7 +177,15 @@ public class NTv2Trafo
                 GEO8_Koordinate zielKoordinate = new GEO8_Koordinate();
                 zielKoordinate.Y = Ystart;
                 zielKoordinate.X = Xstart;
-                if (Startsystem == Koordinatensystem.ETRS)
+                // Gauß-Krüger goes through ETRS first, so the grid shift is applied.
+                if (Startsystem == Koordinatensystem.GaußKrüger)
+                {
+                    KoorTrafoPririlorNet(Ystart, Xstart, Startsystem, Koordinatensystem.ETRS, ref YZiel, ref Xziel);
+                    zielKoordinate.Y = YZiel;
+                    zielKoordinate.X = Xziel;
+                }
+
+                if (Startsystem == Koordinatensystem.ETRS | Startsystem == Koordinatensystem.GaußKrüger)
                 {
                     _UTMZone = UTMZoneErmittelnAusRW(zielKoordinate.Y);
                     TransformUTMToGEOgraf(zielKoordinate);

@@ -153,13 +153,13 @@ public class UTMUmrechner
     }
 
     /// <summary>
-    /// A zone of 0 is taken from the millions of x, rounded, e.g. 32512345 gives 32.
+    /// A zone of 0 is taken from the millions of x, truncated, e.g. 32512345 gives 32.
     /// </summary>
     public void UTMXYToLatLon(double x, double y, int zone, bool southhemi, ref double lat, ref double lon)
     {
         if (zone == 0)
         {
-            zone = Convert.ToInt32(x / 1000000.0);
+            zone = Convert.ToInt32(Math.Floor(x / 1000000.0));
             x %= 1000000.0;
         }
 
@@ -175,8 +175,8 @@ public class UTMUmrechner
             y -= 10000000.0;
         }
 
-        // Northings under 5,000,000 are treated as shortened and raised by 5,000,000.
-        if (y < 5000000.0)
+        // Northern northings under 1,000,000 are treated as shortened and raised by 5,000,000.
+        if (!southhemi & y < 1000000.0)
         {
             y += 5000000.0;
         }

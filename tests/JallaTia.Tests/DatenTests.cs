@@ -99,5 +99,40 @@ namespace JallaTia.Tests
             Assert.Equal(System.Drawing.Color.White, new DORRENIX_Filter_Ergebnis { Auftragsart = " " }.Farbe);
             Assert.Equal(System.Drawing.Color.White, new DORRENIX_Filter_Ergebnis { Auftragsart = ", Teilungsvermessung" }.Farbe);
         }
+
+        [Fact]
+        public void KoordinatenMehrererPunkteOhneZoneUndSüdlicheBreiten()
+        {
+            // Same reference point as above: GK strip 3 (5620000, 3480000) is UTM 32 479933.582 / 5618191.986.
+            var trafo = new NTv2Trafo("") { GKStreifen = 3, UTMZone = 32 };
+            var punkte = new[] { new GEO8_Koordinate { Y = 3480000, X = 5620000 }, new GEO8_Koordinate { Y = 3480000, X = 5620000 } };
+            trafo.TransformGKToUTM(punkte);
+            Assert.All(punkte, p => { Assert.Equal(479933.582, p.Y, 0.05); Assert.Equal(5618191.986, p.X, 0.05); });
+
+            double länge = 0, breite = 0;
+            trafo.KoorTrafoPririlorNet(3480000, 5620000, NTv2Trafo.Koordinatensystem.GaußKrüger, NTv2Trafo.Koordinatensystem.Geogr, ref länge, ref breite);
+            Assert.Equal(8.71576611, länge, 0.000001);
+            Assert.Equal(50.71518770, breite, 0.000001);
+
+            var geo = new GEO8_Koordinate { Y = 50.71518770, X = 8.71576611 };
+            new NTv2Trafo("") { UTMZone = 0 }.TransformGEOgrafToUTM(geo);
+            Assert.Equal(479933.582, geo.Y, 0.05);
+
+            // UTM back to degrees: a zone taken from the easting's prefix, northings under 5,000,000 and the south.
+            var umrechner = new UTMUmrechner();
+            umrechner.WGS84();
+            double lat = 0, lon = 0, latZone = 0, lonZone = 0;
+            umrechner.UTMXYToLatLon(600000, 5550000, 32, false, ref latZone, ref lonZone);
+            umrechner.UTMXYToLatLon(32600000, 5550000, 0, false, ref lat, ref lon);
+            Assert.Equal(lonZone, lon, 1e-9);
+            foreach (var (b, l, zone) in new[] { (44.0, 9.0, 32), (-33.9, 18.4, 34) })
+            {
+                double x = 0, y = 0;
+                umrechner.LatLonToUTMXY(b, l, zone, ref x, ref y);
+                umrechner.UTMXYToLatLon(x, y, zone, b < 0, ref lat, ref lon);
+                Assert.Equal(b, lat * 180 / Math.PI, 0.000001);
+                Assert.Equal(l, lon * 180 / Math.PI, 0.000001);
+            }
+        }
     }
 }
