@@ -172,5 +172,35 @@ namespace JallaTia.Tests
             Assert.DoesNotContain("[frmAuftragsnotizenBearbeiten]", app.Befehl("show"));
             Assert.Equal(notizAlt, u.Server.Speicher.GetGeorgAuftrag(102).Notizen);
         }
+
+        [Fact]
+        public async Task DokExOrdnerZeigtNachDemZurückSeineEinträge()
+        {
+            // Folders three deep: a folder page shown again after a deeper one lists its own entries.
+            await using var u = await Umgebung.StartenAsync(File.ReadAllText(Umgebung.Beispieldaten), dokumente: ordner =>
+            {
+                string pläne = Path.Combine(ordner, "20250112", "Pläne");
+                Directory.CreateDirectory(Path.Combine(pläne, "Archiv", "Entwürfe"));
+                File.WriteAllText(Path.Combine(ordner, "20250112", "Vermessungsantrag.pdf"), "%PDF-1.4 Antrag");
+                File.WriteAllText(Path.Combine(pläne, "Skizze.txt"), "Skizze");
+                File.WriteAllText(Path.Combine(pläne, "Archiv", "Skizze 2019.txt"), "Skizze");
+                File.WriteAllText(Path.Combine(pläne, "Archiv", "Entwürfe", "Lageplan.pdf"), "%PDF-1.4 Lageplan");
+            });
+            await AuftragsdetailTests.TagAnlegenAsync(u, ("20250112", "08:00", null));
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+
+            app.Befehl("go //Aufträge/DokEx");
+            app.ZeigenBis("- Pläne", "- Vermessungsantrag.pdf");
+            app.Befehl("tap Pläne");
+            app.ZeigenBis("- Archiv", "- Skizze.txt");
+            app.Befehl("tap Archiv");
+            app.ZeigenBis("- Entwürfe", "- Skizze 2019.txt");
+            app.Befehl("tap Entwürfe");
+            app.ZeigenBis("- Lageplan.pdf");
+            app.Befehl("back");
+            Assert.DoesNotContain("Vermessungsantrag.pdf", app.ZeigenBis("- Entwürfe", "- Skizze 2019.txt"));
+            app.Befehl("back");
+            Assert.DoesNotContain("Vermessungsantrag.pdf", app.ZeigenBis("- Archiv", "- Skizze.txt"));
+        }
     }
 }

@@ -67,8 +67,8 @@ namespace JallaTia.Forms.Auftrag
             toolbar.btnAktualisieren.Order =    ToolbarItemOrder.Primary;
             toolbar.btnFilterlisteAnzeigen.Order =    ToolbarItemOrder.Secondary;
 
-            // Set here because the constructor already attached the handler; this keeps
-            // OnAppearing from attaching it a second time.
+            // Set here because the constructor already attached the handlers; this keeps
+            // OnAppearing from attaching them a second time.
             AuftragAktualisiertBereitsZugewiesen = true;
         }
 
@@ -99,9 +99,11 @@ namespace JallaTia.Forms.Auftrag
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // The handler is detached while hidden so a refresh on another page does not redraw
-            // this one; OnAppearing attaches it again using the flag reset here.
+            // The handlers are detached while hidden so a refresh or job change on another page does
+            // not redraw this one and a closed page is not kept by the manager; OnAppearing attaches
+            // them again using the flag reset here.
             toolbar.AuftragAktualisiert -= this.AuftragAktualisiert;
+            DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged -= FrmDokEx_PropertyChanged;
             AuftragAktualisiertBereitsZugewiesen = false;
             // Clearing this flag makes the next OnAppearing rebuild the list from the current job.
             DokexGeladen = false;
@@ -118,18 +120,19 @@ namespace JallaTia.Forms.Auftrag
                 if (!AuftragAktualisiertBereitsZugewiesen)
                 {
                     toolbar.AuftragAktualisiert += this.AuftragAktualisiert;
+                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged += FrmDokEx_PropertyChanged;
                     AuftragAktualisiertBereitsZugewiesen = true;
                 }
 
                 if (!DokexGeladen)
                 {
 
-                    // The old list is emptied in place before reloading, so a page shown again
-                    // never keeps entries from an earlier job even if the reload below returns
-                    // early.
+                    // The old list is replaced by an empty one before reloading, so a page shown
+                    // again never keeps entries from an earlier job even if the reload below
+                    // returns early.
                     if (lstDokEx.ItemsSource != null)
                     {
-                        ((List<DokExFileSystem>)lstDokEx.ItemsSource).Clear();
+                        lstDokEx.ItemsSource = new List<DokExFileSystem>();
                     }
 
                     if (DORRENIXAuftragsprojektmanager.Instanz.Auftrag == null)
@@ -145,7 +148,7 @@ namespace JallaTia.Forms.Auftrag
                     }
 
 
-                    Anzeigen(DORRENIXAuftragsprojektmanager.Instanz.Auftrag.RemoteDokEx);
+                    Anzeigen(DORRENIXAuftragsprojektmanager.Instanz.Auftrag);
                 }
             }
             catch(Exception ex)
@@ -261,7 +264,7 @@ namespace JallaTia.Forms.Auftrag
 
         /// <summary>
         /// The page itself is bound to the project manager, so every change of its Auftrag property
-        /// is followed via FrmDokEx_PropertyChanged.
+        /// is followed via FrmDokEx_PropertyChanged while the page is shown.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
@@ -287,12 +290,12 @@ namespace JallaTia.Forms.Auftrag
         }
 
         /// <summary>
-        /// A null job empties the list. On the root page the job's whole RemoteDokEx is shown; on a
-        /// subfolder page only that folder's entries.
+        /// A null job, or one without RemoteDokEx, empties the list. On the root page the job's whole
+        /// RemoteDokEx is shown; on a subfolder page only that folder's entries.
         /// </summary>
         public void Anzeigen(DORRENIX_Auftrag auftrag)
         {
-            if (auftrag != null)
+            if (auftrag != null && auftrag.RemoteDokEx != null)
             {
                 if (_aktuellerOrdner == null)
                     Anzeigen(auftrag.RemoteDokEx);
@@ -300,14 +303,14 @@ namespace JallaTia.Forms.Auftrag
                 {
 
                     // Re-resolve the open subfolder by Pfad in the refreshed job's RemoteDokEx,
-                    // because the old DORRENIX_DokEx instance is stale after a refresh. Only top-level
-                    // entries are searched, so a deeper folder is not found and the list is
-                    // emptied.
-                    _aktuellerOrdner = auftrag.RemoteDokEx.Where(x => x.Pfad == _aktuellerOrdner.Pfad).FirstOrDefault();
+                    // because the old DORRENIX_DokEx instance is stale after a refresh. The folders'
+                    // entries are searched too, so a deeper folder is found again.
+                    DORRENIX_DokEx OrdnerSuchen(List<DORRENIX_DokEx> einträge) => einträge.Where(x => x.Pfad == _aktuellerOrdner.Pfad).FirstOrDefault() ?? einträge.Select(x => OrdnerSuchen(x.Einträge)).FirstOrDefault(x => x != null);
+                    _aktuellerOrdner = OrdnerSuchen(auftrag.RemoteDokEx);
 
                     if (_aktuellerOrdner == null)
                     {
-                        (lstDokEx.ItemsSource as List<DokExFileSystem>)?.Clear();
+                        lstDokEx.ItemsSource = new List<DokExFileSystem>();
                     }
                     else
                         Anzeigen(_aktuellerOrdner.Einträge);
@@ -315,7 +318,7 @@ namespace JallaTia.Forms.Auftrag
                 }
             }
             else
-                (lstDokEx.ItemsSource as List<DokExFileSystem>)?.Clear();
+                lstDokEx.ItemsSource = new List<DokExFileSystem>();
         }
 
         /// <summary>
