@@ -86,7 +86,7 @@ namespace JallaTia.Forms.Auftrag
         }
         else
         {
-          (lstBeteiligte.ItemsSource as List<AdressNachlader>)?.Clear();
+          lstBeteiligte.ItemsSource = new List<AdressNachlader>();
         }
       }
     }
