@@ -115,22 +115,10 @@ namespace JallaTia.Forms.Auftrag
                     }
 
 
-                    // Runs on every binding-context change and is never removed, so each pass adds
-                    // one more handler to the singleton; that handler keeps this page referenced
-                    // while the singleton lives.
-                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged += (o, e) =>
-                    {
-                        if (e.PropertyName == "Auftrag")
-                        {
-                            // When the order is cleared, the grid keeps showing the previous
-                            // order's steps.
-                            if(DORRENIXAuftragsprojektmanager.Instanz.Auftrag != null)
-                            {
-                                _ablaufdatenRepo = new AufbereiteteAblaufdatenRepository(DORRENIXAuftragsprojektmanager.Instanz.Auftrag.Ablaufdaten);
-                                _grid.ItemsSource = _ablaufdatenRepo.Ablaufdaten;
-                            }
-                        }
-                    };
+                    // Runs on every binding-context change; the handler is removed before it is
+                    // added, so the singleton holds it once per page.
+                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged -= bat;
+                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged += bat;
 
                 }
             }
@@ -145,6 +133,8 @@ namespace JallaTia.Forms.Auftrag
                     _ablaufdatenRepo = new AufbereiteteAblaufdatenRepository(DORRENIXAuftragsprojektmanager.Instanz.Auftrag.Ablaufdaten);
                     _grid.ItemsSource = _ablaufdatenRepo.Ablaufdaten;
                 }
+                else
+                    _grid.ItemsSource = null;
             }
         }
 
