@@ -202,5 +202,20 @@ namespace JallaTia.Tests
             app.Befehl("back");
             Assert.DoesNotContain("Vermessungsantrag.pdf", app.ZeigenBis("- Archiv", "- Skizze.txt"));
         }
+
+        [Fact]
+        public void PapierHintergrundEinerGeschlossenenSeiteWirdFreigegeben()
+        {
+            // The pages' background subscribes to the display's static event; a dropped one is collected.
+            var hintergrund = PapierHintergrundErstellen();
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            System.GC.Collect();
+            Assert.False(hintergrund.TryGetTarget(out _));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static System.WeakReference<Forms.Controls.GsDORRENIXPapierHintergrund> PapierHintergrundErstellen()
+            => new System.WeakReference<Forms.Controls.GsDORRENIXPapierHintergrund>(Forms.Controls.GsDORRENIXPapierHintergrund.Erstellen(new Xamarin.Forms.StackLayout(), true));
     }
 }

@@ -86,9 +86,18 @@ namespace JallaTia.Forms.Controls
         {
             BuildView();
 
-            // Static event: the handler keeps this control reachable and is never removed in this
-            // class.
-            DeviceDisplay.MainDisplayInfoChanged += DeviceDisplay_MainDisplayInfoChanged;
+            // Static event: it holds this control only weakly, so a closed page's control can be
+            // collected; the handler removes itself at the first display change after that.
+            var schwacheReferenz = new WeakReference<GsDORRENIXPapierHintergrund>(this);
+            EventHandler<DisplayInfoChangedEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (schwacheReferenz.TryGetTarget(out var hintergrund))
+                    hintergrund.DeviceDisplay_MainDisplayInfoChanged(sender, e);
+                else
+                    DeviceDisplay.MainDisplayInfoChanged -= handler;
+            };
+            DeviceDisplay.MainDisplayInfoChanged += handler;
         }
 
         private void DeviceDisplay_MainDisplayInfoChanged(object sender, DisplayInfoChangedEventArgs e)
