@@ -48,14 +48,18 @@ namespace JallaTia.Forms
 
 
         /// <summary>
-        /// This only acts when zoomed. Passing −3 adds (−3 − 1) × startScale to the scale, and the
-        /// result is clamped to at least 1.
+        /// This only acts when zoomed. As a double tap does, it starts from the current scale, so
+        /// passing −3 adds (−3 − 1) × that scale and the result is clamped to 1; the offsets are
+        /// stored so the next pan or pinch starts from the reset translation.
         /// </summary>
         public void resetZoom()
         {
             if (Content.Scale > 1)
             {
+                startScale = Content.Scale;
                 Rescale(-3, originX, originY);
+                xOffset = Content.TranslationX;
+                yOffset = Content.TranslationY;
             }
         }
 
@@ -79,12 +83,12 @@ namespace JallaTia.Forms
 
         /// <summary>
         /// Measuring happens with the content unscaled and untranslated, so the layout size does
-        /// not include zoom.
+        /// not include zoom; the kept scale and offsets are reset with it.
         /// </summary>
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {
-            Content.Scale = 1;
-            Content.TranslationX = Content.TranslationY = 0;
+            Content.Scale = currentScale = MIN_SCALE;
+            Content.TranslationX = Content.TranslationY = xOffset = yOffset = 0;
             Content.AnchorX = Content.AnchorY = 0;
             return base.OnMeasure(widthConstraint, heightConstraint);
         }
