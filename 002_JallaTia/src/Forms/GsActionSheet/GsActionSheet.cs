@@ -268,7 +268,7 @@ namespace JallaTia.Forms.GsActionSheet
             else { MainPanel.Children.Add(bt); }
 
             Content = MainPanel;
-            _taskCompletionSource = new TaskCompletionSource<GsActionSheetItem>();
+            _taskCompletionSource = new TaskCompletionSource<GsActionSheetItem>(TaskCreationOptions.RunContinuationsAsynchronously);
             IsOpen = true;
             return _taskCompletionSource.Task;
         }
@@ -279,7 +279,7 @@ namespace JallaTia.Forms.GsActionSheet
         /// </summary>
         private void Btn_Clicked(object sender, EventArgs e)
         {
-            _taskCompletionSource.SetResult((GsActionSheetItem)((GsActionSheetButton)sender).Tag);
+            _taskCompletionSource.TrySetResult((GsActionSheetItem)((GsActionSheetButton)sender).Tag);
             IsOpen = false;
         }
     }
