@@ -14,6 +14,7 @@ namespace Plugin.NFC
     public enum NFCNdefTypeFormat
     {
         WellKnown,
+        Uri,
         Unknown
     }
 

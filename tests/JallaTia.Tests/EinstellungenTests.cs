@@ -64,7 +64,7 @@ namespace JallaTia.Tests
             app.WarteAuf("[Gerät] NFC-Tag: Schreiben erfolgreich");
 
             string tag = File.ReadAllText(Path.Combine(u.Home, "NFC", "Tag.txt"));
-            Assert.Equal($"WellKnown\t\thttps://nfc-booking.example/?cn={u.Server.HttpAdresse.TrimEnd('/')}&toggle=1\n", tag);
+            Assert.Equal($"Uri\t\thttps://nfc-booking.example/?cn={u.Server.HttpAdresse.TrimEnd('/')}&toggle=1\n", tag);
         }
 
         [Fact]

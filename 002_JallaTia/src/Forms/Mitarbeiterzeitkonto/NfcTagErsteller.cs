@@ -13,8 +13,8 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
 #pragma warning disable IDE1006 // Naming Styles
     /// <summary>
     /// Writes one booking link onto an NFC tag. Start returns true once the write was published and
-    /// false on cancel or Close. The completion source is set only once, so an instance serves a
-    /// single write.
+    /// false on cancel, Close or when listening stops. The completion source is set only once, so
+    /// an instance serves a single write.
     /// </summary>
     public class NfcTagErsteller
     {
@@ -22,7 +22,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
         Serilog.ILogger log = Serilog.Log.ForContext<NfcTagErsteller>();
         /// <summary>
         /// Completed by whichever path ends the session first: publish (true), cancel via the
-        /// timer, or Close (false). A second SetResult on the same source throws.
+        /// timer, listening stopped, or Close (false). Later paths leave the result as it is.
         /// </summary>
         System.Threading.Tasks.TaskCompletionSource<bool> TaskCompletionSource = new System.Threading.Tasks.TaskCompletionSource<bool>();
         System.Threading.CancellationTokenSource CancellationTokenSource = new System.Threading.CancellationTokenSource();
@@ -39,7 +39,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
             // the system dialogs and errors.
             CrossNFC.Current.SetConfiguration(new Plugin.NFC.NfcConfiguration { Messages = new Plugin.NFC.UserDefinedMessages { NFCSessionInvalidated = "Session ungültig", NFCSessionInvalidatedButton = "OK", NFCWritingNotSupported = "Das Schreiben von NFC-TAGs wird auf diesem Gerät nicht unterstützt", NFCDialogAlertMessage = "Bitte berühen Sie mit Ihrem Handy Ihren NFC-Tag", NFCErrorRead = "Lesefehler. Versuchen Sie es nochmal", NFCErrorEmptyTag = "Dieses Tag ist leer", NFCErrorReadOnlyTag = "Dieses Tag ist nicht beschreibbar", NFCErrorCapacityTag = "Die Kapazität dieses NFC-Tag ist zu gering", NFCErrorMissingTag = "Keine NFC-Tags gefunden", NFCErrorMissingTagInfo = "Keine Informationen auf dem Tag zu schreiben", NFCErrorNotSupportedTag = "Dieser NFC-Tag wird nicht unterstützt", NFCErrorNotCompliantTag = "Dieses Tag ist nicht NDEF-kompatibel", NFCErrorWrite = "Keine Informationen auf dem Tag zu schreiben", NFCSuccessRead = "Lesen erfolgreich", NFCSuccessWrite = "Schreiben erfolgreich", NFCSuccessClear = "Erfolgreich geleert" } });
 
-            // The handler is attached here, but nothing in this class starts the timer.
+            // The handler is attached here; Start starts the timer.
             tmr.Elapsed += Tmr_Elapsed;
             Progress = new frmProgress(CancellationTokenSource);
             // Subscribes on the main thread. The matching unsubscribes in CloseIntern run there
@@ -55,12 +55,12 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
 
         /// <summary>
         /// Listening can stop from outside, for example when the system NFC dialog is dismissed.
-        /// Tearing down here keeps the progress popup from staying open. This path does not
-        /// complete Start's task.
+        /// Tearing down here keeps the progress popup from staying open. This path completes
+        /// Start's task with false unless it has already completed.
         /// </summary>
         private void Current_OnTagListeningStatusChanged(bool isListening)
         {
-            if (isListening == false) CloseIntern();
+            if (isListening == false) { TaskCompletionSource.TrySetResult(false); CloseIntern(); }
         }
 
         private void Tmr_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -70,7 +70,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
             if (CancellationTokenSource.IsCancellationRequested)
             {
                 log.Debug("Abbruch durch CancellationTokenSource");
-                TaskCompletionSource.SetResult(false);
+                TaskCompletionSource.TrySetResult(false);
                 CloseIntern();
             }
         }
@@ -89,6 +89,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
             });
             Progress.Titel = "Bitte berühen Sie mit Ihrem Handy Ihren NFC-Tag";
             Progress.Show();
+            tmr.Start();
             return await TaskCompletionSource.Task;
         }
 
@@ -107,7 +108,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                 NFCNdefRecord record =
                 new NFCNdefRecord
                 {
-                    TypeFormat = NFCNdefTypeFormat.WellKnown,
+                    TypeFormat = NFCNdefTypeFormat.Uri,
                     Payload = NFCUtils.EncodeToByteArray("https://nfc-booking.example/?cn=" + Konstanten.Einstellung.JallaTiaServer.TrimEnd('/') + "&toggle=1")
                 };
                 // Replaces every record on the tag with this single one.
@@ -126,7 +127,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
         private void Current_OnMessagePublished(ITagInfo tagInfo)
         {
             log.TraceStart(nameof(Current_OnMessagePublished));
-            TaskCompletionSource.SetResult(true);
+            TaskCompletionSource.TrySetResult(true);
             Beep();
             Vibration.Vibrate();
             CloseIntern();
@@ -139,7 +140,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
         public void Close()
         {
             log.TraceStart(nameof(Close));
-            TaskCompletionSource.SetResult(false);
+            TaskCompletionSource.TrySetResult(false);
             CloseIntern();
         }
 
