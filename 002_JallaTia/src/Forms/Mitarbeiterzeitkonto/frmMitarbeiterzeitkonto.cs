@@ -383,8 +383,8 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
         {
             base.OnDisappearing();
             tmrSekündlich.Stop();
-            // Clearing the terminal makes a timer tick that is still running end at its null check
-            // and not update the hidden page.
+            // Clearing the terminal makes a later timer tick end at its null check, and a tick that
+            // is still running not start the timer again.
             terminal = null;
         }
 
@@ -409,9 +409,9 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
             // The timestamp is set before the connection check, so a failed check also blocks
             // further attempts for the next 15 seconds.
             lastRefresh = DateTime.Now;
-            if (await Konstanten.GeorgRS.IstVerbundenAsync())
+            if (await Konstanten.GeorgRS.IstVerbundenAsync() && terminal is ZeitkontoTerminal t)
             {
-                await terminal.RefreshAsync();
+                await t.RefreshAsync();
                 // Marshals the grid rebuild to the main thread since this method is also reached
                 // from the timer thread.
                 await InvokeOnMainThreadAsync(() =>
@@ -424,13 +424,17 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
 
         private async void TmrSekündlich_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // The tick keeps the terminal it started with, since leaving the page clears the field
+            // while the tick may still be awaiting.
+            var terminal = this.terminal;
             if (terminal == null)
             {
                 return;
             }
             // The timer is stopped while a tick runs because the awaited refresh and main-thread
             // updates can outlast one second; without this, ticks would overlap and run several
-            // refreshes and UI updates at once. It is restarted at the end of the method.
+            // refreshes and UI updates at once. It is restarted at the end of the method unless the
+            // page was left meanwhile.
             tmrSekündlich.Stop();
             await BedingteAktualisierungAsync();
             switch (terminal.AktuellerStatus)
@@ -471,7 +475,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                     });
                     break;
             }
-            tmrSekündlich.Start();
+            if (this.terminal == terminal) tmrSekündlich.Start();
         }
 
 
