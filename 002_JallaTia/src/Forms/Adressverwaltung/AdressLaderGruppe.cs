@@ -20,9 +20,9 @@ namespace JallaTia.Forms.Adressverwaltung
         }
 
         /// <summary>
-        /// The Adressen argument is not added; the group starts empty.
+        /// The group starts with the given address loaders.
         /// </summary>
-        public AdressLaderGruppe(string Gruppe, List<AdressNachlader> Adressen)
+        public AdressLaderGruppe(string Gruppe, List<AdressNachlader> Adressen) : base(Adressen)
         {
             this.Gruppe = Gruppe;
         }
