@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -57,6 +60,31 @@ namespace JallaTia.Tests
             await u.Server.Anwendung.StopAsync();
             app.Befehl("type Suche Becker");
             app.WarteAuf("Der GEORG-Server ist nicht erreichbar.");
+        }
+
+        [Fact]
+        public async Task AbbruchDerAuswahlWähltUndSchreibtNichts()
+        {
+            var daten = JsonNode.Parse(File.ReadAllText(Umgebung.Beispieldaten));
+            var becker = daten["Adressen"].AsArray().First(a => (int)a["AdressId"] == 1);
+            becker["Telekommunikation"].AsArray().Add(new JsonObject { ["Art"] = 1, ["Nummer"] = "0160 1112223", ["Beschreibung"] = "dienstlich" });
+            becker["EmailAdresse"].AsArray().Add(new JsonObject { ["EMailAdresse"] = "becker@buero.example", ["Beschreibung"] = "" });
+            await using var u = await Umgebung.StartenAsync(daten.ToJsonString());
+            using var app = u.AppStarten("go //Adressverwaltung", "[frmAdressverwaltungShell]");
+            app.Befehl("type Suche Lindenau");
+            app.ZeigenBis("- Dr. Becker, Thomas");
+            app.Befehl("tap Dr. Becker, Thomas");
+            app.ZeigenBis("[frmAdresse]", "- E-Mail | becker@buero.example");
+
+            foreach (string knopf in new[] { "fabCall", "fabSMS", "fabMail" })
+            {
+                Assert.Contains("Abbrechen", app.Befehl("tap " + knopf));
+                app.Befehl("Abbrechen");
+            }
+            Assert.Contains("[Gerät] E-Mail: becker@buero.example", app.Befehl("tap fabMail") + app.Befehl("becker@buero.example"));
+            Assert.DoesNotContain("[Gerät] Telefon", app.Ausgabe);
+            Assert.DoesNotContain("[Gerät] SMS", app.Ausgabe);
+            Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("[Gerät] E-Mail"));
         }
     }
 }

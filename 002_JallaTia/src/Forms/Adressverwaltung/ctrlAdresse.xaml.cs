@@ -9,6 +9,7 @@ using Serilog;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -75,13 +76,13 @@ namespace JallaTia.Forms.Adressverwaltung
                         // the raw values.
                         Shell.Current.CurrentPage.DisplayActionSheet(Konstanten.Texte.Beschriftung_EmailText, Konstanten.Texte.Dialoge_Abbruch, null, emails.Select(x => x.EMailAdresse).ToArray()).ContinueWith(x =>
                         {
-                            // Skips a blank result so that no empty address or number is passed
-                            // on.
-                            if (!string.IsNullOrWhiteSpace(x.Result))
+                            // Skips a blank result and the cancel button's text, so that no empty
+                            // or cancelled address or number is passed on.
+                            if (!string.IsNullOrWhiteSpace(x.Result) && x.Result != Konstanten.Texte.Dialoge_Abbruch)
                             {
                                 Mail(x.Result);
                             }
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                 }
             }
@@ -107,11 +108,11 @@ namespace JallaTia.Forms.Adressverwaltung
                     {
                         Shell.Current.CurrentPage.DisplayActionSheet(Konstanten.Texte.Beschriftung_TelefonText, Konstanten.Texte.Dialoge_Abbruch, null, smslist.Select(x => x.Nummer).ToArray()).ContinueWith(x =>
                         {
-                            if (!string.IsNullOrWhiteSpace(x.Result))
+                            if (!string.IsNullOrWhiteSpace(x.Result) && x.Result != Konstanten.Texte.Dialoge_Abbruch)
                             {
                                 SMS(x.Result);
                             }
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                 }
             }
@@ -139,11 +140,11 @@ namespace JallaTia.Forms.Adressverwaltung
                         // picker offers only entries that pass istHandyNummer.
                         Shell.Current.CurrentPage.DisplayActionSheet(Konstanten.Texte.Beschriftung_TelefonText, Konstanten.Texte.Dialoge_Abbruch, null, adr.Telekommunikation.Select(x => x.Nummer).ToArray()).ContinueWith(x =>
                         {
-                            if (!string.IsNullOrWhiteSpace(x.Result))
+                            if (!string.IsNullOrWhiteSpace(x.Result) && x.Result != Konstanten.Texte.Dialoge_Abbruch)
                             {
                                 Call(x.Result);
                             }
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                 }
             }
