@@ -167,9 +167,11 @@ namespace JallaTia.Forms.Adressverwaltung
                 }
                 catch (Exception ex)
                 {
-                    // Shows the full exception text to the user; IsRefreshing is not reset on this
-                    // path.
-                    await DisplayAlert("", ex.ToString(), "OK");
+                    // Logs the exception, shows its message and then resets IsRefreshing, so the
+                    // list can load the rest again.
+                    log.Error(ex);
+                    await DisplayAlert("", ex.Message, "OK");
+                    lstErgebnis.IsRefreshing = false;
                 }
             });
         }
