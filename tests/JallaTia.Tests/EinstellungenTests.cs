@@ -2,6 +2,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
+using JallaTia.Data;
 using Xunit;
 
 namespace JallaTia.Tests
@@ -16,18 +17,16 @@ namespace JallaTia.Tests
             using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Verbindung testen");
-            app.WarteAuf("überprüfen Sie auch die IP-Adresse(n)");
-            app.Befehl("OK");
             app.WarteAuf("Verbindung erfolgreich hergestellt");
             app.Befehl("OK");
 
             await u.Server.DisposeAsync();
             app.Befehl("tap Verbindung testen");
-            app.WarteAuf("überprüfen Sie auch die IP-Adresse(n)");
-            app.Befehl("OK");
             app.WarteAuf("Es konnte keine Verbdinung zum Host 127.0.0.1 aufgebaut werden.");
             app.Befehl("OK");
             Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Verbindung erfolgreich"));
+            // A host that resolves gets no "no connection" message before the test itself.
+            Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Es konnte keine Verbdinung"));
         }
 
         [Fact]
@@ -107,6 +106,21 @@ namespace JallaTia.Tests
 
             string seite = app.Befehl("show");
             Assert.Contains("Fingerabdruck-Sperre\n      GsSwitch = aus", seite);
+        }
+
+        [Fact]
+        public async Task VerbindungstestMeldetUnbekanntenHost()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            DATEN.Datenladen(u.Datenpfad);
+            DATEN.Programmparameter.JallaTiaServer = "http://georg.invalid:5080/";
+            DATEN.Programmparameter.Speichern();
+            DATEN.Datenbank.Close();
+            DATEN.Programmparameter = null;
+            using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
+
+            app.Befehl("tap Verbindung testen");
+            app.WarteAuf("Es konnte keine Verbdinung zum Host georg.invalid aufgebaut werden.");
         }
     }
 }

@@ -384,9 +384,9 @@ namespace JallaTia.Forms
 
                 string hostTest = Konstanten.GeorgRS.Host;
 
-                // This DNS lookup of the configured server host only shows the resolved addresses
-                // before the actual connection test.
-                IPAddress[] ips = await Dns.GetHostAddressesAsync(hostTest);
+                // This DNS lookup of the configured server host only logs the resolved addresses
+                // before the actual connection test; a host it cannot resolve gets no addresses.
+                IPAddress[] ips = await Dns.GetHostAddressesAsync(hostTest).ContinueWith(t => t.IsFaulted ? new IPAddress[0] : t.Result);
 
                 if (ips.Any() == false)
                 {
@@ -398,7 +398,7 @@ namespace JallaTia.Forms
                     // "a\n\nb\n\n".
                     string m = string.Concat(ips.Select(x => x.ToString() + "\n\n"));
 
-                    await DisplayAlert("keine Verbindung", $"Es konnte keine Verbdinung zum Host {hostTest} aufgebaut werden.\n\n\nüberprüfen Sie auch die IP-Adresse(n)\n\n{m}", "OK");
+                    log.Debug("IP-Adresse(n) von Host {0}:\n\n{1}", hostTest, m);
                 }
 
                 // Without a network connection, no ping or authentication is attempted.
@@ -602,22 +602,28 @@ namespace JallaTia.Forms
                 DATEN.Datenbank.Close();
 
                 string Subject;
-                if (komplett)
+                try
                 {
-                    Subject = Konstanten.Texte.Diagnosedaten_Betreff_Komplett;
-                    await diagnose.AddDirectoryAsync(DATEN.Datenpfad, true);
+                    if (komplett)
+                    {
+                        Subject = Konstanten.Texte.Diagnosedaten_Betreff_Komplett;
+                        await diagnose.AddDirectoryAsync(DATEN.Datenpfad, true);
+                    }
+                    else
+                    {
+                        Subject = Konstanten.Texte.Diagnosedaten_Betreff_Teilweise;
+                        await diagnose.AddFileAsync(DATEN.Datenbank.DatabasePath, true);
+                        await diagnose.AddDirectoryAsync(Path.Combine(DATEN.Datenpfad,"Log"), true);
+                    }
                 }
-                else
+                finally
                 {
-                    Subject = Konstanten.Texte.Diagnosedaten_Betreff_Teilweise;
-                    await diagnose.AddFileAsync(DATEN.Datenbank.DatabasePath, true);
-                    await diagnose.AddDirectoryAsync(Path.Combine(DATEN.Datenpfad,"Log"), true);
+                    // The database is reopened after the files are attached, also when attaching
+                    // fails, and the time clock is reconnected because its connection belonged to
+                    // the database closed above.
+                    DATEN.DatenbankLaden();
+                    Klassen.Stechuhr.Stechuhr.Instanz.DatenbankVerbinden();
                 }
-
-                // The database is reopened after the files are attached, and the time clock is
-                // reconnected because its connection belonged to the database closed above.
-                DATEN.DatenbankLaden();
-                Klassen.Stechuhr.Stechuhr.Instanz.DatenbankVerbinden();
 
                 log.Debug("Zusätzliche Informationen anhängen");
 
