@@ -17,11 +17,15 @@ namespace JallaTia.Tests
             using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Verbindung testen");
+            app.WarteAuf("IP-Adresse(n)");
+            app.Befehl("OK");
             app.WarteAuf("Verbindung erfolgreich hergestellt");
             app.Befehl("OK");
 
             await u.Server.DisposeAsync();
             app.Befehl("tap Verbindung testen");
+            app.WarteAuf("IP-Adresse(n)");
+            app.Befehl("OK");
             app.WarteAuf("Es konnte keine Verbdinung zum Host 127.0.0.1 aufgebaut werden.");
             app.Befehl("OK");
             Assert.Single(app.Ausgabe.Split('\n'), z => z.Contains("Verbindung erfolgreich"));

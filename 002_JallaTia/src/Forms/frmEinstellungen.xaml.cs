@@ -384,7 +384,7 @@ namespace JallaTia.Forms
 
                 string hostTest = Konstanten.GeorgRS.Host;
 
-                // This DNS lookup of the configured server host only logs the resolved addresses
+                // This DNS lookup of the configured server host only shows the resolved addresses
                 // before the actual connection test; a host it cannot resolve gets no addresses.
                 IPAddress[] ips = await Dns.GetHostAddressesAsync(hostTest).ContinueWith(t => t.IsFaulted ? new IPAddress[0] : t.Result);
 
@@ -398,7 +398,7 @@ namespace JallaTia.Forms
                     // "a\n\nb\n\n".
                     string m = string.Concat(ips.Select(x => x.ToString() + "\n\n"));
 
-                    log.Debug("IP-Adresse(n) von Host {0}:\n\n{1}", hostTest, m);
+                    await DisplayAlert("Verbindungstest", $"Host {hostTest}\n\n\nIP-Adresse(n)\n\n{m}", "OK");
                 }
 
                 // Without a network connection, no ping or authentication is attempted.
