@@ -59,9 +59,9 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
             ErstEinrichtung = !btnManuelleEingabeSichtbar;
             btnManuelleEingabe.IsVisible = btnManuelleEingabeSichtbar;
             CheckNurFotos.IsVisible = btnManuelleEingabeSichtbar;
-            // The scanner button spans both columns, which fills the row while manual entry is
-            // hidden. On a tablet it starts at column 1 and spans columns 1 and 2.
-            Grid.SetColumnSpan(btnScanner, 2);
+            // While manual entry is hidden, the scanner button spans both columns and fills the
+            // row. On a tablet it starts at column 1 and then spans columns 1 and 2.
+            Grid.SetColumnSpan(btnScanner, btnManuelleEingabeSichtbar ? 1 : 2);
             Appearing += FrmNeuerAuftrag_Appearing;
         }
         private void FrmNeuerAuftrag_Appearing(object sender, EventArgs e)
