@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using JallaTia.Data;
@@ -74,6 +75,23 @@ namespace JallaTia.Tests
             var geo = utm.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
             Assert.Equal(8.71576611, geo.Y, 0.000001);
             Assert.Equal(50.71518770, geo.X, 0.000001);
+        }
+
+        [Fact]
+        public void AuftragsQrCodeKoordinateUnterEnglischerKultur()
+        {
+            var kultur = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                var auftrag = JallaTia.Klassen.QRCode.JallaTia_Qr_Code_Auftrag.FromQrCodeData(new[] { "DORRENIX", "7", "5", "", "20250112", "1", "Gebäudeeinmessung", "5655123.45;32412345,67", "", "" });
+                Assert.Equal(5655123.45, auftrag.Koordinate.X, 0.001);
+                Assert.Equal(32412345.67, auftrag.Koordinate.Y, 0.001);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = kultur;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 
 using JallaTia.Klassen;
@@ -62,9 +63,9 @@ namespace JallaTia.Klassen.QRCode
                 {
                     string s_Jahr_Auftragsnummer = Lines[index++];
 
-                    // Only the first two characters of the line are used, prefixed with "20", e.g.
-                    // "24017" becomes "2024" before correction.
-                    neuerServerAuftrag!.AuftragsnummerIntern = GetKorrekteAuftragsnummer($"20" + s_Jahr_Auftragsnummer.Substring(0, 2));
+                    // The line holds year and running number, e.g. "24017", and is corrected like
+                    // the number of version 3.
+                    neuerServerAuftrag!.AuftragsnummerIntern = GetKorrekteAuftragsnummer(s_Jahr_Auftragsnummer);
 
                     neuerServerAuftrag.Vermessungstelle.Bezeichnung = Lines[index++];
                 }
@@ -79,11 +80,10 @@ namespace JallaTia.Klassen.QRCode
 				if (!string.IsNullOrWhiteSpace(s_x_y))
 				{
 					string[] x_y = s_x_y.Split(';');
-					// The dot is swapped for a comma before parsing, so this only parses under a
-					// culture with a comma decimal separator.
+					// A comma is read as the decimal point, whatever the device culture.
 					neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
-																   double.Parse(x_y[0].Replace(".", ",")),
-																   double.Parse(x_y[1].Replace(".", ",")));
+																   double.Parse(x_y[0].Replace(",", "."), CultureInfo.InvariantCulture),
+																   double.Parse(x_y[1].Replace(",", "."), CultureInfo.InvariantCulture));
 				}
 
 				neuerServerAuftrag.AuftragInfo2.Wert = Lines[index++];
@@ -299,8 +299,8 @@ namespace JallaTia.Klassen.QRCode
                 {
                     string[] x_y = s_x_y.Split(';');
                     neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
-                                                                   double.Parse(x_y[0].Replace(".", ",")),
-                                                                   double.Parse(x_y[1].Replace(".", ",")));
+                                                                   double.Parse(x_y[0].Replace(",", "."), CultureInfo.InvariantCulture),
+                                                                   double.Parse(x_y[1].Replace(",", "."), CultureInfo.InvariantCulture));
                 }
 
                 neuerServerAuftrag.AuftragInfo2.Wert = Lines[index++];
@@ -361,8 +361,8 @@ namespace JallaTia.Klassen.QRCode
             {
                 string[] x_y = s_x_y.Split(';');
                 neuerServerAuftrag.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
-                                                               double.Parse(x_y[0].Replace(".", ",")),
-                                                               double.Parse(x_y[1].Replace(".", ",")));
+                                                               double.Parse(x_y[0].Replace(",", "."), CultureInfo.InvariantCulture),
+                                                               double.Parse(x_y[1].Replace(",", "."), CultureInfo.InvariantCulture));
             }
 
             neuerServerAuftrag.AuftragInfo2.Wert = Lines[index++];
@@ -470,15 +470,14 @@ namespace JallaTia.Klassen.QRCode
 			r.AuftragInfo1.Wert = (string)Kundendaten["AufInfo1"];
 			r.AuftragInfo2.Wert = (string)Kundendaten["AufInfo2"];
 
-			// The coordinate is set only when exactly two comma-separated parts exist; the
-			// dot-to-comma swap makes parsing depend on the device culture.
+			// The coordinate is set only when exactly two comma-separated parts exist.
 			string[] xY = ((string)Kundendaten["KoordinateDezimal"]).Split(',');
 
 			if (xY != null && xY.Length == 2)
 			{
 				r.Koordinate = new Koordinate(Koordinate.KoordSystem.ETRS,
-																double.Parse(xY[0].Replace(".", ",")),
-																double.Parse(xY[1].Replace(".", ",")));
+																double.Parse(xY[0], CultureInfo.InvariantCulture),
+																double.Parse(xY[1], CultureInfo.InvariantCulture));
 			}
 
 			return r;
