@@ -38,9 +38,9 @@ namespace JallaTia.Klassen
                     {
                         GEO8Punkt GPKT = new GEO8Punkt();
                         GPKT.Punktnummer = Zeile[0];
-                        // Parsed with the device's current culture, unlike FromCsv. The third
+                        // Parsed with '.' as the decimal separator, like FromCsv. The third
                         // field is passed before the second.
-                        GPKT.Koordinate = new GDO.Koordinate(GDO.Koordinate.KoordSystem.Geogr, Double.Parse(Zeile[2]), Double.Parse(Zeile[1]));
+                        GPKT.Koordinate = new GDO.Koordinate(GDO.Koordinate.KoordSystem.Geogr, Double.Parse(Zeile[2], CultureInfo.InvariantCulture), Double.Parse(Zeile[1], CultureInfo.InvariantCulture));
                         if (GPKT.Koordinate.istOKUndKoordinateVorhanden())
                             ret.Punkte.Add(GPKT);
                     }
