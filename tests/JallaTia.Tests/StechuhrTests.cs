@@ -68,5 +68,40 @@ namespace JallaTia.Tests
             app.Befehl("OK");
             Assert.Contains("[frmManuellerNeuerAuftrag]", app.Befehl("show"));
         }
+
+        [Fact]
+        public async Task AuftragAusQrCodeVersion1UndAusEinstellungsQrCode()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = u.AppStarten();
+
+            // Version 1: the job line holds year and running number.
+            EinrichtungTests.QrBild(u.Home, "v1", "DORRENIX\n1\n1\n250112\nVermessungsbüro\nGebäudeeinmessung\n0\n\nInfo 2\nInfo 1");
+            Aktion(app, "Neuen Auftrag starten");
+            app.Befehl("tap QR-Code");
+            app.ZeigenBis("[frmZeiten]");
+            app.Befehl("back");
+            app.ZeigenBis("png | 250112");
+            Aktion(app, "Auftrag 250112 stoppen");
+
+            // A version 1 settings code carrying an order from line 6 starts that order.
+            EinrichtungTests.QrBild(u.Home, "einstellung", $"GTGE\n1\n\ntok-mlindner-7f3a9c\n{u.Server.HttpAdresse}\n\nDORRENIX\n4\n101\n\n250207");
+            Aktion(app, "Neuen Auftrag starten");
+            app.Befehl("tap QR-Code");
+            app.ZeigenBis("[frmZeiten]");
+            app.Befehl("back");
+            app.ZeigenBis("png | 250207");
+        }
+
+        [Fact]
+        public async Task PunktlisteAusQrCodeMitDezimalpunkt()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            EinrichtungTests.QrBild(u.Home, "punkte", "GEOPKTLST\n1\nP1;7.25;51.5|P2;7.5;51.75");
+            using var app = u.AppStarten();
+
+            Aktion(app, "Navigation starten");
+            app.ZeigenBis("P1", "51,5;7,25;Geogr", "P2", "51,75;7,5;Geogr");
+        }
     }
 }

@@ -109,6 +109,7 @@ namespace JallaTia.Klassen
                             Konstanten.Einstellung.Speichern();
                             DATEN.Programmparameter = Konstanten.Einstellung;
                             ((AppShell)Shell.Current).UpdateEinstellungen();
+                            return x;
                         }
                         catch (Exception e) 
                         {
@@ -194,8 +195,7 @@ namespace JallaTia.Klassen
                         }
 
                         // Format version "2" puts the embedded order at line 8 instead; without
-                        // it, the order falls back to the initialisation order from the settings,
-                        // replacing any result set from line 6.
+                        // either, the order falls back to the initialisation order from the settings.
                         if (lines[1] == "2" && lines.Count() > 8 && lines[8] == "DORRENIX")
                         {
                             List<string> Authqrcode = new List<string>();
@@ -206,7 +206,7 @@ namespace JallaTia.Klassen
                             DORRENIX_Auftrag auftragsAuth = JallaTia_Qr_Code_Auftrag.FromQrCodeData(Authqrcode.ToArray());
                             ret.Result = auftragsAuth;
                         }
-                        else
+                        else if (ret.Result == null)
                         {
                             DORRENIX_Auftrag auftragsAuth = new DORRENIX_Auftrag();
                             auftragsAuth.AuftragsnummerIntern = DORRENIXEinstellungen.InitialisierungsAuftrag;
