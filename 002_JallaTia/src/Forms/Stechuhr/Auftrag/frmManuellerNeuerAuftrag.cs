@@ -387,10 +387,9 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
                         frmp.Show(Konstanten.Texte.Dialoge_Titel_Bitte_Warten);
 
                         // This loops over every order object that shares the internal number being
-                        // edited, not just the one this page was opened with. Inside the loop,
-                        // this.auftrag gets replaced by the reloaded object, and the filter lambda
-                        // reads this.auftrag when it runs.
-                        foreach (DORRENIX_Auftrag auftrag in DATEN.alleAufträge.Where(x => x.AuftragsnummerIntern.Equals(this.auftrag.AuftragsnummerIntern)))
+                        // edited, not just the one this page was opened with. The filter compares
+                        // with the old number, because this.auftrag gets replaced inside the loop.
+                        foreach (DORRENIX_Auftrag auftrag in DATEN.alleAufträge.Where(x => x.AuftragsnummerIntern.Equals(alteNummer)))
                         {
                             auftrag.AddPrimärauftragsart(new DORRENIX_Auftrag_Auftragsart(this.cmbAuftragsart.SelectedItem as DORRENIX_Programmparameter_Auftragsart));
 
@@ -398,10 +397,9 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
                             // numbers go through GetKorrekteAuftragsnummer.
                             if (!Pseudo)
                             {
-                                // For a non-pseudo order the number is normalised on every pass of
-                                // the loop. Because the result is written back into neueNummer,
-                                // later passes normalise a value that was already normalised.
-                                neueNummer = JallaTia_Qr_Code_Auftrag.GetKorrekteAuftragsnummer(neueNummer);
+                                // For a non-pseudo order the entered number is normalised on every
+                                // pass of the loop, so each pass gets the same result.
+                                neueNummer = JallaTia_Qr_Code_Auftrag.GetKorrekteAuftragsnummer(this.GetAufNr());
                             }
 
                             if (auftrag.AuftragsnummerÄndern(neueNummer))
@@ -689,8 +687,14 @@ namespace JallaTia.Forms.Stechuhr.Auftrag
                 {
                     log.Error(ex);
 
-                    // Any exception is logged and then shown to the user as its full text.
+                    // Any exception is logged and then shown to the user as its full text; the
+                    // inputs are enabled again so the user can retry.
                     await this.DisplayAlert("", ex.ToString(), Konstanten.Texte.Dialoge_OK);
+                    this.btnAuftragAnlegen.IsEnabled = true;
+                    this.cmbAuftragsart.IsEnabled = true;
+                    this.txtAuftragsnummer.IsEnabled = true;
+                    this.cmbTätigkeit.IsEnabled = true;
+                    this.txtTätitgkeitBeschreibung.IsEnabled = true;
                 }
             });
         }
