@@ -127,9 +127,15 @@ namespace JallaTia.Forms
             {
                 QrCodeScanner scanner = new QrCodeScanner();
 
-                // The UI is reset only after this await returns. An exception thrown here leaves
-                // the button hidden and the indicator running.
-                await scanner.ScanGeorgEinstellungen();
+                // An exception thrown here is logged, so the UI below is reset as well.
+                try
+                {
+                    await scanner.ScanGeorgEinstellungen();
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex, "btnEinstellungsQrCodeScannen");
+                }
             }
             else
             {

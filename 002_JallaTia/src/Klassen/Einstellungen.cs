@@ -120,7 +120,7 @@ namespace JallaTia.Klassen
             set
             {
                 Preferences.Set(nameof(GPSTrackerBerechtigungCheckBeiErstStart), value);
-                GPSTrackerVerwendenUpdatedEvent?.Invoke(value);
+                GPSTrackerVerwendenUpdatedEvent?.Invoke(GPSTrackerVerwenden);
             }
         }
 
