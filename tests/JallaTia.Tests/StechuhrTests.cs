@@ -103,5 +103,20 @@ namespace JallaTia.Tests
             Aktion(app, "Navigation starten");
             app.ZeigenBis("P1", "51,5;7,25;Geogr", "P2", "51,75;7,5;Geogr");
         }
+
+        [Fact]
+        public async Task EinstellungsQrCodeOhneAntwortBehältDieEinstellungen()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            EinrichtungTests.QrBild(u.Home, "einstellung", "GTGE\n2\n\ntok-mlindner-7f3a9c\nmlindner\nMartin Lindner\nhttp://127.0.0.1:1/\n");
+            using var app = u.AppStarten();
+
+            Aktion(app, "Neuen Auftrag starten");
+            app.Befehl("tap QR-Code");
+            app.WarteAuf("URL: http://127.0.0.1:1/");
+            app.Befehl("OK");
+            // The settings the app had still hold: a new order can be entered by hand.
+            ManuellerAuftrag(app);
+        }
     }
 }

@@ -150,11 +150,11 @@ namespace JallaTia.Klassen
                         KonstantenUndFunktionen.ShowToast(Konstanten.Texte.Toast_EinstellungsQRCodeGefunden);
                         log.Information(Konstanten.Texte.Toast_EinstellungsQRCodeGefunden);
                         JallaTia_Qr_Code_Einstellungen DORRENIXEinstellungen = new JallaTia_Qr_Code_Einstellungen(lines);
-                        // Must be read before the assignment below, which overwrites
-                        // Konstanten.Einstellung even when the fetch returns null.
+                        // Must be read before the assignment below; a failed fetch keeps the
+                        // current settings.
                         bool ErstEinrichtung = (Konstanten.Einstellung == null);
-                        Konstanten.Einstellung = await DORRENIXEinstellungen.GetDORRENIXParameter();
-                        if (Konstanten.Einstellung == null)
+                        var x = await DORRENIXEinstellungen.GetDORRENIXParameter();
+                        if (x == null)
                         {
                             // Without Wi-Fi the dialog adds a hint to connect to WLAN; both
                             // branches log the same text and return null.
@@ -170,6 +170,7 @@ namespace JallaTia.Klassen
                             }
                             return null;
                         }
+                        Konstanten.Einstellung = x;
                         Konstanten.Einstellung.Speichern();
 
                         // On first setup there is no previous configuration, so the settings are
