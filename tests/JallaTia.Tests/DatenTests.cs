@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -265,6 +266,23 @@ namespace JallaTia.Tests
                 umrechner.UTMXYToLatLon(x, y, zone, b < 0, ref lat, ref lon);
                 Assert.Equal(b, lat * 180 / Math.PI, 0.000001);
                 Assert.Equal(l, lon * 180 / Math.PI, 0.000001);
+            }
+        }
+
+        [Fact]
+        public void AuftragsQrCodeKoordinateUnterEnglischerKultur()
+        {
+            var kultur = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                var auftrag = JallaTia.Klassen.QRCode.JallaTia_Qr_Code_Auftrag.FromQrCodeData(new[] { "DORRENIX", "7", "5", "", "20250112", "1", "Gebäudeeinmessung", "5655123.45;32412345,67", "", "" });
+                Assert.Equal(5655123.45, auftrag.Koordinate.X, 0.001);
+                Assert.Equal(32412345.67, auftrag.Koordinate.Y, 0.001);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = kultur;
             }
         }
     }

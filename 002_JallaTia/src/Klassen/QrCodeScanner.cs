@@ -109,6 +109,7 @@ namespace JallaTia.Klassen
                             Konstanten.Einstellung.Speichern();
                             DATEN.Programmparameter = Konstanten.Einstellung;
                             ((AppShell)Shell.Current).UpdateEinstellungen();
+                            return x;
                         }
                         catch (Exception e) 
                         {
@@ -149,11 +150,11 @@ namespace JallaTia.Klassen
                         KonstantenUndFunktionen.ShowToast(Konstanten.Texte.Toast_EinstellungsQRCodeGefunden);
                         log.Information(Konstanten.Texte.Toast_EinstellungsQRCodeGefunden);
                         JallaTia_Qr_Code_Einstellungen DORRENIXEinstellungen = new JallaTia_Qr_Code_Einstellungen(lines);
-                        // Must be read before the assignment below, which overwrites
-                        // Konstanten.Einstellung even when the fetch returns null.
+                        // Must be read before the assignment below; a failed fetch keeps the
+                        // current settings.
                         bool ErstEinrichtung = (Konstanten.Einstellung == null);
-                        Konstanten.Einstellung = await DORRENIXEinstellungen.GetDORRENIXParameter();
-                        if (Konstanten.Einstellung == null)
+                        var x = await DORRENIXEinstellungen.GetDORRENIXParameter();
+                        if (x == null)
                         {
                             // Without Wi-Fi the dialog adds a hint to connect to WLAN; both
                             // branches log the same text and return null.
@@ -169,6 +170,7 @@ namespace JallaTia.Klassen
                             }
                             return null;
                         }
+                        Konstanten.Einstellung = x;
                         Konstanten.Einstellung.Speichern();
 
                         // On first setup there is no previous configuration, so the settings are
@@ -194,8 +196,7 @@ namespace JallaTia.Klassen
                         }
 
                         // Format version "2" puts the embedded order at line 8 instead; without
-                        // it, the order falls back to the initialisation order from the settings,
-                        // replacing any result set from line 6.
+                        // either, the order falls back to the initialisation order from the settings.
                         if (lines[1] == "2" && lines.Count() > 8 && lines[8] == "DORRENIX")
                         {
                             List<string> Authqrcode = new List<string>();
@@ -206,7 +207,7 @@ namespace JallaTia.Klassen
                             DORRENIX_Auftrag auftragsAuth = JallaTia_Qr_Code_Auftrag.FromQrCodeData(Authqrcode.ToArray());
                             ret.Result = auftragsAuth;
                         }
-                        else
+                        else if (ret.Result == null)
                         {
                             DORRENIX_Auftrag auftragsAuth = new DORRENIX_Auftrag();
                             auftragsAuth.AuftragsnummerIntern = DORRENIXEinstellungen.InitialisierungsAuftrag;
