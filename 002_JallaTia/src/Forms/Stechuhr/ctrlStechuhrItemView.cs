@@ -17,8 +17,7 @@ namespace JallaTia.Forms.Stechuhr
 
 
         /// <summary>
-        /// Context actions are added on every binding change and never cleared, so a reused cell
-        /// can collect duplicate menu items.
+        /// Context actions are rebuilt on every binding change for the bound item's type.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
@@ -26,6 +25,7 @@ namespace JallaTia.Forms.Stechuhr
 
             try
             {
+                ContextActions.Clear();
                 if (BindingContext != null)
                 {
                     Klassen.Stechuhr.ZeitstrahlItem itm = BindingContext as Klassen.Stechuhr.ZeitstrahlItem;
@@ -112,10 +112,8 @@ namespace JallaTia.Forms.Stechuhr
             {
                 if (await Application.Current.MainPage.DisplayAlert("", Konstanten.Texte.Dialoge_Nachricht_EintragEntfernen, Konstanten.Texte.Dialoge_Ja, Konstanten.Texte.Dialoge_Nein))
                 {
-                    // Always removes the last timeline entry, not the bound item, so it relies on
-                    // this menu being offered only for the end and pause entries. An empty list
-                    // would make the index -1 and throw.
-                    Klassen.Stechuhr.Stechuhr.Instanz.StechuhrEinträge.RemoveAt(Klassen.Stechuhr.Stechuhr.Instanz.StechuhrEinträge.Count() - 1);
+                    // Removes the bound entry (an end or pause entry).
+                    Klassen.Stechuhr.Stechuhr.Instanz.StechuhrEinträge.Remove(BindingContext as Klassen.Stechuhr.ZeitstrahlItem);
                     Klassen.Stechuhr.Stechuhr.Instanz.Speichern();
                 }
             });
