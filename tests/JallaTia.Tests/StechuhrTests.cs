@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using JallaTia.Klassen.Stechuhr;
 using Xunit;
 
 namespace JallaTia.Tests
@@ -67,6 +69,32 @@ namespace JallaTia.Tests
             app.WarteAuf("Bitte geben Sie eine Auftragsnummer ein.");
             app.Befehl("OK");
             Assert.Contains("[frmManuellerNeuerAuftrag]", app.Befehl("show"));
+        }
+
+        [Fact]
+        public async Task PauseLöschenEntferntDiePauseUndNichtDasEnde()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            using var app = u.AppStarten();
+
+            Aktion(app, "Außendienst starten");
+            Aktion(app, "Pause starten");
+            Aktion(app, "Pause beenden");
+            Aktion(app, "Außendienst stoppen");
+            app.Befehl("tap Pause > Eintrag löschen");
+            app.Befehl("Ja");
+
+            string seite = app.ZeigenBis(s => !s.Contains("png | Pause"), "ohne Pause");
+            Assert.Equal(new[] { "Start", "Ende" }, Regex.Matches(seite, @"- \w+\.png \| (\S+)").Select(m => m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void AuftragsDauerZähltNurBeendeteAbschnitte()
+        {
+            var stechuhr = new Stechuhr();
+            stechuhr.StechuhrEinträge.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = "20250112", StartZeit = TimeSpan.Parse("08:00"), StopZeit = TimeSpan.Parse("10:00") });
+            stechuhr.StechuhrEinträge.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = "20250112", StartZeit = TimeSpan.Parse("11:00") });
+            Assert.Equal(TimeSpan.FromHours(2), stechuhr.GetAuftragsDauer("20250112"));
         }
     }
 }

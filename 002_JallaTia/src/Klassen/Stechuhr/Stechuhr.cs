@@ -249,7 +249,7 @@ namespace JallaTia.Klassen.Stechuhr
 		{
 			TimeSpan AuftragsDauer = new TimeSpan();
 
-			foreach (ZeitstrahlItem item in StechuhrEinträge.Where(x => x.AuftragsnummerIntern == AuftragsnummerIntern))
+			foreach (ZeitstrahlItem item in StechuhrEinträge.Where(x => x.AuftragsnummerIntern == AuftragsnummerIntern && x.StopZeit > TimeSpan.Zero))
 			{
 				AuftragsDauer += item.StopZeit - item.StartZeit;
 			}
@@ -315,9 +315,17 @@ namespace JallaTia.Klassen.Stechuhr
 						if (itm.Typ == ZeitstrahlItem.eTyp.Auftrag && itm.GetAuftrag() == null)
 						{
 							// Der Auftrag gibt es nicht mehr
-							DORRENIX_Auftrag a = new DORRENIX_Auftrag(itm.AuftragsnummerIntern, DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.FirstOrDefault());
-							a.Speichern();
-							DATEN.alleAufträge.Add(a);
+							try
+							{
+								DORRENIX_Auftrag a = new DORRENIX_Auftrag(itm.AuftragsnummerIntern, DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.FirstOrDefault());
+								a.Speichern();
+								DATEN.alleAufträge.Add(a);
+							}
+							catch (Exception ex)
+							{
+								// der Eintrag bleibt, sonst löscht das nächste Speichern ihn
+								log.Error(ex, "Auftrag wiederherstellen");
+							}
 						}
 
 						if (itm.Typ == ZeitstrahlItem.eTyp.TagesStartStop && itm.Text == constStartBezeichnung)
@@ -736,7 +744,7 @@ namespace JallaTia.Klassen.Stechuhr
 							}
 
 							using (var token = new CancellationTokenSource())
-							using (var datenRückTransportGeorg = JallaTia.Data.Datenrücktransport.GEORG_Connect.Connect(IXRITRA.XF.Funktionen.Netzwerk.GetIgnoreSSLClientHandler))
+							using (var datenRückTransportGeorg = JallaTia.Data.Datenrücktransport.GEORG_Connect.Connect(new System.Net.Http.HttpClientHandler()))
 							{
 								FortschrittAnzeige.Titel = Konstanten.Texte.Dialoge_Titel_VerbindeMitGEORG;
 
