@@ -114,5 +114,24 @@ namespace JallaTia.Tests
             app.Befehl("tap btnExport");
             app.WarteAuf("Es sind keine Aufträge vorhanden.");
         }
+
+        /// <summary>Clock times without travel: no job gets travel time, on the current and on the older server path.</summary>
+        [Theory]
+        [InlineData("26.1.1.1")]
+        [InlineData("21.1.1.1")]
+        public async Task UhrzeitenOhneFahrzeitGebenKeinemAuftragFahrzeit(string version)
+        {
+            string daten = File.ReadAllText(Umgebung.Beispieldaten).Replace("\"Version\": \"26.1.1.1\"", "\"Version\": \"" + version + "\"");
+            await using var u = await Umgebung.StartenAsync(daten);
+            await AuftragsdetailTests.TagAnlegenAsync(u, ("20250112", "08:00", "10:00"), ("20250207", "10:30", "12:15"));
+
+            using (var app = ExportSeite(u, false))
+            {
+                app.Befehl("tap btnExport");
+                app.WarteAuf("2 Aufträge wurden exportiert.", 60000);
+            }
+
+            Assert.Equal(new[] { 0m, 0m }, u.Server.Speicher.Stundenzettel.Select(z => z.Stundenzettel.ZusätzlicheFahrzeit));
+        }
     }
 }

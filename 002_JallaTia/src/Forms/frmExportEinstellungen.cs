@@ -798,7 +798,7 @@ namespace JallaTia.Forms
                     auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit = (decimal)Math.Round(new TimeSpan(0, Convert.ToInt32(psecs), 0).TotalHours, 2, MidpointRounding.ToEven);
                     gesamtFahrzeit += auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit;
 
-                    if (aNr == lstAufträge.Last())
+                    if (aNr == lstAufträge.Last() && ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit)
                     {
                         // The per-job travel values are each rounded to two decimal hours, so
                         // their sum can drift from the total. The last list item absorbs the
@@ -997,7 +997,7 @@ namespace JallaTia.Forms
                         auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit = (decimal)Math.Round(new TimeSpan(0, Convert.ToInt32(psecs), 0).TotalHours, 2, MidpointRounding.ToEven);
                         gesamtFahrzeit += auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit;
 
-                        if (aNr == lstAufträge.Last())
+                        if (aNr == lstAufträge.Last() && ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit)
                         {
                             // Same remainder rule as the V2 path. The last list item absorbs the
                             // difference between the total travel time in hours and the sum of the
