@@ -167,6 +167,9 @@ namespace JallaTia.Forms.Stechuhr
                     // the row is bound to a different one.
                     itmData.evntUpdate -= Itm_evntUpdate;
                     itmData.evntUpdate += Itm_evntUpdate;
+                    // A reused row first gets the visibility its bindings give, then the branches
+                    // below hide what their kind of row does not show.
+                    dtStart.IsVisible = dtStop.IsVisible = lblStartBez.IsVisible = lblStopBez.IsVisible = lblDauer.IsVisible = itmData.MitZeiterfassung;
                     // Start and end rows are recognised by their Text alone, before the Typ check.
                     // An item whose Text is "Start" or "Ende" gets this handling whatever its Typ.
                     if (itmData.Text == "Start")
@@ -175,8 +178,8 @@ namespace JallaTia.Forms.Stechuhr
                         {
                             // These assignments set IsVisible directly on controls that also bind
                             // IsVisible to MitZeiterfassung. The binding is one-way, so a direct
-                            // set replaces the bound value, and a later change to MitZeiterfassung
-                            // no longer shows or hides these controls.
+                            // set replaces the bound value; each Update sets it again from
+                            // MitZeiterfassung above.
                             dtStart.IsVisible = true;
                             // A start row shows only the start time, so the end picker, its
                             // caption and the duration are hidden in both branches.
@@ -197,7 +200,7 @@ namespace JallaTia.Forms.Stechuhr
                         {
                             dtStart.IsVisible = false;
                             // An end row shows only the stop time, so the start caption is hidden
-                            // here. The duration is left to its binding.
+                            // here. The duration keeps the value set above.
                             lblStartBez.IsVisible = false;
                             dtStop.IsVisible = true;
                         }
