@@ -153,9 +153,8 @@ namespace JallaTia.Forms.Stechuhr
                         // so pull-to-refresh shows until both are done.
                         lstItems.IsRefreshing = true;
                         Stechuhr.Laden();                        
-                        // The action check runs on a pool thread while it sets
-                        // btnAktion.IsEnabled.
-                        await Task.Run(()=> { CheckButtonFunktionen(); });
+                        // The action check sets btnAktion.IsEnabled, so it runs on the main thread.
+                        CheckButtonFunktionen();
                         lstItems.IsRefreshing = false;
                     });
                 });
