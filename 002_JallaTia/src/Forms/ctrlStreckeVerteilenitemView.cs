@@ -46,12 +46,12 @@ namespace JallaTia.Forms
         TimeSpan GesamtZeit;
 
         /// <summary>
-        /// lstAutoAnpassung is static, and every new row replaces it. Hand-set marks therefore only
-        /// live until the next row is created, and all rows that are alive share the current list.
+        /// lstAutoAnpassung is static, and all rows that are alive share it; the page starts it
+        /// empty, and a new row only creates it when there is none yet.
         /// </summary>
         public ctrlStreckeVerteilenItem()
         {
-            lstAutoAnpassung = new List<string>();
+            if (lstAutoAnpassung == null) lstAutoAnpassung = new List<string>();
             Klassen.Stechuhr.Stechuhr.Instanz.PropertyChanged += Instanz_PropertyChanged1;
             // The travel time is read once, when the row is built. Later changes to it are not
             // picked up by this row.
@@ -309,8 +309,8 @@ namespace JallaTia.Forms
                             var bereitsVerteilt = Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Where(x => lstAutoAnpassung.Contains(x.Key)).Sum(x => x.Value);
                             // Integer division drops the remainder, e.g. 10 km left over 3 jobs
                             // gives 3 km each and 1 km stays unassigned. If the fixed jobs already
-                            // exceed the total, the rest is negative.
-                            var restKm = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM - bereitsVerteilt;
+                            // exceed the total, the rest is 0.
+                            var restKm = Math.Max(0, Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM - bereitsVerteilt);
                             restKm = restKm / andere;
                             // The keys are gathered first because the loop below writes into
                             // dictVerteilteKM, and a Dictionary must not be changed while it is

@@ -31,6 +31,7 @@ namespace JallaTia.Forms
             };
             Visual = VisualMarker.Default;
             log.Debug("frmStreckeVerteilen");
+            ctrlStreckeVerteilenItem.lstAutoAnpassung = new System.Collections.Generic.List<string>();
 
             //Rahmen
             {
