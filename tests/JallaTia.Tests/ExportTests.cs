@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using JallaTia.Data;
 using JallaTia.Klassen.Stechuhr;
@@ -132,6 +133,26 @@ namespace JallaTia.Tests
             }
 
             Assert.Equal(new[] { 0m, 0m }, u.Server.Speicher.Stundenzettel.Select(z => z.Stundenzettel.ZusätzlicheFahrzeit));
+        }
+
+        /// <summary>Two jobs set by hand to the whole km leave the third 0 km, so the export asks to check them.</summary>
+        [Fact]
+        public async Task VonHandVerteilteKmÜberDemGesamtwertLassenKeineNegativenKm()
+        {
+            await using var u = await Umgebung.StartenAsync();
+            await AuftragsdetailTests.TagAnlegenAsync(u, ("20250112", "08:00", "10:00"), ("20250207", "10:30", "12:15"), ("20250402", "13:00", "14:00"));
+            RoutenplanerAufServer(u);
+
+            using (var app = ExportSeite(u, true))
+            {
+                app.Befehl("tap btnExport");
+                string gesamt = Regex.Match(app.ZeigenBis("[frmStreckeVerteilen]", "#cmbAuswahl"), "#txtKmVerteilen: \"(\\d+)\"").Groups[1].Value;
+                app.Befehl($"type \"250112 > cmbAuswahl\" {gesamt} km");
+                app.Befehl($"type \"250207 > cmbAuswahl\" {gesamt} km");
+                app.Befehl("tap btnSpeichern");
+                app.WarteAuf("Bitte prüfen Sie die Kilometer.", 60000);
+            }
+            Assert.Empty(u.Server.Speicher.Stundenzettel);
         }
     }
 }
