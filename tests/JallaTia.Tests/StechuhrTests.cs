@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using JallaTia.Klassen.Stechuhr;
@@ -95,6 +98,26 @@ namespace JallaTia.Tests
             stechuhr.StechuhrEinträge.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = "20250112", StartZeit = TimeSpan.Parse("08:00"), StopZeit = TimeSpan.Parse("10:00") });
             stechuhr.StechuhrEinträge.Add(new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = "20250112", StartZeit = TimeSpan.Parse("11:00") });
             Assert.Equal(TimeSpan.FromHours(2), stechuhr.GetAuftragsDauer("20250112"));
+        }
+
+        [Fact]
+        public async Task EintragEinesNichtWiederherstellbarenAuftragsBleibt()
+        {
+            var daten = JsonNode.Parse(File.ReadAllText(Umgebung.Beispieldaten));
+            daten["Konfiguration"]["Grundeinstellungen"]["Auftragsarten"] = new JsonArray();
+            await using var u = await Umgebung.StartenAsync(daten.ToJsonString());
+            // The order of the day's entry is not on the device, and no order type is configured to recreate it with.
+            var zeitstrahl = new List<ZeitstrahlItem>
+            {
+                new ZeitstrahlItem(ZeitstrahlItem.eTyp.TagesStartStop) { Text = Stechuhr.constStartBezeichnung, StartZeit = TimeSpan.Parse("07:00") },
+                new ZeitstrahlItem(ZeitstrahlItem.eTyp.Auftrag) { AuftragsnummerIntern = "20250112", Text = "250112", StartZeit = TimeSpan.Parse("08:00"), StopZeit = TimeSpan.Parse("10:00") },
+                new ZeitstrahlItem(ZeitstrahlItem.eTyp.TagesStartStop) { Text = Stechuhr.constEndeBezeichnung, StopZeit = TimeSpan.Parse("16:00") },
+            };
+            File.WriteAllBytes(Path.Combine(u.Datenpfad, "Stechuhr.json"), JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(zeitstrahl));
+
+            using var app = u.AppStarten("go //Stundenzettel", "png | Start");
+            string seite = app.ZeigenBis("png | Ende");
+            Assert.Equal(new[] { "Start", "250112", "Ende" }, Regex.Matches(seite, @"- \w+\.png \| (\S+)").Select(m => m.Groups[1].Value));
         }
     }
 }
