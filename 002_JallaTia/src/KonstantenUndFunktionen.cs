@@ -206,11 +206,15 @@ namespace JallaTia
             }
         }
 
-        public static void NavigationStarten(DORRENIX_Auftrag Auftrag)
+        public static async Task NavigationStarten(DORRENIX_Auftrag Auftrag)
         {
-            var coordinates = new Location(Auftrag.Koordinate.X, Auftrag.Koordinate.Y);
-            var options = new MapLaunchOptions { Name = "Auftrag " + Auftrag.Auftragsnummer, NavigationMode = NavigationMode.Driving };
-            Map.OpenAsync(coordinates, options);
+            if (Auftrag.Koordinate != null && Auftrag.Koordinate.istOKUndKoordinateVorhanden())
+            {
+                var KoordinateWGS84 = Auftrag.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
+                var coordinates = new Location(KoordinateWGS84.X, KoordinateWGS84.Y);
+                var options = new MapLaunchOptions { Name = "Auftrag " + Auftrag.Auftragsnummer, NavigationMode = NavigationMode.Driving };
+                await Map.OpenAsync(coordinates, options);
+            }
         }
 
         public static async Task InGoogleMapsAnzeigenAsync(DORRENIX_Auftrag Auftrag)
@@ -325,7 +329,7 @@ namespace JallaTia
                         if (CheckInternetConnection())
                         {
                             DORRENIX_Auftrag Ergebnis = null;
-                            using (var server = GEORG_Connect.Connect(Netzwerk.GetIgnoreSSLClientHandler))
+                            using (var server = GEORG_Connect.Connect(new System.Net.Http.HttpClientHandler()))
                             {
                                 if (await server.IstVerbundenAsync())
                                 {
@@ -337,7 +341,7 @@ namespace JallaTia
                                     {
                                         Ergebnis = await server.Auftragsverwaltung.GetKurzAuftragAsync(auftrag.AuftragsnummerIntern);
                                     }
-                                    if (Ergebnis != null && Ergebnis.Koordinate.istOKUndKoordinateVorhanden())
+                                    if (Ergebnis != null && Ergebnis.Koordinate != null && Ergebnis.Koordinate.istOKUndKoordinateVorhanden())
                                         if(Ergebnis.Koordinate.Koordinatensystem != Koordinate.KoordSystem.Geogr)
                                         {
                                             Ergebnis.Koordinate = Ergebnis.Koordinate.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
