@@ -55,10 +55,10 @@ namespace JallaTia.Klassen.Routenplaner
 
 			log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
 
-			// Both points are converted to ETRS89 UTM32 before their X and Y are put into the
-			// request as waypoints.
-			startAddress = startAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS);
-			endAddress = endAddress.ConvertKoordinate(Koordinate.KoordSystem.ETRS);
+			// Both points are converted to geographic degrees before their X (latitude) and Y
+			// (longitude) are put into the request as waypoints.
+			startAddress = startAddress.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
+			endAddress = endAddress.ConvertKoordinate(Koordinate.KoordSystem.Geogr);
 
 			log.Debug("startAddress {@0} endAddress {@1}", startAddress, endAddress);
 
