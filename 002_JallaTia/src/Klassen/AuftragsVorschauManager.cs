@@ -35,6 +35,7 @@ namespace JallaTia.Klassen
         private AuftragsVorschau[] VorladenLinks_Alt;
         private AuftragsVorschau AktuellerAuftrag_Alt;
         private AuftragsVorschau[] VorladenRechts_Alt;
+        private int AuftragInFilterIndex_Alt;
 
         public List<int> AktuellerFilter { get; private set; }
         private AuftragsVorschau NeuerVorladeAuftrag;
@@ -106,7 +107,15 @@ namespace JallaTia.Klassen
                 if (cancellationToken != null)
                     log.Debug($"Lade Auftrag. TaskID: {t.Id}");
                 AuftragTask = t;
-                Auftrag = await t;
+                try
+                {
+                    Auftrag = await t;
+                }
+                catch (Exception ex) //abgebrochen (Dispose) oder fehlgeschlagen
+                {
+                    log.Debug(ex, $"Auftrag nicht geladen. TaskID: {t.Id}");
+                    return;
+                }
                 if (cancellationToken != null)
                     log.Debug($"Auftrag geladen. TaskID: {t.Id}");
             }
@@ -118,7 +127,12 @@ namespace JallaTia.Klassen
                 if (cancellationToken != null)
                 {
                     cancellationToken.Cancel();
-                    await AuftragTask;
+                    try
+                    {
+                        await AuftragTask;
+                    }
+                    catch (Exception) //abgebrochen oder fehlgeschlagen, in RunBackground protokolliert
+                    { }
                 }
             }
         }
@@ -257,9 +271,10 @@ namespace JallaTia.Klassen
             AuftragsVorschau Temp = null;
 
 
-            VorladenLinks_Alt = VorladenLinks;
+            VorladenLinks_Alt = (AuftragsVorschau[])VorladenLinks.Clone();
             AktuellerAuftrag_Alt = AktuellerAuftrag;
-            VorladenRechts_Alt = VorladenRechts;
+            VorladenRechts_Alt = (AuftragsVorschau[])VorladenRechts.Clone();
+            AuftragInFilterIndex_Alt = AuftragInFilterIndex;
 
             switch (Richtung)
             {
@@ -377,8 +392,8 @@ namespace JallaTia.Klassen
         }
 
         /// <summary>
-        /// Restores the window saved at the start of the last AuftragWechseln and disposes the job
-        /// that move started loading. AuftragInFilterIndex is not restored.
+        /// Restores the window and AuftragInFilterIndex saved at the start of the last
+        /// AuftragWechseln and disposes the job that move started loading.
         /// </summary>
         public Task LetzteÄnderungRückgängigMachen()
         {
@@ -390,6 +405,7 @@ namespace JallaTia.Klassen
                 VorladenLinks = VorladenLinks_Alt;
                 AktuellerAuftrag = AktuellerAuftrag_Alt;
                 VorladenRechts = VorladenRechts_Alt;
+                AuftragInFilterIndex = AuftragInFilterIndex_Alt;
             }
             return Task.CompletedTask;
         }
