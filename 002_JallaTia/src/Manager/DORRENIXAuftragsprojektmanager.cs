@@ -91,6 +91,9 @@ namespace JallaTia.Manager
         {
             try
             {
+                // Without a filter (none defined or not loaded yet) there is nothing to step through.
+                if (VorschauManager == null)
+                    return;
                 var auftrag = VorschauManager.AuftragWechseln(direction);
                 var awaiterTask = new TaskCompletionSource<bool>();     //nur zum Warten für die Menge der Ich-Augen
 
@@ -112,14 +115,17 @@ namespace JallaTia.Manager
 
                 if (auftrag.Auftrag == null)
                 {
-                    using (var Progress = new frmProgress(CancellationSource))
+                    // This step's own source: a newer step replaces CancellationSource.
+                    var TokenSource = CancellationSource;
+                    using (var Progress = new frmProgress(TokenSource))
                     {
                         log.Debug("Vorschau noch nicht geladen, kurz warten.");
                         Progress.Titel = "Warte auf Vorschau.";
 
-                        if (!CancellationSource.Token.IsCancellationRequested)
+                        // Waits until the preview is loaded or the wait is cancelled.
+                        await Task.WhenAny(auftrag.AuftragTask, Task.Delay(Timeout.Infinite, TokenSource.Token));
+                        if (!TokenSource.Token.IsCancellationRequested)
                         {
-                            await auftrag.AuftragTask;
                             // The backing field is set through SetProperty rather than the Auftrag
                             // setter, so the preview manager is not rebuilt for an order it just
                             // produced itself.
@@ -128,8 +134,8 @@ namespace JallaTia.Manager
                         else
                         {
                             log.Debug("Vorschau laden abgebrochen.");
-                            // The wait was cancelled by a newer step, so the preview manager's
-                            // move is reverted and the current order stays as it was.
+                            // The wait was cancelled (progress dialog or a newer step), so the
+                            // preview manager's move is reverted and the order stays as it was.
                             await VorschauManager.LetzteÄnderungRückgängigMachen();
                         }
                     }
@@ -208,17 +214,25 @@ namespace JallaTia.Manager
 
 
         /// <summary>
-        /// Async void: callers cannot await it and exceptions are not returned to them. The first
-        /// filter in the list is treated as the default, and First() throws if the list is empty.
+        /// Async void: callers cannot await it, so a failure is logged here. The first filter in
+        /// the list is treated as the default; without filters or on a failed request the current
+        /// filter stays unset.
         /// </summary>
         public async void LadeDefaultFilter()
         {
             log.Debug("LadeDefaultFilter");
-            var FilterListe = await Konstanten.GeorgRS.Auftragsverwaltung.Filter.GetFilterAsync();
-            var FilterErgebnis = await Konstanten.GeorgRS.Auftragsverwaltung.Filter.FilterAusführenNurAufIDsAsync(FilterListe.First());
-            // Assigning through the property rebuilds the preview manager once an order is also
-            // present.
-            AktuellerFilter = FilterErgebnis;
+            try
+            {
+                var FilterListe = await Konstanten.GeorgRS.Auftragsverwaltung.Filter.GetFilterAsync();
+                var FilterErgebnis = await Konstanten.GeorgRS.Auftragsverwaltung.Filter.FilterAusführenNurAufIDsAsync(FilterListe.First());
+                // Assigning through the property rebuilds the preview manager once an order is also
+                // present.
+                AktuellerFilter = FilterErgebnis;
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "LadeDefaultFilter");
+            }
         }
 
     }
