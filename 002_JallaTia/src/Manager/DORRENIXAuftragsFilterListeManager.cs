@@ -113,20 +113,23 @@ namespace JallaTia.Manager
 			}
 
 			AuftragsFilterListe.Clear();
-			StartOfList = true;
+			// The window below starts at the first result only if the order is within half a
+			// load of it.
+			StartOfList = FilterErgebnis.FindIndex(x => x.ID == AuftragID) <= LoadCount / 2;
 			EndOfList = FilterErgebnis.Count <= LoadCount;
 			// Both flags stay set while the window is rebuilt, so LoadTopAsync and LoadBottomAsync
 			// return at once during the rebuild.
 			LazyLoadTop = true;
 			LazyLoadBottom = true;
 
-			await Task.Run(() =>
+			// The new list is built in the background and bound on the calling (main) thread.
+			AuftragsFilterListe = await Task.Run(() =>
 			{
 				// If the ID is not in FilterErgebnis, IndexOf(null) gives -1. Skip ignores a
 				// negative count, so the window then starts at the first result. With index 10 and
 				// LoadCount 50, Skip(-15) also starts at 0.
 				int indexOfAuftragID = FilterErgebnis.IndexOf(FilterErgebnis.Where(x => x.ID == AuftragID).FirstOrDefault());
-				AuftragsFilterListe = new ObservableCollection<DORRENIX_Filter_Ergebnis>(FilterErgebnis.Skip(indexOfAuftragID - (LoadCount / 2)).Take(LoadCount));
+				return new ObservableCollection<DORRENIX_Filter_Ergebnis>(FilterErgebnis.Skip(indexOfAuftragID - (LoadCount / 2)).Take(LoadCount));
 			});
 
 			LazyLoadTop = false;
@@ -159,7 +162,7 @@ namespace JallaTia.Manager
 			LazyLoadTop = true;
 			log.Debug("Aufträge oben nachladen.");
 			DORRENIX_Filter_Ergebnis ErsterAuftrag = AuftragsFilterListe.FirstOrDefault();
-			await Task.Run(() =>
+			await Task.Run(async () =>
 			{
 				if (ErsterAuftrag == null) return;
 				int IndexErsterAuftrag = FilterErgebnis.IndexOf(ErsterAuftrag);
@@ -172,7 +175,8 @@ namespace JallaTia.Manager
 				nachladen = nachladen.Reverse();
 				foreach (DORRENIX_Filter_Ergebnis nl in nachladen)
 				{
-					AuftragsFilterListe.Insert(0, nl);
+					// The bound list is changed on the main thread only.
+					await MainThread.InvokeOnMainThreadAsync(() => AuftragsFilterListe.Insert(0, nl));
 				}
 
 				return;
@@ -202,7 +206,7 @@ namespace JallaTia.Manager
 			}
 
 			LazyLoadBottom = true;
-			await Task.Run(() =>
+			await Task.Run(async () =>
 			{
 				DORRENIX_Filter_Ergebnis letzterAuftrag = AuftragsFilterListe.LastOrDefault();
 				if (letzterAuftrag == null) return;
@@ -210,7 +214,7 @@ namespace JallaTia.Manager
 				IEnumerable<DORRENIX_Filter_Ergebnis> nachladen = FilterErgebnis.Skip(FilterErgebnis.IndexOf(letzterAuftrag) + 1).Take(LoadCount);
 				foreach (DORRENIX_Filter_Ergebnis nl in nachladen)
 				{
-					AuftragsFilterListe.Add(nl);
+					await MainThread.InvokeOnMainThreadAsync(() => AuftragsFilterListe.Add(nl));
 				}
 
 				return;
