@@ -241,11 +241,11 @@ namespace JallaTia.Forms.Auftrag
 											//sucheHandler Txt löschen
 											await txtSuchHandler.OnQueryConfirmedExernAsync();
 
-											// The query is stored before the server call. If the
-											// filter call throws, the old list remains paired with
-											// the new text, and the next tap with the same text
-											// reuses it.
+											// The query is stored before the server call and the old
+											// list dropped, so a failed call makes the next tap run
+											// the filter again.
 											letzteVolltextFilter = Query;
+											lstVolltextFilterSuchergebnis = null;
 
 											using (var frmp = new frmProgress())
 											{
