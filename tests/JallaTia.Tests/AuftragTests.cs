@@ -172,5 +172,74 @@ namespace JallaTia.Tests
             Assert.DoesNotContain("[frmAuftragsnotizenBearbeiten]", app.Befehl("show"));
             Assert.Equal(notizAlt, u.Server.Speicher.GetGeorgAuftrag(102).Notizen);
         }
+
+        /// <summary>The sample data with its first two orders, changed by the test, and 20250112 running in the time clock.</summary>
+        static async Task<Umgebung> UmgebungAsync(System.Action<JObject> ändern)
+        {
+            var daten = JObject.Parse(File.ReadAllText(Umgebung.Beispieldaten));
+            var aufträge = (JArray)daten["Aufträge"];
+            while (aufträge.Count > 2)
+                aufträge.RemoveAt(2);
+            ändern(daten);
+            var u = await Umgebung.StartenAsync(daten.ToString());
+            await AuftragsdetailTests.TagAnlegenAsync(u, ("20250112", "08:00", null));
+            return u;
+        }
+
+        [Fact]
+        public async Task QrCodeEinesAuftragsOhneKoordinateLädtIhnUndOhneFilterBleibtWischenOhneFehler()
+        {
+            // 20250207 has no coordinate on the server, and no order filters are defined.
+            await using var u = await UmgebungAsync(d =>
+            {
+                d["Aufträge"][1]["Auftrag"]["Koordinate"] = null;
+                d["Filter"] = new JArray();
+            });
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+
+            app.Befehl("swipe lblGEORGAuftragsnummer links");
+            Assert.Contains("#lblGEORGAuftragsnummer: 250112", app.Befehl("show"));
+
+            EinrichtungTests.QrBild(u.Home, "auftrag", "DORRENIX\n4\n102\n\n250207");
+            app.Befehl("tap QR-Code scannen");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250207");
+            Assert.DoesNotContain("[Fehler]", app.Ausgabe);
+        }
+
+        [Fact]
+        public async Task FilterlisteLädtDieAufträgeOberhalbDesFenstersNach()
+        {
+            // 35 hits for "Lindenau": 250112, 250207, then 260001 to 260033.
+            await using var u = await UmgebungAsync(d =>
+            {
+                var aufträge = (JArray)d["Aufträge"];
+                for (int i = 1; i <= 33; i++)
+                {
+                    var kopie = (JObject)aufträge[0].DeepClone();
+                    kopie["Auftrag"]["AufId"] = 200 + i;
+                    kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
+                    aufträge.Add(kopie);
+                }
+            });
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+            app.Befehl("type Suche 20260029");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 260029");
+
+            // The list opens around 260029 (hit 31): from hit 6 (260004) on.
+            app.Befehl("type Suche Lindenau");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            app.Befehl("tap Filterliste");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            string liste = app.ZeigenBis("[frmAuftragsfilterListe]", "- 260004 |", "- 260033 |");
+            Assert.DoesNotContain("- 260003 |", liste);
+            app.Befehl("tap 260006");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 260006");
+
+            // Opened again near the window's top, the list loads the hits above it.
+            app.Befehl("tap Filterliste");
+            app.ZeigenBis("[frmAuftragsfilterListe]", "- 250112 |", "- 260003 |", "- 260033 |");
+        }
     }
 }
