@@ -64,8 +64,8 @@ namespace JallaTia.Klassen
                 get
                 {
                     // Every read after the flag is set marks the job as a preview again, even if
-                    // IstVorschau was changed in between.
-                    if (SetAuftragAlsVorschau)
+                    // IstVorschau was changed in between. A job still loading reads as null.
+                    if (SetAuftragAlsVorschau && _Auftrag != null)
                     {
                         _Auftrag.IstVorschau = true;
                     }
