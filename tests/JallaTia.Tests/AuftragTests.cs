@@ -241,5 +241,57 @@ namespace JallaTia.Tests
             app.Befehl("tap Filterliste");
             app.ZeigenBis("[frmAuftragsfilterListe]", "- 250112 |", "- 260003 |", "- 260033 |");
         }
+
+        [Fact]
+        public async Task AbgebrochenesWartenAufDieVorschauBleibtBeimAuftragUndWischenGehtDieReiheWeiter()
+        {
+            // The default filter (open orders): 250112, 250207, then 260001 to 260012.
+            await using var u = await UmgebungAsync(d =>
+            {
+                var aufträge = (JArray)d["Aufträge"];
+                for (int i = 1; i <= 12; i++)
+                {
+                    var kopie = (JObject)aufträge[0].DeepClone();
+                    kopie["Auftrag"]["AufId"] = 200 + i;
+                    kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
+                    aufträge.Add(kopie);
+                }
+            });
+            // The app talks to the server over its channels (rpc://).
+            JallaTia.Data.DATEN.Datenladen(u.Datenpfad);
+            JallaTia.Data.DATEN.Programmparameter.JallaTiaServer = u.Server.RpcAdresse;
+            JallaTia.Data.DATEN.Programmparameter.Speichern();
+            JallaTia.Data.DATEN.Datenbank.Close();
+            JallaTia.Data.DATEN.Programmparameter = null;
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+            System.Threading.Thread.Sleep(3000);   // the previews of the next five orders load
+
+            // A slow server: the previews asked for now do not arrive until it answers again.
+            object sperre = typeof(GeorgServer.GeorgSpeicher).GetField("_sperre", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(u.Server.Speicher);
+            System.Threading.Monitor.Enter(sperre);
+            try
+            {
+                foreach (string nr in new[] { "250207", "260001", "260002", "260003", "260004" })
+                {
+                    app.Befehl("swipe lblGEORGAuftragsnummer links");
+                    app.ZeigenBis("#lblGEORGAuftragsnummer: " + nr);
+                }
+                app.Befehl("swipe lblGEORGAuftragsnummer links");
+                app.ZeigenBis("Warte auf Vorschau.");
+                app.Befehl("tap Abbrechen");
+                app.ZeigenBis("#lblGEORGAuftragsnummer: 260004");
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(sperre);
+            }
+
+            foreach (string nr in new[] { "260005", "260006", "260007", "260008", "260009", "260010" })
+            {
+                app.Befehl("swipe lblGEORGAuftragsnummer links");
+                app.ZeigenBis("#lblGEORGAuftragsnummer: " + nr);
+            }
+            Assert.DoesNotContain("[Fehler]", app.Ausgabe);
+        }
     }
 }
