@@ -217,5 +217,126 @@ namespace JallaTia.Tests
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         static System.WeakReference<Forms.Controls.GsDORRENIXPapierHintergrund> PapierHintergrundErstellen()
             => new System.WeakReference<Forms.Controls.GsDORRENIXPapierHintergrund>(Forms.Controls.GsDORRENIXPapierHintergrund.Erstellen(new Xamarin.Forms.StackLayout(), true));
+
+        /// <summary>The sample data with its first two orders, changed by the test, and 20250112 running in the time clock.</summary>
+        static async Task<Umgebung> UmgebungAsync(System.Action<JObject> ändern)
+        {
+            var daten = JObject.Parse(File.ReadAllText(Umgebung.Beispieldaten));
+            var aufträge = (JArray)daten["Aufträge"];
+            while (aufträge.Count > 2)
+                aufträge.RemoveAt(2);
+            ändern(daten);
+            var u = await Umgebung.StartenAsync(daten.ToString());
+            await AuftragsdetailTests.TagAnlegenAsync(u, ("20250112", "08:00", null));
+            return u;
+        }
+
+        [Fact]
+        public async Task QrCodeEinesAuftragsOhneKoordinateLädtIhnUndOhneFilterBleibtWischenOhneFehler()
+        {
+            // 20250207 has no coordinate on the server, and no order filters are defined.
+            await using var u = await UmgebungAsync(d =>
+            {
+                d["Aufträge"][1]["Auftrag"]["Koordinate"] = null;
+                d["Filter"] = new JArray();
+            });
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+
+            app.Befehl("swipe lblGEORGAuftragsnummer links");
+            Assert.Contains("#lblGEORGAuftragsnummer: 250112", app.Befehl("show"));
+
+            EinrichtungTests.QrBild(u.Home, "auftrag", "DORRENIX\n4\n102\n\n250207");
+            app.Befehl("tap QR-Code scannen");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 250207");
+            Assert.DoesNotContain("[Fehler]", app.Ausgabe);
+        }
+
+        [Fact]
+        public async Task FilterlisteLädtDieAufträgeOberhalbDesFenstersNach()
+        {
+            // 35 hits for "Lindenau": 250112, 250207, then 260001 to 260033.
+            await using var u = await UmgebungAsync(d =>
+            {
+                var aufträge = (JArray)d["Aufträge"];
+                for (int i = 1; i <= 33; i++)
+                {
+                    var kopie = (JObject)aufträge[0].DeepClone();
+                    kopie["Auftrag"]["AufId"] = 200 + i;
+                    kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
+                    aufträge.Add(kopie);
+                }
+            });
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+            app.Befehl("type Suche 20260029");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 260029");
+
+            // The list opens around 260029 (hit 31): from hit 6 (260004) on.
+            app.Befehl("type Suche Lindenau");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            app.Befehl("tap Filterliste");
+            app.WarteAuf(Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff);
+            app.Befehl("OK");
+            string liste = app.ZeigenBis("[frmAuftragsfilterListe]", "- 260004 |", "- 260033 |");
+            Assert.DoesNotContain("- 260003 |", liste);
+            app.Befehl("tap 260006");
+            app.ZeigenBis("#lblGEORGAuftragsnummer: 260006");
+
+            // Opened again near the window's top, the list loads the hits above it.
+            app.Befehl("tap Filterliste");
+            app.ZeigenBis("[frmAuftragsfilterListe]", "- 250112 |", "- 260003 |", "- 260033 |");
+        }
+
+        [Fact]
+        public async Task AbgebrochenesWartenAufDieVorschauBleibtBeimAuftragUndWischenGehtDieReiheWeiter()
+        {
+            // The default filter (open orders): 250112, 250207, then 260001 to 260012.
+            await using var u = await UmgebungAsync(d =>
+            {
+                var aufträge = (JArray)d["Aufträge"];
+                for (int i = 1; i <= 12; i++)
+                {
+                    var kopie = (JObject)aufträge[0].DeepClone();
+                    kopie["Auftrag"]["AufId"] = 200 + i;
+                    kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
+                    aufträge.Add(kopie);
+                }
+            });
+            // The app talks to the server over its channels (rpc://).
+            JallaTia.Data.DATEN.Datenladen(u.Datenpfad);
+            JallaTia.Data.DATEN.Programmparameter.JallaTiaServer = u.Server.RpcAdresse;
+            JallaTia.Data.DATEN.Programmparameter.Speichern();
+            JallaTia.Data.DATEN.Datenbank.Close();
+            JallaTia.Data.DATEN.Programmparameter = null;
+            using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
+            System.Threading.Thread.Sleep(3000);   // the previews of the next five orders load
+
+            // A slow server: the previews asked for now do not arrive until it answers again.
+            object sperre = typeof(GeorgServer.GeorgSpeicher).GetField("_sperre", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(u.Server.Speicher);
+            System.Threading.Monitor.Enter(sperre);
+            try
+            {
+                foreach (string nr in new[] { "250207", "260001", "260002", "260003", "260004" })
+                {
+                    app.Befehl("swipe lblGEORGAuftragsnummer links");
+                    app.ZeigenBis("#lblGEORGAuftragsnummer: " + nr);
+                }
+                app.Befehl("swipe lblGEORGAuftragsnummer links");
+                app.ZeigenBis("Warte auf Vorschau.");
+                app.Befehl("tap Abbrechen");
+                app.ZeigenBis("#lblGEORGAuftragsnummer: 260004");
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(sperre);
+            }
+
+            foreach (string nr in new[] { "260005", "260006", "260007", "260008", "260009", "260010" })
+            {
+                app.Befehl("swipe lblGEORGAuftragsnummer links");
+                app.ZeigenBis("#lblGEORGAuftragsnummer: " + nr);
+            }
+            Assert.DoesNotContain("[Fehler]", app.Ausgabe);
+        }
     }
 }
