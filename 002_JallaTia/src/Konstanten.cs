@@ -45,7 +45,7 @@ namespace JallaTia
                 string schlüssel = parameter == null ? null : parameter.JallaTiaServer + "\n" + parameter.GeorgOnlineUserToken;
                 if (_GeorgRS == null || schlüssel != _GeorgRSSchlüssel)
                 {
-                    _GeorgRS = GEORG_Connect.Connect(IXRITRA.XF.Funktionen.Netzwerk.GetIgnoreSSLClientHandler);
+                    _GeorgRS = GEORG_Connect.Connect(new System.Net.Http.HttpClientHandler());
                     _GeorgRSSchlüssel = schlüssel;
                 }
                 return _GeorgRS;

@@ -2,7 +2,6 @@
 // (Xamarin.Essentials Connectivity), an HTTP handler that accepts every server certificate, and the Wi-Fi
 // switch (WIFI: the stand-in device's switch, on at start; switching it is a device action, printed).
 using System;
-using System.Net.Http;
 using Xamarin.Essentials;
 
 namespace IXRITRA.XF.Funktionen
@@ -16,18 +15,6 @@ namespace IXRITRA.XF.Funktionen
             {
                 NetworkAccess zugang = Connectivity.NetworkAccess;
                 return zugang == NetworkAccess.Internet || zugang == NetworkAccess.ConstrainedInternet || zugang == NetworkAccess.Local;
-            }
-        }
-
-        /// <summary>Ein neuer HttpClientHandler, der SSL-Zertifikate nicht prüft.</summary>
-        public static HttpClientHandler GetIgnoreSSLClientHandler
-        {
-            get
-            {
-                return new HttpClientHandler
-                {
-                    ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator,
-                };
             }
         }
 
