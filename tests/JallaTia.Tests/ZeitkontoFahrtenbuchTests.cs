@@ -93,7 +93,9 @@ namespace JallaTia.Tests
                 txtKmStand.Value = 86500;
                 Assert.Equal("+523 km", lblDifferenz.Text);
                 Speichern();
-                await Umgebung.WartenAsync(() => u.Server.Speicher.GetFahrzeuge()[0].KmStand == 86500);
+                // Saving ends by turning the button off again, after it wrote the vehicle's name.
+                await Umgebung.WartenAsync(() => !btnSpeichern.IsEnabled);
+                Assert.Equal(86500, u.Server.Speicher.GetFahrzeuge()[0].KmStand);
                 var eintrag = u.Server.Speicher.GetFahrzeuge()[0].KmEinträge.OrderBy(x => x.Datum).Last();
                 Assert.Equal(86500, eintrag.KmStand);
                 Assert.Equal(DateTime.Today, eintrag.Datum.Date);
