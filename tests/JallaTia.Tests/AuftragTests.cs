@@ -231,6 +231,19 @@ namespace JallaTia.Tests
             return u;
         }
 
+        /// <summary>Adds copies of the first order, 260001 and on.</summary>
+        static void AufträgeKopieren(JObject daten, int anzahl)
+        {
+            var aufträge = (JArray)daten["Aufträge"];
+            for (int i = 1; i <= anzahl; i++)
+            {
+                var kopie = (JObject)aufträge[0].DeepClone();
+                kopie["Auftrag"]["AufId"] = 200 + i;
+                kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
+                aufträge.Add(kopie);
+            }
+        }
+
         [Fact]
         public async Task QrCodeEinesAuftragsOhneKoordinateLädtIhnUndOhneFilterBleibtWischenOhneFehler()
         {
@@ -255,17 +268,7 @@ namespace JallaTia.Tests
         public async Task FilterlisteLädtDieAufträgeOberhalbDesFenstersNach()
         {
             // 35 hits for "Lindenau": 250112, 250207, then 260001 to 260033.
-            await using var u = await UmgebungAsync(d =>
-            {
-                var aufträge = (JArray)d["Aufträge"];
-                for (int i = 1; i <= 33; i++)
-                {
-                    var kopie = (JObject)aufträge[0].DeepClone();
-                    kopie["Auftrag"]["AufId"] = 200 + i;
-                    kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
-                    aufträge.Add(kopie);
-                }
-            });
+            await using var u = await UmgebungAsync(d => AufträgeKopieren(d, 33));
             using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
             app.Befehl("type Suche 20260029");
             app.ZeigenBis("#lblGEORGAuftragsnummer: 260029");
@@ -291,17 +294,7 @@ namespace JallaTia.Tests
         public async Task AbgebrochenesWartenAufDieVorschauBleibtBeimAuftragUndWischenGehtDieReiheWeiter()
         {
             // The default filter (open orders): 250112, 250207, then 260001 to 260012.
-            await using var u = await UmgebungAsync(d =>
-            {
-                var aufträge = (JArray)d["Aufträge"];
-                for (int i = 1; i <= 12; i++)
-                {
-                    var kopie = (JObject)aufträge[0].DeepClone();
-                    kopie["Auftrag"]["AufId"] = 200 + i;
-                    kopie["Auftrag"]["AuftragsnummerIntern"] = "2026" + i.ToString("0000");
-                    aufträge.Add(kopie);
-                }
-            });
+            await using var u = await UmgebungAsync(d => AufträgeKopieren(d, 12));
             // The app talks to the server over its channels (rpc://).
             JallaTia.Data.DATEN.Datenladen(u.Datenpfad);
             JallaTia.Data.DATEN.Programmparameter.JallaTiaServer = u.Server.RpcAdresse;
