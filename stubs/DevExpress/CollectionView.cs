@@ -1,7 +1,8 @@
 // Stand-in for DevExpress.XamarinForms.CollectionView.DXCollectionView: a Xamarin.Forms CollectionView with the
 // DevExpress members the app uses: Tap, grouping by a field, IsRefreshing and "load more". The headless screen
 // shows every row, so the end of the list is always in view: while IsLoadMoreEnabled and not IsRefreshing, the
-// list asks for more (LoadMore) when it gets its items, when loading is switched on and when a loading round ends.
+// list asks for more (LoadMore) when it gets its items, when loading is switched on and when a loading round ends
+// with more rows than it began with (after a round that brought none, a list asks again only when scrolled).
 // A row is tapped through SimulateTap(item) (the screen calls it by reflection).
 using System;
 using System.Collections;
@@ -37,9 +38,10 @@ namespace DevExpress.XamarinForms.CollectionView
 
         public static readonly BindableProperty IsRefreshingProperty =
             BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(DXCollectionView), false, BindingMode.TwoWay,
-                propertyChanged: (b, alt, neu) => { if (!(bool)neu) ((DXCollectionView)b).MehrLadenAnfordern(); });
+                propertyChanged: (b, alt, neu) => ((DXCollectionView)b).RundeGeändert((bool)neu));
 
         bool anfrageOffen;
+        int zeilenBeiRundenbeginn;
 
         public DXCollectionView()
         {
@@ -99,6 +101,15 @@ namespace DevExpress.XamarinForms.CollectionView
         {
             base.OnPropertyChanged(propertyName);
             if (propertyName == ItemsSourceProperty.PropertyName)
+                MehrLadenAnfordern();
+        }
+
+        void RundeGeändert(bool läuft)
+        {
+            int zeilen = ItemsSource?.Cast<object>().Count() ?? 0;
+            if (läuft)
+                zeilenBeiRundenbeginn = zeilen;
+            else if (zeilen > zeilenBeiRundenbeginn)
                 MehrLadenAnfordern();
         }
 
