@@ -296,11 +296,7 @@ namespace JallaTia.Tests
             // The default filter (open orders): 250112, 250207, then 260001 to 260012.
             await using var u = await UmgebungAsync(d => AufträgeKopieren(d, 12));
             // The app talks to the server over its channels (rpc://).
-            JallaTia.Data.DATEN.Datenladen(u.Datenpfad);
-            JallaTia.Data.DATEN.Programmparameter.JallaTiaServer = u.Server.RpcAdresse;
-            JallaTia.Data.DATEN.Programmparameter.Speichern();
-            JallaTia.Data.DATEN.Datenbank.Close();
-            JallaTia.Data.DATEN.Programmparameter = null;
+            u.ServerAdresseSetzen(u.Server.RpcAdresse);
             using var app = u.AppStarten("go //Aufträge", "#lblGEORGAuftragsnummer: 250112");
             System.Threading.Thread.Sleep(3000);   // the previews of the next five orders load
 

@@ -2,7 +2,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
-using JallaTia.Data;
 using Xunit;
 
 namespace JallaTia.Tests
@@ -116,11 +115,7 @@ namespace JallaTia.Tests
         public async Task VerbindungstestMeldetUnbekanntenHost()
         {
             await using var u = await Umgebung.StartenAsync();
-            DATEN.Datenladen(u.Datenpfad);
-            DATEN.Programmparameter.JallaTiaServer = "http://georg.invalid:5080/";
-            DATEN.Programmparameter.Speichern();
-            DATEN.Datenbank.Close();
-            DATEN.Programmparameter = null;
+            u.ServerAdresseSetzen("http://georg.invalid:5080/");
             using var app = u.AppStarten("tap lblGeorgBenutzername", "[frmEinstellungen]");
 
             app.Befehl("tap Verbindung testen");

@@ -66,6 +66,16 @@ namespace JallaTia.Tests
             return u;
         }
 
+        /// <summary>Points the set-up app at another server address before it starts.</summary>
+        public void ServerAdresseSetzen(string adresse)
+        {
+            DATEN.Datenladen(Datenpfad);
+            DATEN.Programmparameter.JallaTiaServer = adresse;
+            DATEN.Programmparameter.Speichern();
+            DATEN.Datenbank.Close();
+            DATEN.Programmparameter = null;
+        }
+
         /// <summary>Starts the app; with a screen command (e.g. "go //Aufträge") it opens that page and waits until it shows every text.</summary>
         public AppTreiber AppStarten(string befehl = null, params string[] texte)
         {
