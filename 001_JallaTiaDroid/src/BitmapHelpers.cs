@@ -37,8 +37,7 @@ namespace JallaTia.Droid
             options.InSampleSize = inSampleSize;
             // Must be reset, or the second decode would again return only the bounds.
             options.InJustDecodeBounds = false;
-            Bitmap resizedBitmap = BitmapFactory.DecodeFile(fileName, options);
-            return resizedBitmap;
+            return BitmapFactory.DecodeFile(fileName, options);
         }
 
         /// <summary>
@@ -48,14 +47,14 @@ namespace JallaTia.Droid
         /// </summary>
         public static Bitmap LoadAndResizeBitmap(this string fileName, double Faktor)
         {
-            // First we get the the dimensions of the file on disk
+            // First we get the dimensions of the file on disk
             BitmapFactory.Options options = new BitmapFactory.Options { InJustDecodeBounds = true };
             BitmapFactory.DecodeFile(fileName, options);
             int outHeight = options.OutHeight;
             int outWidth = options.OutWidth;
             // Convert.ToInt32 rounds to the nearest integer rather than truncating.
-            int height = Convert.ToInt32((double)(outHeight * Faktor));
-            int width = Convert.ToInt32((double)(outWidth * Faktor));
+            int height = Convert.ToInt32(outHeight * Faktor);
+            int width = Convert.ToInt32(outWidth * Faktor);
 
             // Next we calculate the ratio that we need to resize the image by
             // in order to fit the requested dimensions.

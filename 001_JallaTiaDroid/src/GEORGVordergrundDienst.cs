@@ -8,14 +8,14 @@ using Serilog;
 
 namespace JallaTia.Droid
 {
+    /// <summary>
+    /// Service that keeps background GPS tracking alive through a foreground notification and
+    /// subscribes the license ID as a push topic.
+    /// </summary>
     //https://docs.microsoft.com/de-de/xamarin/android/platform/android-o-behavior-changes/background-execution-limits?tabs=windows-vs
     [Service]
     public class GEORGVordergrundDienst : Service
     {
-        /// <summary>
-        /// Service that keeps background GPS tracking alive through a foreground notification and
-        /// subscribes the license ID as a push topic.
-        /// </summary>
         internal static ILogger log = IXRITRA.Logging.SerilogExtension.Logger.ForContext<GEORGVordergrundDienst>();
         private static readonly string TAG = typeof(GEORGVordergrundDienst).FullName;
         public const string URGENT_CHANNEL = "GEORGVordergrundDienstID";
@@ -103,10 +103,9 @@ namespace JallaTia.Droid
 
                                 //Weil dies der auszulösende GCM Dialog ist, gilt hier bei Fehlern keine verharrende log.Error Anweisungen auslösen, da es sich um nicht-aktionsrelevante 
                                 //Fehler im Umfeld handelt. Sollte dies doch notwendig sein dann aber log.Information verwenden
-                                var tmpLizenzID = Einstellungen.LizenzID;
                                 if (global::Firebase.Messaging.FirebaseMessaging.Instance != null)
                                 {
-                                    global::Firebase.Messaging.FirebaseMessaging.Instance.SubscribeToTopic(tmpLizenzID);
+                                    global::Firebase.Messaging.FirebaseMessaging.Instance.SubscribeToTopic(Einstellungen.LizenzID);
                                 }
                                 else
                                 {
@@ -143,7 +142,6 @@ namespace JallaTia.Droid
                         tmp.Append("ID ist nicht vorhanden.");
                     }
                     GEORGVordergrundDienst.log.Information(tmp.ToString());
-                    tmp = null;
                 }
             }
             catch (Exception ex)
@@ -178,8 +176,7 @@ namespace JallaTia.Droid
                 GEORGVordergrundDienst.log.Information("GoogleApi nicht verfügbar. -> null");
                 return false;
             }
-            Android.Gms.Common.GoogleApiAvailabilityLight dd = (Android.Gms.Common.GoogleApiAvailabilityLight)Android.Gms.Common.GoogleApiAvailability.Instance;
-            int resultCode = dd.IsGooglePlayServicesAvailable(this);
+            int resultCode = Android.Gms.Common.GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(this);
             if (resultCode != Android.Gms.Common.ConnectionResult.Success)
             {
                 GEORGVordergrundDienst.log.Information("GoogleApi nicht verfügbar. ConnectionResult:" + resultCode.ToString());

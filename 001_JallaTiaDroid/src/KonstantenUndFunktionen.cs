@@ -53,7 +53,7 @@ namespace JallaTia.Droid
                 //https://developer.android.com/guide/topics/location/faq.html#faq
                 .AddConnectionCallbacks(() =>
                 {
-                    GPSProvider = LocationServices.GetFusedLocationProviderClient(MainActivity.Instanz); ;
+                    GPSProvider = LocationServices.GetFusedLocationProviderClient(MainActivity.Instanz);
                 })
                 .AddApi(Android.Gms.Location.ActivityRecognition.API)
                 .Build();
@@ -64,10 +64,9 @@ namespace JallaTia.Droid
                 //Bei GPS-TouchDienst auch IXRITRA-Benachrichtigung empfangen. Unabhängig vom Vordergrund aber egal unter welchem Status
                 if (DATEN.Programmparameter != null && !string.IsNullOrWhiteSpace(DATEN.Programmparameter.GeorgOnlineUserToken))
                 {
-                    var meintoken = DATEN.Programmparameter.GeorgOnlineUserToken;
                     // The user token is used as a Firebase topic. This is skipped when the
                     // parameters are null or the token is blank.
-                    global::Firebase.Messaging.FirebaseMessaging.Instance.SubscribeToTopic(meintoken);
+                    global::Firebase.Messaging.FirebaseMessaging.Instance.SubscribeToTopic(DATEN.Programmparameter.GeorgOnlineUserToken);
                 }
             }
             catch (Exception ex)

@@ -90,8 +90,6 @@ namespace JallaTia.Droid
                 // delivered at launch.
                 Plugin.NFC.CrossNFC.Init(this);
 
-                float sc = this.BaseContext.Resources.Configuration.FontScale;
-
                 // Set before Play Services, Firebase and notification channel code, which all use
                 // Instanz.
                 MainActivity.Instanz = this;
@@ -137,7 +135,7 @@ namespace JallaTia.Droid
             base.OnNewIntent(intent);
         }
 
-        private void InstallerOnNewIntend(Intent intent)
+        private void InstallerOnNewIntent(Intent intent)
         {
             var extras = intent.Extras;
             // PendingUserAction opens the system confirmation screen. All failure and unknown
@@ -179,11 +177,9 @@ namespace JallaTia.Droid
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 //Den Formatter auf DE einstellen da vom Ixritra XAML noch nicht abgedeckt
-                CultureInfo culture;
-                culture = new CultureInfo("de-DE");
                 // de-DE becomes the default formatting culture for threads that have not set their
                 // own.
-                CultureInfo.DefaultThreadCurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
 
                 LoadApplication(new App());
 
