@@ -245,8 +245,8 @@ public class NTv2Trafo
             double lat = 0.0;
             umrechner.UTMXYToLatLon(koordinate.Y, koordinate.X, _UTMZone, southhemi: false, ref lat, ref lon);
             // Radians to degrees.
-            lat *= 57.29577951308232;
-            lon *= 57.29577951308232;
+            lat *= UTMUmrechner.cRohGrad;
+            lon *= UTMUmrechner.cRohGrad;
             lon = ((lon * 3600.0) * -1.0);
             lat *= 3600.0;
             double qlat = lat;
@@ -384,8 +384,8 @@ public class NTv2Trafo
             }
 
             umrechner.UTMXYToLatLon(koordinate.Y, koordinate.X, _UTMZone, southhemi: false, ref lat, ref lon);
-            lat *= 57.29577951308232;
-            lon *= 57.29577951308232;
+            lat *= UTMUmrechner.cRohGrad;
+            lon *= UTMUmrechner.cRohGrad;
             koordinate.Y = lat;
             koordinate.X = lon;
         }
@@ -424,8 +424,8 @@ public class NTv2Trafo
             // Removes the strip prefix, e.g. 3512345 in strip 3 becomes 512345.
             koordinate.Y -= _GKStreifen * 1000000;
             umrechner.GKXYToLatLon(koordinate.Y, koordinate.X, _GKStreifen, southhemi: false, ref lat, ref lon);
-            lat *= 57.29577951308232;
-            lon *= 57.29577951308232;
+            lat *= UTMUmrechner.cRohGrad;
+            lon *= UTMUmrechner.cRohGrad;
             koordinate.Y = lat;
             koordinate.X = lon;
         }

@@ -10,7 +10,7 @@ public class UTMUmrechner
 {
     public const double UTMScaleFactor = 0.9996;
 
-    private const double cRohGrad = 57.29577951308232;
+    internal const double cRohGrad = 57.29577951308232;
 
     public double sm_a = 6378388.0;
 
@@ -141,11 +141,11 @@ public class UTMUmrechner
     /// </summary>
     public void LatLonToUTMXY(double Breite, double Laenge, double zone, ref double xOut, ref double yOut)
     {
-        Breite /= 57.29577951308232;
-        Laenge /= 57.29577951308232;
+        Breite /= cRohGrad;
+        Laenge /= cRohGrad;
         MapLatLonToXY(Breite, Laenge, UTMCentralMeridian(zone), ref xOut, ref yOut);
-        xOut = xOut * 0.9996 + 500000.0;
-        yOut = yOut * 0.9996;
+        xOut = xOut * UTMScaleFactor + 500000.0;
+        yOut = yOut * UTMScaleFactor;
         if (yOut < 0.0)
         {
             yOut += 10000000.0;
@@ -169,7 +169,7 @@ public class UTMUmrechner
         }
 
         x -= 500000.0;
-        x /= 0.9996;
+        x /= UTMScaleFactor;
         if (southhemi)
         {
             y -= 10000000.0;
@@ -181,7 +181,7 @@ public class UTMUmrechner
             y += 5000000.0;
         }
 
-        y /= 0.9996;
+        y /= UTMScaleFactor;
         double lambda = UTMCentralMeridian(zone);
         MapXYToLatLon(x, y, lambda, ref lat, ref lon);
     }
@@ -205,8 +205,8 @@ public class UTMUmrechner
         double kleineHalbachse = sm_b;
         double e2Strich = (Math.Pow(grosseHalbachse, 2.0) - Math.Pow(kleineHalbachse, 2.0)) / Math.Pow(kleineHalbachse, 2.0);
         int mittelmeridian = Meridian * 3;
-        double l = (Laenge - mittelmeridian) / 57.29577951308232;
-        Breite /= 57.29577951308232;
+        double l = (Laenge - mittelmeridian) / cRohGrad;
+        Breite /= cRohGrad;
         double n = (grosseHalbachse - kleineHalbachse) / (grosseHalbachse + kleineHalbachse);
         double alpha = (grosseHalbachse + kleineHalbachse) / 2.0 * (1.0 + 0.25 * Math.Pow(n, 2.0) + 0.015625 * Math.Pow(n, 4.0));
         double beta = -1.5 * n + 0.5625 * Math.Pow(n, 3.0) - 0.09375 * Math.Pow(n, 5.0);
@@ -260,7 +260,7 @@ public class UTMUmrechner
         double eta = Math.Sqrt(e2Strich * Math.Pow(Math.Cos(phiF), 2.0));
         double querRadius = Math.Pow(grosseHalbachse, 2.0) / (kleineHalbachse * Math.Sqrt(1.0 + Math.Pow(eta, 2.0)));
         double t = Math.Tan(phiF);
-        Breite = (phiF + t / (2.0 * Math.Pow(querRadius, 2.0)) * (-1.0 - Math.Pow(eta, 2.0)) * Math.Pow(dy, 2.0) + t / (24.0 * Math.Pow(querRadius, 4.0)) * (5.0 + 3.0 * Math.Pow(t, 2.0) + 6.0 * Math.Pow(eta, 2.0) - 6.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 2.0) - 3.0 * Math.Pow(eta, 4.0) - 9.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 4.0)) * Math.Pow(dy, 4.0) + t / (720.0 * Math.Pow(querRadius, 6.0)) * (-61.0 - 90.0 * Math.Pow(t, 2.0) - 45.0 * Math.Pow(t, 4.0) - 107.0 * Math.Pow(eta, 2.0) + 162.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 2.0) + 45.0 * Math.Pow(t, 4.0) * Math.Pow(eta, 2.0)) * Math.Pow(dy, 6.0) + t / (40320.0 * Math.Pow(querRadius, 8.0)) * (1385.0 + 3633.0 * Math.Pow(t, 2.0) + 4095.0 * Math.Pow(t, 4.0) + 1575.0 * Math.Pow(t, 6.0)) * Math.Pow(dy, 8.0)) * 57.29577951308232;
-        Laenge = mittelmeridian + (1.0 / (querRadius * Math.Cos(phiF)) * dy + 1.0 / (6.0 * Math.Pow(querRadius, 3.0) * Math.Cos(phiF)) * (-1.0 - 2.0 * Math.Pow(t, 2.0) - Math.Pow(eta, 2.0)) * Math.Pow(dy, 3.0) + 1.0 / (120.0 * Math.Pow(querRadius, 5.0) * Math.Cos(phiF)) * (5.0 + 28.0 * Math.Pow(t, 2.0) + 24.0 * Math.Pow(t, 4.0) + 6.0 * Math.Pow(eta, 2.0) + 8.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 2.0)) * Math.Pow(dy, 5.0) + 1.0 / (5040.0 * Math.Pow(querRadius, 7.0) * Math.Cos(phiF)) * (-61.0 - 662.0 * Math.Pow(t, 2.0) - 1320.0 * Math.Pow(t, 4.0) - 720.0 * Math.Pow(t, 6.0)) * Math.Pow(dy, 7.0)) * 57.29577951308232;
+        Breite = (phiF + t / (2.0 * Math.Pow(querRadius, 2.0)) * (-1.0 - Math.Pow(eta, 2.0)) * Math.Pow(dy, 2.0) + t / (24.0 * Math.Pow(querRadius, 4.0)) * (5.0 + 3.0 * Math.Pow(t, 2.0) + 6.0 * Math.Pow(eta, 2.0) - 6.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 2.0) - 3.0 * Math.Pow(eta, 4.0) - 9.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 4.0)) * Math.Pow(dy, 4.0) + t / (720.0 * Math.Pow(querRadius, 6.0)) * (-61.0 - 90.0 * Math.Pow(t, 2.0) - 45.0 * Math.Pow(t, 4.0) - 107.0 * Math.Pow(eta, 2.0) + 162.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 2.0) + 45.0 * Math.Pow(t, 4.0) * Math.Pow(eta, 2.0)) * Math.Pow(dy, 6.0) + t / (40320.0 * Math.Pow(querRadius, 8.0)) * (1385.0 + 3633.0 * Math.Pow(t, 2.0) + 4095.0 * Math.Pow(t, 4.0) + 1575.0 * Math.Pow(t, 6.0)) * Math.Pow(dy, 8.0)) * cRohGrad;
+        Laenge = mittelmeridian + (1.0 / (querRadius * Math.Cos(phiF)) * dy + 1.0 / (6.0 * Math.Pow(querRadius, 3.0) * Math.Cos(phiF)) * (-1.0 - 2.0 * Math.Pow(t, 2.0) - Math.Pow(eta, 2.0)) * Math.Pow(dy, 3.0) + 1.0 / (120.0 * Math.Pow(querRadius, 5.0) * Math.Cos(phiF)) * (5.0 + 28.0 * Math.Pow(t, 2.0) + 24.0 * Math.Pow(t, 4.0) + 6.0 * Math.Pow(eta, 2.0) + 8.0 * Math.Pow(t, 2.0) * Math.Pow(eta, 2.0)) * Math.Pow(dy, 5.0) + 1.0 / (5040.0 * Math.Pow(querRadius, 7.0) * Math.Cos(phiF)) * (-61.0 - 662.0 * Math.Pow(t, 2.0) - 1320.0 * Math.Pow(t, 4.0) - 720.0 * Math.Pow(t, 6.0)) * Math.Pow(dy, 7.0)) * cRohGrad;
     }
 }

@@ -302,9 +302,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter
 				var FarbeIn = GetColor();
 				// Keeps the RGB of GetColor but always uses alpha 175, so the stored alpha is
 				// ignored here.
-				var WPFColor = System.Drawing.Color.FromArgb(175, FarbeIn.R, FarbeIn.G, FarbeIn.B);
-
-				return WPFColor;
+				return System.Drawing.Color.FromArgb(Konstanten.AuftragsartAlpha, FarbeIn.R, FarbeIn.G, FarbeIn.B);
 			}
 		}
 
@@ -316,9 +314,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter
 			get
 			{
 				var FarbeIn = Farbe;
-				var WPFColor = System.Drawing.Color.FromArgb(175, FarbeIn.R, FarbeIn.G, FarbeIn.B);
-
-				return WPFColor;
+				return System.Drawing.Color.FromArgb(Konstanten.AuftragsartAlpha, FarbeIn.R, FarbeIn.G, FarbeIn.B);
 			}
 		}
 
