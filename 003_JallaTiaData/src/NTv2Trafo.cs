@@ -69,8 +69,7 @@ public class NTv2Trafo
         }
 
         UTMUmrechner umrechner = new UTMUmrechner();
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             umrechner.Bessel();
             double rechtswert = 0.0;
@@ -108,8 +107,7 @@ public class NTv2Trafo
         UTMUmrechner umrechner = new UTMUmrechner();
         double yout = 0.0;
         double xOut = 0.0;
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             double y = koordinate.Y;
             double x = koordinate.X;
@@ -206,7 +204,6 @@ public class NTv2Trafo
                 geoKoordinate.X = Ystart;
                 TransformGEOgrafToUTM(geoKoordinate);
                 geoKoordinate.Y += _UTMZone * 1000000;
-                geoKoordinate.X = geoKoordinate.X;
                 YZiel = geoKoordinate.X;
                 Xziel = geoKoordinate.Y;
                 if (Zielsystem == Koordinatensystem.GaußKrüger)
@@ -236,8 +233,7 @@ public class NTv2Trafo
             return;
         }
 
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             UTMUmrechner umrechner = new UTMUmrechner();
             umrechner.WGS84();
@@ -364,8 +360,7 @@ public class NTv2Trafo
     /// </summary>
     public void TransformUTMToGEOgraf( params GEO8_Koordinate[] Koordinaten)
     {
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             UTMUmrechner umrechner = new UTMUmrechner();
             umrechner.WGS84();
@@ -402,8 +397,7 @@ public class NTv2Trafo
             return;
         }
 
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             UTMUmrechner umrechner = new UTMUmrechner();
             umrechner.Bessel();

@@ -173,7 +173,7 @@ namespace JallaTia.Data.Datenhaltung
         /// </summary>
         public Koordinate(string Text)
         {
-            string[] vTextArray = Text.Split(Convert.ToChar(";"));
+            string[] vTextArray = Text.Split(';');
             this.Koordinatensystem = (KoordSystem)Enum.Parse(typeof(KoordSystem), vTextArray[2]);
             this.X = Convert.ToDouble(vTextArray[0]);
             this.Y = Convert.ToDouble(vTextArray[1]);
@@ -307,11 +307,11 @@ namespace JallaTia.Data.Datenhaltung
                                 case KoordSystem.GaußKrüger:
                                     // Zero-initialised out values from the empty result, filled by
                                     // the transformation call.
-                                    double GeoY = ret.Y;
-                                    double GeoX = ret.X;
-                                    KoordinatenTrafo.KoorTrafoPririlorNet(this.Y, this.X, NTv2Trafo.Koordinatensystem.ETRS, NTv2Trafo.Koordinatensystem.GaußKrüger, ref GeoY, ref GeoX);
-                                    ret.X = GeoX;
-                                    ret.Y = GeoY;
+                                    double GkY = ret.Y;
+                                    double GkX = ret.X;
+                                    KoordinatenTrafo.KoorTrafoPririlorNet(this.Y, this.X, NTv2Trafo.Koordinatensystem.ETRS, NTv2Trafo.Koordinatensystem.GaußKrüger, ref GkY, ref GkX);
+                                    ret.X = GkX;
+                                    ret.Y = GkY;
                                     break;
                                 case KoordSystem.Geogr:
                                     double GeogrY = ret.Y;
@@ -343,12 +343,12 @@ namespace JallaTia.Data.Datenhaltung
                                     ret.Y = ETRSYGeo;
                                     ret.X = ETRSXGeo;
 
-                                    double GaussKrüegerYgeo = ret.Y;
-                                    double GaussKrüegerXgeo = ret.X;
+                                    double GeogrY = ret.Y;
+                                    double GeogrX = ret.X;
 
-                                    KoordinatenTrafo.KoorTrafoPririlorNet(ret.Y, ret.X, NTv2Trafo.Koordinatensystem.ETRS, NTv2Trafo.Koordinatensystem.Geogr, ref GaussKrüegerYgeo, ref GaussKrüegerXgeo);
-                                    ret.Y = GaussKrüegerYgeo;
-                                    ret.X = GaussKrüegerXgeo;
+                                    KoordinatenTrafo.KoorTrafoPririlorNet(ret.Y, ret.X, NTv2Trafo.Koordinatensystem.ETRS, NTv2Trafo.Koordinatensystem.Geogr, ref GeogrY, ref GeogrX);
+                                    ret.Y = GeogrY;
+                                    ret.X = GeogrX;
 
                                     break;
                             }
@@ -366,9 +366,8 @@ namespace JallaTia.Data.Datenhaltung
                                     KoordinatenTrafo.KoorTrafoPririlorNet(this.Y, this.X, NTv2Trafo.Koordinatensystem.Geogr, NTv2Trafo.Koordinatensystem.ETRS, ref ETRSY, ref ETRSX);
                                     // For this direction the transformation's outputs are swapped
                                     // when assigned, unlike the other branches.
-                                    double EtrsTmp = ETRSX;
                                     ret.X = ETRSY;
-                                    ret.Y = EtrsTmp;
+                                    ret.Y = ETRSX;
                                 }
                             }
                             else

@@ -29,7 +29,7 @@ namespace JallaTia.Data.Datenhaltung.JsonDB
         {
             if (obj is Before_Json_SerializeObject)
             {
-                ((Before_Json_SerializeObject)(object)obj).Before_SerializeObject();
+                ((Before_Json_SerializeObject)obj).Before_SerializeObject();
             }
 
             var options = new JsonSerializerOptions();
@@ -85,15 +85,15 @@ namespace JallaTia.Data.Datenhaltung.JsonDB
             settings.Add(new JsonColorConverter());
             settings.Add(new JsonVersionConverter());
 
-            T tmp = (T)Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(b), settings.ToArray());
+            T ergebnis = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(b), settings.ToArray());
 
             settings = null;
 
-            if (tmp is After_Json_DeserializeObject)
+            if (ergebnis is After_Json_DeserializeObject)
             {
-                ((After_Json_DeserializeObject)(object)tmp).After_DeserializeObject();
+                ((After_Json_DeserializeObject)ergebnis).After_DeserializeObject();
             }
-            return tmp;
+            return ergebnis;
 
         }
 

@@ -42,7 +42,7 @@ namespace JallaTia.Data.Datenhaltung.JsonDB.DatentypKonverter
                 if (!String.IsNullOrWhiteSpace(asString))
                 {
                     int SchreibweiseSIlber;
-                    if (int.TryParse(asString.Trim(Convert.ToChar("'")), out SchreibweiseSIlber))
+                    if (int.TryParse(asString.Trim('\''), out SchreibweiseSIlber))
                     {
 
                         return Color.FromArgb(SchreibweiseSIlber);
@@ -50,7 +50,7 @@ namespace JallaTia.Data.Datenhaltung.JsonDB.DatentypKonverter
 
                     else if (asString.Contains(","))
                     {
-                        string[] s1 = asString.Split(Convert.ToChar(","));
+                        string[] s1 = asString.Split(',');
                         // An alpha component in the text is not read; the three-argument overload
                         // always makes the colour opaque.
                         return Color.FromArgb(Convert.ToInt32(s1[0].Trim()), Convert.ToInt32(s1[1].Trim()), Convert.ToInt32(s1[2].Trim()));
