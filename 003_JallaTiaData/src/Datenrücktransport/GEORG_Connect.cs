@@ -93,9 +93,9 @@ namespace JallaTia.Data.Datenrücktransport
             get
             {
                 if (_verbindungsArt == eGeorgVerbindungsArt.HTTP)
-                    return webClient.BaseAddress.Host.ToString();
+                    return webClient.BaseAddress.Host;
                 else
-                    return jsonRpcClient.BaseAddress.Host.ToString();
+                    return jsonRpcClient.BaseAddress.Host;
             }
         }
 
@@ -114,11 +114,11 @@ namespace JallaTia.Data.Datenrücktransport
                 var georgServer = DATEN.Programmparameter.JallaTiaServer;
                 if (georgServer is not null && DATEN.Programmparameter.GeorgOnlineUserToken is not null)
                 {
-                    var c = new GEORG_Connect(georgServer, handler);
+                    var verbindung = new GEORG_Connect(georgServer, handler);
                     // The token is set before returning, so the first request is already
                     // authenticated.
-                    c.SetUserToken(DATEN.Programmparameter.GeorgOnlineUserToken);
-                    return c;
+                    verbindung.SetUserToken(DATEN.Programmparameter.GeorgOnlineUserToken);
+                    return verbindung;
                 }
                 else
                 {
@@ -131,7 +131,7 @@ namespace JallaTia.Data.Datenrücktransport
         }
 
         // Nur gültige Zertifikate akzeptieren
-        private bool AcceptAllCertifications(object sender, X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        private bool NurGültigeZertifikateAkzeptieren(object sender, X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
@@ -195,7 +195,7 @@ namespace JallaTia.Data.Datenrücktransport
             // ServicePointManager is process-wide, so every new instance assigns this callback
             // again and it applies beyond this connection. It accepts a certificate only when the
             // policy check reports no errors.
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = NurGültigeZertifikateAkzeptieren;
             // Serveradresse muss mit einem / beendet werden, damit die URL korrekt zusammengesetzt wird
             if (!baseAddress.EndsWith("/"))
                 baseAddress = baseAddress + "/";
@@ -561,10 +561,10 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var x = await Get<string>(constPräfixAllgemein, "ping", token);
+                    var antwort = await Get<string>(constPräfixAllgemein, "ping", token);
                     // A missing response counts as no connection. Only the exact text "PONG"
                     // counts as success.
-                    return (x ?? "") == "PONG";
+                    return (antwort ?? "") == "PONG";
                 }
             }
             catch (OperationCanceledException)
@@ -760,8 +760,7 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var r = await gc.Post<string>(gc.constPräfixGTGV2, "Auftrag/" + AuftragsNrIntern, Data);
-                    return r;
+                    return await gc.Post<string>(gc.constPräfixGTGV2, "Auftrag/" + AuftragsNrIntern, Data);
                 }
             }
 
@@ -778,8 +777,7 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var r = await gc.Post<string?>(gc.constPräfixGTGV2, "Auftrag/" + AuftragsNrIntern + "/foto", Data);
-                    return r;
+                    return await gc.Post<string?>(gc.constPräfixGTGV2, "Auftrag/" + AuftragsNrIntern + "/foto", Data);
                 }
 
             }
@@ -826,14 +824,14 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var tmp= await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV3, "auftrag/" + AufId.ToString() + "/vorschau", tokenSource);
-                    if (tmp is not null)
+                    var auftrag = await gc.Get<DORRENIX_Auftrag?>(gc.constPräfixGTGV3, "auftrag/" + AufId.ToString() + "/vorschau", tokenSource);
+                    if (auftrag is not null)
                     {
                         // The preview flag is set only on the HTTP path. An RPC result is returned
                         // as delivered.
-                        tmp.IstVorschau = true;
+                        auftrag.IstVorschau = true;
                     }
-                    return tmp;
+                    return auftrag;
                 }
             }
 
@@ -957,8 +955,7 @@ namespace JallaTia.Data.Datenrücktransport
                 else
                 {
                     // A failed PUT yields false, the same as a server refusal.
-                    var r = await gc.Put<bool>(gc.constPräfixGTGV5, "Auftrag", Auftrag);
-                    return r;
+                    return await gc.Put<bool>(gc.constPräfixGTGV5, "Auftrag", Auftrag);
                 }
             }
 
@@ -1005,8 +1002,7 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var r = await gc.Get<List<string>>(gc.constPräfixGTGV5, "auftrag/'" + AuftragsNrIntern + "/datenkarussell/geoprojekte");
-                    return r;
+                    return await gc.Get<List<string>>(gc.constPräfixGTGV5, "auftrag/'" + AuftragsNrIntern + "/datenkarussell/geoprojekte");
                 }
             }
 
@@ -1023,8 +1019,7 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var r = await gc.Post<byte[]?>(gc.constPräfixGTGV5, "auftrag/'" + AuftragsNrIntern + "/datenkarussell/geoprojekte/download", ProjektDatei);
-                    return r;
+                    return await gc.Post<byte[]?>(gc.constPräfixGTGV5, "auftrag/'" + AuftragsNrIntern + "/datenkarussell/geoprojekte/download", ProjektDatei);
                 }
             }
         }
@@ -1057,8 +1052,7 @@ namespace JallaTia.Data.Datenrücktransport
                 else
                 {
                     // Resolves to "api/dorrenix/v1/fahrtenbuch/" under the base address.
-                    var r = await gc.Post<bool>(gc.constPräfixGTGV1, constPfad + "/", fahrzeug);
-                    return r;
+                    return await gc.Post<bool>(gc.constPräfixGTGV1, constPfad + "/", fahrzeug);
                 }
             }
 
@@ -1074,8 +1068,7 @@ namespace JallaTia.Data.Datenrücktransport
                 }
                 else
                 {
-                    var r = await gc.Get<List<DORRENIX_Fahrzeug>>(gc.constPräfixGTGV1, constPfad + "/");
-                    return r;
+                    return await gc.Get<List<DORRENIX_Fahrzeug>>(gc.constPräfixGTGV1, constPfad + "/");
                 }
             }
 
@@ -1100,20 +1093,19 @@ namespace JallaTia.Data.Datenrücktransport
             /// <summary>
             /// Tachostand aus übergebenem Foto auswerten und als int zurückgeben
             /// </summary>
-            public async Task<int> TachostandAuswertenAsync(byte[] b)
+            public async Task<int> TachostandAuswertenAsync(byte[] Foto)
             {
                 log.TraceStart();
 
                 if (gc.RpcModus)
                 {
-                    return await gc.jsonRpcClient.FahrzeugverwaltungKanal.TachostandAuswertenAsync(b, gc.rpcAnfrageHeader);
+                    return await gc.jsonRpcClient.FahrzeugverwaltungKanal.TachostandAuswertenAsync(Foto, gc.rpcAnfrageHeader);
                 }
                 else
                 {
                     // The photo bytes are serialized as a base64 JSON string. A failed request
                     // yields 0.
-                    var r = await gc.Post<int>(gc.constPräfixGTGV1, constPfad + "/tachostandauswerten", b);
-                    return r;
+                    return await gc.Post<int>(gc.constPräfixGTGV1, constPfad + "/tachostandauswerten", Foto);
                 }
             }
         }
@@ -1146,18 +1138,18 @@ namespace JallaTia.Data.Datenrücktransport
             /// <summary>
             /// Führt den Auftragsfilter aus und liefert die Liste der AufIds.
             /// </summary>
-            public async Task<List<int>?> FilterAusführenNurAufIDsAsync(DORRENIX_Filter f)
+            public async Task<List<int>?> FilterAusführenNurAufIDsAsync(DORRENIX_Filter Filter)
             {
                 logger.TraceStart();
                 if (gc.RpcModus)
                 {
                     // Only the filter ID is sent. The server runs the filter and returns only the
                     // order IDs.
-                    return await gc.jsonRpcClient.FilterKanal.FilterAusführenNurAufIDsAsync(f.ID, gc.rpcAnfrageHeader);
+                    return await gc.jsonRpcClient.FilterKanal.FilterAusführenNurAufIDsAsync(Filter.ID, gc.rpcAnfrageHeader);
                 }
                 else
                 {
-                    return await gc.Get<List<int>>(gc.constPräfixGTGV3, "auftragsfilter/" + f.ID.ToString() + "/idexecute");
+                    return await gc.Get<List<int>>(gc.constPräfixGTGV3, "auftragsfilter/" + Filter.ID.ToString() + "/idexecute");
                 }
             }
 
@@ -1198,7 +1190,6 @@ namespace JallaTia.Data.Datenrücktransport
 
         public class GEORG_Connect_Login
         {
-            ILogger logger;
             GEORG_Connect gc;
             internal GEORG_Connect_Login(GEORG_Connect gc)
             {

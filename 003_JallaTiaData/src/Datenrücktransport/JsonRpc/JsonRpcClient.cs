@@ -84,14 +84,13 @@ namespace JallaTia.Data.Datenrücktransport.JsonRpc
 
                 // BaseAddress must be set; a null value throws and ends in the catch, returning
                 // false.
-                IPAddress[] iPv4Addr = await Dns.GetHostAddressesAsync(BaseAddress.DnsSafeHost);
+                IPAddress[] adressen = await Dns.GetHostAddressesAsync(BaseAddress.DnsSafeHost);
 
-                if (iPv4Addr.Length > 0)
+                if (adressen.Length > 0)
                 {
                     logger.Information("Start ConnectAsync(); Warte auf Ende");
-                    // All resolved addresses are passed on; the variable name notwithstanding,
-                    // they are not filtered to IPv4.
-                    await _client.ConnectAsync(iPv4Addr, BaseAddress.Port);
+                    // All resolved addresses are passed on; they are not filtered to IPv4.
+                    await _client.ConnectAsync(adressen, BaseAddress.Port);
                     logger.Information("Ende ConnectAsync()");
 
                     logger.Information("Start Anfrage nach PRIRILOR RS Version");
