@@ -205,9 +205,9 @@ namespace JallaTia.Data
             // scans.
             if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                var dem_nomedia = Path.Combine(Datenpfad, ".nomedia");
-                if (!File.Exists(dem_nomedia))
-                    File.Create(dem_nomedia).Dispose();
+                var nomediaDatei = Path.Combine(Datenpfad, ".nomedia");
+                if (!File.Exists(nomediaDatei))
+                    File.Create(nomediaDatei).Dispose();
             }            
             foreach (var datei in Directory.EnumerateFiles(logPfad, "*.*"))
             {
@@ -284,16 +284,16 @@ namespace JallaTia.Data
                 // The old list is cleared even if loading then fails for every file.
                 alleAufträge.Clear();
                 AktiverAuftrag = null;
-                foreach (string s in alleDorrenixDateien)
+                foreach (string datei in alleDorrenixDateien)
                 {
                     // Adressen.dorrenix is excluded by name, case-insensitive, because it holds
                     // addresses, not a job.
-                    if (Path.GetFileNameWithoutExtension(s).ToLower() != "adressen")
+                    if (Path.GetFileNameWithoutExtension(datei).ToLower() != "adressen")
                     {
                         try
                         {
-                            log.Debug("Lade-Datei {datei}", s);
-                            byte[] data = File.ReadAllBytes(s);
+                            log.Debug("Lade-Datei {datei}", datei);
+                            byte[] data = File.ReadAllBytes(datei);
                             DORRENIX_Auftrag dorrenixAuftrag = JsonDatenSpeicherung.FromByte<DORRENIX_Auftrag>(ref data);
                             try
                             {
@@ -308,7 +308,7 @@ namespace JallaTia.Data
                             }
                             catch (Exception ex)
                             {
-                                log.Error(ex, "Auftrag Laden, Koordinaten problem: " + s);
+                                log.Error(ex, "Auftrag Laden, Koordinaten problem: " + datei);
                             }
 
 
@@ -320,7 +320,7 @@ namespace JallaTia.Data
                         }
                         catch (Exception ex)
                         {
-                            log.Error(ex, "Auftrag Laden: " + s);
+                            log.Error(ex, "Auftrag Laden: " + datei);
                         }
                     }
                 }

@@ -813,15 +813,15 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
         /// <returns></returns>
         public string GetLage()
         {
-            string l = null;
+            string lage = null;
             // The location is the value of the first master data field (Land).
-            var f = Stammdatenfelder.FirstOrDefault();
-            if (f is object)
+            var feld = Stammdatenfelder.FirstOrDefault();
+            if (feld is object)
             {
-                l = f.Wert;
+                lage = feld.Wert;
             }
 
-            return l;
+            return lage;
         }
 
         /// <summary>

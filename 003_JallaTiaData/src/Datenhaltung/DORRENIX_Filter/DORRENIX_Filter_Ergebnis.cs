@@ -34,15 +34,15 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Filter
         {
             try
             {
-                var an = Auftragsart.Split(',').FirstOrDefault()?.Trim();
-                var list = DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.Where(x => (x.Bezeichnung ?? "") == (an ?? "")).FirstOrDefault();
+                var bezeichnung = Auftragsart.Split(',').FirstOrDefault()?.Trim();
+                var auftragsart = DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.Where(x => (x.Bezeichnung ?? "") == (bezeichnung ?? "")).FirstOrDefault();
 
-                if (list == null && an.Any())
+                if (auftragsart == null && bezeichnung.Any())
                 {
-                    return new DORRENIX_Programmparameter_Auftragsart(an, System.Drawing.Color.White);
+                    return new DORRENIX_Programmparameter_Auftragsart(bezeichnung, System.Drawing.Color.White);
                 }
 
-                return list;
+                return auftragsart;
             }
             catch
             {

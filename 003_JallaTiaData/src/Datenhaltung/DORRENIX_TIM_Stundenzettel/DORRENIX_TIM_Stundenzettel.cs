@@ -375,8 +375,7 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
                         int FotoZaehler = System.IO.Directory.EnumerateFiles(FotoPfad, "*.jpg", System.IO.SearchOption.TopDirectoryOnly).Count();
                         if(FotoZaehler > 0)
                         {
-                            // Converts with the current culture; "1" gives 1 in any culture.
-                            if(FotoZaehler == Convert.ToDouble("1"))
+                            if(FotoZaehler == 1)
                             {
                                 return "1 Foto";
                             }

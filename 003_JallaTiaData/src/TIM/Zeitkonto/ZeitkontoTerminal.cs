@@ -75,8 +75,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
                 }
                 else
                 {   //ist aktuell angemeldet
-                    var diff = DateTime.Now.Subtract(itm.Start);
-                    Arbeitszeit = Arbeitszeit.Add(diff);
+                    Arbeitszeit = Arbeitszeit.Add(DateTime.Now.Subtract(itm.Start));
                 }
             }
             return Arbeitszeit;
@@ -111,8 +110,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
         {
             get
             {
-                var totZeit = this.TotalZeit;
-                return totZeit;
+                return this.TotalZeit;
             }
         }
 
@@ -165,7 +163,6 @@ namespace JallaTia.Data.TIM.Zeitkonto
             // Clocking in does nothing if an entry is still open; the refresh still runs.
             if (!Einträge.Any() || Einträge.Last().Ende != null)
             {
-                var Now = uhrzeit;
                 //DB aktualisieren
                 if (Einträge.LastOrDefault()?.Ende.HasValue ?? false)
                 {
@@ -173,7 +170,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
                     {
                         BenutzerId = this.MitarbeiterId,
                         Start = Einträge.Last().Ende.Value,
-                        Ende = Now,
+                        Ende = uhrzeit,
                         Tätigkeit = eZeitArt.Pause
                     };
                     PauseEintrag.Id = await this.db.AddOrUpdateBenutzerAnwesenheitAsync(PauseEintrag);
@@ -182,7 +179,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
                 ZeitkontoEintrag eintrag = new ZeitkontoEintrag()
                 {
                     BenutzerId = this.MitarbeiterId,
-                    Start = Now,
+                    Start = uhrzeit,
                     Tätigkeit = eZeitArt.Anwesendheit
                 };
                 eintrag.Id = await this.db.AddOrUpdateBenutzerAnwesenheitAsync(eintrag);
@@ -197,8 +194,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
         {
             // Uses the terminal's day with the current time of day, so booking for another date
             // keeps that date.
-            var uhrZeit = this.Datum.Date;
-            await EinstempelnAsync(uhrZeit.Add(DateTime.Now.TimeOfDay));
+            await EinstempelnAsync(this.Datum.Date.Add(DateTime.Now.TimeOfDay));
         }
 
         /// <summary>
