@@ -54,10 +54,10 @@ namespace JallaTia.Data
             {
                 // Only the first two parts count; "8:5" becomes "08:05". A trailing colon as in
                 // "8:" gives an empty second part, so the result is "".
-                string[] stmp = value.Split(':');
-                if (Funktionen.IsNumeric(stmp[0]) && Funktionen.IsNumeric(stmp[1]))
+                string[] teile = value.Split(':');
+                if (Funktionen.IsNumeric(teile[0]) && Funktionen.IsNumeric(teile[1]))
                 {
-                    value = stmp[0].PadLeft(2, '0') + ":" + stmp[1].PadLeft(2, '0');
+                    value = teile[0].PadLeft(2, '0') + ":" + teile[1].PadLeft(2, '0');
                 }
                 else
                 {

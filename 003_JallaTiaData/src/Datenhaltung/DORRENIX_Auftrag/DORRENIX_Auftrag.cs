@@ -168,10 +168,10 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
             {
                 if (_stundenzettel == null)
                 {
-                    DORRENIX_Auftrag a = this;
+                    DORRENIX_Auftrag auftrag = this;
                     // The timesheet is created lazily and receives this order by ref. Reading the
                     // property therefore never returns null.
-                    _stundenzettel = new DORRENIX_TIM_Stundenzettel.DORRENIX_TIM_Stundenzettel(ref a);
+                    _stundenzettel = new DORRENIX_TIM_Stundenzettel.DORRENIX_TIM_Stundenzettel(ref auftrag);
                 }
                 return _stundenzettel;
             }
@@ -491,17 +491,17 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
                 // Matches the first order type by name against the configured types. An empty list
                 // or missing parameters throw, and the catch turns that into "Unbekannt". A type
                 // that has no configured match gets a white fallback.
-                var parg = DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.Where((DORRENIX_Programmparameter_Auftragsart x) => (x.Bezeichnung ?? "") == (Auftragsarten[0].Bezeichnung ?? ""))
+                var primärAuftragsart = DATEN.Programmparameter.Grundeinstellungen.Auftragsarten.Where((DORRENIX_Programmparameter_Auftragsart x) => (x.Bezeichnung ?? "") == (Auftragsarten[0].Bezeichnung ?? ""))
                     .FirstOrDefault();
 
                 
-                if (parg == null && Auftragsarten.Any())
+                if (primärAuftragsart == null && Auftragsarten.Any())
                 {
                     return new DORRENIX_Programmparameter_Auftragsart(Auftragsarten[0].Bezeichnung, Color.White);
                 }
                 else
                 {
-                    return parg;
+                    return primärAuftragsart;
                 }
             }
             catch
@@ -740,24 +740,24 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
         /// </summary>
         public void After_DeserializeObject()
         {
-            var p = getPrimärAuftragsart();
+            var primärAuftragsart = getPrimärAuftragsart();
 
-            if (p != null)
+            if (primärAuftragsart != null)
             {
                 //2025-07: Feldbeschriftungen wird an DORRENIX_Auftrag_Stammdatenfelder, AuftragInfo1/2 & Empfänger (Auftragsinformation) weitergereicht
 
-                if (p.Feldbeschriftungen.Count > 0)
+                if (primärAuftragsart.Feldbeschriftungen.Count > 0)
                 {
                     //AuftragInfo1
-                    AuftragInfo1.SetFeldbeschriftung(p.Feldbeschriftungen[0]);
+                    AuftragInfo1.SetFeldbeschriftung(primärAuftragsart.Feldbeschriftungen[0]);
 
                     //AuftragInfo2
-                    if (p.Feldbeschriftungen.Count > 1) AuftragInfo2.SetFeldbeschriftung(p.Feldbeschriftungen[1]);
+                    if (primärAuftragsart.Feldbeschriftungen.Count > 1) AuftragInfo2.SetFeldbeschriftung(primärAuftragsart.Feldbeschriftungen[1]);
 
                     //Stammdatenfelder
-                    for (int i = 0; i <= Stammdatenfelder.Count - 1 && i + 2 < p.Feldbeschriftungen.Count; i++)
+                    for (int i = 0; i <= Stammdatenfelder.Count - 1 && i + 2 < primärAuftragsart.Feldbeschriftungen.Count; i++)
                     {
-                        Stammdatenfelder[i].SetFeldbeschriftung(p.Feldbeschriftungen[i + 2]);
+                        Stammdatenfelder[i].SetFeldbeschriftung(primärAuftragsart.Feldbeschriftungen[i + 2]);
                     }
                 }
 

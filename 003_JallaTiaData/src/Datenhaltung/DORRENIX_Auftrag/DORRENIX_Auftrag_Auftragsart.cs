@@ -25,9 +25,9 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
         /// <summary>
         /// Only the Bezeichnung is copied from the program parameter.
         /// </summary>
-        public DORRENIX_Auftrag_Auftragsart(DORRENIX_Programmparameter.DORRENIX_Programmparameter_Auftragsart a)
+        public DORRENIX_Auftrag_Auftragsart(DORRENIX_Programmparameter.DORRENIX_Programmparameter_Auftragsart Auftragsart)
         {
-            Bezeichnung = a.Bezeichnung;
+            Bezeichnung = Auftragsart.Bezeichnung;
         }
         public DORRENIX_Auftrag_Auftragsart(string Bezeichnung)
         {

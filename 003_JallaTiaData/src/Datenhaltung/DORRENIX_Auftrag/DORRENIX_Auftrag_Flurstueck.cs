@@ -119,12 +119,12 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Auftrag
             {
                 //Distinct, damit Namen nicht mehrfach in der Liste vorkommen
                 //Whereschauen ob ein Name vorhanden ist, sonst leerzeichen
-                var Regs = Grundbücher.SelectMany(Buch => Buch.Eigentümer, (Buch, x) => new { Buch, x })
+                var Namen = Grundbücher.SelectMany(Buch => Buch.Eigentümer, (Buch, x) => new { Buch, x })
                     .Where(a => !string.IsNullOrWhiteSpace(a.x.Name))
                     .Select(a => a.x.Name).Distinct().ToArray();
 
                 //Rückgabe
-                return string.Join(", ", Regs);
+                return string.Join(", ", Namen);
             }
         }
 

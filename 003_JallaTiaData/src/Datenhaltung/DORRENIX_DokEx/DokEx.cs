@@ -48,18 +48,18 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_DokEx
         {
             try
             {
-                List<DORRENIX_DokEx> l = new List<DORRENIX_DokEx>();
+                List<DORRENIX_DokEx> einträge = new List<DORRENIX_DokEx>();
                 foreach (var item in Directory.EnumerateFileSystemEntries(Ordner))
                 {
                     if (!item.ToLower().EndsWith(".info")
                         & !item.ToLower().EndsWith("index.idx")
                         & !item.ToLower().EndsWith(".lnk"))
                     {
-                        l.Add(new DORRENIX_DokEx(item));
+                        einträge.Add(new DORRENIX_DokEx(item));
                     }
                 }
 
-                List<DORRENIX_DokEx> l2 = l.OrderBy(x => x.Typ).ThenBy(x => x.Dt).ThenBy(x => x.Name).ToList();
+                List<DORRENIX_DokEx> sortiert = einträge.OrderBy(x => x.Typ).ThenBy(x => x.Dt).ThenBy(x => x.Name).ToList();
 
                 // Puts a "..." entry for the parent folder first. The trailing separator is
                 // removed so that GetDirectoryName returns the parent rather than the folder
@@ -71,10 +71,10 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_DokEx
                         Ordner = Ordner.Remove(Ordner.Length - 1, 1);
                     }
                     Ordner = Path.GetDirectoryName(Ordner);
-                    l2.Insert(0, new DORRENIX_DokEx(Ordner));
-                    l2[0].Name = "...";
+                    sortiert.Insert(0, new DORRENIX_DokEx(Ordner));
+                    sortiert[0].Name = "...";
                 }
-                return l2;
+                return sortiert;
             }
             catch (Exception)
             {
@@ -90,7 +90,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_DokEx
         {
             try
             {
-                List<DORRENIX_DokEx> l = new List<DORRENIX_DokEx>();
+                List<DORRENIX_DokEx> einträge = new List<DORRENIX_DokEx>();
                 foreach (var item in Directory.EnumerateFileSystemEntries(Ordner))
                 {
                     if (!item.ToLower().EndsWith(".info")
@@ -98,13 +98,13 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_DokEx
                         & !item.ToLower().EndsWith(".lnk")
                         & !Path.GetFileName(item).StartsWith("~"))
                     {
-                        l.Add(new DORRENIX_DokEx(item));
+                        einträge.Add(new DORRENIX_DokEx(item));
                     }
                 }
 
-                List<DORRENIX_DokEx> l2 = l.OrderBy(x => x.Typ).ThenBy(x => x.Dt).ThenBy(x => x.Name).ToList();
+                List<DORRENIX_DokEx> sortiert = einträge.OrderBy(x => x.Typ).ThenBy(x => x.Dt).ThenBy(x => x.Name).ToList();
 
-                foreach (var eintrag in l2)
+                foreach (var eintrag in sortiert)
                 {
                     if (eintrag.Typ == SystemEntry.Ordner)
                     {
@@ -112,7 +112,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_DokEx
                     }
                 }
 
-                return l2;
+                return sortiert;
             }
             catch (Exception)
             {
@@ -199,10 +199,10 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_DokEx
         #region Ctors
         public DORRENIX_DokEx_Upload() { }
 
-        public DORRENIX_DokEx_Upload(string Pfad, byte[] b)
+        public DORRENIX_DokEx_Upload(string Pfad, byte[] Daten)
         {
             this.Pfad = Pfad;
-            Data = b;
+            Data = Daten;
         }
         #endregion
     }

@@ -36,13 +36,13 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter
         /// </summary>
         public byte[] AsByte()
         {
-            Dictionary<eSchalter, object> d = new Dictionary<eSchalter, object>();
+            Dictionary<eSchalter, object> werte = new Dictionary<eSchalter, object>();
 
             var items = _tblItems.FindAll();
             foreach (var item in items)
-                d.Add(item.Schalter, item.Value);
+                werte.Add(item.Schalter, item.Value);
 
-            return JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(d);
+            return JallaTia.Data.Datenhaltung.JsonDB.JsonDatenSpeicherung.AsByte(werte);
         }
         #endregion
 
@@ -194,7 +194,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter
             {
                 if (typeof(T) == typeof(int))
                 {
-                    if (Int32.TryParse(Value.ToString(), out int i))
+                    if (Int32.TryParse(Value, out int i))
                     {
                         return (T)Convert.ChangeType(i, typeof(T));
                     }
@@ -207,7 +207,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Freieparameter
                         return DefaultWert;
                     }
 
-                    return (T)Convert.ChangeType(Value.ToString(), typeof(T));
+                    return (T)Convert.ChangeType(Value, typeof(T));
                         
                 }
                     

@@ -19,24 +19,24 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Programmparameter
         /// </summary>
         public List<string> GetAktivePseudonummern()
         {
-            List<string> l = new List<string>();
+            List<string> nummern = new List<string>();
 
             // Two-digit year suffix, e.g. 2024 gives "24".
-            string akt = DateTime.Now.Year.ToString().Substring(2);
+            string jahr = DateTime.Now.Year.ToString().Substring(2);
             foreach (DORRENIX_Programmparameter_TIM_Einstellungen_PseudoAuftragsNrItm itm in PseudoAuftragsNrListe.Where(x => x.PseudoAuftragAktiv))
             {
                 // A number counts if it starts or ends with the year or with "??"; the
                 // non-short-circuit | evaluates all four, so a null number throws here.
-                if (itm.PseudoAuftragNummer.StartsWith(akt) |
-                    itm.PseudoAuftragNummer.EndsWith(akt) |
+                if (itm.PseudoAuftragNummer.StartsWith(jahr) |
+                    itm.PseudoAuftragNummer.EndsWith(jahr) |
                     itm.PseudoAuftragNummer.StartsWith("??") |
                     itm.PseudoAuftragNummer.EndsWith("??"))
                 {
-                    l.Add(itm.PseudoAuftragNummer);
+                    nummern.Add(itm.PseudoAuftragNummer);
                 }
             }
 
-            return l.OrderBy(x => x).ToList();
+            return nummern.OrderBy(x => x).ToList();
         }
 
 

@@ -247,8 +247,8 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         set
         {
             // A number that does not parse leaves Stunden unchanged.
-            int dummyParsed = Stunden;
-            if (int.TryParse(value, out dummyParsed)) { Stunden = dummyParsed; }
+            int gelesen = Stunden;
+            if (int.TryParse(value, out gelesen)) { Stunden = gelesen; }
             RaisePropertyChanged("StundenInterpretiert");
         }
     }
@@ -263,8 +263,8 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         set
         {
             // A number that does not parse leaves Minuten unchanged.
-            int dummyParsed = Minuten;
-            if (int.TryParse(value, out dummyParsed)) { Minuten = dummyParsed; }
+            int gelesen = Minuten;
+            if (int.TryParse(value, out gelesen)) { Minuten = gelesen; }
             RaisePropertyChanged("MinutenInterpretiert");
         }
     }
@@ -443,13 +443,13 @@ public class DORRENIX_TIM_Stundenzettel : IXRITRA.Funktionen.MVVM.gsBindableBase
         }
         set
         {
-            decimal CompareValue = Wert;
+            decimal gelesen = Wert;
             // The currency text of the getter parses too; a failed parse sets Wert to zero.
-            if (!decimal.TryParse(value, System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out CompareValue))
+            if (!decimal.TryParse(value, System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out gelesen))
             {
-                CompareValue = 0;
+                gelesen = 0;
             }
-            Wert = CompareValue;
+            Wert = gelesen;
         }
     }
 
@@ -537,12 +537,12 @@ public class DORRENIX_TIM_Stundenzettel_Kilometer : IXRITRA.Funktionen.MVVM.gsBi
             // Only the literal "km" is removed; thousands separators parse, and a failed parse
             // clears the reading to zero.
             value = value.Trim().Replace("km", "");
-            int CheckValue = Tachostand1;
-            if (!Int32.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out CheckValue))
+            int gelesen = Tachostand1;
+            if (!Int32.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out gelesen))
             {
-                CheckValue = 0;
+                gelesen = 0;
             }
-            Tachostand1 = CheckValue;
+            Tachostand1 = gelesen;
             RaisePropertyChanged("KMInterpteriert");
         }
     }
@@ -576,12 +576,12 @@ public class DORRENIX_TIM_Stundenzettel_Kilometer : IXRITRA.Funktionen.MVVM.gsBi
             // Only the literal "km" is removed; thousands separators parse, and a failed parse
             // clears the reading to zero.
             value = value.Trim().Replace("km", "");
-            int CheckValue = Tachostand2;
-            if (!Int32.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out CheckValue))
+            int gelesen = Tachostand2;
+            if (!Int32.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out gelesen))
             {
-                CheckValue = 0;
+                gelesen = 0;
             }
-            Tachostand2 = CheckValue;
+            Tachostand2 = gelesen;
             RaisePropertyChanged("KMInterpteriert");
         }
     }

@@ -63,22 +63,22 @@ namespace JallaTia.Data.TIM.Zeitkonto
         /// </summary>
         private TimeSpan GetEintragsZeit(eZeitArt eintragsart)
         {
-            TimeSpan Arbeitszeit = new TimeSpan();
-            var Anwesenheiten = this.DbEinträge.Where(x => x.Tätigkeit == eintragsart);
-            foreach (var itm in Anwesenheiten)
+            TimeSpan summe = new TimeSpan();
+            var passendeEinträge = this.DbEinträge.Where(x => x.Tätigkeit == eintragsart);
+            foreach (var itm in passendeEinträge)
             {
                 if (itm.Ende != null)
                 {
                     // Value is safe only while Start is after DateTime.MinValue; an entry with
                     // default Start and an Ende would throw.
-                    Arbeitszeit = Arbeitszeit.Add(itm.GetZeitSpanne().Value);
+                    summe = summe.Add(itm.GetZeitSpanne().Value);
                 }
                 else
                 {   //ist aktuell angemeldet
-                    Arbeitszeit = Arbeitszeit.Add(DateTime.Now.Subtract(itm.Start));
+                    summe = summe.Add(DateTime.Now.Subtract(itm.Start));
                 }
             }
-            return Arbeitszeit;
+            return summe;
         }
 
 
