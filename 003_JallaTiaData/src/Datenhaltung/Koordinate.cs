@@ -173,10 +173,10 @@ namespace JallaTia.Data.Datenhaltung
         /// </summary>
         public Koordinate(string Text)
         {
-            string[] vTextArray = Text.Split(';');
-            this.Koordinatensystem = (KoordSystem)Enum.Parse(typeof(KoordSystem), vTextArray[2]);
-            this.X = Convert.ToDouble(vTextArray[0]);
-            this.Y = Convert.ToDouble(vTextArray[1]);
+            string[] teile = Text.Split(';');
+            this.Koordinatensystem = (KoordSystem)Enum.Parse(typeof(KoordSystem), teile[2]);
+            this.X = Convert.ToDouble(teile[0]);
+            this.Y = Convert.ToDouble(teile[1]);
         }
 
         public string AlsText()
@@ -556,10 +556,10 @@ namespace JallaTia.Data.Datenhaltung
             {
                 if (this._x > 0)
                 {
-                    string tmp = this._x.ToString().Trim();
-                    if (tmp.Length > 4)
+                    string text = this._x.ToString().Trim();
+                    if (text.Length > 4)
                     {
-                        ret = tmp.Substring(0, 4);
+                        ret = text.Substring(0, 4);
                     }
                 }
 
@@ -582,10 +582,10 @@ namespace JallaTia.Data.Datenhaltung
             {
                 if (this._y > 0)
                 {
-                    string tmp = this._y.ToString().Trim();
-                    if (tmp.Length > 4)
+                    string text = this._y.ToString().Trim();
+                    if (text.Length > 4)
                     {
-                        ret = tmp.Substring(0, 4);
+                        ret = text.Substring(0, 4);
                     }
                 }
             }
@@ -593,10 +593,10 @@ namespace JallaTia.Data.Datenhaltung
             {
                 // ETRS Y starts with the two-digit zone, so five digits are taken instead of four;
                 // unlike the other branches, there is no positive-value check.
-                string tmp = this._y.ToString().Trim();
-                if (tmp.Length > 5)
+                string text = this._y.ToString().Trim();
+                if (text.Length > 5)
                 {
-                    ret = tmp.Substring(0, 5);
+                    ret = text.Substring(0, 5);
                 }
 
             }

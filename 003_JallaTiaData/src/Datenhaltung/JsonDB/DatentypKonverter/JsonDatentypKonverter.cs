@@ -50,10 +50,10 @@ namespace JallaTia.Data.Datenhaltung.JsonDB.DatentypKonverter
 
                     else if (asString.Contains(","))
                     {
-                        string[] s1 = asString.Split(',');
+                        string[] teile = asString.Split(',');
                         // An alpha component in the text is not read; the three-argument overload
                         // always makes the colour opaque.
-                        return Color.FromArgb(Convert.ToInt32(s1[0].Trim()), Convert.ToInt32(s1[1].Trim()), Convert.ToInt32(s1[2].Trim()));
+                        return Color.FromArgb(Convert.ToInt32(teile[0].Trim()), Convert.ToInt32(teile[1].Trim()), Convert.ToInt32(teile[2].Trim()));
                     }
                     else
                     {
@@ -99,27 +99,27 @@ namespace JallaTia.Data.Datenhaltung.JsonDB.DatentypKonverter
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            JValue x = serializer.Deserialize<JValue>(reader);
+            JValue wert = serializer.Deserialize<JValue>(reader);
 
 
-            if (x.Type == JTokenType.Float)
+            if (wert.Type == JTokenType.Float)
             {
-                return Convert.ToInt32(Math.Round(Convert.ToDouble(x.Value)));
+                return Convert.ToInt32(Math.Round(Convert.ToDouble(wert.Value)));
 
 
 
             }
-            else if (x.Type == JTokenType.String)
+            else if (wert.Type == JTokenType.String)
             {
-                return Convert.ToInt32(x.Value);
+                return Convert.ToInt32(wert.Value);
 
             }
-            else if (x.Type == JTokenType.Integer)
+            else if (wert.Type == JTokenType.Integer)
             {
-                return Convert.ToInt32(x.Value);
+                return Convert.ToInt32(wert.Value);
 
             }
-            else return x.Value;
+            else return wert.Value;
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
