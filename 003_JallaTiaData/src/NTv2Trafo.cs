@@ -69,8 +69,7 @@ public class NTv2Trafo
         }
 
         UTMUmrechner umrechner = new UTMUmrechner();
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             umrechner.Bessel();
             double rechtswert = 0.0;
@@ -108,8 +107,7 @@ public class NTv2Trafo
         UTMUmrechner umrechner = new UTMUmrechner();
         double yout = 0.0;
         double xOut = 0.0;
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             double y = koordinate.Y;
             double x = koordinate.X;
@@ -206,7 +204,6 @@ public class NTv2Trafo
                 geoKoordinate.X = Ystart;
                 TransformGEOgrafToUTM(geoKoordinate);
                 geoKoordinate.Y += _UTMZone * 1000000;
-                geoKoordinate.X = geoKoordinate.X;
                 YZiel = geoKoordinate.X;
                 Xziel = geoKoordinate.Y;
                 if (Zielsystem == Koordinatensystem.GaußKrüger)
@@ -236,8 +233,7 @@ public class NTv2Trafo
             return;
         }
 
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             UTMUmrechner umrechner = new UTMUmrechner();
             umrechner.WGS84();
@@ -245,8 +241,8 @@ public class NTv2Trafo
             double lat = 0.0;
             umrechner.UTMXYToLatLon(koordinate.Y, koordinate.X, _UTMZone, southhemi: false, ref lat, ref lon);
             // Radians to degrees.
-            lat *= 57.29577951308232;
-            lon *= 57.29577951308232;
+            lat *= UTMUmrechner.cRohGrad;
+            lon *= UTMUmrechner.cRohGrad;
             lon = ((lon * 3600.0) * -1.0);
             lat *= 3600.0;
             double qlat = lat;
@@ -364,8 +360,7 @@ public class NTv2Trafo
     /// </summary>
     public void TransformUTMToGEOgraf( params GEO8_Koordinate[] Koordinaten)
     {
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             UTMUmrechner umrechner = new UTMUmrechner();
             umrechner.WGS84();
@@ -384,8 +379,8 @@ public class NTv2Trafo
             }
 
             umrechner.UTMXYToLatLon(koordinate.Y, koordinate.X, _UTMZone, southhemi: false, ref lat, ref lon);
-            lat *= 57.29577951308232;
-            lon *= 57.29577951308232;
+            lat *= UTMUmrechner.cRohGrad;
+            lon *= UTMUmrechner.cRohGrad;
             koordinate.Y = lat;
             koordinate.X = lon;
         }
@@ -402,8 +397,7 @@ public class NTv2Trafo
             return;
         }
 
-        GEO8_Koordinate[] array = Koordinaten;
-        foreach (GEO8_Koordinate koordinate in array)
+        foreach (GEO8_Koordinate koordinate in Koordinaten)
         {
             UTMUmrechner umrechner = new UTMUmrechner();
             umrechner.Bessel();
@@ -424,8 +418,8 @@ public class NTv2Trafo
             // Removes the strip prefix, e.g. 3512345 in strip 3 becomes 512345.
             koordinate.Y -= _GKStreifen * 1000000;
             umrechner.GKXYToLatLon(koordinate.Y, koordinate.X, _GKStreifen, southhemi: false, ref lat, ref lon);
-            lat *= 57.29577951308232;
-            lon *= 57.29577951308232;
+            lat *= UTMUmrechner.cRohGrad;
+            lon *= UTMUmrechner.cRohGrad;
             koordinate.Y = lat;
             koordinate.X = lon;
         }

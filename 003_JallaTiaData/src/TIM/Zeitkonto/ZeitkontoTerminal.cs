@@ -63,23 +63,22 @@ namespace JallaTia.Data.TIM.Zeitkonto
         /// </summary>
         private TimeSpan GetEintragsZeit(eZeitArt eintragsart)
         {
-            TimeSpan Arbeitszeit = new TimeSpan();
-            var Anwesenheiten = this.DbEinträge.Where(x => x.Tätigkeit == eintragsart);
-            foreach (var itm in Anwesenheiten)
+            TimeSpan summe = new TimeSpan();
+            var passendeEinträge = this.DbEinträge.Where(x => x.Tätigkeit == eintragsart);
+            foreach (var itm in passendeEinträge)
             {
                 if (itm.Ende != null)
                 {
                     // Value is safe only while Start is after DateTime.MinValue; an entry with
                     // default Start and an Ende would throw.
-                    Arbeitszeit = Arbeitszeit.Add(itm.GetZeitSpanne().Value);
+                    summe = summe.Add(itm.GetZeitSpanne().Value);
                 }
                 else
                 {   //ist aktuell angemeldet
-                    var diff = DateTime.Now.Subtract(itm.Start);
-                    Arbeitszeit = Arbeitszeit.Add(diff);
+                    summe = summe.Add(DateTime.Now.Subtract(itm.Start));
                 }
             }
-            return Arbeitszeit;
+            return summe;
         }
 
 
@@ -111,8 +110,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
         {
             get
             {
-                var totZeit = this.TotalZeit;
-                return totZeit;
+                return this.TotalZeit;
             }
         }
 
@@ -165,7 +163,6 @@ namespace JallaTia.Data.TIM.Zeitkonto
             // Clocking in does nothing if an entry is still open; the refresh still runs.
             if (!Einträge.Any() || Einträge.Last().Ende != null)
             {
-                var Now = uhrzeit;
                 //DB aktualisieren
                 if (Einträge.LastOrDefault()?.Ende.HasValue ?? false)
                 {
@@ -173,7 +170,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
                     {
                         BenutzerId = this.MitarbeiterId,
                         Start = Einträge.Last().Ende.Value,
-                        Ende = Now,
+                        Ende = uhrzeit,
                         Tätigkeit = eZeitArt.Pause
                     };
                     PauseEintrag.Id = await this.db.AddOrUpdateBenutzerAnwesenheitAsync(PauseEintrag);
@@ -182,7 +179,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
                 ZeitkontoEintrag eintrag = new ZeitkontoEintrag()
                 {
                     BenutzerId = this.MitarbeiterId,
-                    Start = Now,
+                    Start = uhrzeit,
                     Tätigkeit = eZeitArt.Anwesendheit
                 };
                 eintrag.Id = await this.db.AddOrUpdateBenutzerAnwesenheitAsync(eintrag);
@@ -197,8 +194,7 @@ namespace JallaTia.Data.TIM.Zeitkonto
         {
             // Uses the terminal's day with the current time of day, so booking for another date
             // keeps that date.
-            var uhrZeit = this.Datum.Date;
-            await EinstempelnAsync(uhrZeit.Add(DateTime.Now.TimeOfDay));
+            await EinstempelnAsync(this.Datum.Date.Add(DateTime.Now.TimeOfDay));
         }
 
         /// <summary>
