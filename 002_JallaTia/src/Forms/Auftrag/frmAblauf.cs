@@ -117,14 +117,14 @@ namespace JallaTia.Forms.Auftrag
 
                     // Runs on every binding-context change; the handler is removed before it is
                     // added, so the singleton holds it once per page.
-                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged -= bat;
-                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged += bat;
+                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged -= Auftragsprojektmanager_PropertyChanged;
+                    DORRENIXAuftragsprojektmanager.Instanz.PropertyChanged += Auftragsprojektmanager_PropertyChanged;
 
                 }
             }
         }
 
-        private void bat(object o, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Auftragsprojektmanager_PropertyChanged(object o, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Auftrag")
             {
