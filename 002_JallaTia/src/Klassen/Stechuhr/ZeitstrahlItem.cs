@@ -84,13 +84,13 @@ namespace JallaTia.Klassen.Stechuhr
                 switch (this.Text)
                 {
                     case "Start":
-                        return (string)Konstanten.Icons.Start.Farbig;
+                        return Konstanten.Icons.Start.Farbig;
                     case "Ende":
-                        return (string)Konstanten.Icons.Stop.Farbig;
+                        return Konstanten.Icons.Stop.Farbig;
                     case "Pause":
-                        return (string)Konstanten.Icons.Pause.Farbig;
+                        return Konstanten.Icons.Pause.Farbig;
                     default:
-                        return (string)Konstanten.Icons.Auftrag.Farbig;
+                        return Konstanten.Icons.Auftrag.Farbig;
                 }
             }
         }
