@@ -183,10 +183,9 @@ namespace JallaTia.Forms.Auftrag
 				{
 					if (DORRENIXAuftragsprojektmanager.Instanz.Auftrag != null)
 					{
-						// Starting an order is allowed only if the time clock currently offers an
-						// action with this exact display text; renaming that text disables the
-						// button.
-						if (JallaTia.Klassen.Stechuhr.Stechuhr.Instanz.GetMöglicheAktionen().Where(x => x.Text == "Neuen Auftrag starten").Any())
+						// Starting an order is allowed only if the time clock currently offers the
+						// action that starts a new order.
+						if (JallaTia.Klassen.Stechuhr.Stechuhr.Instanz.GetMöglicheAktionen().Where(x => x.Text == JallaTia.Klassen.Stechuhr.Stechuhr.constAuftragScannenUndÖffen).Any())
 						{
 							// Time recording is requested only when the time clock is not in the
 							// mode without time recording.

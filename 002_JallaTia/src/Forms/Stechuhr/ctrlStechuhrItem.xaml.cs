@@ -172,7 +172,7 @@ namespace JallaTia.Forms.Stechuhr
                     dtStart.IsVisible = dtStop.IsVisible = lblStartBez.IsVisible = lblStopBez.IsVisible = lblDauer.IsVisible = itmData.MitZeiterfassung;
                     // Start and end rows are recognised by their Text alone, before the Typ check.
                     // An item whose Text is "Start" or "Ende" gets this handling whatever its Typ.
-                    if (itmData.Text == "Start")
+                    if (itmData.Text == JallaTia.Klassen.Stechuhr.Stechuhr.constStartBezeichnung)
                     {
                         if (itmData.MitZeiterfassung)
                         {
@@ -194,7 +194,7 @@ namespace JallaTia.Forms.Stechuhr
                         }
 
                     }
-                    else if (itmData.Text == "Ende")
+                    else if (itmData.Text == JallaTia.Klassen.Stechuhr.Stechuhr.constEndeBezeichnung)
                     {
                         if (itmData.MitZeiterfassung)
                         {

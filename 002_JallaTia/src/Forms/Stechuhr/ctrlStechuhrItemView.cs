@@ -40,11 +40,11 @@ namespace JallaTia.Forms.Stechuhr
                         {
                             // The start and end entries are recognised by their display text,
                             // checked before the pause type.
-                            if (itm.Text == "Start")
+                            if (itm.Text == Klassen.Stechuhr.Stechuhr.constStartBezeichnung)
                             {
                                 ContextActions.Add(new MenuItem() { Text = Konstanten.Texte.MenueItem_EintragLöschen, IsDestructive = false, Command = cmdTagesStartLöschen });
                             }
-                            else if (itm.Text == "Ende")
+                            else if (itm.Text == Klassen.Stechuhr.Stechuhr.constEndeBezeichnung)
                             {
                                 ContextActions.Add(new MenuItem() { Text = Konstanten.Texte.MenueItem_EintragLöschen, IsDestructive = false, Command = cmdEintragEntfernen });
                             }

@@ -83,11 +83,11 @@ namespace JallaTia.Klassen.Stechuhr
                 // three fixed words shows the job icon.
                 switch (this.Text)
                 {
-                    case "Start":
+                    case Stechuhr.constStartBezeichnung:
                         return Konstanten.Icons.Start.Farbig;
-                    case "Ende":
+                    case Stechuhr.constEndeBezeichnung:
                         return Konstanten.Icons.Stop.Farbig;
-                    case "Pause":
+                    case Stechuhr.constPause:
                         return Konstanten.Icons.Pause.Farbig;
                     default:
                         return Konstanten.Icons.Auftrag.Farbig;
