@@ -256,7 +256,7 @@ namespace JallaTia.Forms
                 if (selectedValue !=null)
                 {
                     int SelectedKM = KmTextKonverter.ToInt((string)selectedValue);
-                    double Gesamt = Convert.ToDouble(Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM);
+                    double Gesamt = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM;
                     double GewählteStrecke = Gesamt * SelectedKM;
 
                     // Reached only when something was picked and the total is positive; a 0
@@ -282,11 +282,11 @@ namespace JallaTia.Forms
 
                     if (Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.ContainsKey(AktuellerAuftrag.Auftragsnummer))
                     {
-                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM[AktuellerAuftrag.Auftragsnummer] = Convert.ToInt32(SelectedKM);
+                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM[AktuellerAuftrag.Auftragsnummer] = SelectedKM;
                     }
                     else
                     {
-                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Add(AktuellerAuftrag.Auftragsnummer, Convert.ToInt32(SelectedKM));
+                        Klassen.Stechuhr.Stechuhr.Instanz.dictVerteilteKM.Add(AktuellerAuftrag.Auftragsnummer, SelectedKM);
                     }
 
                     // A null sender marks an internal call. AutoVerteilungAktiv is false while a
@@ -372,7 +372,7 @@ namespace JallaTia.Forms
             var tempWert = GetValue();
             List<string> GesamtEntfernung = new List<string>();
 
-            for (int i = 0; i <= Convert.ToInt32(Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM); i++)
+            for (int i = 0; i <= Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM; i++)
             {
                 GesamtEntfernung.Add(KmTextKonverter.ToString(i));
             }
@@ -383,7 +383,7 @@ namespace JallaTia.Forms
             {
                 if (GesamtEntfernung.Any())
                 {
-                    cmbAuswahl.SelectedItem = GesamtEntfernung.Last().ToString();
+                    cmbAuswahl.SelectedItem = GesamtEntfernung.Last();
                 }
             }
             else

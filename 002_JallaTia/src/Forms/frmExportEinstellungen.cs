@@ -608,7 +608,7 @@ namespace JallaTia.Forms
                         Fahrzeit = Klassen.Stechuhr.Stechuhr.Instanz.BerechneFahrzeit().TotalMinutes;
                         // Despite the name, this carries the total km to distribute. It is passed
                         // on as the ZuverteilendeKM parameter of the export methods.
-                        Arbeitszmin = Convert.ToDouble(Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM);
+                        Arbeitszmin = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM;
                     }
 
                     List<string> lstEindeutigeNummern = new List<string>();

@@ -102,9 +102,9 @@ namespace JallaTia.Forms
                         // ZuverteilendeKM on the shared object.
                         txtKmVerteilen.BindingContext = Klassen.Stechuhr.Stechuhr.Instanz;
                         txtKmVerteilen.HorizontalOptions = LayoutOptions.FillAndExpand;
-                        ((VisualElement)txtKmVerteilen).MinimumWidthRequest = KonstantenUndFunktionen.GrößeBerechnen(25);
-                        ((BindableObject)txtKmVerteilen).SetBinding(Entry.TextProperty, "ZuverteilendeKM", BindingMode.TwoWay);
-                        ((Entry)txtKmVerteilen).Completed += new System.EventHandler(TxtKmVerteilen_Completed);
+                        txtKmVerteilen.MinimumWidthRequest = KonstantenUndFunktionen.GrößeBerechnen(25);
+                        txtKmVerteilen.SetBinding(Entry.TextProperty, "ZuverteilendeKM", BindingMode.TwoWay);
+                        txtKmVerteilen.Completed += TxtKmVerteilen_Completed;
                         _sl.Children.Add(txtKmVerteilen);
                         var lblKM = new GsLabel(
                                     eFont.Terminal12,
