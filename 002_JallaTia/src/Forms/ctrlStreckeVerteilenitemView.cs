@@ -52,7 +52,7 @@ namespace JallaTia.Forms
         public ctrlStreckeVerteilenItem()
         {
             if (lstAutoAnpassung == null) lstAutoAnpassung = new List<string>();
-            Klassen.Stechuhr.Stechuhr.Instanz.PropertyChanged += Instanz_PropertyChanged1;
+            Klassen.Stechuhr.Stechuhr.Instanz.PropertyChanged += Instanz_PropertyChanged;
             // The travel time is read once, when the row is built. Later changes to it are not
             // picked up by this row.
             GesamtZeit = Klassen.Stechuhr.Stechuhr.Instanz.BerechneFahrzeit();
@@ -157,7 +157,7 @@ namespace JallaTia.Forms
         /// <summary>
         /// A new total changes the range of choices, so the list is rebuilt.
         /// </summary>
-        private void Instanz_PropertyChanged1(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Instanz_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch (e.PropertyName)
             {

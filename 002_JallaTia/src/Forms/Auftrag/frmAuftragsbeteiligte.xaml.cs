@@ -68,7 +68,7 @@ namespace JallaTia.Forms.Auftrag
       // handler is attached once per assignment; OnDisappearing does not detach it.
       if (BindingContext != null)
       {
-        (BindingContext as DORRENIXAuftragsprojektmanager).PropertyChanged += FrmDokEx_PropertyChanged;
+        (BindingContext as DORRENIXAuftragsprojektmanager).PropertyChanged += Auftragsprojektmanager_PropertyChanged;
         if (DORRENIXAuftragsprojektmanager.Instanz.Auftrag != null && DORRENIXAuftragsprojektmanager.Instanz.Auftrag.Auftragsbeteiligte != null)
         {
           Anzeigen(DORRENIXAuftragsprojektmanager.Instanz.Auftrag);
@@ -76,7 +76,7 @@ namespace JallaTia.Forms.Auftrag
       }
     }
 
-    private void FrmDokEx_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void Auftragsprojektmanager_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       if (e.PropertyName == "Auftrag")
       {
