@@ -492,10 +492,10 @@ namespace JallaTia.Forms
                 }
 
 
-                string O = string.Empty;
+                string serverAdresse = string.Empty;
                 //Startpunkt Export
-                O = Konstanten.Einstellung.JallaTiaServer;
-                if (O == string.Empty)
+                serverAdresse = Konstanten.Einstellung.JallaTiaServer;
+                if (serverAdresse == string.Empty)
                 {
                     await DisplayAlert(string.Empty, Konstanten.Texte.Dialoge_Nachricht_QRCodeNeuScannenFürExport, Konstanten.Texte.Dialoge_OK);
                     return;
@@ -503,7 +503,7 @@ namespace JallaTia.Forms
 
                 // A server address containing this path segment leads to the "update server"
                 // message and no export.
-                if (O.Contains("/jallatia"))
+                if (serverAdresse.Contains("/jallatia"))
                 {
                     await DisplayAlert(string.Empty, Konstanten.Texte.Dialoge_Nachricht_RSUpdatenFürExport, Konstanten.Texte.Dialoge_OK);
                     return;
@@ -567,9 +567,9 @@ namespace JallaTia.Forms
 
                         if (lstGefunden.Count > 0 || lstGefundenErledigt.Count > 0)
                         {
-                            string url = Konstanten.Texte.Dialoge_Nachricht_AuftragsnummernPrüfen(lstGefunden.ToArray(), lstGefundenErledigt.ToArray());
-                            log.Information(url);
-                            sbError.Append(url);
+                            string meldung = Konstanten.Texte.Dialoge_Nachricht_AuftragsnummernPrüfen(lstGefunden.ToArray(), lstGefundenErledigt.ToArray());
+                            log.Information(meldung);
+                            sbError.Append(meldung);
                         }
                         lstGefunden = null;
                         lstGefundenErledigt = null;
@@ -582,9 +582,9 @@ namespace JallaTia.Forms
                         Dictionary<string, int> dictAuftraege = await Konstanten.GeorgRS.Auftragsverwaltung.GetAuftragExistAsync(arrAufträge);
                         if (dictAuftraege.Where(x => x.Value == 0).Any())
                         {
-                            string url = Konstanten.Texte.Dialoge_Nachricht_AuftragsnummernPrüfen(dictAuftraege.Where(x => x.Value == 0).Select(x => x.Key).ToArray(), null);
-                            log.Information(url);
-                            sbError.Append(url);
+                            string meldung = Konstanten.Texte.Dialoge_Nachricht_AuftragsnummernPrüfen(dictAuftraege.Where(x => x.Value == 0).Select(x => x.Key).ToArray(), null);
+                            log.Information(meldung);
+                            sbError.Append(meldung);
                         }
                     }
                 }
@@ -600,15 +600,14 @@ namespace JallaTia.Forms
 
                 if (lstAufträge.Any())
                 {
-                    double Arbeitszmin = 0;
+                    double zuverteilendeKM = 0;
                     double Fahrzeit = 0;
 
                     if (ZeitenExportieren)
                     {
                         Fahrzeit = Klassen.Stechuhr.Stechuhr.Instanz.BerechneFahrzeit().TotalMinutes;
-                        // Despite the name, this carries the total km to distribute. It is passed
-                        // on as the ZuverteilendeKM parameter of the export methods.
-                        Arbeitszmin = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM;
+                        // The total km to distribute, passed on to the export methods.
+                        zuverteilendeKM = Klassen.Stechuhr.Stechuhr.Instanz.ZuverteilendeKM;
                     }
 
                     List<string> lstEindeutigeNummern = new List<string>();
@@ -619,16 +618,16 @@ namespace JallaTia.Forms
                             lstEindeutigeNummern.Add(a.Auftragsnummer);
                     }
 
-                    bool l = false;
+                    bool exportErfolgreich = false;
 
                     System.Version version = await Konstanten.GeorgRS.VersionAsync();
 
                     if (version < new System.Version(21, 11, 23, 1))
-                        l = await ExportV2Async(frmP, BerechnungKMgestartet, Arbeitszmin, Fahrzeit, lstEindeutigeNummern);
+                        exportErfolgreich = await ExportV2Async(frmP, BerechnungKMgestartet, zuverteilendeKM, Fahrzeit, lstEindeutigeNummern);
                     else
-                        l = await ExportV3Async(frmP, BerechnungKMgestartet, Arbeitszmin, Fahrzeit, lstEindeutigeNummern);
+                        exportErfolgreich = await ExportV3Async(frmP, BerechnungKMgestartet, zuverteilendeKM, Fahrzeit, lstEindeutigeNummern);
 
-                    if (l)
+                    if (exportErfolgreich)
                     {
                         // With a debugger attached, clearing local data is optional, so test data
                         // can be exported again.
@@ -908,7 +907,7 @@ namespace JallaTia.Forms
             }
 
             int i = 0;
-            bool l = true;
+            bool exportErfolgreich = true;
             decimal gesamtFahrzeit = 0;
             // The key is internal number plus photo name. A job appearing in several list items
             // would otherwise upload its photos more than once.
@@ -1074,7 +1073,7 @@ namespace JallaTia.Forms
 
                             if (ergebnis == false)
                             {
-                                l = false;
+                                exportErfolgreich = false;
                                 break;
                             }
                         }
@@ -1083,7 +1082,7 @@ namespace JallaTia.Forms
                 }
                 else
                 {
-                    l = false;
+                    exportErfolgreich = false;
                     // The first failed job stops the loop. Without a commit, the server
                     // transaction keeps nothing, and local data stays unchanged.
                     break;
@@ -1091,12 +1090,12 @@ namespace JallaTia.Forms
 
             }
 
-            log.Information($"Rücktransport abgeschlossen, Ergebnis: {l}");
+            log.Information($"Rücktransport abgeschlossen, Ergebnis: {exportErfolgreich}");
 
-            if (l == false)
+            if (exportErfolgreich == false)
             {
                 log.Debug("Export-nach-GEORG, ExportDORRENIX = FALSE");
-                await DisplayAlert(string.Empty, string.Format(Konstanten.Texte.Dialoge_Nachricht_ExportFehler, l), Konstanten.Texte.Dialoge_OK);
+                await DisplayAlert(string.Empty, string.Format(Konstanten.Texte.Dialoge_Nachricht_ExportFehler, exportErfolgreich), Konstanten.Texte.Dialoge_OK);
                 return false;
             }
             else
