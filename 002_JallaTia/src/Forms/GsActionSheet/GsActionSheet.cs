@@ -236,7 +236,7 @@ namespace JallaTia.Forms.GsActionSheet
                 GsActionSheetButton bt2 = null;
                 GsActionSheetButton bt3 = null;
                 // The row height adds _spacing to the button height: 48 + 10 = 58.
-                var PanelBagge4 = new StackLayout() { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End, HeightRequest = _standardButtonSize + _spacing, Margin = new Thickness(0.0), Padding = new Thickness(0.0) };
+                var pnlButtons = new StackLayout() { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End, HeightRequest = _standardButtonSize + _spacing, Margin = new Thickness(0.0), Padding = new Thickness(0.0) };
                 if (!string.IsNullOrWhiteSpace(Button2Text))
                 {
                     bt2 = new GsActionSheetButton();
@@ -260,10 +260,10 @@ namespace JallaTia.Forms.GsActionSheet
                     bt3.Tag = new GsActionSheetItem(Button3Text);
                 }
 
-                PanelBagge4.Children.Add(bt);
-                if (bt2 is not null) { PanelBagge4.Children.Add(bt2); }
-                if (bt3 is not null) { PanelBagge4.Children.Add(bt3); }
-                MainPanel.Children.Add(PanelBagge4);
+                pnlButtons.Children.Add(bt);
+                if (bt2 is not null) { pnlButtons.Children.Add(bt2); }
+                if (bt3 is not null) { pnlButtons.Children.Add(bt3); }
+                MainPanel.Children.Add(pnlButtons);
             }
             else { MainPanel.Children.Add(bt); }
 
