@@ -81,13 +81,13 @@ namespace JallaTia.Forms.Auftrag
                     BackgroundColor = Farben.ContentPageBackground02,
                     FontColor = Farben.TextKontrast,
                     FontFamily = GsControls.StandardSchrift,
-                    FontSize = 14,
+                    FontSize = Schriftgröße.Small,
                 },
                 GroupRowStyle = new GroupRowStyle()
                 {
                     FontColor = Farben.TextKontrast,
                     FontFamily = GsControls.StandardSchrift,
-                    FontSize = 14,
+                    FontSize = Schriftgröße.Small,
                 },
             };
 

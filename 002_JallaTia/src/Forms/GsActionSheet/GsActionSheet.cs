@@ -187,7 +187,7 @@ namespace JallaTia.Forms.GsActionSheet
             // remain.
             this.Content = null;
             StackLayout MainPanel = new StackLayout { BackgroundColor = ContentBackground01, Orientation = StackOrientation.Vertical, MinimumWidthRequest = 300 };
-            Label lblTitel = new Label { TextColor = Konstanten.Farben.Text, VerticalOptions = LayoutOptions.Center, FontSize = 14 };
+            Label lblTitel = new Label { TextColor = Konstanten.Farben.Text, VerticalOptions = LayoutOptions.Center, FontSize = Konstanten.Schriftgröße.Small };
             Margin = new Thickness(10, 0, 10, 0);
             lblTitel.Text = title;
             lblTitel.Margin = new Thickness(24, 16, 24, 14);
