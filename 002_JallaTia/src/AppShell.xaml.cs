@@ -103,7 +103,7 @@ namespace JallaTia
                 // Started through the JoinableTaskFactory so the event handler returns at once;
                 // the returned task is not awaited, so failures only reach the catch block below
                 // and the log.
-                var t = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
                 {
                     try
                     {
