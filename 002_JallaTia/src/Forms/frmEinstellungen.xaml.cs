@@ -34,7 +34,6 @@ namespace JallaTia.Forms
     /// </summary>
     public class frmEinstellungen : GsDORRENIXContentPage
     {
-        private Setter? s;
         private ILogger log { get; }
         private TextCell? lblServer;
         private TextCell? lblBenutzer;
@@ -53,7 +52,6 @@ namespace JallaTia.Forms
         public frmEinstellungen()
         {
             log = Log.ForContext<frmEinstellungen>();
-            s = new Setter();
 
             log.TraceStart("frmEinstellungen laden");
 
