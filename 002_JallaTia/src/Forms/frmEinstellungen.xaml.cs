@@ -158,16 +158,16 @@ namespace JallaTia.Forms
             section.Add(c2);
 
 
-            GsDORRENIXButtonAlt btn = new GsDORRENIXButtonAlt()
+            GsDORRENIXButtonAlt btnErneutVerbinden = new GsDORRENIXButtonAlt()
             {
                 HeightRequest = 65,
                 Text = Konstanten.Texte.Einstellungen_Button_ErneutVerbinden
             };
-            btn.Margin = 5;
-            btn.Clicked += Btn_Clicked;
+            btnErneutVerbinden.Margin = 5;
+            btnErneutVerbinden.Clicked += BtnErneutVerbinden_Clicked;
             ViewCell c = new ViewCell()
             {
-                View = btn
+                View = btnErneutVerbinden
             };
             section.Add(c);
 
@@ -713,7 +713,7 @@ namespace JallaTia.Forms
         /// Reads the server settings from a QR code and then refreshes the labels. The scan changes
         /// the stored values but not the cells that already show them.
         /// </summary>
-        private async void Btn_Clicked(object? sender, EventArgs e)
+        private async void BtnErneutVerbinden_Clicked(object? sender, EventArgs e)
         {
             QrCodeScanner scanner = new QrCodeScanner();
 
