@@ -49,18 +49,18 @@ namespace JallaTia.Klassen
 
                 // Stays null when the blob does not exist or any step throws; callers must treat
                 // null as "nothing stored yet".
-                DORRENIX_OnlineEinstellungen degg = null;
+                DORRENIX_OnlineEinstellungen einstellungen = null;
 
                 using (BlobStorage<DORRENIX_OnlineEinstellungen> Speicher = new BlobStorage<DORRENIX_OnlineEinstellungen>(Pfad, nameof(DORRENIX_OnlineEinstellungen)))
                 {
                     if (await Speicher.ExistsAsync() == false)
                         return null;
 
-                    degg = await Speicher.DownloadAsync();
+                    einstellungen = await Speicher.DownloadAsync();
                 }
 
                 log.TraceStop();
-                return degg;
+                return einstellungen;
             }
             catch (Exception ex)
             {

@@ -50,15 +50,15 @@ namespace JallaTia.Klassen
                         {
                             // Only files absent from the snapshot taken at start are imported; a
                             // file that was overwritten under the same name is missed.
-                            List<string> lstirte = Directory.GetFiles(InternalPath).Where(x => lstBestandsDateien.Contains(x) == false).Select(x => x).ToList();
+                            List<string> lstNeueDateien = Directory.GetFiles(InternalPath).Where(x => lstBestandsDateien.Contains(x) == false).ToList();
                             // The snapshot is cleared after one comparison, so a later call
                             // without a new start compares against nothing.
                             lstBestandsDateien.Clear();
 
-                            if (lstirte.Any())
+                            if (lstNeueDateien.Any())
                             {
-                                var xp = (Forms.Stechuhr.Auftrag.Fotos.frmGalleryEssentials)Xamarin.Forms.Shell.Current.CurrentPage;
-                                xp.ImportFoto(lstirte);
+                                var galerie = (Forms.Stechuhr.Auftrag.Fotos.frmGalleryEssentials)Xamarin.Forms.Shell.Current.CurrentPage;
+                                galerie.ImportFoto(lstNeueDateien);
                             }
                         }
                     }
