@@ -222,9 +222,7 @@ namespace JallaTia.Forms.Auftrag
                     // tapping the current order just closes the page.
                     if (DORRENIXAuftragsprojektmanager.Instanz.Auftrag.AufId != DerKlickEintrag.ID)
                     {
-                        DORRENIXAuftragsprojektmanager amngr = DORRENIXAuftragsprojektmanager.Instanz;
-                        amngr.Auftrag = await Konstanten.GeorgRS.Auftragsverwaltung.GetGeorgAuftragAsync(DerKlickEintrag.ID, cts);
-                        amngr = null;
+                        DORRENIXAuftragsprojektmanager.Instanz.Auftrag = await Konstanten.GeorgRS.Auftragsverwaltung.GetGeorgAuftragAsync(DerKlickEintrag.ID, cts);
                     }
 
                 }
