@@ -41,13 +41,13 @@ public partial class frmAuftragsnotizenBearbeiten : ContentPage {
 
         using IXRITRA.XF.Forms.Progress.frmProgress f = new();
         f.Titel = "Bitte warten, Notiz wird gespeichert...";
-        var ah = await Konstanten.GeorgRS.Auftragsverwaltung.GetSperrinformationAsync(Auftrag.AufId);
+        var sperrInfo = await Konstanten.GeorgRS.Auftragsverwaltung.GetSperrinformationAsync(Auftrag.AufId);
 
         // -1 means nobody holds the lock; any other value shows the lock message and the page
         // stays open with the edited text.
-        if (ah.GesperrtVon != -1) {
+        if (sperrInfo.GesperrtVon != -1) {
             f.Close();
-            await KonstantenUndFunktionen.SperrMeldungAsync(ah);
+            await KonstantenUndFunktionen.SperrMeldungAsync(sperrInfo);
         } else {
             log.Debug("Notiz " + txtNotizen.Text);
 

@@ -27,7 +27,6 @@ namespace JallaTia.Forms.Auftrag.devxModels
             // A null or empty page list leaves Ablaufdaten empty without logging an error.
             if (ablaufdatenSeiten == null || !ablaufdatenSeiten.Any())
                 return;
-            _ = ablaufdatenSeiten.Count();
             try
             {
                 // Counts only columns that yield at least one line, so the numbers shown have no
