@@ -139,7 +139,7 @@ namespace JallaTia.Forms.Auftrag
                                         ProgressAnzeige.Close();  // in JEDEM Fall den Dialog schliessen
 
                                         // Dialog für Auwahl des Auftrages anzeigen
-                                        string Auswahl = await ((Page)Parent).DisplayActionSheet
+                                        string Auswahl = await Parent.DisplayActionSheet
                                             (
                                             Konstanten.Texte.Dialoge_Titel_Ergebnis,
                                             Konstanten.Texte.Dialoge_Abbruch,
@@ -198,7 +198,7 @@ namespace JallaTia.Forms.Auftrag
                         {
                             ProgressAnzeige.Close();
                             // Keinen Auftrag gefunden                                        
-                            await ((Page)Parent).DisplayAlert("", Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff, Konstanten.Texte.Dialoge_OK);
+                            await Parent.DisplayAlert("", Konstanten.Texte.Dialoge_Nachricht_KeinAuftragZuSuchbegriff, Konstanten.Texte.Dialoge_OK);
 
                         }
                         else
@@ -223,7 +223,7 @@ namespace JallaTia.Forms.Auftrag
                     {
                         ProgressAnzeige.Close();
                         log.Debug("Auftragsverwaltung; keine Verbindung zum GEORG-Server");
-                        await ((Page)Parent).DisplayAlert("", Konstanten.Texte.Dialoge_Nachricht_ServerNichtErreichbar, Konstanten.Texte.Dialoge_OK);
+                        await Parent.DisplayAlert("", Konstanten.Texte.Dialoge_Nachricht_ServerNichtErreichbar, Konstanten.Texte.Dialoge_OK);
                     }
                 }
 
