@@ -162,29 +162,29 @@ namespace JallaTia.Forms.Auftrag
             if (e.Item != null)
             {
                 this.lstDokEx.SelectedItem = null;
-                var tmp = (DokExFileSystem)e.Item;
+                var eintrag = (DokExFileSystem)e.Item;
 
-                if (tmp != null)
+                if (eintrag != null)
                 {
                     // Entries of type Ordner are folders and open a new instance of this
                     // page on the navigation stack.
-                    if (tmp.DORRENIX_DokEx.Typ == DORRENIX_DokEx.SystemEntry.Ordner)
-                        await Shell.Current.Navigation.PushAsync(new frmDokEx(tmp.DORRENIX_DokEx), false);
+                    if (eintrag.DORRENIX_DokEx.Typ == DORRENIX_DokEx.SystemEntry.Ordner)
+                        await Shell.Current.Navigation.PushAsync(new frmDokEx(eintrag.DORRENIX_DokEx), false);
                     else
-                    if (tmp.IstFoto())
+                    if (eintrag.IstFoto())
                     {
                         // The gallery gets every photo of the current list in display order (date,
                         // then name), with the tapped photo passed separately as the starting
                         // item.
-                        List<DokExFileSystem> tmp2 = (List<DokExFileSystem>)lstDokEx.ItemsSource;
+                        List<DokExFileSystem> einträge = (List<DokExFileSystem>)lstDokEx.ItemsSource;
                         List<DORRENIX_DokEx> fotos = new List<DORRENIX_DokEx>();
 
-                        for (int i = 0; i <= tmp2.Count - 1; i++)
+                        for (int i = 0; i <= einträge.Count - 1; i++)
                         {
-                            if (tmp2[i].IstFoto())
-                                fotos.Add(tmp2[i].DORRENIX_DokEx);
+                            if (einträge[i].IstFoto())
+                                fotos.Add(einträge[i].DORRENIX_DokEx);
                         }
-                        await Shell.Current.Navigation.PushAsync(new frmDokexGallery(fotos, tmp.DORRENIX_DokEx));
+                        await Shell.Current.Navigation.PushAsync(new frmDokexGallery(fotos, eintrag.DORRENIX_DokEx));
                     }
                     else
                     {
@@ -200,7 +200,7 @@ namespace JallaTia.Forms.Auftrag
                         {
                             // The file is opened only when the download gives back a path that
                             // exists on disk; an empty result is skipped without a message.
-                            var Ziel = await tmp.DORRENIX_DokEx.SaveWithCache(true);
+                            var Ziel = await eintrag.DORRENIX_DokEx.SaveWithCache(true);
                             if (!string.IsNullOrWhiteSpace(Ziel) && File.Exists(Ziel))
                             {
 
