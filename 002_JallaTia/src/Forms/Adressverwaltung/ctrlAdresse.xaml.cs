@@ -48,7 +48,7 @@ namespace JallaTia.Forms.Adressverwaltung
 
             // All content depends on the bound address and is built only when the context changes,
             // not in the constructor.
-            BindingContextChanged += FrmAdresse_BindingContextChanged;
+            BindingContextChanged += CtrlAdresse_BindingContextChanged;
         }
 
 
@@ -164,7 +164,7 @@ namespace JallaTia.Forms.Adressverwaltung
         /// address. A null BindingContext returns early and leaves the previous content in place.
         /// Any other context is cast with "as", so it must be a DORRENIX_Adresse.
         /// </summary>
-        private void FrmAdresse_BindingContextChanged(object sender, EventArgs e)
+        private void CtrlAdresse_BindingContextChanged(object sender, EventArgs e)
         {
             DORRENIX_Adresse.DORRENIX_Adresse adr;
             if (BindingContext != null)
