@@ -274,10 +274,10 @@ namespace JallaTia.Klassen.QRCode
 
             int index = -1;
 
-            int ignore = 0;
-            int.TryParse(Lines[2], out ignore);
+            int aufId = 0;
+            int.TryParse(Lines[2], out aufId);
 
-            neuerServerAuftrag.AufId = ignore;
+            neuerServerAuftrag.AufId = aufId;
 
             index = 4;
 
