@@ -466,8 +466,8 @@ namespace JallaTia.Klassen.Stechuhr
 			{
 				var Auftragsnummerstart = Aktion.Remove(0, 8);
 				var Auftragsnummer = Auftragsnummerstart.Remove(Auftragsnummerstart.Length - 8, 8);
-				var QRCodeIxritraZeitstrahlItem = DATEN.alleAufträge.Where(a => a.Auftragsnummer == Auftragsnummer).FirstOrDefault();
-				AuftragStartenOderStoppen(QRCodeIxritraZeitstrahlItem);
+				var auftrag = DATEN.alleAufträge.Where(a => a.Auftragsnummer == Auftragsnummer).FirstOrDefault();
+				AuftragStartenOderStoppen(auftrag);
 			}
 			else if (Aktion == constPauseStart)
 			{
