@@ -869,7 +869,7 @@ namespace JallaTia.Klassen.Stechuhr
 
 							log.Information(Nachverfolgung.ToString());
 							Nachverfolgung.AppendLine(" ");
-							ZuverteilendeKM = System.Convert.ToInt32(dictVerteilteKM.Select(x => x.Value).Sum());
+							ZuverteilendeKM = dictVerteilteKM.Select(x => x.Value).Sum();
 						}
 						FortschrittAnzeige.Close();
 					}
