@@ -176,7 +176,7 @@ namespace JallaTia.Forms.Mitarbeiterzeitkonto
                 letztGewählterBenutzer = benutzerparameters.Where(x => x.Login == Programmparameter.GeorgBenutzername).Select(x => x.ID).FirstOrDefault();
             }
 
-            var gewählt = benutzerparameters.Where(x => x.ID == letztGewählterBenutzer).Select(x => x).FirstOrDefault();
+            var gewählt = benutzerparameters.Where(x => x.ID == letztGewählterBenutzer).FirstOrDefault();
             if (gewählt != null)
             {
                 cmbMitarbeiter.SelectedItem = gewählt;
