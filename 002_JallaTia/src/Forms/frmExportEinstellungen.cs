@@ -784,17 +784,17 @@ namespace JallaTia.Forms
                     auftrag.TIM_Stundenzettel.Stunden = diff.Hours;
                     auftrag.TIM_Stundenzettel.Minuten = diff.Minutes;
 
-                    var psecs = 0d;
+                    var fahrminutenAnteil = 0d;
 
                     if (ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit)
                     {
-                        psecs = Fahrzeit * dProzent;
+                        fahrminutenAnteil = Fahrzeit * dProzent;
                     }
 
                     // Minutes are truncated to whole minutes by Convert.ToInt32 and then stored as
                     // hours rounded to two decimals with banker's rounding. Example: 20.4 min
                     // becomes 20 min, which is 0.33 h.
-                    auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit = (decimal)Math.Round(new TimeSpan(0, Convert.ToInt32(psecs), 0).TotalHours, 2, MidpointRounding.ToEven);
+                    auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit = (decimal)Math.Round(new TimeSpan(0, Convert.ToInt32(fahrminutenAnteil), 0).TotalHours, 2, MidpointRounding.ToEven);
                     gesamtFahrzeit += auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit;
 
                     if (aNr == lstAufträge.Last() && ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit)
@@ -810,19 +810,19 @@ namespace JallaTia.Forms
                 }
                 else
                 {
-                    var psecs = 0d;
+                    var fahrminutenAnteil = 0d;
 
                     //2022-04-29 Für Aufträge auf einem Stundenzettel wo Fahrzeit verrechnet wird; wird die Fahrzeit aufgeteilt.
                     if (ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitSummeMitFahrzeit)
                     {
-                        psecs = Fahrzeit * dProzent;
+                        fahrminutenAnteil = Fahrzeit * dProzent;
                     }
 
                     TimeSpan MinutenArbeitszeit = aNr.StopZeit.Subtract(aNr.StartZeit);
                     // In the sum modes, the travel share is added to the working time itself
                     // instead of being sent as separate travel time. Hours and Minutes take the
                     // TimeSpan components, so any whole days beyond 24 h are not carried.
-                    MinutenArbeitszeit = MinutenArbeitszeit.Add(new TimeSpan(0, Convert.ToInt32(psecs), 0));
+                    MinutenArbeitszeit = MinutenArbeitszeit.Add(new TimeSpan(0, Convert.ToInt32(fahrminutenAnteil), 0));
                     auftrag.TIM_Stundenzettel.Stunden = MinutenArbeitszeit.Hours;
                     auftrag.TIM_Stundenzettel.Minuten = MinutenArbeitszeit.Minutes;
                 }
@@ -986,14 +986,14 @@ namespace JallaTia.Forms
                         auftrag.TIM_Stundenzettel.Stunden = diff.Hours;
                         auftrag.TIM_Stundenzettel.Minuten = diff.Minutes;
 
-                        var psecs = 0d;
+                        var fahrminutenAnteil = 0d;
 
                         if (ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit)
                         {
-                            psecs = Fahrzeit * dProzent;
+                            fahrminutenAnteil = Fahrzeit * dProzent;
                         }
 
-                        auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit = (decimal)Math.Round(new TimeSpan(0, Convert.ToInt32(psecs), 0).TotalHours, 2, MidpointRounding.ToEven);
+                        auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit = (decimal)Math.Round(new TimeSpan(0, Convert.ToInt32(fahrminutenAnteil), 0).TotalHours, 2, MidpointRounding.ToEven);
                         gesamtFahrzeit += auftrag.TIM_Stundenzettel.ZusätzlicheFahrzeit;
 
                         if (aNr == lstAufträge.Last() && ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitUhrzeitenMitFahrzeit)
@@ -1008,16 +1008,16 @@ namespace JallaTia.Forms
                     }
                     else
                     {
-                        var psecs = 0d;
+                        var fahrminutenAnteil = 0d;
 
                         //2022-04-29 Für Aufträge auf einem Stundenzettel wo Fahrzeit verrechnet wird; wird die Fahrzeit aufgeteilt.
                         if (ArtDerStundeneingabe == eArtDerStundenübergabe.ArbeitszeitSummeMitFahrzeit)
                         {
-                            psecs = Fahrzeit * dProzent;
+                            fahrminutenAnteil = Fahrzeit * dProzent;
                         }
 
                         TimeSpan MinutenArbeitszeit = aNr.StopZeit.Subtract(aNr.StartZeit);
-                        MinutenArbeitszeit = MinutenArbeitszeit.Add(new TimeSpan(0, Convert.ToInt32(psecs), 0));
+                        MinutenArbeitszeit = MinutenArbeitszeit.Add(new TimeSpan(0, Convert.ToInt32(fahrminutenAnteil), 0));
                         auftrag.TIM_Stundenzettel.Stunden = MinutenArbeitszeit.Hours;
                         auftrag.TIM_Stundenzettel.Minuten = MinutenArbeitszeit.Minutes;
                     }
