@@ -164,12 +164,12 @@ namespace JallaTia.Forms.Fahrzeugverwaltung
                 DORRENIX_Fahrzeug f = (DORRENIX_Fahrzeug)cmbFahrzeuge.SelectedItem;
                 // If Value is null the difference is null, so clearing the field hides the label
                 // and disables saving. Example: 12500 entered with 12000 stored gives +500 km.
-                decimal? dif = txtaktuellerKmStand.Value - (decimal)f.KmStand;
+                decimal? dif = txtaktuellerKmStand.Value - f.KmStand;
                 if (dif != null)
                 {
                     // A zero or negative difference is still shown and still enables saving; only
                     // positive differences get a plus sign.
-                    if (dif > (decimal)0)
+                    if (dif > 0)
                     {
                         lblKmDifferenz.Text = $"+{dif} km";
                     }
@@ -263,7 +263,7 @@ namespace JallaTia.Forms.Fahrzeugverwaltung
                         int erfassterWert = await Konstanten.GeorgRS.Fahrtenbuch.TachostandAuswertenAsync(fotoBytes);
                         // Setting Value fires ValueChanged, so the difference and the save button
                         // update just as they do for typed input.
-                        txtaktuellerKmStand.Value = Convert.ToInt32(erfassterWert);
+                        txtaktuellerKmStand.Value = erfassterWert;
                     }
                     else
                     {
