@@ -54,7 +54,7 @@ namespace JallaTia.Forms
         /// </summary>
         public void resetZoom()
         {
-            if (Content.Scale > 1)
+            if (Content.Scale > MIN_SCALE)
             {
                 startScale = Content.Scale;
                 Rescale(-3, originX, originY);
@@ -75,7 +75,7 @@ namespace JallaTia.Forms
                 startScale = Content.Scale;
                 Content.AnchorX = 0;
                 Content.AnchorY = 0;
-                Rescale(4, 0.5, 0.5);
+                Rescale(DOUBBLE_TAP_SCALE, 0.5, 0.5);
                 xOffset = Content.TranslationX;
                 yOffset = Content.TranslationY;
             }
@@ -101,13 +101,13 @@ namespace JallaTia.Forms
             
             // A double tap toggles: when zoomed it zooms back out toward 1, otherwise it zooms to
             // the double-tap scale centred on the middle.
-            if (Content.Scale > 1)
+            if (Content.Scale > MIN_SCALE)
             {
                 Rescale(-3, originX, originY);
             }
             else
             {
-                Rescale(4, 0.5, 0.5); 
+                Rescale(DOUBBLE_TAP_SCALE, 0.5, 0.5); 
             }
             // The offsets are stored so the next pan or pinch continues from the new translation.
             xOffset = Content.TranslationX;
@@ -118,7 +118,7 @@ namespace JallaTia.Forms
         {
             // Panning is ignored at scale 1 and during the short pause after a pinch. This keeps
             // the end of a pinch from being taken as a pan.
-            if (Content.Scale > 1 && !PanDisabled)
+            if (Content.Scale > MIN_SCALE && !PanDisabled)
             {
                 switch (e.StatusType)
                 {
@@ -186,7 +186,7 @@ namespace JallaTia.Forms
         private void Rescale (double newScale, double anchorX, double anchorY)
         {
             currentScale += (newScale - 1) * startScale;
-            currentScale = Math.Max(1, currentScale);
+            currentScale = Math.Max(MIN_SCALE, currentScale);
 
             double renderedX = (Content.X + xOffset) / Width;
             originX = (anchorX - renderedX) * (Width / (Content.Width * startScale));
