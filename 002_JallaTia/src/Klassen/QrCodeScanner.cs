@@ -58,7 +58,6 @@ namespace JallaTia.Klassen
 
         private async Task<ZXing.Result> DoScan(string TextBeschreibung, string BottomText)
         {
-            bool DebuggerIsAttached = System.Diagnostics.Debugger.IsAttached;
             // On a virtual device no camera scan is done; callers treat null like a cancelled
             // scan.
             if (IXRITRA.XF.Funktionen.Anwendung.IstVirtuell())
