@@ -29,8 +29,8 @@ namespace JallaTia
             this.FlyoutBackdrop = Konstanten.Farben.Verläufe.AkzentFarbeVerlauf;
             // One tap recognizer is shared by the logo, the settings icon and both labels, so
             // tapping anywhere in the header opens the settings.
-            TapGestureRecognizer t = new TapGestureRecognizer();
-            t.Tapped += T_Tapped;
+            TapGestureRecognizer tapEinstellungen = new TapGestureRecognizer();
+            tapEinstellungen.Tapped += Einstellungen_Tapped;
 
             #region "Flyout"
             this.FlyoutHeaderTemplate = new DataTemplate(() =>
@@ -47,8 +47,8 @@ namespace JallaTia
                 LogoEinstellungen.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) }); //Einrückung
                 LogoEinstellungen.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 LogoEinstellungen.HeightRequest = 180;
-                LogoEinstellungen.Children.Add(new Xamarin.Forms.Image { Aspect = Aspect.AspectFill, Source = "dorrenix_splash_logo", Opacity = 1, GestureRecognizers = { t } });
-                LogoEinstellungen.Children.Add(new Xamarin.Forms.Image { Source = Konstanten.Icons.Einstellungen.Farbig, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.EndAndExpand, Margin = new Thickness(0, 10, 10, 0) , GestureRecognizers = { t }}); 
+                LogoEinstellungen.Children.Add(new Xamarin.Forms.Image { Aspect = Aspect.AspectFill, Source = "dorrenix_splash_logo", Opacity = 1, GestureRecognizers = { tapEinstellungen } });
+                LogoEinstellungen.Children.Add(new Xamarin.Forms.Image { Source = Konstanten.Icons.Einstellungen.Farbig, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.EndAndExpand, Margin = new Thickness(0, 10, 10, 0) , GestureRecognizers = { tapEinstellungen }}); 
                 Grid.SetColumn(LogoEinstellungen.Children[0], 0);
                 Grid.SetColumnSpan(LogoEinstellungen.Children[0], 2);
                 Grid.SetColumn(LogoEinstellungen.Children[1], 1);
@@ -59,7 +59,7 @@ namespace JallaTia
                 gsLayoutLabels.HorizontalOptions = LayoutOptions.Fill;
                 gsLayoutLabels.Padding = new Thickness(0);
                 gsLayoutLabels.BackgroundColor = Konstanten.Farben.DetailColorDark;
-                gsLayoutLabels.GestureRecognizers.Add(t);
+                gsLayoutLabels.GestureRecognizers.Add(tapEinstellungen);
 
                 lblGeorgBenutzername.FontAttributes = FontAttributes.Bold;
                 // Programmparameter can be null before the first setup scan; an empty text is
@@ -70,7 +70,7 @@ namespace JallaTia
                 lblGeorgBenutzername.VerticalOptions = LayoutOptions.EndAndExpand;
                 lblGeorgBenutzername.HorizontalOptions = LayoutOptions.Start;
                 lblGeorgBenutzername.LineBreakMode = LineBreakMode.TailTruncation;
-                lblGeorgBenutzername.GestureRecognizers.Add(t);
+                lblGeorgBenutzername.GestureRecognizers.Add(tapEinstellungen);
                 gsLayoutLabels.Children.Add(lblGeorgBenutzername);
 
                 // Assumes Lizenz is set whenever Programmparameter exists.
@@ -78,7 +78,7 @@ namespace JallaTia
                 lblLizenznehmer.TextColor = Konstanten.Farben.TextKontrast;
                 lblLizenznehmer.Margin = new Thickness(10, 0, 10, 10);
                 lblLizenznehmer.VerticalOptions = LayoutOptions.StartAndExpand;
-                lblLizenznehmer.GestureRecognizers.Add(t);
+                lblLizenznehmer.GestureRecognizers.Add(tapEinstellungen);
                 gsLayoutLabels.Children.Add(lblLizenznehmer);
 
                 flyoutHeader.Children.Add(gsLayoutLabels);
@@ -229,7 +229,7 @@ namespace JallaTia
         #endregion"
 
         #region "Tap Events"
-        private async void T_Tapped(object sender, EventArgs e)
+        private async void Einstellungen_Tapped(object sender, EventArgs e)
         {
             log.TraceStart();
             try
