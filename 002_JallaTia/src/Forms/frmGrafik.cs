@@ -47,9 +47,6 @@ namespace JallaTia.Forms
                 new DORRENIX_Auftrag() {AuftragsnummerIntern = "PromoDummy4"},
             };
 
-            // Reads the job list once before adding to it, so any setup its getter does happens
-            // before AddRange.
-            _ = DATEN.alleAufträge;
             // The dummies stay in the shared job list until the page disappears.
             DATEN.alleAufträge.AddRange(PromoDummys);
 
