@@ -230,13 +230,13 @@ namespace JallaTia.Forms
 
             pnlContent.Children.Add(new ctrlTextEintrag(null, Konstanten.Texte.Beschriftung_ArbeitszeitAls, stackLayout));
 
-            StackLayout Ctr4 = new StackLayout
+            StackLayout pnlFahrtenÜbertragen = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal
             };
-            Ctr4.Children.Add(checkFahrtenÜbertragen);
-            Ctr4.Children.Add(new GsLabel() { Text = Konstanten.Texte.Beschriftung_FahrzeitenBerechnenUndÜbertragen });
-            var ctrlFahrtenUebertragen = new ctrlTextEintrag(null, Konstanten.Texte.Beschriftung_FahrtenÜbertragung, Ctr4);
+            pnlFahrtenÜbertragen.Children.Add(checkFahrtenÜbertragen);
+            pnlFahrtenÜbertragen.Children.Add(new GsLabel() { Text = Konstanten.Texte.Beschriftung_FahrzeitenBerechnenUndÜbertragen });
+            var ctrlFahrtenUebertragen = new ctrlTextEintrag(null, Konstanten.Texte.Beschriftung_FahrtenÜbertragung, pnlFahrtenÜbertragen);
             pnlContent.Children.Add(ctrlFahrtenUebertragen);
 
             // The stored mode falls back to clock times with travel when nothing is saved. Unknown
