@@ -42,9 +42,9 @@ public class OSRM :  IRoutenplaner
 
             try
             {
-                string requestFormat = System.Web.HttpUtility.UrlPathEncode(routeRequest);
+                string encodedRequest = System.Web.HttpUtility.UrlPathEncode(routeRequest);
                 
-                var result = System.Text.Json.JsonSerializer.Deserialize<MapRoute>(await Konstanten.HttpClient.GetStringAsync(requestFormat));
+                var result = System.Text.Json.JsonSerializer.Deserialize<MapRoute>(await Konstanten.HttpClient.GetStringAsync(encodedRequest));
                 if (result != null)
                 {
                     if (result.Routes != null && result.Routes.Any())
