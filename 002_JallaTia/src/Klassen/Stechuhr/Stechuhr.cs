@@ -466,8 +466,8 @@ namespace JallaTia.Klassen.Stechuhr
 			{
 				var Auftragsnummerstart = Aktion.Remove(0, 8);
 				var Auftragsnummer = Auftragsnummerstart.Remove(Auftragsnummerstart.Length - 8, 8);
-				var QRCodeIxritraZeitstrahlItem = DATEN.alleAufträge.Where(a => a.Auftragsnummer == Auftragsnummer).FirstOrDefault();
-				AuftragStartenOderStoppen(QRCodeIxritraZeitstrahlItem);
+				var auftrag = DATEN.alleAufträge.Where(a => a.Auftragsnummer == Auftragsnummer).FirstOrDefault();
+				AuftragStartenOderStoppen(auftrag);
 			}
 			else if (Aktion == constPauseStart)
 			{
@@ -869,7 +869,7 @@ namespace JallaTia.Klassen.Stechuhr
 
 							log.Information(Nachverfolgung.ToString());
 							Nachverfolgung.AppendLine(" ");
-							ZuverteilendeKM = System.Convert.ToInt32(dictVerteilteKM.Select(x => x.Value).Sum());
+							ZuverteilendeKM = dictVerteilteKM.Select(x => x.Value).Sum();
 						}
 						FortschrittAnzeige.Close();
 					}

@@ -83,14 +83,14 @@ namespace JallaTia.Klassen.Stechuhr
                 // three fixed words shows the job icon.
                 switch (this.Text)
                 {
-                    case "Start":
-                        return (string)Konstanten.Icons.Start.Farbig;
-                    case "Ende":
-                        return (string)Konstanten.Icons.Stop.Farbig;
-                    case "Pause":
-                        return (string)Konstanten.Icons.Pause.Farbig;
+                    case Stechuhr.constStartBezeichnung:
+                        return Konstanten.Icons.Start.Farbig;
+                    case Stechuhr.constEndeBezeichnung:
+                        return Konstanten.Icons.Stop.Farbig;
+                    case Stechuhr.constPause:
+                        return Konstanten.Icons.Pause.Farbig;
                     default:
-                        return (string)Konstanten.Icons.Auftrag.Farbig;
+                        return Konstanten.Icons.Auftrag.Farbig;
                 }
             }
         }
