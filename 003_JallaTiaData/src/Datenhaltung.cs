@@ -12,7 +12,7 @@ namespace JallaTia.Data
             {
                 a = a.Replace(" ", "");
                 string temp = string.Empty;
-                for (int i = 0, loopTo = a.Length - 1; i <= loopTo; i++)
+                for (int i = 0; i <= a.Length - 1; i++)
                 {
                     if (a[i] >= '0' & a[i] <= '9')
                     {

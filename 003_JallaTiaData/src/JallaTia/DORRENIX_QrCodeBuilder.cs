@@ -79,7 +79,7 @@ namespace JallaTia
         {
             // Fields are separated by a bare line feed (char 10), never CR LF, so readers must
             // split on LF alone.
-            char rtr = (char)10;
+            char rtr = '\n';
 
             // An enum value outside the two cases falls through and yields an empty string.
             switch (Version)

@@ -80,7 +80,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 					var ap = this;
 					var str = getNachnameFürDruck(ref ap, true);
 					// Vorname can be null after deserialization sets it so; it then counts as blank.
-					if ((this.Vorname?.Trim() ?? "") != (string.Empty ?? ""))
+					if ((this.Vorname?.Trim() ?? "") != string.Empty)
 					{
 						str = str + ", " + this.Vorname;
 					}
@@ -98,7 +98,7 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 				{
 					var ap = this;
 					var str = getNachnameFürDruck(ref ap, false);
-					if ((this.Vorname?.Trim() ?? "") != (string.Empty ?? ""))
+					if ((this.Vorname?.Trim() ?? "") != string.Empty)
 					{
 						str = this.Vorname + " " + str;
 					}
@@ -491,11 +491,11 @@ namespace JallaTia.Data.Datenhaltung.DORRENIX_Adresse
 					case eAdressArt.AnsprechpartnerInstitution:
 						result = this.JuristischePerson.Bezeichnung1;
 						// Trim throws when Bezeichnung2 or Bezeichnung3 is null.
-						if ((JuristischePerson.Bezeichnung2.Trim() ?? "") != (string.Empty ?? ""))
+						if (JuristischePerson.Bezeichnung2.Trim() != string.Empty)
 						{
 							result += ", " + JuristischePerson.Bezeichnung2;
 						}
-						if ((JuristischePerson.Bezeichnung3.Trim() ?? "") != (string.Empty ?? ""))
+						if (JuristischePerson.Bezeichnung3.Trim() != string.Empty)
 						{
 							result += ", " + JuristischePerson.Bezeichnung3;
 						}
